@@ -1,0 +1,383 @@
+using System;
+
+namespace Barcodes
+{
+	/// <summary>
+	/// Corner order in points: 0 and 1 span the top edge, 3 and 2 the bottom, 0 and 3 the left, 1
+	/// and 2 the right.
+	/// </summary>
+	internal class AlignmentLocator
+	{
+		public AlignmentLocator(MatrixDecoder cnvt, Point2D[] pts, int cols, int rows, int blkColId, int blkRowId)
+		{
+			this.decoder = cnvt;
+			this.box = cnvt.Box;
+			this.pixels = cnvt.Pixels;
+			this.columns = cols;
+			this.rows = rows;
+			this.blockColumn = blkColId;
+			this.blockRow = blkRowId;
+			this.columnPoints = null;
+			this.rowPoints = null;
+			// Copies the corners so that refinement never moves the caller's points.
+			this.points = new Point2D[pts.Length];
+			for (int i = 0; i < pts.Length; i++)
+			{
+				this.points[i] = new Point2D(pts[i].X, pts[i].Y);
+			}
+		}
+
+		internal void Release()
+		{
+			this.box = null;
+			this.pixels = null;
+			this.points = null;
+		}
+
+		/// <summary>
+		/// Each edge is split into count+2 steps. Module 0 sits one step in from the corner and
+		/// index -1 lies on the left or top edge; with 10 columns, column 0 is 1/12 along the top
+		/// and bottom edges. The result is where the column line crosses the row line, shifted into
+		/// pixel-array coordinates by the box origin.
+		/// </summary>
+		private ImagePoint GetModulePosition(int column, int row, int rowCount, int columnCount)
+		{
+			double topX = this.points[0].X + (this.points[1].X - this.points[0].X) * (double)(column + 1) / (double)(columnCount + 2);
+			double topY = this.points[0].Y + (this.points[1].Y - this.points[0].Y) * (double)(column + 1) / (double)(columnCount + 2);
+			double bottomX = this.points[3].X + (this.points[2].X - this.points[3].X) * (double)(column + 1) / (double)(columnCount + 2);
+			double bottomY = this.points[3].Y + (this.points[2].Y - this.points[3].Y) * (double)(column + 1) / (double)(columnCount + 2);
+			double leftX = this.points[0].X + (this.points[3].X - this.points[0].X) * (double)(row + 1) / (double)(rowCount + 2);
+			double leftY = this.points[0].Y + (this.points[3].Y - this.points[0].Y) * (double)(row + 1) / (double)(rowCount + 2);
+			double rightX = this.points[1].X + (this.points[2].X - this.points[1].X) * (double)(row + 1) / (double)(rowCount + 2);
+			double rightY = this.points[1].Y + (this.points[2].Y - this.points[1].Y) * (double)(row + 1) / (double)(rowCount + 2);
+			double numeratorX = (bottomX - topX) * (leftX * rightY - rightX * leftY) - (rightX - leftX) * (topX * bottomY - bottomX * topY);
+			double numeratorY = (leftY - rightY) * (topX * bottomY - bottomX * topY) - (topY - bottomY) * (leftX * rightY - rightX * leftY);
+			double denominator = (topX - bottomX) * (leftY - rightY) - (topY - bottomY) * (leftX - rightX);
+			return new ImagePoint((int)(numeratorX / denominator + 0.5) - this.box.int_0, (int)(numeratorY / denominator + 0.5) - this.box.int_1);
+		}
+
+		internal int SampleModule(int column, int row, int rowCount, int columnCount)
+		{
+			ImagePoint position = this.GetModulePosition(column, row, rowCount, columnCount);
+			int x = position.int_0;
+			int y = position.int_1;
+			// Pixels are indexed [x][y]. A 0 pixel is dark and reads as 1; points outside the
+			// array read as 0.
+			if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
+			{
+				if (this.pixels[x][y] == 0)
+				{
+					return 1;
+				}
+				return 0;
+			}
+			else
+			{
+				return 0;
+			}
+		}
+
+		/// <summary>
+		/// Walks from near corner 1 to near corner 2, then on to near corner 3, expecting light on
+		/// even steps and dark on odd ones. Returns matches ×100 / (columnCount+rowCount). Since
+		/// columnCount+rowCount+2 points are tested, the score can pass 100: 22 matches with 10 and
+		/// 10 gives 110.
+		/// </summary>
+		internal int ScoreAlignment(int columnCount, int rowCount)
+		{
+			double x0 = this.points[0].X;
+			double y0 = this.points[0].Y;
+			double x1 = this.points[1].X;
+			double y1 = this.points[1].Y;
+			double x2 = this.points[2].X;
+			double y2 = this.points[2].Y;
+			double x3 = this.points[3].X;
+			double y3 = this.points[3].Y;
+			double startX = x1 + (x3 - x1) / (double)(columnCount + 2);
+			double startY = y1 + (y3 - y1) / (double)(rowCount + 2);
+			double endX = x2 - (x2 - x0) / (double)(columnCount + 2);
+			double endY = y2 - (y2 - y0) / (double)(rowCount + 2);
+			int score = 0;
+			for (int i = 0; i <= columnCount; i++)
+			{
+				double pointX = startX + (endX - startX) * (double)i / (double)columnCount;
+				double pointY = startY + (endY - startY) * (double)i / (double)columnCount;
+				int x = (int)(pointX + 0.5) - this.box.int_0;
+				int y = (int)(pointY + 0.5) - this.box.int_1;
+				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
+				{
+					bool dark = this.pixels[x][y] == 0;
+					if (i % 2 == 0 && !dark)
+					{
+						score++;
+					}
+					else if (i % 2 != 0 && dark)
+					{
+						score++;
+					}
+				}
+			}
+			// The second pass starts where the first one ended.
+			startX = endX;
+			startY = endY;
+			endX = x3 - (x3 - x1) / (double)(columnCount + 2);
+			endY = y3 - (y3 - y1) / (double)(rowCount + 2);
+			for (int j = 0; j <= rowCount; j++)
+			{
+				double pointX = startX + (endX - startX) * (double)j / (double)rowCount;
+				double pointY = startY + (endY - startY) * (double)j / (double)rowCount;
+				int x = (int)(pointX + 0.5) - this.box.int_0;
+				int y = (int)(pointY + 0.5) - this.box.int_1;
+				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
+				{
+					bool dark = this.pixels[x][y] == 0;
+					if (j % 2 == 0 && !dark)
+					{
+						score++;
+					}
+					else if (j % 2 != 0 && dark)
+					{
+						score++;
+					}
+				}
+			}
+			score *= 100;
+			return score /= columnCount + rowCount;
+		}
+
+		/// <summary>
+		/// Tries every offset within ±radius for corner 2. Corner 1 moves with it only in block
+		/// column 0 above the last row, and corner 3 only in block row 0 left of the last column.
+		/// Among offsets tied at the best score it takes the midpoint of their range: ties from −1
+		/// to 2 give (−1+2)/2 = 0. The result is written back into points.
+		/// </summary>
+		internal void RefinePoints(int columnCount, int rowCount, int radius)
+		{
+			this.ScoreAlignment(columnCount, rowCount);
+			Point2D[] array = this.points;
+			double cornerX = array[2].X;
+			double cornerY = array[2].Y;
+			// Read only under the same block test, so the 0.0 default is never applied to a
+			// corner.
+			double rightX = 0.0;
+			double rightY = 0.0;
+			if (this.blockColumn == 0)
+			{
+				rightX = array[1].X;
+				rightY = array[1].Y;
+			}
+			double bottomX = 0.0;
+			double bottomY = 0.0;
+			if (this.blockRow == 0)
+			{
+				bottomX = array[3].X;
+				bottomY = array[3].Y;
+			}
+			int bestScore = -1;
+			int minOffsetX = -1;
+			int maxOffsetX = -1;
+			int minOffsetY = -1;
+			int maxOffsetY = -1;
+			for (int i = -radius; i <= radius; i++)
+			{
+				for (int j = -radius; j <= radius; j++)
+				{
+					array[2].X = cornerX + (double)j;
+					array[2].Y = cornerY + (double)i;
+					if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
+					{
+						array[1].X = rightX + (double)j;
+						array[1].Y = rightY + (double)i;
+					}
+					if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
+					{
+						array[3].X = bottomX + (double)j;
+						array[3].Y = bottomY + (double)i;
+					}
+					int score = this.ScoreAlignment(columnCount, rowCount);
+					if (score > bestScore)
+					{
+						bestScore = score;
+						minOffsetX = j;
+						maxOffsetX = j;
+						minOffsetY = i;
+						maxOffsetY = i;
+					}
+					else if (score == bestScore)
+					{
+						if (j < minOffsetX)
+						{
+							minOffsetX = j;
+						}
+						else if (j > maxOffsetX)
+						{
+							maxOffsetX = j;
+						}
+						if (i < minOffsetY)
+						{
+							minOffsetY = i;
+						}
+						else if (i > maxOffsetY)
+						{
+							maxOffsetY = i;
+						}
+					}
+				}
+			}
+			int offsetX = (minOffsetX + maxOffsetX) / 2;
+			int offsetY = (minOffsetY + maxOffsetY) / 2;
+			array[2].X = cornerX + (double)offsetX;
+			array[2].Y = cornerY + (double)offsetY;
+			if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
+			{
+				array[1].X = rightX + (double)offsetX;
+				array[1].Y = rightY + (double)offsetY;
+			}
+			if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
+			{
+				array[3].X = bottomX + (double)offsetX;
+				array[3].Y = bottomY + (double)offsetY;
+			}
+		}
+
+		/// <summary>
+		/// Traces the line at index rowCount (horizontal) or columnCount, one past the last module,
+		/// along a Bresenham path. Points outside the image sample as 1.
+		/// </summary>
+		internal void TraceEdge(bool horizontal, int rowCount, int columnCount)
+		{
+			ImagePoint start;
+			ImagePoint end;
+			if (horizontal)
+			{
+				start = this.GetModulePosition(-1, rowCount, rowCount, columnCount);
+				end = this.GetModulePosition(columnCount, rowCount, rowCount, columnCount);
+			}
+			else
+			{
+				start = this.GetModulePosition(columnCount, -1, rowCount, columnCount);
+				end = this.GetModulePosition(columnCount, rowCount, rowCount, columnCount);
+			}
+			int startX = start.int_0;
+			int startY = start.int_1;
+			int endX = end.int_0;
+			int endY = end.int_1;
+			int deltaX = Math.Abs(endX - startX);
+			int deltaY = Math.Abs(endY - startY);
+			bool xMajor;
+			int major = (xMajor = (deltaX > deltaY)) ? deltaX : deltaY;
+			int minor = xMajor ? deltaY : deltaX;
+			// Starting the error term at half the major length centres the minor-axis steps.
+			int error = major / 2;
+			// One sample per step along the longer axis, both endpoints included.
+			int length = Math.Max(deltaX, deltaY) + 1;
+			int[] samples = new int[length];
+			ImagePoint[] path = new ImagePoint[length];
+			int x = startX;
+			int y = startY;
+			for (int i = 0; i < length; i++)
+			{
+				path[i] = new ImagePoint(x, y);
+				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
+				{
+					samples[i] = (int)this.pixels[x][y];
+				}
+				else
+				{
+					samples[i] = 1;
+				}
+				error -= minor;
+				bool stepMinor = false;
+				if (error < 0)
+				{
+					stepMinor = true;
+					error += major;
+				}
+				if (xMajor)
+				{
+					if (x == endX)
+					{
+						break;
+					}
+					x = ((endX > startX) ? (x + 1) : (x - 1));
+					if (stepMinor)
+					{
+						y = ((endY > startY) ? (y + 1) : (y - 1));
+					}
+				}
+				else
+				{
+					if (y == endY)
+					{
+						break;
+					}
+					y = ((endY > startY) ? (y + 1) : (y - 1));
+					if (stepMinor)
+					{
+						x = ((endX > startX) ? (x + 1) : (x - 1));
+					}
+				}
+			}
+			// transitions counts runs, starting at 1 for the first. centers[n+1] gets the midpoint
+			// of run n when that run ends, so the last run's centre is never stored.
+			int transitions = 1;
+			int current = samples[0];
+			int lastEdge = 0;
+			int[] centers = new int[Math.Max(columnCount, rowCount) + 3];
+			for (int j = 1; j < length; j++)
+			{
+				if (samples[j] != current)
+				{
+					transitions++;
+					current = samples[j];
+					int center = (lastEdge + j) / 2;
+					if (transitions < centers.Length)
+					{
+						centers[transitions] = center;
+					}
+					lastEdge = j;
+				}
+			}
+			// Accepts only exactly count+2 runs that start on a 0 pixel. centers[k+3] skips the
+			// first run, giving one image-space point per module. Any other outcome leaves the
+			// stored points unchanged.
+			if (horizontal && transitions == columnCount + 2 && samples[0] == 0)
+			{
+				this.rowPoints = new ImagePoint[columnCount];
+				for (int k = 0; k < columnCount; k++)
+				{
+					this.rowPoints[k] = new ImagePoint(path[centers[k + 3]].int_0 + this.box.int_0, path[centers[k + 3]].int_1 + this.box.int_1);
+				}
+				return;
+			}
+			if (!horizontal && transitions == rowCount + 2 && samples[0] == 0)
+			{
+				this.columnPoints = new ImagePoint[rowCount];
+				for (int m = 0; m < rowCount; m++)
+				{
+					this.columnPoints[m] = new ImagePoint(path[centers[m + 3]].int_0 + this.box.int_0, path[centers[m + 3]].int_1 + this.box.int_1);
+				}
+			}
+		}
+
+		private MatrixDecoder decoder;
+
+		private BarElement box;
+
+		private byte[][] pixels;
+
+		private int columns;
+
+		private int rows;
+
+		private int blockColumn;
+
+		private int blockRow;
+
+		private ImagePoint[] columnPoints;
+
+		private ImagePoint[] rowPoints;
+
+		internal Point2D[] points;
+	}
+}

@@ -1,0 +1,12 @@
+namespace Gif
+{
+    /// <summary>
+    /// Holds no state or members.
+    /// </summary>
+    internal class GifConstants
+    {
+        internal GifConstants()
+        {
+        }
+    }
+}

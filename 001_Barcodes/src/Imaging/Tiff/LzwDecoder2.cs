@@ -1,0 +1,265 @@
+using System;
+using Gif;
+using GifEncoding;
+using LzwModel;
+
+namespace Imaging.Tiff
+{
+    internal class LzwDecoder2
+    {
+        private static int maxCodeBits = 12;
+
+        private static int endCode = 257;
+
+        private static int clearCode = 256;
+
+        internal LzwDecoder2()
+        {
+        }
+
+        /// <summary>
+        /// Decodes a variable-width LZW stream into rows starting at row; returns 1 when rowCount
+        /// rows are done, -3 on bad data, or a negative row-processing result.
+        /// </summary>
+        internal static int Decode(ScanlinePacker.ByteStream input, byte[] readBuffer, int row, int rowLength,
+            byte[] output, int rowCount, GifFrame frame, DecodeState state)
+        {
+            byte lastByte = 0;
+            BitReader reader = new BitReader();
+            int firstRow = row;
+            int limit = 0;
+            int next = 0;
+            int length = 0;
+            reader.int_2 = 0;
+            int previous = 0;
+            reader.short_0 = 9;
+            reader.int_0 = 0;
+            reader.int_1 = (1 << reader.short_0) - 1;
+            reader.int_4 = 0;
+
+            // The stream must begin with the clear code.
+            int code = ReadCode(input, readBuffer, reader);
+            if (code != 256)
+            {
+                return -3;
+            }
+
+            bool firstBlock = true;
+            while (true)
+            {
+                DictEntry[] table = state.class17_0;
+                if (code == 256)
+                {
+                    for (next = 0; next < 256; next++)
+                    {
+                        table[next].byte_0 = (byte)next;
+                        table[next].int_1 = 1;
+                        table[next].int_0 = -1;
+                    }
+                    reader.short_0 = 9;
+                    reader.int_1 = (1 << reader.short_0) - 1;
+                    next = 258;
+                    limit = 1 << reader.short_0;
+                    code = ReadCode(input, readBuffer, reader);
+                    // A missing code or a full output buffer fills the remaining rows and reports
+                    // failure.
+                    if (code < 0 || length >= output.Length)
+                    {
+                        return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                    }
+                    output[length++] = (byte)code;
+                    previous = code;
+                }
+                else if (next < 4096)
+                {
+                    if (code < 0)
+                    {
+                        return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                    }
+                    // Every new entry is one byte longer than the previous string.
+                    table[next].int_1 = table[previous].int_1 + 1;
+                    if (code < next)
+                    {
+                        int entry = code;
+                        if (length + table[code].int_1 > output.Length)
+                        {
+                            return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                        }
+                        length += table[code].int_1;
+                        int position = length - 1;
+                        while (entry >= 0)
+                        {
+                            output[position] = table[entry].byte_0;
+                            lastByte = output[position];
+                            position--;
+                            entry = table[entry].int_0;
+                        }
+                        table[next].byte_0 = lastByte;
+                        table[next].int_0 = previous;
+                    }
+                    else if (code == next)
+                    {
+                        int entry = previous;
+                        if (length + table[next].int_1 > output.Length)
+                        {
+                            return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                        }
+                        length += table[next].int_1;
+                        int position = length - 2;
+                        while (entry >= 0)
+                        {
+                            output[position] = table[entry].byte_0;
+                            lastByte = output[position];
+                            position--;
+                            entry = table[entry].int_0;
+                        }
+                        table[next].byte_0 = lastByte;
+                        table[next].int_0 = previous;
+                        output[length - 1] = lastByte;
+                    }
+                    else
+                    {
+                        // A code beyond the next entry is invalid; remaining rows are still
+                        // processed before failing.
+                        while (row - firstRow < rowCount)
+                        {
+                            TiffReader.PostProcessRow(output, row++, 0, frame, state);
+                        }
+                        return -3;
+                    }
+                    previous = code;
+                    // Code width grows one entry before the limit, up to 12 bits; the table holds
+                    // 4097 entries.
+                    if (++next == limit - 1)
+                    {
+                        if (reader.short_0 != 12)
+                        {
+                            reader.short_0++;
+                        }
+                        reader.int_1 = (1 << reader.short_0) - 1;
+                        limit <<= 1;
+                    }
+                }
+
+                // Rows are not emitted after the first code; afterwards each full row is processed
+                // and the rest shifted down.
+                if (!firstBlock)
+                {
+                    while (length >= rowLength)
+                    {
+                        int result = TiffReader.PostProcessRow(output, row, 0, frame, state);
+                        if (result < 0)
+                        {
+                            return result;
+                        }
+                        if (length >= rowLength)
+                        {
+                            Array.Copy(output, rowLength, output, 0, length - rowLength);
+                        }
+                        length -= rowLength;
+                        if (++row - firstRow == rowCount)
+                        {
+                            return 1;
+                        }
+                    }
+                }
+                firstBlock = false;
+
+                code = ReadCode(input, readBuffer, reader);
+                if (code == 257)
+                {
+                    while (row - firstRow < rowCount)
+                    {
+                        TiffReader.PostProcessRow(output, row++, 0, frame, state);
+                    }
+                    return 1;
+                }
+            }
+        }
+
+        private static int FillRemainingRows(byte[] output, int row, int firstRow, int rowCount, GifFrame frame, DecodeState state)
+        {
+            while (row - firstRow < rowCount)
+            {
+                TiffReader.PostProcessRow(output, row++, 0, frame, state);
+            }
+            return -3;
+        }
+
+        /// <summary>
+        /// Reads the next code MSB first from a 300000-byte buffer; int_0 counts bits left, and
+        /// refills keep the last one or two unread bytes at the front.
+        /// </summary>
+        private static int ReadCode(ScanlinePacker.ByteStream input, byte[] buffer, BitReader reader)
+        {
+            if (reader.int_0 < (reader.short_0 & 65535))
+            {
+                if (reader.int_0 == 0)
+                {
+                    int read = input.method_11(buffer, 0, 300000);
+                    if (read == 0)
+                    {
+                        return -12;
+                    }
+                    reader.int_0 = 2400000;
+                    reader.int_2 = 0;
+                    reader.int_4 = 0;
+                }
+                else if (reader.int_0 > 8)
+                {
+                    buffer[0] = buffer[299998];
+                    buffer[1] = buffer[299999];
+                    int read = input.method_11(buffer, 2, 299998);
+                    if (read == 0)
+                    {
+                        return -12;
+                    }
+                    // 2399984 is 299998 bytes of bits; 2399992 is 299999 bytes.
+                    reader.int_0 += 2399984;
+                    reader.int_4 = 0;
+                }
+                else
+                {
+                    buffer[0] = buffer[299999];
+                    int read = input.method_11(buffer, 1, 299999);
+                    if (read == 0)
+                    {
+                        return -12;
+                    }
+                    reader.int_0 += 2399992;
+                    reader.int_4 = 0;
+                }
+            }
+
+            // Reads four bytes so a 12-bit code at any bit offset fits in the window.
+            int bits = buffer[reader.int_4] & 255;
+            bits <<= 8;
+            bits |= buffer[reader.int_4 + 1] & 255;
+            bits <<= 8;
+            bits |= buffer[reader.int_4 + 2] & 255;
+            bits <<= 8;
+            bits |= buffer[reader.int_4 + 3] & 255;
+            int shift = 32 - reader.short_0 - reader.int_2;
+            int code = (bits >> shift) & reader.int_1;
+            reader.int_2 = (short)(reader.int_2 + (reader.short_0 - 8));
+            reader.int_4++;
+            while (reader.int_2 > 7)
+            {
+                reader.int_2 -= 8;
+                reader.int_4++;
+            }
+            reader.int_0 -= reader.short_0;
+            return code;
+        }
+
+        internal static int InitTable(DecodeState state)
+        {
+            state.class17_0 = new DictEntry[4097];
+            for (int i = 0; i < 4097; i++)
+            {
+                state.class17_0[i] = new DictEntry();
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace Imaging.Tiff
+{
+	internal class TiffHeader
+	{
+		internal const int FirstIfdOffset = 8;
+		internal const short LittleEndianMarker = 18761;
+		internal const short BigEndianMarker = 19789;
+		internal short ByteOrder;
+		internal short Magic;
+		internal int IfdOffset;
+		internal TiffHeader()
+		{
+		}
+		internal bool IsBigEndian()
+		{
+			// Compares against the literal rather than BigEndianMarker; both must stay equal if
+			// either changes.
+			return this.ByteOrder == 19789;
+		}
+		internal bool IsValidByteOrder()
+		{
+			// Any other ByteOrder value is rejected.
+			return this.ByteOrder == 19789 || this.ByteOrder == 18761;
+		}
+	}
+}
