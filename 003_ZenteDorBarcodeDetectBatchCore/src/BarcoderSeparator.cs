@@ -8,7 +8,7 @@ using System.Net.Mail;
 using System.Runtime.InteropServices;
 using BarcodeLib.BarcodeReader;
 using ZenteDor.General.Core;
-using ZenteDor.General.Core.Thread;
+using ZenteDor.General.Core.Threading;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
