@@ -120,7 +120,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
             ScanArea area2 = new ScanArea(new PointF(0, 0), new PointF(100, 100));
             List<ScanArea> areas = new List<ScanArea>();
             areas.Add(area2);
-            Bitmap processImage = new Bitmap(filename);
+            Bitmap processImage = (Bitmap)FromFile(filename);
 
             try
             {
@@ -165,6 +165,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
 
             //Obtain index per files
             string[] allLines = System.IO.File.ReadAllLines(tmpCurrentFilenameGo);
+            currentQuantityFilesProcessed = allLines.Length - 2;
             string strCurrentBarCode = "";
             string noExtensionFilename = tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf("."));
             string[] allDTGValues = System.IO.File.ReadAllLines(noExtensionFilename + ".dtg");
@@ -225,8 +226,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                     {
                         // With IndexByGroup, each barcode page starts a new group, and the group's
                         // index file is named after the separator page's file name without its
-                        // extension.
-                        noExtensionFilename = tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf("\\") + 1) + allLines[i].Substring(0, allLines[i].LastIndexOf("."));
+                        // extension, in the final folder as the XML index.
+                        noExtensionFilename = data.FinalPath + allLines[i].Substring(0, allLines[i].LastIndexOf("."));
                         logger.Write("Found a barcode:" + currentBarCode);
                         strCurrentBarCode = currentBarCode;
                         if (config.UseSeparator)
@@ -268,10 +269,9 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                     toSave = toSave + config.SharedFinalPath + allLines[i] + Environment.NewLine;
                     if (config.IndexByGroup)
                     {
-                        // With IndexByGroup the group's .txt is rewritten for every page and
-                        // toSave is cleared each time, so the file keeps only the latest page's
-                        // line.
-                        System.IO.File.WriteAllText(noExtensionFilename + ".txt", toSave);
+                        // With IndexByGroup each page's line is appended to the group's .txt and
+                        // toSave is cleared each time.
+                        System.IO.File.AppendAllText(noExtensionFilename + ".txt", toSave);
                         toSave = "";
                     }
                 }
@@ -311,7 +311,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
 
             //Move files to destination
 
-            moveFiles(tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")), data.FinalPath, true, sepFilesToDelete, config.XmlIndex);
+            moveFiles(tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")), data.FinalPath, true, sepFilesToDelete, config.XmlIndex || config.IndexByGroup);
             DateTime endTime = DateTime.Now;
             //Log the processing part
             logger.Write("Processed batch:" + tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")) + " - Files:" + (allLines.Length - 2) + " - Time:" + (endTime - initTime).TotalMilliseconds + " ms");

@@ -95,7 +95,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
             string strCode="";      
             OptimizeSetting optimizeSetting = new OptimizeSetting();
             optimizeSetting.setMaxOneBarcodePerPage(true);
-            Bitmap image = new Bitmap(filename);
+            Bitmap image = (Bitmap)FromFile(filename);
             
             try{
                 string[] strCodes = BarcodeReader.read(image, barcodeType);
