@@ -215,7 +215,8 @@ namespace ZenteDor.General.Core.Communication
                 var stream = new NetworkStream(this.socket);
                 this.reader = new System.IO.StreamReader(stream);
                 var buffer = new char[10];
-                this.reader.Read(buffer,0,10);
+                if (this.reader.Read(buffer,0,10) <= 0)
+                    return null;
                 int size = 0;
                 try
                 {

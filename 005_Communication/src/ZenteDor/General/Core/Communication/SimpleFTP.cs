@@ -74,7 +74,8 @@ namespace ZenteDor.General.Core.Communication
 
                 
 
-                // Both directions use the system's default ANSI code page.
+                // Both directions use the system's default code page; the writer sends no byte-order mark
+                // (Mono's default is UTF-8 with one, which the server would read as part of USER).
                 reader =
                     new StreamReader(
                         new StreamReader(socket.GetStream(), System.Text.Encoding.Default).BaseStream,
@@ -83,7 +84,7 @@ namespace ZenteDor.General.Core.Communication
                 writer =
                 new StreamWriter(
                     new StreamWriter(socket.GetStream(), System.Text.Encoding.Default).BaseStream,
-                    new StreamWriter(socket.GetStream(), System.Text.Encoding.Default).Encoding);
+                    System.Text.Encoding.Default.GetPreamble().Length == 0 ? System.Text.Encoding.Default : new System.Text.UTF8Encoding(false));
 
                 string resp = readAll();
                 // 220 is the server greeting.

@@ -1,0 +1,63 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+using ZenteDor.General.Core.Communication;
+
+namespace Tests.Communication
+{
+    public class CommunicatorTests
+    {
+        static string Receive(Socket s, int n)
+        {
+            var buf = new byte[n];
+            int got = 0;
+            while (got < n) got += s.Receive(buf, got, n - got, SocketFlags.None);
+            return Encoding.ASCII.GetString(buf);
+        }
+
+        static void Exchange(Communicator c, Socket peer)
+        {
+            Assert.Equal(15, c.Write("hello"));
+            Assert.Equal("0000000005hello", Receive(peer, 15));
+            peer.Send(Encoding.ASCII.GetBytes("0000000003abc"));
+            Assert.Equal("abc", c.Read());
+            c.Disconnect();
+        }
+
+        [Fact]
+        public void ConnectWriteReadDisconnect()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var c = new Communicator("127.0.0.1", ((IPEndPoint)l.LocalEndpoint).Port);
+            Assert.True(c.Connect());
+            using (var peer = l.AcceptSocket()) Exchange(c, peer);
+            l.Stop();
+        }
+
+        [Fact]
+        public void ConnectToserverWrapsSocket()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var c = new Communicator(Communicator.ConnectToserver((IPEndPoint)l.LocalEndpoint, 5000));
+            using (var peer = l.AcceptSocket()) Exchange(c, peer);
+            l.Stop();
+        }
+
+        [Fact]
+        public void ClosedPortAndClosedPeer()
+        {
+            Assert.False(new Communicator("127.0.0.1", LocalServer.FreePort()).Connect());
+
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var c = new Communicator("127.0.0.1", ((IPEndPoint)l.LocalEndpoint).Port);
+            Assert.True(c.Connect());
+            l.AcceptSocket().Close();
+            Assert.Null(c.Read());
+            l.Stop();
+        }
+    }
+}
