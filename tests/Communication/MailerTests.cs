@@ -5,8 +5,6 @@ using ZenteDor.General.Core.Communication;
 
 namespace Tests.Communication
 {
-    // Mailer's SmtpClient uses port 25: tests that need that port share this collection.
-    [Collection("SMTP port 25")]
     public class MailerTests
     {
         [Fact]
