@@ -22,7 +22,7 @@ namespace Tests.Communication
                 + "anonymous_enable=YES\nanon_root=" + Path.Combine(Dir, "root") + "\nno_anon_password=YES\nwrite_enable=YES\n"
                 + "anon_upload_enable=YES\nlocal_enable=NO\npasv_enable=YES\npasv_address=127.0.0.1\nsecure_chroot_dir="
                 + Path.Combine(Dir, "empty") + "\nseccomp_sandbox=NO\nrun_as_launching_user=YES\n");
-            Start("vsftpd", conf, port);
+            Start("/usr/sbin/vsftpd", conf, port);
         }
     }
 
