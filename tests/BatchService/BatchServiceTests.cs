@@ -215,6 +215,8 @@ namespace Tests.BatchService
                 Assert.All(mails, m => Assert.True(m.Contains("ops@example.com") && m.Contains("jefe@example.com")));
                 Assert.Single(mails, m => m.Contains("Subject: PROC1|OFICINA - ") && m.Contains("Procesado correctamente: ") && m.Contains("m1.fil") && m.Contains("DIGITALIZADOS:2\nPROCESADOS:2"));
                 Assert.Single(mails, m => m.Contains("Subject: ERROR: PROC1|OFICINA - ") && m.Contains("Barcode not detected on 1st page"));
+                w.Stop();
+                WaitFor(() => w.getStatus() == StatusThread.STOPPED, 30);
             }
             finally
             {
@@ -234,10 +236,16 @@ namespace Tests.BatchService
             File.SetLastWriteTime(f.Inter + "old.tmp", DateTime.Now.AddMinutes(-11));
             File.WriteAllText(f.Inter + "new.tmp", "");
             w.start();
-            f.Batch("s1", "png", null, null);
-            WaitFor(() => File.Exists(f.Final + "s1.txt"), 30);
-            Assert.Equal(new[] { "new.tmp" }, f.Files(f.Inter));
-            w.Stop();
+            try
+            {
+                f.Batch("s1", "png", null, null);
+                WaitFor(() => File.Exists(f.Final + "s1.txt"), 30);
+                Assert.Equal(new[] { "new.tmp" }, f.Files(f.Inter));
+            }
+            finally
+            {
+                w.Stop();
+            }
             WaitFor(() => w.getStatus() == StatusThread.STOPPED, 30);
         }
     }
