@@ -379,5 +379,15 @@ namespace Barcodes
 		private ImagePoint[] rowPoints;
 
 		internal Point2D[] points;
+
+		internal Point2D[] Corners => this.points;
+
+		internal void Clear() => this.Release();
+
+		internal void AdjustCorners(int columnCount, int rowCount, int radius) => this.RefinePoints(columnCount, rowCount, radius);
+
+		internal void AdjustSide(bool horizontal, int rowCount, int columnCount) => this.TraceEdge(horizontal, rowCount, columnCount);
+
+		internal int GetModule(int column, int row, int rowCount, int columnCount) => this.SampleModule(column, row, rowCount, columnCount);
 	}
 }

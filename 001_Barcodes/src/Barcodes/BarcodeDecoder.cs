@@ -11,13 +11,13 @@ namespace Barcodes
 	{
 		internal abstract bool CanAdvance();
 
-		internal abstract int ComputeCost(int x, int y, int angle, int[] runs, int start, int count);
+		internal abstract int ScanRow(int x, int y, int angle, int[] runs, int start, int count);
 
-		internal abstract void Combine(int index, int[] runs, LineCandidate first, LineCandidate second);
+		internal abstract void DecodeRow(int index, int[] runs, LineCandidate first, LineCandidate second);
 
 		internal abstract string Transform(string text);
 
-		internal abstract int GetWeight(int index);
+		internal abstract int ComputeIndex(int index);
 
 		internal abstract double GetPrimaryScore();
 
@@ -385,5 +385,65 @@ namespace Barcodes
 		protected int CurrentIndex;
 
 		protected bool SkipLeadingRun;
+
+		protected int int_0 { get => CurrentIndex; set => CurrentIndex = value; }
+
+		protected int minBarCount { get => CurrentIndex; set => CurrentIndex = value; }
+
+		protected bool bool_1 { get => SkipLeadingRun; set => SkipLeadingRun = value; }
+
+		internal ArrayList arrayList_0 { get => PrimaryBlocks; set => PrimaryBlocks = value; }
+
+		internal ArrayList lines { get => PrimaryBlocks; set => PrimaryBlocks = value; }
+
+		internal ArrayList arrayList_1 { get => SecondaryBlocks; set => SecondaryBlocks = value; }
+
+		internal ArrayList crossLines { get => SecondaryBlocks; set => SecondaryBlocks = value; }
+
+		internal int method_0() => GetCurrentIndex();
+
+		internal int getBarcodeType() => GetCurrentIndex();
+
+		internal ArrayList method_1() => GetPrimaryBlocks();
+
+		internal ArrayList GetLines() => GetPrimaryBlocks();
+
+		internal ArrayList method_2() => GetSecondaryBlocks();
+
+		internal ArrayList GetCrossLines() => GetSecondaryBlocks();
+
+		internal ArrayList method_3() => GetPaths();
+
+		internal ArrayList getResults() => GetPaths();
+
+		internal ArrayList GetCandidates() => GetPaths();
+
+		internal void Clear() => ClearPaths();
+
+		protected LineCandidate method_5(int x, int y, int[] runs, int start, int count, int angle, int index, bool primary, int group) => FindOrAddBlock(x, y, runs, start, count, angle, index, primary, group);
+
+		protected LineCandidate addResultPoint(int x, int y, int[] runs, int start, int count, int angle, int index, bool primary, int group) => FindOrAddBlock(x, y, runs, start, count, angle, index, primary, group);
+
+		internal void method_6(int position, bool primary) => RemoveStaleCandidates(position, primary);
+
+		internal void EndRow(int position, bool primary) => RemoveStaleCandidates(position, primary);
+
+		internal void method_7() => RemoveDeadBlocks();
+
+		internal void BeginLines() => RemoveDeadBlocks();
+
+		internal void GroupLines(int mode) => ConnectBlocks(mode);
+
+		internal void EndLines() => FinalizeBlocks();
+
+		internal void Release() => CloseBlocks();
+
+		internal void BuildCandidates() => ResolvePaths();
+
+		internal Candidate method_12(ArrayList symbols, LineCandidate first, LineCandidate second) => FindOrAddPath(symbols, first, second);
+
+		internal Candidate decodeSymbols(ArrayList symbols, LineCandidate first, LineCandidate second) => FindOrAddPath(symbols, first, second);
+
+		internal void FilterCandidates() => RemoveRedundantPaths();
 	}
 }

@@ -17,32 +17,32 @@ namespace Barcodes
             int_0 = 21;
         }
 
-        internal override bool IsValid()
+        internal override bool CanAdvance()
         {
             return true;
         }
 
-        internal override double GetQuality()
+        internal override double GetPrimaryScore()
         {
             return 0.0;
         }
 
-        internal override double GetAngle()
+        internal override double GetSecondaryScore()
         {
             return 0.0;
         }
 
-        internal override int FindIndex(int index)
+        internal override int ComputeIndex(int index)
         {
             return -1;
         }
 
-        internal override string ConvertText(string text)
+        internal override string Transform(string text)
         {
             return "";
         }
 
-        internal override int DecodeRow(int x, int y, int count, int[] runs, int angle, int threshold)
+        internal override int ScanRow(int x, int y, int count, int[] runs, int angle, int threshold)
         {
             // When the first run is zero the runs start on the other colour, so the window starts
             // two runs later to keep the same colour phase.
@@ -80,7 +80,7 @@ namespace Barcodes
             return result;
         }
 
-        internal override void Reset(int value, int[] values, LineCandidate first, LineCandidate second)
+        internal override void DecodeRow(int value, int[] values, LineCandidate first, LineCandidate second)
         {
         }
 
@@ -92,7 +92,7 @@ namespace Barcodes
             for (int i = 0; i < height; i++)
             {
                 int length = tracer.BuildRuns(0, i, runs, threshold, 90, buffer);
-                DecodeRow(0, i, length, runs, 90, threshold);
+                ScanRow(0, i, length, runs, 90, threshold);
                 method_6(i, true);
                 // Stops early once more than 100000 line candidates have built up, leaving the
                 // column pass and pairing undone.
@@ -113,7 +113,7 @@ namespace Barcodes
                     for (int j = 0; j < height; j++)
                     {
                         int length2 = tracer.BuildRuns(0, j, runs, threshold, 90, buffer);
-                        DecodeRow(0, j, length2, runs, 90, threshold);
+                        ScanRow(0, j, length2, runs, 90, threshold);
                         method_6(j, true);
                     }
                 }
@@ -152,7 +152,7 @@ namespace Barcodes
             for (int l = 0; l < width; l++)
             {
                 int length3 = tracer.BuildRuns(l, 0, runs, threshold, 180, buffer);
-                DecodeRow(l, 0, length3, runs, 180, threshold);
+                ScanRow(l, 0, length3, runs, 180, threshold);
                 method_6(l, false);
             }
             kept = new global::System.Collections.ArrayList();

@@ -71,7 +71,7 @@ namespace Barcodes
             #endregion
         }
 
-        internal override int GetCodeIndex(int startingPoint)
+        internal override int ComputeIndex(int startingPoint)
         {
             // Only values of the form 8n+7 that are at least 23 map to a code index; 23 gives 1,
             // 31 gives 2. Anything else returns -1.
@@ -81,17 +81,17 @@ namespace Barcodes
                 return -1;
         }
 
-        internal override bool IsInverted() { return false; }
+        internal override bool CanAdvance() { return false; }
 
-        internal override double GetConfidence() { return 0d; }
+        internal override double GetPrimaryScore() { return 0d; }
 
-        internal override double GetDecodeThreshold() { return 0d; }
+        internal override double GetSecondaryScore() { return 0d; }
 
         /// <summary>
         /// Scans a row of widths for start/stop characters bordered by a quiet zone and reports each match.
         /// </summary>
         /// <returns>The smallest character width that was matched, or 32767 if none</returns>
-        internal override int FindBestMatch(int row, int column, int length, int[] widths, int lineNumber, int direction)
+        internal override int ScanRow(int row, int column, int length, int[] widths, int lineNumber, int direction)
         {
             // A leading zero width is skipped along with the first space so the scan begins on a
             // bar.
@@ -323,7 +323,7 @@ namespace Barcodes
             }
         }
 
-        internal override string MapToAlphabet(string tocnvt)
+        internal override string Transform(string tocnvt)
         {
             string ret = "";
             for (int i = 0; i < tocnvt.Length; i++)

@@ -16,7 +16,7 @@ namespace Barcodes
 		/// Accepts only run counts of 67, 75 or 83 and maps them to 8, 9 or 10. Every other count
 		/// returns -1.
 		/// </summary>
-		internal override int GetStartStopIndex(int count)
+		internal override int ComputeIndex(int count)
 		{
             switch (count)
             {
@@ -28,17 +28,17 @@ namespace Barcodes
             return -1;
 		}
 
-		internal override bool CanReadRow()
+		internal override bool CanAdvance()
 		{
 			return true;
 		}
 
-		internal override double GetOverlapRatio()
+		internal override double GetPrimaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override double GetNoiseThreshold()
+		internal override double GetSecondaryScore()
 		{
 			return 0.0;
 		}
@@ -47,7 +47,7 @@ namespace Barcodes
 		/// Slides an 8-run window two runs at a time and reports matches read forwards and
 		/// backwards. Returns the smallest match width divided by 8, or 32767 if nothing matched.
 		/// </summary>
-		internal override int ScanRowPatterns(int row, int column, int runCount, int[] runs, int context, int direction)
+		internal override int ScanRow(int row, int column, int runCount, int[] runs, int context, int direction)
 		{
 			// A leading zero run means the row begins on the other colour, so the scan skips ahead
 			// to keep the window aligned.
@@ -98,7 +98,7 @@ namespace Barcodes
 		/// into upper and lower halves. The results are bar-height profiles, which are peak-picked
 		/// and decoded as four-state characters.
 		/// </summary>
-		internal override void ScanRowPair(int row, int[] runs, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int row, int[] runs, LineCandidate first, LineCandidate second)
 		{
 			int firstThreshold = first.GetGroup();
 			int secondThreshold = second.GetGroup();
@@ -261,7 +261,7 @@ namespace Barcodes
 			}
 			// Bars and gaps give 2n - 1 elements, which must be a length that GetStartStopIndex
 			// accepts.
-			if (this.GetStartStopIndex(upperCount * 2 - 1) == -1)
+			if (this.ComputeIndex(upperCount * 2 - 1) == -1)
 			{
 				return;
 			}
@@ -313,7 +313,7 @@ namespace Barcodes
 					}
 				}
 			}
-			if (this.GetStartStopIndex(lowerCount * 2 - 1) == -1)
+			if (this.ComputeIndex(lowerCount * 2 - 1) == -1)
 			{
 				return;
 			}
@@ -548,7 +548,7 @@ namespace Barcodes
             return 1;
         }
 
-		internal override string NormalizeInput(string text)
+		internal override string Transform(string text)
 		{
 			return text;
 		}

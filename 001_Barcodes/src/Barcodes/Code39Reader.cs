@@ -84,7 +84,7 @@ namespace Barcodes
 			}
 		}
 
-		internal override int GetSegmentCount(int length)
+		internal override int ComputeIndex(int length)
 		{
 			// n characters take 9 runs each plus a gap between them, so 10n - 1 runs. For example,
 			// 29 runs gives 3 characters.
@@ -95,22 +95,22 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool UsesChecksum()
+		internal override bool CanAdvance()
 		{
 			return this.useChecksum;
 		}
 
-		internal override double GetQuietZoneWidth()
+		internal override double GetPrimaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override double GetModuleRatio()
+		internal override double GetSecondaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override int ComputeBestMatch(int x, int y, int runCount, int[] runs, int line, int flags)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int line, int flags)
 		{
 			int i = (runs[0] == 0) ? 3 : 1;
 			int width = runs[i];
@@ -160,7 +160,7 @@ namespace Barcodes
 
 		internal override void DecodeRow(int runCount, int[] runs, LineCandidate start, LineCandidate end)
 		{
-			int segmentCount = this.GetSegmentCount(runCount);
+			int segmentCount = this.ComputeIndex(runCount);
 			int total = 0;
 			for (int i = 0; i < runCount; i++)
 			{
@@ -377,7 +377,7 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override string FormatResult(string codes)
+		internal override string Transform(string codes)
 		{
 			string text = "";
 			for (int i = 0; i < codes.Length; i++)

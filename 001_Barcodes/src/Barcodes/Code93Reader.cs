@@ -44,19 +44,19 @@ namespace Barcodes
 					}
 				return -1;
 			}
-		internal override bool IsSupported()
+		internal override bool CanAdvance()
 			{
 				return useChecksum;
 			}
-		internal override double GetMinimumScore()
+		internal override double GetPrimaryScore()
 			{
 				return 0.0;
 			}
-		internal override double GetMaximumScore()
+		internal override double GetSecondaryScore()
 			{
 				return 0.0;
 			}
-		internal override int CalculateBarWidth(int line, int offset, int count, int[] runs, int scanIndex, int direction)
+		internal override int ScanRow(int line, int offset, int count, int[] runs, int scanIndex, int direction)
 		{
 			int start = ((runs[0] != 0)?(1):(3));
 			int total = runs[start];
@@ -349,7 +349,7 @@ namespace Barcodes
 			}
 			return -1;
 		}
-			internal override string ConvertToText(string values)
+			internal override string Transform(string values)
 			{
 				if (useChecksum && !this.verifyChecksum(values))
 					{

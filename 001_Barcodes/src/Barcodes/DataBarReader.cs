@@ -75,7 +75,7 @@ namespace Barcodes
 			this.hashtable_0[SeparatorPattern] = 30;
 		}
 
-		internal override int GetSegmentCount(int length)
+		internal override int ComputeIndex(int length)
 		{
 			if (length == 43)
 			{
@@ -84,22 +84,22 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool UsesChecksum()
+		internal override bool CanAdvance()
 		{
 			return true;
 		}
 
-		internal override double GetQuietZoneWidth()
+		internal override double GetPrimaryScore()
 		{
 			return 6.7;
 		}
 
-		internal override double GetModuleRatio()
+		internal override double GetSecondaryScore()
 		{
 			return 6.7;
 		}
 
-		internal override int ComputeBestMatch(int x, int y, int runCount, int[] runs, int line, int flags)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int line, int flags)
 		{
 			int i = (runs[0] == 0) ? 3 : 1;
 			int width = runs[i];
@@ -220,7 +220,7 @@ namespace Barcodes
 			return (sum + (int)digits[digits.Length - 1]) % 10 == 0;
 		}
 
-		internal override string FormatResult(string digits)
+		internal override string Transform(string digits)
 		{
 			// A failed check digit yields null, so no text is produced for the row.
 			if (!this.HasValidChecksum(digits))

@@ -50,7 +50,7 @@ namespace Barcodes
 			}
 		}
 
-		internal override int MatchSupplementalGuard(int elementCount)
+		internal override int ComputeIndex(int elementCount)
 		{
 			if (elementCount != 59)
 			{
@@ -59,17 +59,17 @@ namespace Barcodes
 			return 59;
 		}
 
-		internal override bool RequiresChecksum()
+		internal override bool CanAdvance()
 		{
 			return true;
 		}
 
-		internal override double GetScanScore()
+		internal override double GetPrimaryScore()
 		{
 			return 9.5;
 		}
 
-		internal override double GetMaxError()
+		internal override double GetSecondaryScore()
 		{
 			return 9.5;
 		}
@@ -78,7 +78,7 @@ namespace Barcodes
 		/// Slides a 7-run window two runs at a time, looking for the start-guard or end-guard
 		/// patterns. It returns the narrowest matched width, or 32767 if none matched.
 		/// </summary>
-		internal override int DecodeRow(int x, int y, int count, int[] runs, int rotation, int group)
+		internal override int ScanRow(int x, int y, int count, int[] runs, int rotation, int group)
 		{
 			int start = (runs[0] == 0) ? 3 : 1;
 			int width = runs[start];
@@ -128,7 +128,7 @@ namespace Barcodes
 		/// Sums rows with the same run count to average out noise. A null row signals that the
 		/// collected sums should be decoded and cleared.
 		/// </summary>
-		internal override void CollectRow(int length, int[] row, LineCandidate first, LineCandidate last)
+		internal override void DecodeRow(int length, int[] row, LineCandidate first, LineCandidate last)
 		{
 			if (this.collectedRows == null)
 			{
@@ -303,7 +303,7 @@ namespace Barcodes
 			return (sum + value[value.Length - 1]) % 10 == 0;
 		}
 
-		internal override string NormalizeResult(string value)
+		internal override string Transform(string value)
 		{
 			if (!this.VerifyChecksum(value))
 			{

@@ -36,7 +36,7 @@ namespace Barcodes
 			this.hashtable_0[CenterGuardPattern] = 30;
 		}
 
-		internal override int GetCheckCharacter(int next)
+		internal override int ComputeIndex(int next)
 		{
 			if (next == 59)
 			{
@@ -45,17 +45,17 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool HasChecksum()
+		internal override bool CanAdvance()
 		{
 			return true;
 		}
 
-		internal override double GetMinimumScore()
+		internal override double GetPrimaryScore()
 		{
 			return 9.5;
 		}
 
-		internal override double GetMaximumScore()
+		internal override double GetSecondaryScore()
 		{
 			return 9.5;
 		}
@@ -64,7 +64,7 @@ namespace Barcodes
 		/// Slides a 7-width window two elements (one bar, one space) at a time. Returns the
 		/// narrowest matched window width, or 32767 if nothing matched.
 		/// </summary>
-		internal sealed override int FindBestPattern(int rowIndex, int xStart, int xEnd, int[] pattern, int lastTrannNo, int scanId)
+		internal sealed override int ScanRow(int rowIndex, int xStart, int xEnd, int[] pattern, int lastTrannNo, int scanId)
 		{
 			int start = (pattern[0] == 0) ? 3 : 1;
 			int width = pattern[start];
@@ -117,7 +117,7 @@ namespace Barcodes
 		/// center guard, five more digits, then 7 widths for last digit and trailing guard: 12
 		/// digits.
 		/// </summary>
-		internal override void DecodeDigits(int rowIndex, int[] widths, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int rowIndex, int[] widths, LineCandidate first, LineCandidate second)
 		{
 			int value = method_14(widths, 0, 7, 10, 10, 19, false);
 			if (value >= 10 && value < 20)
@@ -177,7 +177,7 @@ namespace Barcodes
 		/// Returns null when the check digit fails. Otherwise adding 48 turns each raw value into
 		/// its ASCII digit.
 		/// </summary>
-		internal override string ConvertDigits(string result)
+		internal override string Transform(string result)
 		{
 			if (!this.IsChecksumValid(result))
 			{

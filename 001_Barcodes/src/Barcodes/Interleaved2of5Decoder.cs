@@ -44,7 +44,7 @@ namespace Barcodes
 				this.patternTable[this.patterns[i]] = i;
 			}
 		}
-		internal override int GetCheckLength(int count)
+		internal override int ComputeIndex(int count)
 		{
 			// Only element counts 123 and 143 are accepted; (123-3)/10 = 12 and (143-3)/10 = 14.
 			if (count == 123 || count == 143)
@@ -53,15 +53,15 @@ namespace Barcodes
 			}
 			return -1;
 		}
-		internal override bool IsEnabled()
+		internal override bool CanAdvance()
 		{
 			return true;
 		}
-		internal override double GetConfidence()
+		internal override double GetPrimaryScore()
 		{
 			return 0.0;
 		}
-		internal override double GetMinimumQuality()
+		internal override double GetSecondaryScore()
 		{
 			return 0.0;
 		}
@@ -117,7 +117,7 @@ namespace Barcodes
 			}
 			return minModule;
 		}
-		internal override void DecodeLine(int lineIndex, int[] runs, LineCandidate startLine, LineCandidate endLine)
+		internal override void DecodeRow(int lineIndex, int[] runs, LineCandidate startLine, LineCandidate endLine)
 		{
 			// Midpoint of the two candidates' groups is used as the dark/light cut-off for
 			// sampling.
@@ -219,7 +219,7 @@ namespace Barcodes
 		private bool TryDecode(int[] widths, int count, LineCandidate startLine, LineCandidate endLine)
 		{
 			// count*2-1 maps the bar count to the element count the length check expects.
-			if (this.GetCheckLength(count * 2 - 1) == -1)
+			if (this.ComputeIndex(count * 2 - 1) == -1)
 			{
 				return false;
 			}
@@ -357,7 +357,7 @@ namespace Barcodes
 			}
 			return 1;
 		}
-		internal override string FormatResult(string text)
+		internal override string Transform(string text)
 		{
 			return text;
 		}

@@ -42,7 +42,7 @@ namespace Barcodes
 			int_0 = 6;
 		}
 
-		internal override int ComputeLength(int runCount)
+		internal override int ComputeIndex(int runCount)
 		{
 			// Only run counts ending in 7 are accepted. For example, 37 runs give (37 - 27) / 5 =
 			// 2.
@@ -53,22 +53,22 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool HasChecksum()
+		internal override bool CanAdvance()
 		{
 			return useCheckSum;
 		}
 
-		internal override double GetQuietZone()
+		internal override double GetPrimaryScore()
 		{
 			return 0;
 		}
 
-		internal override double GetScoreOffset()
+		internal override double GetSecondaryScore()
 		{
 			return 0;
 		}
 
-		internal override int FindBestScore(int lineIndex, int lineOffset, int runCount, int[] runs, int direction, int tag)
+		internal override int ScanRow(int lineIndex, int lineOffset, int runCount, int[] runs, int direction, int tag)
 		{
 			// A zero first run means the row starts on a space, so the search begins two runs
 			// later and stays aligned to bars.
@@ -401,7 +401,7 @@ namespace Barcodes
 			return code;
 		}
 
-		internal override string ToDigitString(string value)
+		internal override string Transform(string value)
 		{
 			// With the checksum enabled, a failed check gives null and no text.
 			if (useCheckSum && !VerifyChecksum(value))

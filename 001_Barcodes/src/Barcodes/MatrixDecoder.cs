@@ -33,7 +33,7 @@ namespace Barcodes
 
 		internal bool IsSquare;
 
-		internal GridCell[][] Cells;
+		internal AlignmentLocator[][] Cells;
 
 		private int columnCount;
 
@@ -47,7 +47,7 @@ namespace Barcodes
 
 		internal string DecodedText;
 
-		private ErrorCorrector corrector;
+		private ReedSolomonDecoder corrector;
 
 		/// <summary>
 		/// Rows are per size index: indexes 0 to 23 are square sizes and 24 to 29 rectangular;
@@ -382,7 +382,7 @@ namespace Barcodes
 				{
 					for (int j = 0; j < this.Cells[i].Length; j++)
 					{
-						GridCell cell = this.Cells[i][j];
+						AlignmentLocator cell = this.Cells[i][j];
 						cell.AdjustCorners(regionWidth, regionHeight, moduleSize);
 						bool hasDiagonal = i < this.Cells.Length - 1 && j < this.Cells[0].Length - 1;
 						if (hasDiagonal)
@@ -424,7 +424,7 @@ namespace Barcodes
 				{
 					for (int j = 0; j < this.Cells[0].Length; j++)
 					{
-						GridCell cell = this.Cells[i][j];
+						AlignmentLocator cell = this.Cells[i][j];
 						cell.AdjustSide(true, regionWidth, regionHeight);
 						cell.AdjustSide(false, regionWidth, regionHeight);
 					}
@@ -441,16 +441,16 @@ namespace Barcodes
 				bool missingCorrector = this.corrector == null;
 				if (missingCorrector)
 				{
-					this.corrector = new ErrorCorrector(true);
+					this.corrector = new ReedSolomonDecoder(true);
 				}
 				// On a failed correction the grid is sampled once more before giving up, so a
 				// sampling pass that reads differently the second time can still decode.
 				int[] codewords = this.ReadCodewords(sizeIndex, regionWidth, regionHeight);
-				bool failed = this.corrector.Correct(codewords, sizeIndex) < 0;
+				bool failed = this.corrector.DecodeBlock(codewords, sizeIndex) < 0;
 				if (failed)
 				{
 					codewords = this.ReadCodewords(sizeIndex, regionWidth, regionHeight);
-					bool failedAgain = this.corrector.Correct(codewords, sizeIndex) < 0;
+					bool failedAgain = this.corrector.DecodeBlock(codewords, sizeIndex) < 0;
 					if (failedAgain)
 					{
 						return false;
@@ -1379,10 +1379,10 @@ namespace Barcodes
 					gridPoints[column][row] = new Point2D(numeratorX / denominator + shiftX, numeratorY / denominator + shiftY);
 				}
 			}
-			this.Cells = new GridCell[regionColumns][];
+			this.Cells = new AlignmentLocator[regionColumns][];
 			for (int c = 0; c < this.Cells.Length; c++)
 			{
-				this.Cells[c] = new GridCell[regionRows];
+				this.Cells[c] = new AlignmentLocator[regionRows];
 			}
 			for (int row = 0; row < regionRows; row++)
 			{
@@ -1393,7 +1393,7 @@ namespace Barcodes
 					corners[1] = gridPoints[column][row + 1];
 					corners[2] = gridPoints[column + 1][row + 1];
 					corners[3] = gridPoints[column + 1][row];
-					this.Cells[column][row] = new GridCell(this, corners, regionColumns, regionRows, column, row);
+					this.Cells[column][row] = new AlignmentLocator(this, corners, regionColumns, regionRows, column, row);
 				}
 			}
 			return sizeIndex;

@@ -31,19 +31,19 @@ namespace Barcodes
 					}
 				return -1;
 			}
-		internal override bool IsSupported()
+		internal override bool CanAdvance()
 			{
 				return true;
 			}
-		internal override double GetMinimumScore()
+		internal override double GetPrimaryScore()
 			{
 				return 0.0;
 			}
-		internal override double GetMaximumScore()
+		internal override double GetSecondaryScore()
 			{
 				return 0.0;
 			}
-		internal override int CalculateBarWidth(int line, int offset, int count, int[] runs, int scanIndex, int direction)
+		internal override int ScanRow(int line, int offset, int count, int[] runs, int scanIndex, int direction)
 			{
 				// A zero first run shifts the window by two so that it starts on the same run
 				// parity as a non-zero first run.
@@ -640,7 +640,7 @@ namespace Barcodes
 			}
 			return 1;
 		}
-		internal override string Normalize(string text)
+		internal override string Transform(string text)
 		{
 			return text;
 		}

@@ -5,37 +5,37 @@ namespace Barcodes
 {
 	internal class PatternDetector : BarcodeDecoder
 	{
-		internal override bool IsAccepted()
+		internal override bool CanAdvance()
 		{
 			return true;
 		}
 
-		internal override double GetScore()
+		internal override double GetPrimaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override double GetRatio()
+		internal override double GetSecondaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override int ResolveIndex(int index)
+		internal override int ComputeIndex(int index)
 		{
 			return -1;
 		}
 
-		internal override string GetLabel(string text)
+		internal override string Transform(string text)
 		{
 			return "";
 		}
 
-		internal override int SearchCorner(int x, int y, int step, int[] values, int start, int end)
+		internal override int ScanRow(int x, int y, int step, int[] values, int start, int end)
 		{
 			return -1;
 		}
 
-		internal override void ReportMarkers(int count, int[] positions, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int count, int[] positions, LineCandidate first, LineCandidate second)
 		{
 		}
 

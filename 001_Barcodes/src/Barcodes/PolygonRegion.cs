@@ -7,6 +7,10 @@ namespace Barcodes
         {
         }
 
+        internal bool IsInside(int x, int y) => Accepts(x, y);
+
+        internal BarElement GetBounds() => GetBoundingBox();
+
         internal bool ContainsPoint(Point2D point)
         {
             return Accepts((int)point.X, (int)point.Y);

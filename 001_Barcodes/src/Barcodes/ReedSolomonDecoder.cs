@@ -6,6 +6,16 @@ namespace Barcodes
 	/// </summary>
 	internal class ReedSolomonDecoder
 	{
+		// Placeholder: the 6-bit field PatternDecoder asks for has its own issue; nothing is corrected yet.
+		public ReedSolomonDecoder()
+		{
+		}
+
+		internal int Correct(int[] symbols, int dataCount, int eccCount)
+		{
+			return -1;
+		}
+
 		public ReedSolomonDecoder(bool dmFlag)
 		{
 			// 301 is x^8+x^5+x^3+x^2+1 and 285 is x^8+x^4+x^3+x^2+1. All tables below depend on

@@ -63,7 +63,7 @@ namespace Barcodes {
             }
             if (options.EnableSmoother)
             {
-                decoders.Add(new Smoother());
+                decoders.Add(new EanReader());
             }
             if (options.EnableDiffuser)
             {

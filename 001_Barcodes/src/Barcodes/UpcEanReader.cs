@@ -30,7 +30,7 @@ namespace Barcodes
 			int_0 = (supplementalCodeLen == 2) ? 11 : 12;
 		}
 
-		internal override int MatchSupplementalGuard(int elementCount)
+		internal override int ComputeIndex(int elementCount)
 		{
 			if (supplementalLength == 2 && elementCount == 13)
 			{
@@ -43,27 +43,27 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool RequiresChecksum()
+		internal override bool CanAdvance()
 		{
 			return false;
 		}
 
-		internal override double GetScanScore()
+		internal override double GetPrimaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override double GetMaxError()
+		internal override double GetSecondaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override int DecodeRow(int x, int y, int count, int[] runs, int rotation, int group)
+		internal override int ScanRow(int x, int y, int count, int[] runs, int rotation, int group)
 		{
 			return -1;
 		}
 
-		internal override void CollectRow(int length, int[] row, LineCandidate first, LineCandidate last)
+		internal override void DecodeRow(int length, int[] row, LineCandidate first, LineCandidate last)
 		{
 		}
 
@@ -296,7 +296,7 @@ namespace Barcodes
 			LineCandidate endLine = new LineCandidate(supplementalLength, line);
 			// Left-pads the value with zeros so leading zeros are kept; for example, 5 becomes
 			// "05".
-			string text = NormalizeResult("" + line.GetIndex());
+			string text = Transform("" + line.GetIndex());
 			Candidate result = new Candidate(text, line, endLine, int_0);
 			result.method_7(text);
 			result.A(bestCount);
@@ -509,7 +509,7 @@ namespace Barcodes
 		/// <summary>
 		/// Always returns at least supplementalLength characters.
 		/// </summary>
-		internal override string NormalizeResult(string value)
+		internal override string Transform(string value)
 		{
 			if (value.Length < supplementalLength)
 			{

@@ -4,7 +4,7 @@ namespace BarcodeLib.BarcodeReader
 	/// An region enum that can be used as a parameter on the OptimizeSetting Constructor.
 	/// Region is made up of parts of the scanned image.
 	/// </summary>
-	public enum ScanArea
+	public enum ScanAreaPart
 	{
 		MiddleRow,
 		FirstHalfOfMiddleRow,
