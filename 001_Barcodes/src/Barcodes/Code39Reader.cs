@@ -380,7 +380,8 @@ namespace Barcodes
 		internal override string Transform(string codes)
 		{
 			string text = "";
-			for (int i = 0; i < codes.Length; i++)
+			// The first and last values are the start and stop characters and give no text.
+			for (int i = 1; i < codes.Length - 1; i++)
 			{
 				int value = (int)codes[i];
 				// The mapping runs 0-9 to digits, 10-35 to A-Z, then - . space * $ / + % for
