@@ -182,7 +182,7 @@ namespace Barcodes
 				}
 			}
 			int code = this.MatchCharacter(runs, 0, false);
-			if (code == -1)
+			if (code != StartStopCode)
 			{
 				return;
 			}
@@ -200,7 +200,7 @@ namespace Barcodes
 				position += 10;
 			}
 			code = this.MatchCharacter(runs, position, false);
-			if (code == -1)
+			if (code != StartStopCode)
 			{
 				return;
 			}
