@@ -110,11 +110,11 @@ namespace Tests.BatchService
         public void NextGWritesATextIndexLinePerPageAndMovesThePages()
         {
             BarcoderNG w = (BarcoderNG)f.Load("").Processors[0];
-            string fil = f.Batch("b1", "png", Code(BarcodeFormat.CODE_128, "X123"), null, null, Code(BarcodeFormat.CODE_128, "X456"), null);
+            string fil = f.Batch("b1", "png", Code(BarcodeFormat.CODE_128, "X123"), Code(BarcodeFormat.PDF_417, "C789"), null, Code(BarcodeFormat.CODE_128, "X456"), null);
             Assert.True(w.doNormalIndex(fil));
             Assert.Empty(f.Files(f.Inter));
             Assert.Equal(new[] { "b1.txt", "b1_0.png", "b1_1.png", "b1_2.png", "b1_3.png", "b1_4.png" }, f.Files(f.Final));
-            string[] types = { "A123", "A123", "A123", "B456", "B456" };
+            string[] types = { "A123", "C789", "C789", "B456", "B456" };
             Assert.Equal(types.Select((t, i) => "PROC1|OFICINA|" + t + "|\\\\srv\\docs\\b1_" + i + ".png"), File.ReadAllLines(f.Final + "b1.txt"));
         }
 
