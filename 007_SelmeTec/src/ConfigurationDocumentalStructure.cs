@@ -47,12 +47,15 @@ namespace SelmeTec
             XmlElement node;
 
             string uncodedText = containt;
-            // If Base64 decoding throws, the raw text is parsed as plain XML. A plain file
-            // therefore still loads with the box checked.
+            // If Base64 decoding or parsing the decoded text throws, the raw text is parsed as
+            // plain XML. A plain file therefore still loads with the box checked.
             try
             {
                 if (chkCodded.Checked)
+                {
                     uncodedText = Encoding.UTF8.GetString(new Base64().decode(containt));
+                    doc.LoadXml(uncodedText);
+                }
             }
             catch (Exception)
             {
