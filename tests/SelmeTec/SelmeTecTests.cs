@@ -213,6 +213,7 @@ namespace Tests
             Assert.Equal("g", Node(f, "P1/G1").Tag);
             Assert.Equal("3|A;B;", kw.Tag);
 
+            Assert.False(Menu(f, "cmnuAddNode").Available);
             int dialogs = shown.Count;
             Key(f, Keys.F2);
             Application.DoEvents();
@@ -300,7 +301,8 @@ namespace Tests
             var f = Open(Write("s.go", Sample));
             Select(f, "P1/G1/INV01*Facturas");
             var before = Directory.GetFiles(Path.GetTempPath(), "*.pdf");
-            Exception opening = Record.Exception(() => Menu(f, "cmnuGenerate").PerformClick());
+            // Its last step, Process.Start of the PDF, fails under Mono here.
+            Record.Exception(() => Menu(f, "cmnuGenerate").PerformClick());
             string pdf = Directory.GetFiles(Path.GetTempPath(), "*.pdf").Except(before).Single();
             try
             {
