@@ -119,7 +119,7 @@ namespace Barcodes
 		}
 		internal string GetMessage()
 		{
-			return ErrorMessages.GetMessage(this.errorCode);
+			return CodecErrors.GetErrorMessage(this.errorCode);
 		}
 		internal int ErrCode
 		{

@@ -8,10 +8,10 @@ namespace BmpEncoding
 		/// Writes the frame as a BMP file: the 14-byte file header, the 40-byte info header, the
 		/// palette, then the rows bottom-up. Always returns 0.
 		/// </summary>
-		internal static int WriteBmp(GifFrame frame, Class55 output)
+		internal static int WriteBmp(GifFrame frame, ByteStream output)
 		{
 			Gif.GifHeader header = frame.GetHeader();
-			int rowSize = Class56.smethod_0((int)header.L, header.ushort_1);
+			int rowSize = RowMath.smethod_0((int)header.L, header.ushort_1);
 			BmpFileHeader fileHeader = new BmpFileHeader();
 			// 16973 is 0x424D, so written little-endian it puts the two signature bytes 'B','M'
 			// first.
@@ -73,7 +73,7 @@ namespace BmpEncoding
 		internal static Class50 BuildBmpBuffer(GifFrame frame)
 		{
 			Gif.GifHeader header = frame.GetHeader();
-			int rowSize = Class56.smethod_0((int)header.L, header.ushort_1);
+			int rowSize = RowMath.smethod_0((int)header.L, header.ushort_1);
 			BmpFileHeader fileHeader = new BmpFileHeader();
 			fileHeader.ushort_0 = 16973;
 			fileHeader.ushort_1 = 0;

@@ -16,7 +16,7 @@ namespace BmpEncoding
 			fileHeader.Reserved2 = stream.ReadUInt16(false);
 			fileHeader.DataOffset = stream.ReadUInt32(false);
 			GifImage image = new GifImage();
-			image.Header = new ImageHeader();
+			image.Header = new GifHeader();
 			image.Header.Size = stream.ReadUInt32(false);
 			int headerSize = (int)image.Header.Size;
 			if (image.Header.Size == 12u)

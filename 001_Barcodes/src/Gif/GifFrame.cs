@@ -135,7 +135,7 @@ namespace Gif
             // source header is updated with it.
             if (source.Header.n == 0)
             {
-                int stride = Class56.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
+                int stride = RowMath.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
                 source.Header.n = image.Header.m * (uint)stride;
             }
             image.Data = new byte[(long)source.Header.n];
@@ -144,7 +144,7 @@ namespace Gif
 
         internal int WriteRow(byte[] row, int rowIndex, int length)
         {
-            int stride = Class56.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
+            int stride = RowMath.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
             // Rows are stored bottom-up, so row 0 lands at the last stride; for height 10 and
             // stride 12, row 0 starts at byte 108.
             int offset = (int)((long)image.Header.m - rowIndex - 1L) * stride;
@@ -154,7 +154,7 @@ namespace Gif
 
         internal int ReadRow(byte[] row, int rowIndex, int length)
         {
-            int stride = Class56.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
+            int stride = RowMath.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
             int offset = (int)((long)image.Header.m - rowIndex - 1L) * stride;
             global::System.Array.Copy(image.Data, offset, row, 0, length);
             return 0;

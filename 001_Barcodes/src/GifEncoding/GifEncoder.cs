@@ -10,7 +10,7 @@ namespace GifEncoding
 		/// Writes the frame as a single-image GIF. Returns -1 when more than 8 bits per pixel are
 		/// requested, and -9 when writing image data fails.
 		/// </summary>
-		internal static int WriteGif(GifFrame frame, Class55 output)
+		internal static int WriteGif(GifFrame frame, ByteStream output)
 		{
 			if (frame.GetHeader().ushort_1 > 8)
 			{
@@ -126,14 +126,14 @@ namespace GifEncoding
 		/// LZW-encodes the pixels row by row into data sub-blocks of at most 255 bytes, then writes
 		/// the terminator and the trailer byte 59.
 		/// </summary>
-		private static int WriteImageData(GifFrame frame, Class55 output, int width, int height, int flags)
+		private static int WriteImageData(GifFrame frame, ByteStream output, int width, int height, int flags)
 		{
 			short code = 0;
-			LzwEntry[] table = new LzwEntry[4096];
+			CodeEntry[] table = new CodeEntry[4096];
 			Gif.GifHeader header = frame.GetHeader();
 			for (int i = 0; i < 4096; i++)
 			{
-				table[i] = new LzwEntry();
+				table[i] = new CodeEntry();
 				table[i].short_0 = -1;
 				table[i].short_1 = -1;
 				table[i].byte_0 = byte.MaxValue;
@@ -149,7 +149,7 @@ namespace GifEncoding
 			int endCode = clearCode + 1;
 			int codeSize = (int)((ushort)(flags & 7) + 1);
 			int index = width;
-			int rowSize = Class56.smethod_0((int)header.L, header.ushort_1);
+			int rowSize = RowMath.smethod_0((int)header.L, header.ushort_1);
 			int pixelsPerRow = (int)header.L;
 			int rowCount = height;
 			int nextCode = clearCode + 2;
@@ -371,7 +371,7 @@ namespace GifEncoding
 		/// LSB-first order. At 253 or more full bytes, it flushes them as one sub-block and carries
 		/// the partial byte over.
 		/// </summary>
-		private static int WriteCode(byte[] buffer, int code, BitReader bits, Class55 output, byte[] reverseBits)
+		private static int WriteCode(byte[] buffer, int code, BitReader bits, ByteStream output, byte[] reverseBits)
 		{
 			if (bits.int_2 >> 3 >= 253)
 			{
@@ -459,7 +459,7 @@ namespace GifEncoding
 		/// Links the new code as the first child of the prefix or the next sibling of -parent.
 		/// parent is FindCode's negated last sibling, or -1 when there are no children.
 		/// </summary>
-		private static short AddCode(short parent, short prefix, short pixel, short nextCode, LzwEntry[] table)
+		private static short AddCode(short parent, short prefix, short pixel, short nextCode, CodeEntry[] table)
 		{
 			if (parent == -1)
 			{
@@ -481,7 +481,7 @@ namespace GifEncoding
 		/// Walks the prefix's child-and-sibling chain for the pixel. Returns the code, or -1 if
 		/// there is no child, or minus the last sibling for AddCode to link from.
 		/// </summary>
-		private static short FindCode(short prefix, short pixel, LzwEntry[] table)
+		private static short FindCode(short prefix, short pixel, CodeEntry[] table)
 		{
 			short code = table[(int)prefix].short_0;
 			if (code < 0)

@@ -73,7 +73,7 @@ namespace GifEncoding
 			descriptor.Height = stream.ReadInt16(false);
 			descriptor.Flags = (short)(stream.ReadByte() & 255);
 			GifImage image = new GifImage();
-			image.Header = new ImageHeader();
+			image.Header = new Gif.GifHeader();
 			if ((control.Flags & 1) != 0)
 			{
 				image.Header.ColorsUsed = 0u;

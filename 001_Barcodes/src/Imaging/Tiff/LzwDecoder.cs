@@ -12,8 +12,8 @@ namespace Imaging.Tiff
 		private static int FlushThreshold = 1000;
 		internal static int Decompress(ByteStream stream, int offset, int column, int rowCount, int firstRow, GifFrame frame, CodeEntry[] table)
 		{
-			ImageHeader header = frame.GetHeader();
-			CodeWriterState writer = new CodeWriterState();
+			GifHeader header = frame.GetHeader();
+			GifEncoding.BitReader writer = new GifEncoding.BitReader();
 			LzwDecoder.ResetTable(table);
 			int stride = RowMath.GetStride((int)header.Width, header.BitCount);
 			int index = column;
@@ -195,7 +195,7 @@ namespace Imaging.Tiff
 			}
 			return 0;
 		}
-		private static int WriteCode(byte[] buffer, short code, CodeWriterState writer, ByteStream stream)
+		private static int WriteCode(byte[] buffer, short code, GifEncoding.BitReader writer, ByteStream stream)
 		{
 			if (writer.BitOffset >> 3 >= 1000)
 			{

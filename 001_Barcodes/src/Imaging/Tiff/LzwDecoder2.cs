@@ -21,7 +21,7 @@ namespace Imaging.Tiff
         /// Decodes a variable-width LZW stream into rows starting at row; returns 1 when rowCount
         /// rows are done, -3 on bad data, or a negative row-processing result.
         /// </summary>
-        internal static int Decode(ScanlinePacker.ByteStream input, byte[] readBuffer, int row, int rowLength,
+        internal static int Decode(A.ByteStream input, byte[] readBuffer, int row, int rowLength,
             byte[] output, int rowCount, GifFrame frame, DecodeState state)
         {
             byte lastByte = 0;
@@ -190,7 +190,7 @@ namespace Imaging.Tiff
         /// Reads the next code MSB first from a 300000-byte buffer; int_0 counts bits left, and
         /// refills keep the last one or two unread bytes at the front.
         /// </summary>
-        private static int ReadCode(ScanlinePacker.ByteStream input, byte[] buffer, BitReader reader)
+        private static int ReadCode(A.ByteStream input, byte[] buffer, BitReader reader)
         {
             if (reader.int_0 < (reader.short_0 & 65535))
             {

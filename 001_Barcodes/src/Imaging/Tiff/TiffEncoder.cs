@@ -2,11 +2,11 @@ namespace Imaging.Tiff
 {
 	internal class TiffEncoder
 	{
-		internal static int WriteImage(global::Gif.GifFrame frame, ScanlinePacker.ByteStream stream)
+		internal static int WriteImage(global::Gif.GifFrame frame, A.ByteStream stream)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			WriterState state = TiffEncoder.CreateWriterState();
-			int stride = LzwDecoder.RowMath.GetStride((int)header.Width, header.BitsPerPixel);
+			int stride = global::Gif.RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			TiffHeader tiffHeader = new TiffHeader();
 			tiffHeader.ByteOrder = stream.ReadInt16();
 			tiffHeader.Magic = stream.ReadInt16();
@@ -48,7 +48,7 @@ namespace Imaging.Tiff
 				headerLength = stream.WriteInt32(tiffHeader.IfdOffset);
 			}
 			int rowBytes = (int)(header.Width * header.BitsPerPixel + 7u) / 8;
-			stride = LzwDecoder.RowMath.GetStride((int)header.Width, header.BitsPerPixel);
+			stride = global::Gif.RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			int tagResult = TiffEncoder.WriteTags(stream, frame, 1, ifdOffset, state);
 			if (tagResult < 0)
 			{
@@ -81,7 +81,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int WriteIfd(ScanlinePacker.ByteStream stream, int offset, short byteOrder)
+		internal static int WriteIfd(A.ByteStream stream, int offset, short byteOrder)
 		{
 			int stripEnd = 0;
 			int dataEnd = 0;
@@ -219,7 +219,7 @@ namespace Imaging.Tiff
 			};
 		}
 
-		internal static int WriteTags(ScanlinePacker.ByteStream stream, global::Gif.GifFrame frame, int compression, int dataOffset, WriterState state)
+		internal static int WriteTags(A.ByteStream stream, global::Gif.GifFrame frame, int compression, int dataOffset, WriterState state)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			int paletteSize = 0;
@@ -811,7 +811,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int CompressData(ScanlinePacker.ByteStream stream, global::Gif.GifFrame frame, int reverseBits, int mode)
+		internal static int CompressData(A.ByteStream stream, global::Gif.GifFrame frame, int reverseBits, int mode)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			int previousCount = 0;
@@ -1042,7 +1042,7 @@ namespace Imaging.Tiff
 			return state.Tables.SuffixTable[run][0] & 65535;
 		}
 
-		private static int FlushBits(ScanlinePacker.ByteStream stream, int mode, int isLast, CompressionState state, int isFirst)
+		private static int FlushBits(A.ByteStream stream, int mode, int isLast, CompressionState state, int isFirst)
 		{
 			if (mode != 4)
 			{

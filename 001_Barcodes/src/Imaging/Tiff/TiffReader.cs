@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using A;
-using Barcode.Buffers;
 using Coding;
 using Gif;
 using LzwModel;

@@ -1,0 +1,6 @@
+namespace Barcode.Buffers
+{
+	internal class Segment
+	{
+	}
+}

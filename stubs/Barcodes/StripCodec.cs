@@ -1,0 +1,107 @@
+// Stub for the CCITT fax strip coder (G3 1-D, G3 2-D, G4) that TiffReader calls, outside code:
+// each strip is put into a one-strip TIFF in memory and decoded by BitMiracle.LibTiff.NET.
+using System;
+using System.IO;
+using BitMiracle.LibTiff.Classic;
+using TiffCompression = BitMiracle.LibTiff.Classic.Compression;
+using Gif;
+using Imaging.Tiff;
+using LzwModel;
+
+namespace A
+{
+	internal class StripCodec
+	{
+		internal static int smethod_0(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		{
+			return DecodeStrip(TiffCompression.CCITTFAX4, Group3Opt.UNKNOWN, rows, y, state, stream, frame);
+		}
+
+		internal static int smethod_1(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		{
+			return DecodeStrip(state.int_10 == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, Group3Opt.UNKNOWN, rows, y, state, stream, frame);
+		}
+
+		internal static int smethod_7(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		{
+			return DecodeStrip(TiffCompression.CCITTFAX3, Group3Opt.ENCODING2D, rows, y, state, stream, frame);
+		}
+
+		/// <summary>
+		/// Reverses the bit order of a byte.
+		/// </summary>
+		internal static byte smethod_6(byte value)
+		{
+			int result = 0;
+			for (int i = 0; i < 8; i++)
+			{
+				result = result << 1 | value >> i & 1;
+			}
+			return (byte)result;
+		}
+
+		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		{
+			int strip = y / Math.Max(state.int_4, 1);
+			int shortType = state.int_7 == 3 ? 1 : 0;
+			int count;
+			if (state.b_0.ItemCount <= 1 + shortType)
+			{
+				count = shortType == 0 ? state.int_6 : state.int_6 >> (strip == 0 ? 16 : 0) & 65535;
+			}
+			else
+			{
+				int position = stream.GetPosition();
+				stream.method_0(state.int_6 + state.int_1 + (strip << 2 - shortType));
+				count = shortType == 0 ? TiffReader.ToHostInt32(stream.J(), state.short_0) : TiffReader.ToHostInt16(stream.method_6(), state.short_0) & 65535;
+				stream.method_0(position);
+			}
+			byte[] data = new byte[count];
+			count = stream.method_11(data, 0, count);
+			int rowBytes = (state.int_3 + 7) / 8;
+			byte[] decoded = new byte[rowBytes * rows];
+			int photometric = state.a ^ 1;
+			using (MemoryStream memory = new MemoryStream())
+			{
+				Tiff writer = Tiff.ClientOpen("strip", "w", memory, new TiffStream());
+				writer.SetField(TiffTag.IMAGEWIDTH, state.int_3);
+				writer.SetField(TiffTag.IMAGELENGTH, rows);
+				writer.SetField(TiffTag.ROWSPERSTRIP, rows);
+				writer.SetField(TiffTag.BITSPERSAMPLE, 1);
+				writer.SetField(TiffTag.PHOTOMETRIC, photometric);
+				writer.SetField(TiffTag.FILLORDER, state.c == 2 ? FillOrder.LSB2MSB : FillOrder.MSB2LSB);
+				writer.SetField(TiffTag.COMPRESSION, compression);
+				if (compression == TiffCompression.CCITTFAX3)
+				{
+					writer.SetField(TiffTag.GROUP3OPTIONS, options);
+				}
+				writer.WriteRawStrip(0, data, count);
+				writer.WriteDirectory();
+				memory.Position = 0;
+				Tiff reader = Tiff.ClientOpen("strip", "r", memory, new TiffStream());
+				if (reader == null || reader.ReadEncodedStrip(0, decoded, 0, decoded.Length) < 0)
+				{
+					return -12;
+				}
+			}
+			byte[] row = new byte[rowBytes];
+			for (int r = 0; r < rows; r++)
+			{
+				Array.Copy(decoded, r * rowBytes, row, 0, rowBytes);
+				if (photometric == 0)
+				{
+					for (int i = 0; i < rowBytes; i++)
+					{
+						row[i] ^= 255;
+					}
+				}
+				int result = TiffReader.PostProcessRow(row, y + r, rowBytes, frame, state);
+				if (result < 0)
+				{
+					return result;
+				}
+			}
+			return 0;
+		}
+	}
+}
