@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using A;
+using BitMiracle.LibTiff.Classic;
+using TiffCompression = BitMiracle.LibTiff.Classic.Compression;
+using Gif;
+using Imaging.Tiff;
+using Xunit;
+
+namespace Tests.Codecs
+{
+	public class TiffReaderTests
+	{
+		private delegate byte Pixel(int x, int y);
+
+		private static byte[] WriteTiff(TiffCompression compression, int bitsPerSample, Photometric photometric, int rowsPerStrip, Pixel pixel, params int[] sizes)
+		{
+			MemoryStream memory = new MemoryStream();
+			Tiff tiff = Tiff.ClientOpen("test", "w", memory, new TiffStream());
+			for (int page = 0; page < sizes.Length; page += 2)
+			{
+				int width = sizes[page], height = sizes[page + 1];
+				tiff.SetField(TiffTag.IMAGEWIDTH, width);
+				tiff.SetField(TiffTag.IMAGELENGTH, height);
+				tiff.SetField(TiffTag.BITSPERSAMPLE, bitsPerSample);
+				tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
+				tiff.SetField(TiffTag.PHOTOMETRIC, photometric);
+				tiff.SetField(TiffTag.COMPRESSION, compression);
+				tiff.SetField(TiffTag.ROWSPERSTRIP, rowsPerStrip);
+				byte[] row = new byte[(width * bitsPerSample + 7) / 8];
+				for (int y = 0; y < height; y++)
+				{
+					for (int x = 0; x < width; x++)
+					{
+						if (bitsPerSample == 8)
+						{
+							row[x] = pixel(x, y);
+						}
+						else if (pixel(x, y) != 0)
+						{
+							row[x >> 3] |= (byte)(128 >> (x & 7));
+						}
+						else
+						{
+							row[x >> 3] &= (byte)~(128 >> (x & 7));
+						}
+					}
+					tiff.WriteScanline(row, y);
+				}
+				tiff.WriteDirectory();
+			}
+			tiff.Flush();
+			return memory.ToArray();
+		}
+
+		private static List<GifFrame> Read(byte[] file)
+		{
+			List<GifFrame> frames = new List<GifFrame>();
+			Assert.True(TiffReader.ReadImages(frames, new ByteStream(new MemoryStream(file))) >= 0);
+			return frames;
+		}
+
+		[Fact]
+		public void ReadImagesDecodesCcittG4Pages()
+		{
+			// Bits set are black in a white-is-zero fax image.
+			Pixel black = (x, y) => (byte)((x / 5 + y / 3) % 2);
+			List<GifFrame> frames = Read(WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, 16, black, 40, 30, 21, 9));
+			Assert.Equal(2, frames.Count);
+			for (int page = 0; page < 2; page++)
+			{
+				GifHeader header = frames[page].GetHeader();
+				Assert.Equal(page == 0 ? 40u : 21u, header.Width);
+				Assert.Equal(page == 0 ? 30u : 9u, header.Height);
+				Assert.Equal(1, header.BitCount);
+				PaletteEntry[] palette = frames[page].GetColorTable();
+				byte[] row = new byte[RowMath.GetStride((int)header.Width, 1)];
+				for (int y = 0; y < header.Height; y++)
+				{
+					frames[page].ReadRow(row, y, row.Length);
+					for (int x = 0; x < header.Width; x++)
+					{
+						int index = row[x >> 3] >> 7 - (x & 7) & 1;
+						Assert.Equal(black(x, y) == 1 ? 0 : 255, palette[index].Red);
+					}
+				}
+			}
+		}
+
+		[Fact]
+		public void ReadImagesDecodesJpegWithTables()
+		{
+			Pixel gray = (x, y) => (byte)(x < 32 ? 40 : 200);
+			List<GifFrame> frames = Read(WriteTiff(TiffCompression.JPEG, 8, Photometric.MINISBLACK, 48, gray, 64, 48));
+			GifFrame frame = Assert.Single(frames);
+			GifHeader header = frame.GetHeader();
+			Assert.Equal(64u, header.Width);
+			Assert.Equal(48u, header.Height);
+			Assert.Equal(24, header.BitCount);
+			byte[] row = new byte[RowMath.GetStride(64, 24)];
+			for (int y = 0; y < 48; y += 7)
+			{
+				frame.ReadRow(row, y, row.Length);
+				foreach (int x in new[] { 3, 20, 45, 60 })
+				{
+					for (int channel = 0; channel < 3; channel++)
+					{
+						Assert.InRange(row[x * 3 + channel], gray(x, y) - 12, gray(x, y) + 12);
+					}
+				}
+			}
+		}
+	}
+}
