@@ -336,7 +336,6 @@ namespace GifEncoding
 					prefix = pixel;
 				}
 			}
-			if (prefix == code)
 			{
 				status = GifEncoder.WriteCode(block, prefix, bits, output, reverseBits);
 				if (status < 0)

@@ -259,12 +259,12 @@ namespace GifEncoding
 								walk = table[walk].Prefix;
 							}
 							position++;
-							previousCode = code;
 							if (nextCode < 4096)
 							{
 								table[nextCode].Suffix = pixels[position];
-								table[nextCode].Prefix = table[nextCode].Prefix;
+								table[nextCode].Prefix = previousCode;
 							}
+							previousCode = code;
 							if (nextCode < 4096)
 							{
 								table[nextCode].Prefix = table[nextCode].Prefix;
