@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using A;
+using Drawing.Shapes;
 using BitMiracle.LibTiff.Classic;
 using TiffCompression = BitMiracle.LibTiff.Classic.Compression;
 using Gif;
@@ -84,6 +85,25 @@ namespace Tests.Codecs
 						int index = row[x >> 3] >> 7 - (x & 7) & 1;
 						Assert.Equal(black(x, y) == 1 ? 0 : 255, palette[index].Red);
 					}
+				}
+			}
+		}
+
+		[Fact]
+		public void MultiPageLoaderGivesTiffPagesAsBitmaps()
+		{
+			Pixel black = (x, y) => (byte)(x == y ? 1 : 0);
+			string file = Path.GetTempFileName();
+			File.WriteAllBytes(file, WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, 20, black, 37, 20, 38, 20));
+			MultiPageLoader loader = MultiPageLoader.Load(file, global::Barcodes.ImageFormat.Tiff);
+			File.Delete(file);
+			Assert.Equal(2, loader.GetFrameCount(new global::Barcodes.PageSink()));
+			Assert.Equal(38, loader.mList[1].Width);
+			for (int y = 0; y < 20; y++)
+			{
+				for (int x = 0; x < 37; x++)
+				{
+					Assert.Equal(black(x, y) == 1 ? 0 : 255, loader.mList[0].GetPixel(x, y).R);
 				}
 			}
 		}
