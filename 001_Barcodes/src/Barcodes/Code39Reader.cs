@@ -214,7 +214,7 @@ namespace Barcodes
 			this.method_12(this.values, start, end);
 		}
 
-		private int MatchCharacter(int[] runs, int offset, bool lenient)
+		protected int MatchCharacter(int[] runs, int offset, bool lenient)
 		{
 			int[] widths = new int[9];
 			int total = 0;

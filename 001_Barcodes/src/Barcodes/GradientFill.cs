@@ -1,24 +1,49 @@
-// Placeholder: GradientFill has its own issue.
 namespace Barcodes
 {
-	internal class GradientFill : BarcodeDecoder
+	/// <summary>
+	/// Code 39 with the incremental pattern search: walking the row bar by bar, a start or stop
+	/// character is found by its own pattern and the character beside it rather than by its
+	/// quiet zone, so a mark close to the symbol does not hide it.
+	/// </summary>
+	internal class GradientFill : Code39Reader
 	{
-		public GradientFill(bool checkSum, bool extended)
+		private const int StartStop = 39;
+
+		internal GradientFill(bool checkSumFlag, bool code39Ex) : base(checkSumFlag, code39Ex)
 		{
 		}
 
-		internal override bool CanAdvance() { return false; }
-
-		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group) { return 32767; }
-
-		internal override void DecodeRow(int runCount, int[] runs, LineCandidate first, LineCandidate second) { }
-
-		internal override string Transform(string text) { return null; }
-
-		internal override int ComputeIndex(int runCount) { return -1; }
-
-		internal override double GetPrimaryScore() { return 0d; }
-
-		internal override double GetSecondaryScore() { return 0d; }
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
+		{
+			int best = 32767;
+			for (int i = (runs[0] == 0) ? 3 : 1; i + 9 <= runCount; i += 2)
+			{
+				if (this.MatchCharacter(runs, i, true) != StartStop)
+				{
+					continue;
+				}
+				int width = 0;
+				for (int j = 0; j < 9; j++)
+				{
+					width += runs[i + j];
+				}
+				// A start has a character after its gap, a stop one before it.
+				bool start = i + 19 <= runCount && runs[i + 9] < width / 3 && this.MatchCharacter(runs, i + 10, true) != -1;
+				bool stop = i >= 11 && runs[i - 1] < width / 3 && this.MatchCharacter(runs, i - 10, true) != -1;
+				if (start)
+				{
+					this.method_5(x, y, runs, i, 9, angle, StartStop, true, group);
+				}
+				if (stop)
+				{
+					this.method_5(x, y, runs, i, 9, angle, StartStop, false, group);
+				}
+				if ((start || stop) && width < best)
+				{
+					best = width;
+				}
+			}
+			return best;
+		}
 	}
 }

@@ -13,6 +13,11 @@ namespace Barcodes
 		private Tracer tracer;
 		private ArrayList digits;
 		/// <summary>
+		/// Set for POSTNET, where the two tall bars of five mark a digit: heights are negated so
+		/// the two shortest are picked.
+		/// </summary>
+		protected bool tallBars;
+		/// <summary>
 		/// Each entry lists five element widths, 1 narrow and 2 wide, exactly two narrow; the array
 		/// index is the digit the pattern encodes.
 		/// </summary>
@@ -204,7 +209,7 @@ namespace Barcodes
 								barPeak = profile[n];
 							}
 						}
-						widths[count] = barPeak;
+						widths[count] = this.tallBars ? -barPeak : barPeak;
 						count++;
 						// Stops at 73 entries to stay within the widths array.
 						if (count >= 73)

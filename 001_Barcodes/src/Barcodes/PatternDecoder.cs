@@ -382,8 +382,8 @@ namespace Barcodes
 								// The reference level drifts linearly from the mean of the first
 								// two upper peaks to the mean of the last two, to absorb uneven
 								// lighting or skew.
-								int startLevel = (upperPeaks[0] + upperPeaks[1]) / 2;
-								int endLevel = (upperPeaks[upperCount - 1] + upperPeaks[upperCount - 2]) / 2;
+								int startLevel = this.GetLevel(upperPeaks, 0, upperCount);
+								int endLevel = this.GetLevel(upperPeaks, upperCount - 2, upperCount);
 								int[] values = new int[upperCount];
 								int bar = 0;
 								while (bar < upperCount)
@@ -462,7 +462,14 @@ namespace Barcodes
 				firstBox.Height += firstRise;
 				lastBox.Height += lastRise;
 			}
-		private string decode(int[] values)
+		/// <summary>
+		/// Australia Post starts and ends with a tall and a short bar: the level is their mean.
+		/// </summary>
+		protected virtual int GetLevel(int[] peaks, int first, int count)
+			{
+				return (peaks[first] + peaks[first + 1]) / 2;
+			}
+		protected virtual string decode(int[] values)
 			{
 				// Skips two bars at each end, then groups the rest in threes. For 37 bars that
 				// gives (37 - 4) / 3 = 11 symbols, four of which are parity.

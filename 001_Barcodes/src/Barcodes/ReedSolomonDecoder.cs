@@ -6,17 +6,19 @@ namespace Barcodes
 	/// </summary>
 	internal class ReedSolomonDecoder
 	{
-		// Placeholder: the 6-bit field PatternDecoder asks for has its own issue; nothing is corrected yet.
-		public ReedSolomonDecoder()
+		/// <summary>
+		/// Australia Post's 6-bit symbols: GF(64) over x^6+x+1, roots from α^1 as for DataMatrix.
+		/// </summary>
+		public ReedSolomonDecoder() : this(true, 6)
 		{
 		}
 
 		internal int Correct(int[] symbols, int dataCount, int eccCount)
 		{
-			return -1;
+			return this.DecodeRow(symbols, dataCount, eccCount);
 		}
 
-		public ReedSolomonDecoder(bool dmFlag)
+		public ReedSolomonDecoder(bool dmFlag, int bits = 8)
 		{
 			// 301 is x^8+x^5+x^3+x^2+1 and 285 is x^8+x^4+x^3+x^2+1. All tables below depend on
 			// this choice.
@@ -29,6 +31,12 @@ namespace Barcodes
 				this.primitivePolynomial = 285;
 			}
 			this.maxErrors = 37;
+			if (bits == 6)
+			{
+				this.primitivePolynomial = 67;
+				this.fieldSize = 64;
+				this.fieldMax = 63;
+			}
 			this.tableSize = this.fieldSize;
 			this.expTable = new int[this.fieldMax];
 			this.logTable = new int[this.fieldSize];
@@ -330,7 +338,7 @@ namespace Barcodes
 					logs[k] -= k + 1;
 					if (logs[k] < 0)
 					{
-						logs[k] += 255;
+						logs[k] += this.fieldMax;
 					}
 					sum ^= this.expTable[logs[k]];
 				}
@@ -368,9 +376,9 @@ namespace Barcodes
 				{
 					this.matrix[k + this.maxErrors * j] = this.expTable[powers[k]];
 					powers[k] += positions[k];
-					if (powers[k] > 254)
+					if (powers[k] >= this.fieldMax)
 					{
-						powers[k] -= 255;
+						powers[k] -= this.fieldMax;
 					}
 				}
 				this.matrix[k + this.maxErrors * j] = this.syndromes[j];

@@ -1,24 +1,24 @@
-// Placeholder: RowTraceDecoder has its own issue.
 namespace Barcodes
 {
-	internal class RowTraceDecoder : BarcodeDecoder
+	/// <summary>
+	/// Decodes POSTNET: the PLANET decoder with tall and short bars swapped, so each digit is read
+	/// from its two tall bars. 5, 9 or 11 digits and the check digit give 32, 52 or 62 bars.
+	/// </summary>
+	internal class RowTraceDecoder : Interleaved2of5Decoder
 	{
-		public RowTraceDecoder(Tracer tracer)
+		internal RowTraceDecoder(Tracer tracer) : base(tracer)
 		{
+			this.tallBars = true;
+			this.int_0 = 13;
 		}
 
-		internal override bool CanAdvance() { return false; }
-
-		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group) { return 32767; }
-
-		internal override void DecodeRow(int runCount, int[] runs, LineCandidate first, LineCandidate second) { }
-
-		internal override string Transform(string text) { return null; }
-
-		internal override int ComputeIndex(int runCount) { return -1; }
-
-		internal override double GetPrimaryScore() { return 0d; }
-
-		internal override double GetSecondaryScore() { return 0d; }
+		internal override int ComputeIndex(int count)
+		{
+			if (count == 63 || count == 103 || count == 123)
+			{
+				return (count - 3) / 10;
+			}
+			return -1;
+		}
 	}
 }

@@ -1,18 +1,37 @@
-// Placeholder: ReadSettings has its own issue.
 using System.Collections.Generic;
 
 namespace Drawing.Shapes
 {
+	/// <summary>
+	/// Search parameters for BarcodeReader2: the areas to search (in percent of the image), at most
+	/// one barcode per page, fine scan and the incremental Code 39 pattern search.
+	/// </summary>
 	internal class ReadSettings
 	{
+		private List<BoundingBox> areas = new List<BoundingBox>();
+
+		internal bool MaxOneBarcodePerPage;
+
 		internal bool IsFineScan;
 
 		internal bool Code39IncFindPtp;
 
-		internal bool isEmptyAreaList() { return true; }
+		/// <summary>
+		/// The list itself, so areas are added to it.
+		/// </summary>
+		internal List<BoundingBox> getAreas()
+		{
+			return this.areas;
+		}
 
-		internal List<BoundingBox> getAreas() { return null; }
+		internal bool isEmptyAreaList()
+		{
+			return this.areas.Count == 0;
+		}
 
-		internal bool IsMaxOneBarcodePerPage() { return false; }
+		internal bool IsMaxOneBarcodePerPage()
+		{
+			return this.MaxOneBarcodePerPage;
+		}
 	}
 }
