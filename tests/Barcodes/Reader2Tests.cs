@@ -25,14 +25,15 @@ namespace Tests.Barcodes
                 for (int i = 0; i < bars.Length; i++)
                 {
                     char c = bars[i];
-                    int width = char.IsDigit(c) ? (c - '0') * 3 : 3;
-                    int top = "FA".IndexOf(c) >= 0 ? 30 : 50;
-                    int bottom = "FD".IndexOf(c) >= 0 ? 90 : 70;
-                    if (char.IsDigit(c) ? i % 2 == 0 : true)
+                    bool widths = char.IsDigit(c);
+                    int width = widths ? (c - '0') * 3 : 3;
+                    int top = widths || "FA".IndexOf(c) >= 0 ? 30 : 50;
+                    int bottom = widths || "FD".IndexOf(c) >= 0 ? 90 : 70;
+                    if (!widths || i % 2 == 0)
                     {
-                        g.FillRectangle(Brushes.Black, x, char.IsDigit(c) ? 30 : top, width, char.IsDigit(c) ? 60 : bottom - top);
+                        g.FillRectangle(Brushes.Black, x, top, width, bottom - top);
                     }
-                    x += char.IsDigit(c) ? width : 6;
+                    x += widths ? width : 6;
                 }
             }
             return page;
