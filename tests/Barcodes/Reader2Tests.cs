@@ -68,6 +68,7 @@ namespace Tests.Barcodes
             using (Bitmap image = Draw(PostalBars(digits, planet)))
             {
                 AssertRead(digits, BarcodeReader2.read(image, type));
+                Assert.Null(BarcodeReader2.read(image, type ^ 0x3000));
             }
         }
 

@@ -13,8 +13,8 @@ namespace Barcodes
 		private Tracer tracer;
 		private ArrayList digits;
 		/// <summary>
-		/// Set for POSTNET, where the two tall bars of five mark a digit: heights are negated so
-		/// the two shortest are picked.
+		/// Set for POSTNET, where the two tall bars of five mark a digit: heights are inverted so
+		/// the two tallest are picked and checked as the two shortest are.
 		/// </summary>
 		protected bool tallBars;
 		/// <summary>
@@ -209,7 +209,7 @@ namespace Barcodes
 								barPeak = profile[n];
 							}
 						}
-						widths[count] = this.tallBars ? -barPeak : barPeak;
+						widths[count] = this.tallBars ? (1 << 20) / (barPeak + 1) : barPeak;
 						count++;
 						// Stops at 73 entries to stay within the widths array.
 						if (count >= 73)
