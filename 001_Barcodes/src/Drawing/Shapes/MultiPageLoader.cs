@@ -44,9 +44,14 @@ namespace Drawing.Shapes
 			return loader.mList.Count > 0 ? loader : null;
 		}
 
+		/// <summary>
+		/// Puts the page count into info's weight and returns 0, or 1 when there is no page (the caller
+		/// reads a non-zero answer as a failure).
+		/// </summary>
 		internal int GetFrameCount(PageSink info)
 		{
-			return mList.Count;
+			info.SetWeight(mList.Count);
+			return mList.Count > 0 ? 0 : 1;
 		}
 
 		private static Bitmap ToBitmap(GifFrame frame)
