@@ -308,16 +308,32 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// The width key of the codeword at start, or -1 when neither rounding gives a codeword.
+		/// The width key of the codeword whose eight runs are in widths, or -1 when it is not
+		/// about 17 modules wide or neither rounding gives a codeword. A closing space longer than
+		/// six modules (running into a blank stretch) is first cut back to fill the 17 modules.
 		/// </summary>
-		private static int ReadCodeword(int[] runs, int start)
+		private static int ReadCodeword(int[] widths, double module)
 		{
-			int key = MatchWidths(runs, start, 8, 17, false);
+			int total = 0;
+			for (int i = 0; i < 7; i++)
+			{
+				total += widths[i];
+			}
+			if (widths[7] > module * 6.5)
+			{
+				widths[7] = Math.Max(1, (int)Math.Round(module * 17.0 - total));
+			}
+			total += widths[7];
+			if (Math.Abs(total - module * 17.0) >= module * 3.0)
+			{
+				return -1;
+			}
+			int key = MatchWidths(widths, 0, 8, 17, false);
 			if (key > 0 && patternIndex.Contains(key))
 			{
 				return key;
 			}
-			key = MatchWidths(runs, start, 8, 17, true);
+			key = MatchWidths(widths, 0, 8, 17, true);
 			if (key > 0 && patternIndex.Contains(key))
 			{
 				return key;
@@ -426,6 +442,7 @@ namespace Barcodes
 			double expected = offsets[start + 8];
 			int[] values = new int[34];
 			int[] clusters = new int[34];
+			int[] widths = new int[8];
 			int slots = 0;
 			int misses = 0;
 			bool stopped = false;
@@ -447,22 +464,26 @@ namespace Barcodes
 						break;
 					}
 				}
-				if (best < 0 || best + 8 > count)
+				if (best < 0 ? expected >= offsets[count] : best + 8 > count)
 				{
 					break;
 				}
-				if (best + 9 <= count && Math.Abs(offsets[best + 9] - offsets[best] - module * 18.0) < module * 3.0 && MatchPattern(runs, best, 9, 18, StopPattern))
+				if (best >= 0 && best + 9 <= count && Math.Abs(offsets[best + 9] - offsets[best] - module * 18.0) < module * 3.0 && MatchPattern(runs, best, 9, 18, StopPattern))
 				{
 					stopped = true;
 					break;
 				}
-				int width = offsets[best + 8] - offsets[best];
-				int key = Math.Abs(width - module * 17.0) < module * 3.0 ? ReadCodeword(runs, best) : -1;
+				int key = -1;
+				if (best >= 0)
+				{
+					Array.Copy(runs, best, widths, 0, 8);
+					key = ReadCodeword(widths, module);
+				}
 				if (key > 0)
 				{
 					values[slots] = (int)patternIndex[key];
 					clusters[slots] = ClusterOfKey(key);
-					expected = offsets[best + 8];
+					expected = offsets[best + 7] + widths[7];
 					next = best + 8;
 					misses = 0;
 				}
