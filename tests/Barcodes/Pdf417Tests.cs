@@ -56,6 +56,20 @@ namespace Tests.Barcodes
         }
 
         /// <summary>
+        /// Without a stop line the start line is read on its own, on along the rows.
+        /// </summary>
+        [Fact]
+        public void ReadsWithItsStopPatternWiped()
+        {
+            using (Bitmap image = Page("No stop pattern", Compaction.AUTO, 2))
+            using (Graphics g = Graphics.FromImage(image))
+            {
+                g.FillRectangle(Brushes.White, image.Width - Origin - 18 * Scale, 0, Origin + 18 * Scale, image.Height);
+                Assert.Equal(new[] { "No stop pattern" }, BarcodeReader.read(image, BarcodeReader.PDF417));
+            }
+        }
+
+        /// <summary>
         /// Level 2 has 8 error correction codewords, so 4 bad cells are corrected and 5 are not.
         /// Even cells are blanked (unread), odd ones get the next cell of their row (misread).
         /// </summary>

@@ -378,6 +378,7 @@ namespace Barcodes
 				to = swap;
 			}
 			double margin = module * 2.0;
+			double[] far = null;
 			for (int position = from; position <= to; position++)
 			{
 				double x = vertical ? slope * position + intercept : position;
@@ -403,11 +404,27 @@ namespace Barcodes
 				int x2 = (int)Math.Round(x + acrossX * (reach + margin));
 				int y2 = (int)Math.Round(y + acrossY * (reach + margin));
 				int runCount = this.tracer.TraceLine(x1, y1, x2, y2, this.traceRuns, first.GetGroup(), second.GetGroup());
-				this.ReadRow(this.traceRuns, runCount);
+				double reached = this.ReadRow(this.traceRuns, runCount);
+				if (reached > 0.0)
+				{
+					if (far == null)
+					{
+						far = new double[4];
+						far[0] = x1 + (x2 - x1) * reached;
+						far[1] = y1 + (y2 - y1) * reached;
+					}
+					far[2] = x1 + (x2 - x1) * reached;
+					far[3] = y1 + (y2 - y1) * reached;
+				}
 			}
 			ArrayList data = this.Solve();
 			if (data != null)
 			{
+				// An unpaired start line gets as partner the line where its rows were read to.
+				if (second == first && far != null)
+				{
+					second = new LineCandidate(first, new ScanLine(far[0], far[1], far[2], far[3]), first.GetGroup());
+				}
 				this.FindOrAddPath(data, first, second);
 			}
 		}
@@ -417,8 +434,9 @@ namespace Barcodes
 		/// runs, then codewords 17 modules apart, each starting at the dark run nearest to where it
 		/// is expected, until the stop pattern, the end or four misses in a row. The row number
 		/// comes from the left row indicator, else from the right one when the stop was seen.
+		/// Returns how far along the trace the row was read (0..1), or -1 when it was not used.
 		/// </summary>
-		internal void ReadRow(int[] runs, int count)
+		internal double ReadRow(int[] runs, int count)
 		{
 			int[] offsets = new int[count + 1];
 			for (int i = 0; i < count; i++)
@@ -436,7 +454,7 @@ namespace Barcodes
 			}
 			if (start < 0)
 			{
-				return;
+				return -1.0;
 			}
 			double module = (offsets[start + 8] - offsets[start]) / 17.0;
 			double expected = offsets[start + 8];
@@ -447,6 +465,7 @@ namespace Barcodes
 			int misses = 0;
 			bool stopped = false;
 			int next = start + 8;
+			int end = offsets[next];
 			while (slots < 34 && misses < 4)
 			{
 				int best = -1;
@@ -471,6 +490,7 @@ namespace Barcodes
 				if (best >= 0 && best + 9 <= count && Math.Abs(offsets[best + 9] - offsets[best] - module * 18.0) < module * 3.0 && MatchPattern(runs, best, 9, 18, StopPattern))
 				{
 					stopped = true;
+					end = offsets[best + 9];
 					break;
 				}
 				int key = -1;
@@ -484,6 +504,7 @@ namespace Barcodes
 					values[slots] = (int)patternIndex[key];
 					clusters[slots] = ClusterOfKey(key);
 					expected = offsets[best + 7] + widths[7];
+					end = (int)expected;
 					next = best + 8;
 					misses = 0;
 				}
@@ -514,12 +535,12 @@ namespace Barcodes
 				}
 				else if (rightRow != row)
 				{
-					return;
+					return -1.0;
 				}
 			}
 			if (row < 0)
 			{
-				return;
+				return -1.0;
 			}
 			// The left indicator of cluster 0 gives the rows, cluster 3 the level and cluster 6 the
 			// columns; the right one gives the same three turned by one.
@@ -546,6 +567,7 @@ namespace Barcodes
 					votes[values[s]] = (votes.Contains(values[s]) ? (int)votes[values[s]] : 0) + 1;
 				}
 			}
+			return (double)end / offsets[count];
 		}
 
 		private static int MostVoted(int[] votes)
