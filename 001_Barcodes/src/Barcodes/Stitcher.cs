@@ -118,9 +118,9 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Lists every pattern of eight widths 1..6 over 17 modules per cluster, the middle five
-		/// widths counting up with the second width slowest, then the first and seventh width.
-		/// PatternRanks picks each value's pattern from that list.
+		/// Lists, per cluster, every pattern of eight widths 1..6 over 17 modules: widths two to
+		/// six count up like digits (the second slowest), and for each of those the first width and
+		/// then the seventh count up. PatternRanks picks each value's pattern from that list.
 		/// </summary>
 		private static void BuildPatternIndex()
 		{
@@ -344,7 +344,8 @@ namespace Barcodes
 		/// <summary>
 		/// Traces rows across the symbol square to the start line, from two modules before it to
 		/// two modules past the stop line (or 34 codewords on when the line is its own partner),
-		/// then solves the votes and adds a path with the data codewords.
+		/// into the run buffer given to Prepare, then solves the votes and adds a path with the
+		/// data codewords. The count and runs passed in are not used.
 		/// </summary>
 		internal override void DecodeRow(int count, int[] runs, LineCandidate first, LineCandidate second)
 		{
@@ -436,7 +437,7 @@ namespace Barcodes
 		/// comes from the left row indicator, else from the right one when the stop was seen.
 		/// Returns how far along the trace the row was read (0..1), or -1 when it was not used.
 		/// </summary>
-		internal double ReadRow(int[] runs, int count)
+		private double ReadRow(int[] runs, int count)
 		{
 			int[] offsets = new int[count + 1];
 			for (int i = 0; i < count; i++)
@@ -587,7 +588,7 @@ namespace Barcodes
 		/// Builds the codeword matrix from the most voted value of each cell, corrects it and gives
 		/// the data codewords after the length descriptor, or null when it cannot be read.
 		/// </summary>
-		internal ArrayList Solve()
+		private ArrayList Solve()
 		{
 			int rowThird = MostVoted(this.indicatorVotes[0]);
 			int levelRows = MostVoted(this.indicatorVotes[1]);
@@ -648,7 +649,7 @@ namespace Barcodes
 		/// power. Corrects in place and returns the number of errors, or -1 when there are more
 		/// than ecCount / 2.
 		/// </summary>
-		internal static int Correct(int[] codewords, int ecCount)
+		private static int Correct(int[] codewords, int ecCount)
 		{
 			int n = codewords.Length;
 			int[] syndromes = new int[ecCount];
