@@ -73,7 +73,7 @@ namespace GifEncoding
 			descriptor.Height = stream.ReadInt16(false);
 			descriptor.Flags = (short)(stream.ReadByte() & 255);
 			GifImage image = new GifImage();
-			image.Header = new ImageHeader();
+			image.Header = new Gif.GifHeader();
 			if ((control.Flags & 1) != 0)
 			{
 				image.Header.ColorsUsed = 0u;
@@ -259,12 +259,12 @@ namespace GifEncoding
 								walk = table[walk].Prefix;
 							}
 							position++;
-							previousCode = code;
 							if (nextCode < 4096)
 							{
 								table[nextCode].Suffix = pixels[position];
-								table[nextCode].Prefix = table[nextCode].Prefix;
+								table[nextCode].Prefix = previousCode;
 							}
+							previousCode = code;
 							if (nextCode < 4096)
 							{
 								table[nextCode].Prefix = table[nextCode].Prefix;
