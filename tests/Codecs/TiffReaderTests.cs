@@ -97,7 +97,7 @@ namespace Tests.Codecs
 			File.WriteAllBytes(file, WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, 20, black, 37, 20, 38, 20));
 			MultiPageLoader loader = MultiPageLoader.Load(file, global::Barcodes.ImageFormat.Tiff);
 			File.Delete(file);
-			Assert.Equal(2, loader.GetFrameCount(new global::Barcodes.PageSink()));
+			Assert.Equal(2, loader.mList.Count);
 			Assert.Equal(38, loader.mList[1].Width);
 			for (int y = 0; y < 20; y++)
 			{
