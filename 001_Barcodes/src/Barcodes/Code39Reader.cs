@@ -84,7 +84,7 @@ namespace Barcodes
 			}
 		}
 
-		internal override int GetSegmentCount(int length)
+		internal override int ComputeIndex(int length)
 		{
 			// n characters take 9 runs each plus a gap between them, so 10n - 1 runs. For example,
 			// 29 runs gives 3 characters.
@@ -95,22 +95,22 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool UsesChecksum()
+		internal override bool CanAdvance()
 		{
 			return this.useChecksum;
 		}
 
-		internal override double GetQuietZoneWidth()
+		internal override double GetPrimaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override double GetModuleRatio()
+		internal override double GetSecondaryScore()
 		{
 			return 0.0;
 		}
 
-		internal override int ComputeBestMatch(int x, int y, int runCount, int[] runs, int line, int flags)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int line, int flags)
 		{
 			int i = (runs[0] == 0) ? 3 : 1;
 			int width = runs[i];
@@ -160,7 +160,7 @@ namespace Barcodes
 
 		internal override void DecodeRow(int runCount, int[] runs, LineCandidate start, LineCandidate end)
 		{
-			int segmentCount = this.GetSegmentCount(runCount);
+			int segmentCount = this.ComputeIndex(runCount);
 			int total = 0;
 			for (int i = 0; i < runCount; i++)
 			{
@@ -182,7 +182,7 @@ namespace Barcodes
 				}
 			}
 			int code = this.MatchCharacter(runs, 0, false);
-			if (code == -1)
+			if (code != StartStopCode)
 			{
 				return;
 			}
@@ -200,7 +200,7 @@ namespace Barcodes
 				position += 10;
 			}
 			code = this.MatchCharacter(runs, position, false);
-			if (code == -1)
+			if (code != StartStopCode)
 			{
 				return;
 			}
@@ -214,7 +214,7 @@ namespace Barcodes
 			this.method_12(this.values, start, end);
 		}
 
-		private int MatchCharacter(int[] runs, int offset, bool lenient)
+		protected int MatchCharacter(int[] runs, int offset, bool lenient)
 		{
 			int[] widths = new int[9];
 			int total = 0;
@@ -377,10 +377,11 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override string FormatResult(string codes)
+		internal override string Transform(string codes)
 		{
 			string text = "";
-			for (int i = 0; i < codes.Length; i++)
+			// The first and last values are the start and stop characters and give no text.
+			for (int i = 1; i < codes.Length - 1; i++)
 			{
 				int value = (int)codes[i];
 				// The mapping runs 0-9 to digits, 10-35 to A-Z, then - . space * $ / + % for
