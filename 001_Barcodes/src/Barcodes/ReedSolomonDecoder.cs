@@ -18,6 +18,8 @@ namespace Barcodes
 			{
 				this.primitivePolynomial = 285;
 			}
+			// DataMatrix's generator roots start at α^1, QR's at α^0.
+			this.firstRoot = dmFlag ? 1 : 0;
 			this.maxErrors = 37;
 			this.tableSize = this.fieldSize;
 			this.expTable = new int[this.fieldMax];
@@ -140,7 +142,8 @@ namespace Barcodes
 				this.BackSubstitute(errorCount);
 				for (int j = 0; j < errorCount; j++)
 				{
-					codewords[i + (this.blockLength - ((this.errorPositions[j] != 0) ? this.errorPositions[j] : 255)) * blockCount] ^= this.errorValues[j];
+					// From α^0 the solved values are the errors divided by their locators.
+					codewords[i + (this.blockLength - ((this.errorPositions[j] != 0) ? this.errorPositions[j] : 255)) * blockCount] ^= this.Multiply(this.errorValues[j], this.expTable[(1 - this.firstRoot) * this.errorPositions[j]]);
 				}
 				corrected += errorCount;
 			}
@@ -185,7 +188,7 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Weights codeword i by α^(length−i), so syndrome j is the sum of c_i·α^((j+1)(length−i)).
+		/// Weights codeword i by α^(length−i), so syndrome j is the sum of c_i·α^((j+firstRoot)(length−i)).
 		/// 255 marks zero codewords, which have no log. It then fills half rows of the augmented
 		/// matrix, row r holding syndromes r..r+half.
 		/// </summary>
@@ -197,7 +200,7 @@ namespace Barcodes
 				int log = (value != 0) ? this.logTable[value] : this.fieldMax;
 				if (log != this.fieldMax)
 				{
-					log += length - i;
+					log += (length - i) * this.firstRoot;
 					log = ((log < this.fieldMax) ? log : (log - this.fieldMax));
 				}
 				this.termLogs[i] = log;
@@ -322,7 +325,11 @@ namespace Barcodes
 					{
 						logs[k] += 255;
 					}
-					sum ^= this.expTable[logs[k]];
+					// A zero coefficient has no log and adds nothing.
+					if (this.errorValues[size - 1 - k] != 0)
+					{
+						sum ^= this.expTable[logs[k]];
+					}
 				}
 				if (sum == 0)
 				{
@@ -478,6 +485,8 @@ namespace Barcodes
 		private int fieldMax = 255;
 
 		private int primitivePolynomial;
+
+		private int firstRoot;
 
 		private int[] expTable;
 
