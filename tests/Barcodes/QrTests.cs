@@ -1,0 +1,75 @@
+using System.Drawing;
+using BarcodeLib.BarcodeReader;
+using Xunit;
+using ZXing;
+using ZXing.QrCode;
+using ZXing.QrCode.Internal;
+
+namespace Tests.Barcodes
+{
+    public class QrTests
+    {
+        static readonly ErrorCorrectionLevel[] Levels = { ErrorCorrectionLevel.L, ErrorCorrectionLevel.M, ErrorCorrectionLevel.Q, ErrorCorrectionLevel.H };
+
+        // Four pixels a module, four modules of quiet zone.
+        static Bitmap Make(string text, int level, int version)
+        {
+            int side = (version * 4 + 25) * 4;
+            BarcodeWriter writer = new BarcodeWriter
+            {
+                Format = BarcodeFormat.QR_CODE,
+                Options = new QrCodeEncodingOptions { ErrorCorrection = Levels[level], QrVersion = version, Width = side, Height = side, Margin = 4 }
+            };
+            return writer.Write(text);
+        }
+
+        static string[] Read(Bitmap bitmap)
+        {
+            return BarcodeReader.read(bitmap, BarcodeReader.QRCODE);
+        }
+
+        [Theory]
+        [InlineData("31415926535897932", 0, 1)]
+        [InlineData("QR-1 $%+./", 3, 1)]
+        [InlineData("Envío nº 7, página 12 de 40", 1, 7)]
+        [InlineData("2026121405380012345678901234567890", 2, 10)]
+        public void ReadsEachModeLevelAndSize(string text, int level, int version)
+        {
+            Assert.Equal(new[] { text }, Read(Make(text, level, version)));
+        }
+
+        [Fact]
+        public void ReadsAQuarterTurn()
+        {
+            Bitmap bitmap = Make("GIRADO 90", 1, 2);
+            bitmap.RotateFlip(RotateFlipType.Rotate90FlipNone);
+            Assert.Equal(new[] { "GIRADO 90" }, Read(bitmap));
+        }
+
+        // Inverts modules rows 13-20, columns 15-20 of a version 1 symbol: six codewords, within
+        // level H (eight) and past level L (three).
+        [Theory]
+        [InlineData(3, true)]
+        [InlineData(0, false)]
+        public void CorrectsDamageUpToItsLevel(int level, bool reads)
+        {
+            Bitmap bitmap = Make("DANADO 1", level, 1);
+            for (int x = (4 + 15) * 4; x < (4 + 21) * 4; x++)
+            {
+                for (int y = (4 + 13) * 4; y < (4 + 21) * 4; y++)
+                {
+                    bitmap.SetPixel(x, y, bitmap.GetPixel(x, y).R < 128 ? Color.White : Color.Black);
+                }
+            }
+            string[] found = Read(bitmap);
+            if (reads)
+            {
+                Assert.Equal(new[] { "DANADO 1" }, found);
+            }
+            else
+            {
+                Assert.True(found == null || found.Length == 0);
+            }
+        }
+    }
+}
