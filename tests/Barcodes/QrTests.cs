@@ -1,7 +1,8 @@
 using System.Drawing;
 using BarcodeLib.BarcodeReader;
 using Xunit;
-using ZXing;
+using BarcodeFormat = ZXing.BarcodeFormat;
+using BarcodeWriter = ZXing.BarcodeWriter;
 using ZXing.QrCode;
 using ZXing.QrCode.Internal;
 
@@ -41,8 +42,18 @@ namespace Tests.Barcodes
         [Fact]
         public void ReadsAQuarterTurn()
         {
-            Bitmap bitmap = Make("GIRADO 90", 1, 2);
-            bitmap.RotateFlip(RotateFlipType.Rotate90FlipNone);
+            // Turned by hand: libgdiplus's RotateFlip corrupts memory on these bitmaps, and a new
+            // bitmap there has no resolution, which GrayscaleImage copies.
+            Bitmap source = Make("GIRADO 90", 1, 2);
+            Bitmap bitmap = new Bitmap(source.Height, source.Width);
+            bitmap.SetResolution(96, 96);
+            for (int x = 0; x < source.Width; x++)
+            {
+                for (int y = 0; y < source.Height; y++)
+                {
+                    bitmap.SetPixel(source.Height - 1 - y, x, source.GetPixel(x, y));
+                }
+            }
             Assert.Equal(new[] { "GIRADO 90" }, Read(bitmap));
         }
 
