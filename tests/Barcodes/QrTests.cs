@@ -57,17 +57,17 @@ namespace Tests.Barcodes
             Assert.Equal(new[] { "GIRADO 90" }, Read(bitmap));
         }
 
-        // Inverts modules rows 13-20, columns 15-20 of a version 1 symbol: six codewords, within
-        // level H (eight) and past level L (three).
+        // Inverts modules rows 17-20, columns 11-20 of a version 1 symbol: five codewords, as many
+        // as level M corrects (its ten EC codewords need syndromes from α^0) and past level L.
         [Theory]
-        [InlineData(3, true)]
+        [InlineData(1, true)]
         [InlineData(0, false)]
         public void CorrectsDamageUpToItsLevel(int level, bool reads)
         {
             Bitmap bitmap = Make("DANADO 1", level, 1);
-            for (int x = (4 + 15) * 4; x < (4 + 21) * 4; x++)
+            for (int x = (4 + 11) * 4; x < (4 + 21) * 4; x++)
             {
-                for (int y = (4 + 13) * 4; y < (4 + 21) * 4; y++)
+                for (int y = (4 + 17) * 4; y < (4 + 21) * 4; y++)
                 {
                     bitmap.SetPixel(x, y, bitmap.GetPixel(x, y).R < 128 ? Color.White : Color.Black);
                 }
@@ -81,6 +81,24 @@ namespace Tests.Barcodes
             {
                 Assert.True(found == null || found.Length == 0);
             }
+        }
+
+        // Errors at degrees 0, 1 and 25 (α^25 = 3 = 1 XOR 2): the locator's x term is zero.
+        [Fact]
+        public void CorrectsErrorsWhoseLocatorHasAZeroTerm()
+        {
+            int[] block = new int[40];
+            for (int i = 0; i < 30; i++)
+            {
+                block[i] = i * 7 + 1;
+            }
+            new ZXing.Common.ReedSolomon.ReedSolomonEncoder(ZXing.Common.ReedSolomon.GenericGF.QR_CODE_FIELD_256).encode(block, 10);
+            int[] sent = (int[])block.Clone();
+            block[39] ^= 0x55;
+            block[38] ^= 0x0F;
+            block[14] ^= 0xA0;
+            Assert.Equal(3, new global::Barcodes.ReedSolomonDecoder(false).DecodeRow(block, 30, 10));
+            Assert.Equal(sent, block);
         }
     }
 }
