@@ -1,0 +1,281 @@
+using System;
+using System.Collections;
+
+namespace Barcodes
+{
+	/// <summary>
+	/// UPC-E reader: a 3-run start guard, six digits of 4 runs over 7 modules and a 6-run end
+	/// guard, 33 runs in all. Digit values are 0-9 for odd parity and 10-19 for even; the parity
+	/// pattern carries the number system and the check digit. The text is the 8 digits number
+	/// system, six digits, check digit.
+	/// </summary>
+	internal class Diffuser : BarcodeDecoder
+	{
+		private const int RunCount = 33;
+
+		/// <summary>
+		/// Odd-parity digit widths, space first; the even-parity widths are these reversed.
+		/// </summary>
+		private static int[] OddPatterns = new int[] { 3211, 2221, 2122, 1411, 1132, 1231, 1114, 1312, 1213, 3112 };
+
+		/// <summary>
+		/// Parity of the six digits for number system 0, one bit per digit from the first, set for
+		/// even; the index is the check digit. Number system 1 uses the complement.
+		/// </summary>
+		private static int[] ParityPatterns = new int[] { 0x38, 0x34, 0x32, 0x31, 0x2C, 0x26, 0x23, 0x2A, 0x29, 0x25 };
+
+		private ArrayList digits;
+
+		public Diffuser()
+		{
+			this.digits = new ArrayList();
+			this.CurrentIndex = 3;
+		}
+
+		internal override int GetWeight(int runCount)
+		{
+			if (runCount != RunCount)
+			{
+				return -1;
+			}
+			return RunCount;
+		}
+
+		internal override bool CanAdvance()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// The symbol is 51 modules: 5.1 start windows of 10 modules, 3.9 end windows of 13.
+		/// </summary>
+		internal override double GetPrimaryScore()
+		{
+			return 5.1;
+		}
+
+		internal override double GetSecondaryScore()
+		{
+			return 3.9;
+		}
+
+		/// <summary>
+		/// Looks for the start guard with the first digit (7 runs, 10 modules) after a quiet zone,
+		/// and the last digit with the end guard (10 runs, 13 modules) before one. Returns the
+		/// narrowest matched width, or 32767.
+		/// </summary>
+		internal override int ComputeCost(int x, int y, int runCount, int[] runs, int angle, int group)
+		{
+			int best = 32767;
+			for (int start = (runs[0] == 0) ? 3 : 1; start + 7 <= runCount; start += 2)
+			{
+				int width = 0;
+				for (int i = 0; i < 7; i++)
+				{
+					width += runs[start + i];
+				}
+				int limit = width * 7 / 10;
+				if ((start == 1 || runs[start - 1] > limit) && runs[start + 7] < limit)
+				{
+					int digit = this.MatchDigit(runs, start, true);
+					if (digit != -1)
+					{
+						this.FindOrAddBlock(x, y, runs, start, 7, angle, digit, true, group);
+						if (width < best)
+						{
+							best = width;
+						}
+					}
+				}
+				// The last digit starts on a space, so the end window begins one run later.
+				int end = start + 1;
+				if (end + 10 <= runCount)
+				{
+					width = 0;
+					for (int i = 0; i < 10; i++)
+					{
+						width += runs[end + i];
+					}
+					if (runs[start] < width / 2 && (end + 11 == runCount || runs[end + 10] > width * 5 / 13))
+					{
+						int digit = this.MatchDigit(runs, end, false);
+						if (digit != -1)
+						{
+							this.FindOrAddBlock(x, y, runs, end, 10, angle, digit + 20, false, group);
+							if (width < best)
+							{
+								best = width;
+							}
+						}
+					}
+				}
+			}
+			return best;
+		}
+
+		/// <summary>
+		/// Reads the six digits of a row that starts on the first guard bar.
+		/// </summary>
+		internal override void Combine(int runCount, int[] runs, LineCandidate first, LineCandidate second)
+		{
+			if (runs == null || runCount != RunCount)
+			{
+				return;
+			}
+			this.digits.Clear();
+			int digit = this.MatchDigit(runs, 0, true);
+			if (digit == -1)
+			{
+				return;
+			}
+			this.digits.Add(digit);
+			for (int position = 7; position < 23; position += 4)
+			{
+				digit = this.MatchWidths(runs, position, 4, 0);
+				if (digit == -1)
+				{
+					return;
+				}
+				this.digits.Add(digit);
+			}
+			digit = this.MatchDigit(runs, 23, false);
+			if (digit == -1)
+			{
+				return;
+			}
+			this.digits.Add(digit);
+			this.FindOrAddPath(this.digits, first, second);
+		}
+
+		/// <summary>
+		/// A digit with the start guard before it (7 runs) or the end guard after it (10 runs).
+		/// </summary>
+		private int MatchDigit(int[] runs, int offset, bool leading)
+		{
+			return leading ? this.MatchWidths(runs, offset, 7, 3) : this.MatchWidths(runs, offset, 10, -6);
+		}
+
+		/// <summary>
+		/// Nearest digit, odd or even parity, to the runs scaled to the window; guard is the
+		/// number of one-module guard runs before (positive) or after (negative) the digit. -1
+		/// when the nearest is off by more than a quarter module on average or most of a module in
+		/// one run.
+		/// </summary>
+		private int MatchWidths(int[] runs, int offset, int count, int guard)
+		{
+			int modules = count - 4 + 7;
+			int total = 0;
+			for (int i = 0; i < count; i++)
+			{
+				if (runs[offset + i] <= 0)
+				{
+					return -1;
+				}
+				total += runs[offset + i];
+			}
+			int digitOffset = (guard > 0) ? guard : 0;
+			int result = -1;
+			double bestDeviation = modules / 4.0;
+			for (int value = 0; value < 20; value++)
+			{
+				int pattern = OddPatterns[value % 10];
+				double deviation = 0.0;
+				double worst = 0.0;
+				for (int i = 0; i < count; i++)
+				{
+					int expected = 1;
+					int k = i - digitOffset;
+					if (k >= 0 && k < 4)
+					{
+						// Odd widths are read from the left, even widths from the right.
+						int place = (value < 10) ? 3 - k : k;
+						expected = pattern / (int)Math.Pow(10, place) % 10;
+					}
+					double difference = Math.Abs(runs[offset + i] * modules / (double)total - expected);
+					deviation += difference;
+					if (difference > worst)
+					{
+						worst = difference;
+					}
+				}
+				if (deviation < bestDeviation && worst < 0.8)
+				{
+					bestDeviation = deviation;
+					result = value;
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Takes the number system and check digit from the parity of the six digits, expands the
+		/// number to UPC-A and checks it there. Null when the parity fits no pattern or the check
+		/// digit does not agree.
+		/// </summary>
+		internal override string Transform(string text)
+		{
+			if (text.Length != 6)
+			{
+				return null;
+			}
+			int parity = 0;
+			for (int i = 0; i < 6; i++)
+			{
+				parity = (parity << 1) | ((text[i] >= 10) ? 1 : 0);
+			}
+			int system = -1;
+			int check = -1;
+			for (int i = 0; i < 10; i++)
+			{
+				if (ParityPatterns[i] == parity)
+				{
+					system = 0;
+					check = i;
+				}
+				else if ((ParityPatterns[i] ^ 0x3F) == parity)
+				{
+					system = 1;
+					check = i;
+				}
+			}
+			if (system == -1)
+			{
+				return null;
+			}
+			string number = "";
+			for (int i = 0; i < 6; i++)
+			{
+				number += (char)('0' + text[i] % 10);
+			}
+			string upcA;
+			char last = number[5];
+			if (last <= '2')
+			{
+				upcA = number.Substring(0, 2) + last + "0000" + number.Substring(2, 3);
+			}
+			else if (last == '3')
+			{
+				upcA = number.Substring(0, 3) + "00000" + number.Substring(3, 2);
+			}
+			else if (last == '4')
+			{
+				upcA = number.Substring(0, 4) + "00000" + number[4];
+			}
+			else
+			{
+				upcA = number.Substring(0, 5) + "0000" + last;
+			}
+			upcA = system + upcA;
+			int sum = 0;
+			for (int i = 0; i < 11; i++)
+			{
+				sum += (upcA[i] - '0') * ((i % 2 == 0) ? 3 : 1);
+			}
+			if ((10 - sum % 10) % 10 != check)
+			{
+				return null;
+			}
+			return system + number + check;
+		}
+	}
+}
