@@ -32,7 +32,7 @@ namespace Barcodes
 			this.CurrentIndex = 3;
 		}
 
-		internal override int GetWeight(int runCount)
+		internal override int ComputeIndex(int runCount)
 		{
 			if (runCount != RunCount)
 			{
@@ -64,7 +64,7 @@ namespace Barcodes
 		/// and the last digit with the end guard (10 runs, 13 modules) before one. Returns the
 		/// narrowest matched width, or 32767.
 		/// </summary>
-		internal override int ComputeCost(int x, int y, int runCount, int[] runs, int angle, int group)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			int best = 32767;
 			for (int start = (runs[0] == 0) ? 3 : 1; start + 7 <= runCount; start += 2)
@@ -116,7 +116,7 @@ namespace Barcodes
 		/// <summary>
 		/// Reads the six digits of a row that starts on the first guard bar.
 		/// </summary>
-		internal override void Combine(int runCount, int[] runs, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int runCount, int[] runs, LineCandidate first, LineCandidate second)
 		{
 			if (runs == null || runCount != RunCount)
 			{

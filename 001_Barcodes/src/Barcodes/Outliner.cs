@@ -53,7 +53,7 @@ namespace Barcodes
 			this.CurrentIndex = 0;
 		}
 
-		internal override int GetWeight(int runCount)
+		internal override int ComputeIndex(int runCount)
 		{
 			// Start, data, check and stop give 6n + 1 runs; 25 holds one data symbol.
 			if (runCount >= 25 && runCount % 6 == 1)
@@ -82,7 +82,7 @@ namespace Barcodes
 		/// Slides over the bars of a scan line. A start symbol needs a quiet zone of half its
 		/// width before it, a stop one after it. Returns the narrowest matched width, or 32767.
 		/// </summary>
-		internal override int ComputeCost(int x, int y, int runCount, int[] runs, int angle, int group)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			int best = 32767;
 			for (int start = (runs[0] == 0) ? 3 : 1; start + 7 <= runCount; start += 2)
@@ -124,7 +124,7 @@ namespace Barcodes
 		/// Rows are summed by run count; a null row closes the line pair. Each summed row is
 		/// decoded; when none gives a valid symbol, the value list most rows agreed on is used.
 		/// </summary>
-		internal override void Combine(int runCount, int[] runs, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int runCount, int[] runs, LineCandidate first, LineCandidate second)
 		{
 			if (runs != null)
 			{
