@@ -26,9 +26,33 @@ namespace Barcodes
 
 		private ArrayList digits;
 
+		private long[] digitPatterns;
+
+		private long[] leadingPatterns;
+
+		private long[] trailingPatterns;
+
+		/// <summary>
+		/// Index 0-9 holds the odd digits, 10-19 the even ones; leading patterns put the three
+		/// start guard runs before the digit, trailing ones the six end guard runs after it.
+		/// </summary>
 		public Diffuser()
 		{
 			this.digits = new ArrayList();
+			this.digitPatterns = new long[20];
+			this.leadingPatterns = new long[20];
+			this.trailingPatterns = new long[20];
+			for (int i = 0; i < 20; i++)
+			{
+				long pattern = OddPatterns[i % 10];
+				if (i >= 10)
+				{
+					pattern = pattern % 10 * 1000 + pattern / 10 % 10 * 100 + pattern / 100 % 10 * 10 + pattern / 1000;
+				}
+				this.digitPatterns[i] = pattern;
+				this.leadingPatterns[i] = 1110000 + pattern;
+				this.trailingPatterns[i] = pattern * 1000000 + 111111;
+			}
 			this.CurrentIndex = 3;
 		}
 
@@ -131,7 +155,7 @@ namespace Barcodes
 			this.digits.Add(digit);
 			for (int position = 7; position < 23; position += 4)
 			{
-				digit = this.MatchWidths(runs, position, 4, 0);
+				digit = this.MatchWidths(runs, position);
 				if (digit == -1)
 				{
 					return;
@@ -152,59 +176,12 @@ namespace Barcodes
 		/// </summary>
 		private int MatchDigit(int[] runs, int offset, bool leading)
 		{
-			return leading ? this.MatchWidths(runs, offset, 7, 3) : this.MatchWidths(runs, offset, 10, -6);
+			return leading ? Outliner.MatchPattern(runs, offset, 7, this.leadingPatterns, 0, 19) : Outliner.MatchPattern(runs, offset, 10, this.trailingPatterns, 0, 19);
 		}
 
-		/// <summary>
-		/// Nearest digit, odd or even parity, to the runs scaled to the window; guard is the
-		/// number of one-module guard runs before (positive) or after (negative) the digit. -1
-		/// when the nearest is off by more than a quarter module on average or most of a module in
-		/// one run.
-		/// </summary>
-		private int MatchWidths(int[] runs, int offset, int count, int guard)
+		private int MatchWidths(int[] runs, int offset)
 		{
-			int modules = count - 4 + 7;
-			int total = 0;
-			for (int i = 0; i < count; i++)
-			{
-				if (runs[offset + i] <= 0)
-				{
-					return -1;
-				}
-				total += runs[offset + i];
-			}
-			int digitOffset = (guard > 0) ? guard : 0;
-			int result = -1;
-			double bestDeviation = modules / 4.0;
-			for (int value = 0; value < 20; value++)
-			{
-				int pattern = OddPatterns[value % 10];
-				double deviation = 0.0;
-				double worst = 0.0;
-				for (int i = 0; i < count; i++)
-				{
-					int expected = 1;
-					int k = i - digitOffset;
-					if (k >= 0 && k < 4)
-					{
-						// Odd widths are read from the left, even widths from the right.
-						int place = (value < 10) ? 3 - k : k;
-						expected = pattern / (int)Math.Pow(10, place) % 10;
-					}
-					double difference = Math.Abs(runs[offset + i] * modules / (double)total - expected);
-					deviation += difference;
-					if (difference > worst)
-					{
-						worst = difference;
-					}
-				}
-				if (deviation < bestDeviation && worst < 0.8)
-				{
-					bestDeviation = deviation;
-					result = value;
-				}
-			}
-			return result;
+			return Outliner.MatchPattern(runs, offset, 4, this.digitPatterns, 0, 19);
 		}
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace Barcodes
 		/// <summary>
 		/// Module widths as decimal digits, bar first; the index is the symbol value.
 		/// </summary>
-		private static int[] Patterns = new int[]
+		private static long[] Patterns = new long[]
 		{
 			212222, 222122, 222221, 121223, 121322, 131222, 122213, 122312, 132212, 221213,
 			221312, 231212, 112232, 122132, 122231, 113222, 123122, 123221, 223211, 221132,
@@ -228,14 +228,26 @@ namespace Barcodes
 			return IsChecksumValid(values);
 		}
 
-		/// <summary>
-		/// Picks the pattern in the range whose module widths lie nearest the runs scaled to the
-		/// symbol width; -1 when even the nearest is off by more than a quarter module on average
-		/// or by most of a module in one run.
-		/// </summary>
 		private int MatchSymbol(int[] runs, int offset, int count, int minSymbol, int maxSymbol)
 		{
-			int modules = (count == 7) ? 13 : 11;
+			return MatchPattern(runs, offset, count, Patterns, minSymbol, maxSymbol);
+		}
+
+		/// <summary>
+		/// Index of the pattern in first..last (module widths as decimal digits, all of count
+		/// runs and one width in modules) nearest the runs. Sums of neighbouring runs, edge to
+		/// like edge, are compared first: bars printed too wide or too narrow leave them as they
+		/// are. Single widths only decide between patterns with the same sums. -1 when even the
+		/// nearest is off by more than a quarter module on average or most of a module in one
+		/// sum.
+		/// </summary>
+		internal static int MatchPattern(int[] runs, int offset, int count, long[] patterns, int first, int last)
+		{
+			int modules = 0;
+			for (long pattern = patterns[first]; pattern > 0; pattern /= 10)
+			{
+				modules += (int)(pattern % 10);
+			}
 			int total = 0;
 			for (int i = 0; i < count; i++)
 			{
@@ -245,27 +257,34 @@ namespace Barcodes
 				}
 				total += runs[offset + i];
 			}
+			double scale = modules / (double)total;
 			int result = -1;
-			double bestDeviation = modules / 4.0;
-			for (int symbol = minSymbol; symbol <= maxSymbol; symbol++)
+			double bestScore = double.MaxValue;
+			for (int index = first; index <= last; index++)
 			{
-				double deviation = 0.0;
+				double edges = 0.0;
+				double widths = 0.0;
 				double worst = 0.0;
-				int pattern = Patterns[symbol];
+				long pattern = patterns[index];
+				int next = 0;
 				for (int i = count - 1; i >= 0; i--)
 				{
-					double difference = Math.Abs(runs[offset + i] * modules / (double)total - pattern % 10);
-					deviation += difference;
-					if (difference > worst)
-					{
-						worst = difference;
-					}
+					int expected = (int)(pattern % 10);
 					pattern /= 10;
+					widths += Math.Abs(runs[offset + i] * scale - expected);
+					if (i < count - 1)
+					{
+						double difference = Math.Abs((runs[offset + i] + runs[offset + i + 1]) * scale - expected - next);
+						edges += difference;
+						worst = Math.Max(worst, difference);
+					}
+					next = expected;
 				}
-				if (deviation < bestDeviation && worst < 0.8)
+				double score = edges + widths / 4.0;
+				if (edges < modules / 4.0 && worst < 1.0 && score < bestScore)
 				{
-					bestDeviation = deviation;
-					result = symbol;
+					bestScore = score;
+					result = index;
 				}
 			}
 			return result;
