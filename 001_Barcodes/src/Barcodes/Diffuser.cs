@@ -26,6 +26,8 @@ namespace Barcodes
 
 		private ArrayList digits;
 
+		private Hashtable rowVotes;
+
 		private long[] digitPatterns;
 
 		private long[] leadingPatterns;
@@ -39,6 +41,7 @@ namespace Barcodes
 		public Diffuser()
 		{
 			this.digits = new ArrayList();
+			this.rowVotes = new Hashtable();
 			this.digitPatterns = new long[20];
 			this.leadingPatterns = new long[20];
 			this.trailingPatterns = new long[20];
@@ -138,7 +141,9 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Reads the six digits of a row that starts on the first guard bar.
+		/// Reads the six digits of a row that starts on the first guard bar. Each digit must take
+		/// its 7 of the 51 modules within a fifth, and the first and last digits must be the ones
+		/// the start and end lines were found with.
 		/// </summary>
 		internal override void DecodeRow(int runCount, int[] runs, LineCandidate first, LineCandidate second)
 		{
@@ -146,9 +151,22 @@ namespace Barcodes
 			{
 				return;
 			}
+			int total = 0;
+			for (int i = 0; i < RunCount; i++)
+			{
+				total += runs[i];
+			}
+			for (int position = 3; position < 27; position += 4)
+			{
+				int width = runs[position] + runs[position + 1] + runs[position + 2] + runs[position + 3];
+				if (Math.Abs(width * 51 - 7 * total) > 7 * total / 5)
+				{
+					return;
+				}
+			}
 			this.digits.Clear();
 			int digit = this.MatchDigit(runs, 0, true);
-			if (digit == -1)
+			if (digit != first.GetIndex())
 			{
 				return;
 			}
@@ -163,12 +181,28 @@ namespace Barcodes
 				this.digits.Add(digit);
 			}
 			digit = this.MatchDigit(runs, 23, false);
-			if (digit == -1)
+			if (digit == -1 || digit + 20 != second.GetIndex())
 			{
 				return;
 			}
 			this.digits.Add(digit);
-			this.FindOrAddPath(this.digits, first, second);
+			// A reading counts from the second row that gives it on this line pair; the first is
+			// then added too, so the path starts with both votes.
+			string key = first.GetHashCode() + "/" + second.GetHashCode() + "/";
+			foreach (object value in this.digits)
+			{
+				key += (char)(int)value;
+			}
+			int count = (this.rowVotes[key] == null) ? 1 : (int)this.rowVotes[key] + 1;
+			this.rowVotes[key] = count;
+			if (count == 2)
+			{
+				this.FindOrAddPath(this.digits, first, second);
+			}
+			if (count >= 2)
+			{
+				this.FindOrAddPath(this.digits, first, second);
+			}
 		}
 
 		/// <summary>
@@ -176,12 +210,12 @@ namespace Barcodes
 		/// </summary>
 		private int MatchDigit(int[] runs, int offset, bool leading)
 		{
-			return leading ? Outliner.MatchPattern(runs, offset, 7, this.leadingPatterns, 0, 19) : Outliner.MatchPattern(runs, offset, 10, this.trailingPatterns, 0, 19);
+			return leading ? Outliner.MatchPattern(runs, offset, 7, this.leadingPatterns, 0, 19, 6.0, 0.8) : Outliner.MatchPattern(runs, offset, 10, this.trailingPatterns, 0, 19, 6.0, 0.8);
 		}
 
 		private int MatchWidths(int[] runs, int offset)
 		{
-			return Outliner.MatchPattern(runs, offset, 4, this.digitPatterns, 0, 19);
+			return Outliner.MatchPattern(runs, offset, 4, this.digitPatterns, 0, 19, 6.0, 0.8);
 		}
 
 		/// <summary>

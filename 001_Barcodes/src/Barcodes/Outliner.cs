@@ -6,7 +6,7 @@ namespace Barcodes
 	/// <summary>
 	/// Code 128 reader. Each symbol is six runs over eleven modules; the stop is seven runs over
 	/// thirteen. Values 103-105 start code sets A, B and C, 106 is the stop. Rows traced between a
-	/// start and a stop line are summed by run count and decoded when the pair is closed.
+	/// start and a stop line are gathered and decided on when the pair is closed.
 	/// </summary>
 	internal class Outliner : BarcodeDecoder
 	{
@@ -121,8 +121,9 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Rows are summed by run count; a null row closes the line pair. Each summed row is
-		/// decoded; when none gives a valid symbol, the value list most rows agreed on is used.
+		/// Each row is read and also summed with the rows of the same run count; a null row
+		/// closes the line pair. The reading most rows (at least two) gave is kept; without one,
+		/// each sum of two or more rows that reads is.
 		/// </summary>
 		internal override void DecodeRow(int runCount, int[] runs, LineCandidate first, LineCandidate second)
 		{
@@ -159,34 +160,32 @@ namespace Barcodes
 				}
 				return;
 			}
-			bool found = false;
-			foreach (object item in this.collectedRows)
+			string best = null;
+			foreach (DictionaryEntry vote in this.rowVotes)
 			{
-				int[] sums = (int[])item;
-				if (this.DecodeSymbols(sums, sums.Length))
+				if ((int)vote.Value > 1 && (best == null || (int)vote.Value > (int)this.rowVotes[best]))
 				{
-					this.FindOrAddPath(this.symbols, first, second).A((int)this.rowCounts[sums]);
-					found = true;
+					best = (string)vote.Key;
 				}
 			}
-			if (!found)
+			if (best != null)
 			{
-				string best = null;
-				foreach (DictionaryEntry vote in this.rowVotes)
+				this.symbols.Clear();
+				foreach (char value in best)
 				{
-					if (best == null || (int)vote.Value > (int)this.rowVotes[best])
-					{
-						best = (string)vote.Key;
-					}
+					this.symbols.Add((int)value);
 				}
-				if (best != null)
+				this.FindOrAddPath(this.symbols, first, second).A((int)this.rowVotes[best]);
+			}
+			else
+			{
+				foreach (object item in this.collectedRows)
 				{
-					this.symbols.Clear();
-					foreach (char value in best)
+					int[] sums = (int[])item;
+					if ((int)this.rowCounts[sums] > 1 && this.DecodeSymbols(sums, sums.Length))
 					{
-						this.symbols.Add((int)value);
+						this.FindOrAddPath(this.symbols, first, second).A((int)this.rowCounts[sums]);
 					}
-					this.FindOrAddPath(this.symbols, first, second).A((int)this.rowVotes[best]);
 				}
 			}
 			this.collectedRows.Clear();
@@ -201,47 +200,56 @@ namespace Barcodes
 		private bool DecodeSymbols(int[] runs, int runCount)
 		{
 			this.symbols.Clear();
-			int symbol = this.MatchSymbol(runs, 0, 6, StartA, StartC);
-			if (symbol == -1)
+			// Every symbol must be within a fifth of its share of the row, so a row whose runs
+			// were split or merged somewhere does not read as shifted symbols.
+			int total = 0;
+			for (int i = 0; i < runCount; i++)
 			{
-				return false;
+				total += runs[i];
 			}
-			this.symbols.Add(symbol);
-			int position = 6;
-			while (runCount - position > 7)
+			int modules = (runCount - 7) / 6 * 11 + 13;
+			for (int position = 0; position < runCount; position += 6)
 			{
-				symbol = this.MatchSymbol(runs, position, 6, 0, Fnc1);
+				int count = (runCount - position == 7) ? 7 : 6;
+				int width = 0;
+				for (int i = 0; i < count; i++)
+				{
+					width += runs[position + i];
+				}
+				int share = (count == 7) ? 13 : 11;
+				if (Math.Abs(width * modules - share * total) > share * total / 5)
+				{
+					return false;
+				}
+				int symbol = (position == 0) ? this.MatchSymbol(runs, 0, 6, StartA, StartC) : (count == 7) ? this.MatchSymbol(runs, position, 7, StopSymbol, StopSymbol) : this.MatchSymbol(runs, position, 6, 0, Fnc1);
 				if (symbol == -1)
 				{
 					return false;
 				}
 				this.symbols.Add(symbol);
-				position += 6;
+				if (count == 7)
+				{
+					break;
+				}
 			}
-			if (runCount - position != 7 || this.MatchSymbol(runs, position, 7, StopSymbol, StopSymbol) != StopSymbol)
-			{
-				return false;
-			}
-			this.symbols.Add(StopSymbol);
 			int[] values = new int[this.symbols.Count];
 			this.symbols.CopyTo(values);
-			return IsChecksumValid(values);
+			return values[values.Length - 1] == StopSymbol && IsChecksumValid(values);
 		}
 
 		private int MatchSymbol(int[] runs, int offset, int count, int minSymbol, int maxSymbol)
 		{
-			return MatchPattern(runs, offset, count, Patterns, minSymbol, maxSymbol);
+			return MatchPattern(runs, offset, count, Patterns, minSymbol, maxSymbol, 5.0, 0.9);
 		}
 
 		/// <summary>
 		/// Index of the pattern in first..last (module widths as decimal digits, all of count
 		/// runs and one width in modules) nearest the runs. Sums of neighbouring runs, edge to
 		/// like edge, are compared first: bars printed too wide or too narrow leave them as they
-		/// are. Single widths only decide between patterns with the same sums. -1 when even the
-		/// nearest is off by more than a quarter module on average or most of a module in one
-		/// sum.
+		/// are. Single widths only decide between patterns with the same sums. -1 when the sums of
+		/// even the nearest are off by more than modules / share in all or most in one.
 		/// </summary>
-		internal static int MatchPattern(int[] runs, int offset, int count, long[] patterns, int first, int last)
+		internal static int MatchPattern(int[] runs, int offset, int count, long[] patterns, int first, int last, double share, double most)
 		{
 			int modules = 0;
 			for (long pattern = patterns[first]; pattern > 0; pattern /= 10)
@@ -281,7 +289,7 @@ namespace Barcodes
 					next = expected;
 				}
 				double score = edges + widths / 4.0;
-				if (edges < modules / 4.0 && worst < 1.0 && score < bestScore)
+				if (edges < modules / share && worst < most && score < bestScore)
 				{
 					bestScore = score;
 					result = index;
