@@ -13,6 +13,11 @@ namespace Barcodes
 		private Tracer tracer;
 		private ArrayList digits;
 		/// <summary>
+		/// Set for POSTNET, where the two tall bars of five mark a digit: heights are inverted so
+		/// the two tallest are picked and checked as the two shortest are.
+		/// </summary>
+		protected bool tallBars;
+		/// <summary>
 		/// Each entry lists five element widths, 1 narrow and 2 wide, exactly two narrow; the array
 		/// index is the digit the pattern encodes.
 		/// </summary>
@@ -204,7 +209,7 @@ namespace Barcodes
 								barPeak = profile[n];
 							}
 						}
-						widths[count] = barPeak;
+						widths[count] = this.tallBars ? (1 << 20) / (barPeak + 1) : barPeak;
 						count++;
 						// Stops at 73 entries to stay within the widths array.
 						if (count >= 73)

@@ -6,17 +6,19 @@ namespace Barcodes
 	/// </summary>
 	internal class ReedSolomonDecoder
 	{
-		// Placeholder: the 6-bit field PatternDecoder asks for has its own issue; nothing is corrected yet.
-		public ReedSolomonDecoder()
+		/// <summary>
+		/// Australia Post's 6-bit symbols: GF(64) over x^6+x+1, roots from α^1 as for DataMatrix.
+		/// </summary>
+		public ReedSolomonDecoder() : this(true, 6)
 		{
 		}
 
 		internal int Correct(int[] symbols, int dataCount, int eccCount)
 		{
-			return -1;
+			return this.DecodeRow(symbols, dataCount, eccCount);
 		}
 
-		public ReedSolomonDecoder(bool dmFlag)
+		public ReedSolomonDecoder(bool dmFlag, int bits = 8)
 		{
 			// 301 is x^8+x^5+x^3+x^2+1 and 285 is x^8+x^4+x^3+x^2+1. All tables below depend on
 			// this choice.
@@ -28,7 +30,15 @@ namespace Barcodes
 			{
 				this.primitivePolynomial = 285;
 			}
+			// DataMatrix's generator roots start at α^1, QR's at α^0.
+			this.firstRoot = dmFlag ? 1 : 0;
 			this.maxErrors = 37;
+			if (bits == 6)
+			{
+				this.primitivePolynomial = 67;
+				this.fieldSize = 64;
+				this.fieldMax = 63;
+			}
 			this.tableSize = this.fieldSize;
 			this.expTable = new int[this.fieldMax];
 			this.logTable = new int[this.fieldSize];
@@ -150,7 +160,8 @@ namespace Barcodes
 				this.BackSubstitute(errorCount);
 				for (int j = 0; j < errorCount; j++)
 				{
-					codewords[i + (this.blockLength - ((this.errorPositions[j] != 0) ? this.errorPositions[j] : 255)) * blockCount] ^= this.errorValues[j];
+					// From α^0 the solved values are the errors divided by their locators.
+					codewords[i + (this.blockLength - ((this.errorPositions[j] != 0) ? this.errorPositions[j] : 255)) * blockCount] ^= this.Multiply(this.errorValues[j], this.expTable[(1 - this.firstRoot) * this.errorPositions[j]]);
 				}
 				corrected += errorCount;
 			}
@@ -195,7 +206,7 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Weights codeword i by α^(length−i), so syndrome j is the sum of c_i·α^((j+1)(length−i)).
+		/// Weights codeword i by α^(length−i), so syndrome j is the sum of c_i·α^((j+firstRoot)(length−i)).
 		/// 255 marks zero codewords, which have no log. It then fills half rows of the augmented
 		/// matrix, row r holding syndromes r..r+half.
 		/// </summary>
@@ -207,7 +218,7 @@ namespace Barcodes
 				int log = (value != 0) ? this.logTable[value] : this.fieldMax;
 				if (log != this.fieldMax)
 				{
-					log += length - i;
+					log += (length - i) * this.firstRoot;
 					log = ((log < this.fieldMax) ? log : (log - this.fieldMax));
 				}
 				this.termLogs[i] = log;
@@ -330,9 +341,13 @@ namespace Barcodes
 					logs[k] -= k + 1;
 					if (logs[k] < 0)
 					{
-						logs[k] += 255;
+						logs[k] += this.fieldMax;
 					}
-					sum ^= this.expTable[logs[k]];
+					// A zero coefficient has no log and adds nothing.
+					if (this.errorValues[size - 1 - k] != 0)
+					{
+						sum ^= this.expTable[logs[k]];
+					}
 				}
 				if (sum == 0)
 				{
@@ -368,9 +383,9 @@ namespace Barcodes
 				{
 					this.matrix[k + this.maxErrors * j] = this.expTable[powers[k]];
 					powers[k] += positions[k];
-					if (powers[k] > 254)
+					if (powers[k] >= this.fieldMax)
 					{
-						powers[k] -= 255;
+						powers[k] -= this.fieldMax;
 					}
 				}
 				this.matrix[k + this.maxErrors * j] = this.syndromes[j];
@@ -488,6 +503,8 @@ namespace Barcodes
 		private int fieldMax = 255;
 
 		private int primitivePolynomial;
+
+		private int firstRoot;
 
 		private int[] expTable;
 
