@@ -26,6 +26,7 @@ namespace Tests.Barcodes
 		[InlineData("Separator Sheet", false)]
 		[InlineData("20261214", false)]
 		[InlineData("SEP12345678xy", false)]
+		[InlineData("LOTE\t7\r", false)]
 		[InlineData("Lote-0042", true)]
 		public void Code128_ReadsCodeSetsAndSwitches(string text, bool quarterTurn)
 		{
