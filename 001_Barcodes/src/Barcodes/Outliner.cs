@@ -194,15 +194,15 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Reads start, data, check and stop from a row that begins on the start's first bar into
-		/// symbols; true only when the check symbol agrees.
+		/// Reads start, data, check and stop from a row (or a sum of rows) that begins on the
+		/// start's first bar into symbols; true only when the check symbol agrees.
 		/// </summary>
 		private bool DecodeSymbols(int[] runs, int runCount)
 		{
 			this.symbols.Clear();
 			// Every symbol must be within a fifth of its share of the row, so a row whose runs
 			// were split or merged somewhere does not read as shifted symbols.
-			int total = 0;
+			long total = 0;
 			for (int i = 0; i < runCount; i++)
 			{
 				total += runs[i];
@@ -211,7 +211,7 @@ namespace Barcodes
 			for (int position = 0; position < runCount; position += 6)
 			{
 				int count = (runCount - position == 7) ? 7 : 6;
-				int width = 0;
+				long width = 0;
 				for (int i = 0; i < count; i++)
 				{
 					width += runs[position + i];
