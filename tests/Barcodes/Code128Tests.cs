@@ -1,0 +1,70 @@
+using System.Drawing;
+using Xunit;
+using ZXing;
+using BarcodeReader = BarcodeLib.BarcodeReader.BarcodeReader;
+
+namespace Tests.Barcodes
+{
+	public class Code128Tests
+	{
+		/// <summary>
+		/// Puts the columns of modules from..to-1 of the symbol on source into target; both pages
+		/// hold one symbol of the same length at 3 pixels per module from x = 40.
+		/// </summary>
+		private static void CopyModules(Bitmap source, Bitmap target, int from, int to)
+		{
+			for (int x = 40 + from * 3; x < 40 + to * 3; x++)
+			{
+				for (int y = 0; y < target.Height; y++)
+				{
+					target.SetPixel(x, y, source.GetPixel(x, y));
+				}
+			}
+		}
+
+		[Theory]
+		[InlineData("Separator Sheet", false)]
+		[InlineData("20261214", false)]
+		[InlineData("SEP12345678xy", false)]
+		[InlineData("LOTE\t7\r", false)]
+		[InlineData("Lote-0042", true)]
+		public void Code128_ReadsCodeSetsAndSwitches(string text, bool quarterTurn)
+		{
+			Bitmap page = BarcodeReaderTests.Page(BarcodeFormat.CODE_128, text);
+			if (quarterTurn)
+			{
+				page.RotateFlip(RotateFlipType.Rotate90FlipNone);
+			}
+			Assert.Equal(new[] { text }, BarcodeReader.read(page, BarcodeReader.CODE128));
+		}
+
+		[Fact]
+		public void Code128_DamagedCheckCharacter_GivesNoResult()
+		{
+			// SEP-0001 is start, S E P -, code C, 00, 01, check, stop: 112 modules. The check
+			// symbol of SEP-0002 replaces its own, so every symbol reads and only the sum fails.
+			Bitmap page = BarcodeReaderTests.Page(BarcodeFormat.CODE_128, "SEP-0001");
+			CopyModules(BarcodeReaderTests.Page(BarcodeFormat.CODE_128, "SEP-0002"), page, 88, 99);
+			string[] found = BarcodeReader.read(page, BarcodeReader.CODE128);
+			Assert.True(found == null || found.Length == 0);
+		}
+
+		[Fact]
+		public void UpcE_ReadsNumberWithCheckDigit()
+		{
+			Assert.Equal(new[] { "01234565" }, BarcodeReader.read(BarcodeReaderTests.Page(BarcodeFormat.UPC_E, "0123456"), BarcodeReader.UPCE));
+		}
+
+		[Fact]
+		public void UpcE_WrongCheckDigit_GivesNoResult()
+		{
+			// The first digit of 0223456 (modules 3-9) goes into 0123456. That place always has
+			// even parity in number system 0, so the parity still gives check digit 5, which
+			// 0223456 does not have.
+			Bitmap page = BarcodeReaderTests.Page(BarcodeFormat.UPC_E, "0123456");
+			CopyModules(BarcodeReaderTests.Page(BarcodeFormat.UPC_E, "0223456"), page, 3, 10);
+			string[] found = BarcodeReader.read(page, BarcodeReader.UPCE);
+			Assert.True(found == null || found.Length == 0);
+		}
+	}
+}
