@@ -1,7 +1,7 @@
 namespace Barcodes
 {
 	/// <summary>
-	/// Reed-Solomon decoder over GF(256) that solves its syndrome equations by Gaussian
+	/// Reed-Solomon decoder over GF(256), or GF(64) for Australia Post, that solves its syndrome equations by Gaussian
 	/// elimination.
 	/// </summary>
 	internal class ReedSolomonDecoder
