@@ -18,11 +18,16 @@ namespace Tests.Communication
 
         static void Exchange(Communicator c, Socket peer)
         {
+            c.setTimeout(3000);
             Assert.Equal(15, c.Write("hello"));
             Assert.Equal("0000000005hello", Receive(peer, 15));
-            peer.Send(Encoding.ASCII.GetBytes("0000000003abc"));
+            peer.Send(Encoding.ASCII.GetBytes("0000000003abc0000000006second"));
             Assert.Equal("abc", c.Read());
+            Assert.Equal("second", c.Read());
             c.Disconnect();
+            Assert.False(c.isConnected());
+            peer.ReceiveTimeout = 3000;
+            Assert.Equal(0, peer.Receive(new byte[1]));
         }
 
         [Fact]
@@ -50,6 +55,8 @@ namespace Tests.Communication
         public void ClosedPortAndClosedPeer()
         {
             Assert.False(new Communicator("127.0.0.1", LocalServer.FreePort()).Connect());
+            var refused = new IPEndPoint(IPAddress.Loopback, LocalServer.FreePort());
+            Assert.Equal("The host failed to connect", Assert.Throws<System.Exception>(() => Communicator.ConnectToserver(refused, 1000)).Message);
 
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -76,8 +76,10 @@ namespace ZenteDor.General.Core.Communication
                 // Poll takes microseconds, so 5000 ms becomes 5,000,000. A timeoutMs above
                 // 2,147,483 overflows int.
                 int microSeconds = timeoutMs * 1000;
-                // Writability signals that the connection attempt has finished.
-                if (!socket.Poll(microSeconds, SelectMode.SelectWrite))
+                // Writability signals that the connection attempt has finished; a refused attempt
+                // also makes the socket writable and leaves its error set.
+                if (!socket.Poll(microSeconds, SelectMode.SelectWrite)
+                    || (int) socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error) != 0)
                 {
                     // At this point socket has not been connected for the
                     // given timeout
@@ -185,6 +187,8 @@ namespace ZenteDor.General.Core.Communication
                         this.reader = null;
                     }
                 }
+                // The streams do not own the socket, so closing them leaves the connection open.
+                this.socket.Close();
             }
             catch (SocketException)
             {
@@ -212,8 +216,9 @@ namespace ZenteDor.General.Core.Communication
             {
                 if (this.firstOperation == 0)
                     this.firstOperation = 1;
-                var stream = new NetworkStream(this.socket);
-                this.reader = new System.IO.StreamReader(stream);
+                // One reader per connection: it reads ahead, so a new one would drop what it buffered.
+                if (this.reader == null)
+                    this.reader = new System.IO.StreamReader(new NetworkStream(this.socket));
                 var buffer = new char[10];
                 if (this.reader.Read(buffer,0,10) <= 0)
                     return null;
