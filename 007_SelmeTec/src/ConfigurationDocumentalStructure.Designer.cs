@@ -452,7 +452,7 @@ namespace SelmeTec
             // flConfig
             // 
             this.flConfig.FileName = "Structure.go";
-            this.flConfig.Filter = "GO Configuration File(*.go)|";
+            this.flConfig.Filter = "GO Configuration File(*.go)|*.go";
             // 
             // ConfigurationDocumentalStructure
             // 
