@@ -1,8 +1,7 @@
 namespace ZenteDor.Barcode.DetectBatch.Core
 {
     /// <summary>
-    /// File manager worker: processes batches as BarcoderNG into the final folder (the file
-    /// manager's share).
+    /// Worker of processor type "filemanager": processes batches exactly as BarcoderNG.
     /// </summary>
     public class BarcoderBI : BarcoderNG
     {

@@ -65,7 +65,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
 
                 }
                 // On success the .fil and .dtg control files are deleted and only the text index
-                // moves on. The XML index was already written straight into FinalPath. On failure
+                // moves on. The XML index and the IndexByGroup index files (isXMLIndex is set for
+                // both) were already written straight into FinalPath. On failure
                 // the .dtg and .fil are moved along with the pages so the batch can be resubmitted
                 // as a whole.
                 if (correctIndexation)
@@ -328,7 +329,18 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 PdfPage page = pdfOutput.AddPage();
 
                 XGraphics gfxDoc = XGraphics.FromPdfPage(page);
-                XImage image = XImage.FromFile(data.IntermediaPath + file);
+                XImage image;
+                try
+                {
+                    image = XImage.FromFile(data.IntermediaPath + file);
+                }
+                catch (InvalidOperationException)
+                {
+                    // PDFsharp imports PNG, JPEG and BMP but not TIFF: such a page goes in as PNG.
+                    MemoryStream png = new MemoryStream();
+                    FromFile(data.IntermediaPath + file).Save(png, ImageFormat.Png);
+                    image = XImage.FromStream(png);
+                }
 
                 page.Width = image.PointWidth;
                 page.Height = image.PointHeight;

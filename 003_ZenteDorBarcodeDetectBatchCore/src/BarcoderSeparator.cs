@@ -138,7 +138,16 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
             foreach (string current in toPDFConvert){
                 PdfPage pdfPage = pdfDocument.AddPage();
                 XGraphics xgraphics = XGraphics.FromPdfPage(pdfPage);
-                XImage xImage = XImage.FromFile(data.IntermediaPath + current);
+                XImage xImage;
+                try{
+                    xImage = XImage.FromFile(data.IntermediaPath + current);
+                }
+                catch (InvalidOperationException){
+                    // A page PDFsharp cannot import (TIFF) is handed to it as PNG.
+                    MemoryStream png = new MemoryStream();
+                    FromFile(data.IntermediaPath + current).Save(png, ImageFormat.Png);
+                    xImage = XImage.FromStream(png);
+                }
                 
                 // IndexShowed is read as a rotation angle in degrees about the image centre. Text
                 // that cannot be parsed leaves the angle at 0.

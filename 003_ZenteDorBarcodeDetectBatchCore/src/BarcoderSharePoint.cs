@@ -1,8 +1,7 @@
 namespace ZenteDor.Barcode.DetectBatch.Core
 {
     /// <summary>
-    /// SharePoint worker: processes batches as BarcoderNG into the final folder (the library
-    /// mapped as a folder).
+    /// Worker of processor type "sharepoint": processes batches exactly as BarcoderNG.
     /// </summary>
     public class BarcoderSharePoint : BarcoderNG
     {

@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using BitMiracle.LibTiff.Classic;
+using TiffCompression = BitMiracle.LibTiff.Classic.Compression;
 using ZenteDor.Barcode.DetectBatch.Core;
 using ZXing;
 using ZXing.Common;
@@ -73,6 +75,38 @@ namespace Tests.BatchService
             File.WriteAllLines(Inter + name + ".dtg", new[] { "PROC1|OFICINA", "TRUE", "{CEDULA=123,NOMBRE=Ana Diaz}", "|", "AGENCIA 7", "jefe@example.com," });
             File.WriteAllLines(Inter + name + ".fil", names.Concat(new[] { name + ".dtg", name + ".fil" }));
             return Inter + name + ".fil";
+        }
+
+        /// <summary>Rewrites page n of the batch as name_n.tif, bitonal CCITT G4 at 200 dpi as a scanner writes it.</summary>
+        public void G4Page(string fil, int n)
+        {
+            string[] lines = File.ReadAllLines(fil);
+            string page = lines[n];
+            lines[n] = page.Substring(0, page.LastIndexOf('.')) + ".tif";
+            using (Bitmap bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(Inter + page))))
+            using (Tiff tif = Tiff.Open(Inter + lines[n], "w"))
+            {
+                tif.SetField(TiffTag.IMAGEWIDTH, bmp.Width);
+                tif.SetField(TiffTag.IMAGELENGTH, bmp.Height);
+                tif.SetField(TiffTag.BITSPERSAMPLE, 1);
+                tif.SetField(TiffTag.SAMPLESPERPIXEL, 1);
+                tif.SetField(TiffTag.COMPRESSION, TiffCompression.CCITTFAX4);
+                tif.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISWHITE);
+                tif.SetField(TiffTag.XRESOLUTION, 200.0);
+                tif.SetField(TiffTag.YRESOLUTION, 200.0);
+                tif.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
+                tif.SetField(TiffTag.ROWSPERSTRIP, bmp.Height);
+                for (int y = 0; y < bmp.Height; y++)
+                {
+                    byte[] row = new byte[(bmp.Width + 7) / 8];
+                    for (int x = 0; x < bmp.Width; x++)
+                        if (bmp.GetPixel(x, y).GetBrightness() < 0.5f)
+                            row[x / 8] |= (byte)(0x80 >> (x % 8));
+                    tif.WriteScanline(row, y);
+                }
+            }
+            File.Delete(Inter + page);
+            File.WriteAllLines(fil, lines);
         }
 
         public string[] Files(string folder)

@@ -66,14 +66,10 @@ namespace Tests.BatchService
             }
         }
 
-        [Theory]
-        [InlineData("NextG", typeof(BarcoderNG))]
-        [InlineData("Separator", typeof(BarcoderSeparator))]
-        [InlineData("filemanager", typeof(BarcoderBI))]
-        [InlineData("sharepoint", typeof(BarcoderSharePoint))]
-        public void LoadReadsSettingsAndBuildsOneWorkerPerProcessor(string type, Type worker)
+        [Fact]
+        public void LoadReadsSettingsAndBuildsOneWorkerPerProcessor()
         {
-            Config c = f.Load("<ProcessorType>" + type + "</ProcessorType><XMLIndex>YES</XMLIndex><Duplex>yes</Duplex>"
+            Config c = f.Load("<ProcessorType>NextG</ProcessorType><XMLIndex>YES</XMLIndex><Duplex>yes</Duplex>"
                 + "<Consolidate>no</Consolidate><IndexByGroup>yes</IndexByGroup><FormatConsolidate>PDF</FormatConsolidate>"
                 + "<MinutesToDebug>15</MinutesToDebug><DebugFiles>yes</DebugFiles><UseSeparator>no</UseSeparator>"
                 + "<DefaultDocumentType>D999</DefaultDocumentType><toEmail>Ops@Example.com</toEmail><portEmail>2525</portEmail>"
@@ -95,7 +91,16 @@ namespace Tests.BatchService
             Assert.True(p.isDeleteSeparator);
             Assert.Equal(2, p.emailPosition);
             Assert.Equal(2, c.Processors.Count);
-            Assert.All(c.Processors.Cast<object>(), w => Assert.IsType(worker, w));
+            Assert.All(c.Processors.Cast<object>(), w => Assert.IsType<BarcoderNG>(w));
+        }
+
+        [Theory]
+        [InlineData("Separator", typeof(BarcoderSeparator))]
+        [InlineData("filemanager", typeof(BarcoderBI))]
+        [InlineData("sharepoint", typeof(BarcoderSharePoint))]
+        public void ProcessorTypeChoosesTheWorker(string type, Type worker)
+        {
+            Assert.IsType(worker, f.Load("<ProcessorType>" + type + "</ProcessorType>").Processors[0]);
         }
 
         [Theory]
@@ -156,10 +161,11 @@ namespace Tests.BatchService
         {
             BarcoderNG w = (BarcoderNG)f.Load("<Consolidate>yes</Consolidate><FormatConsolidate>pdf</FormatConsolidate>").Processors[0];
             string fil = f.Batch("b5", "jpg", Code(BarcodeFormat.CODE_128, "X123"), null, null, Code(BarcodeFormat.CODE_128, "X456"), null);
+            f.G4Page(fil, 2);
             Assert.True(w.doMultiIndex(fil));
             Assert.Empty(f.Files(f.Inter));
             Assert.Equal(new[] { "b5.txt", "b5_2.pdf", "b5_4.pdf" }, f.Files(f.Final));
-            Assert.Equal(2, PdfReader.Open(f.Final + "b5_2.pdf", PdfDocumentOpenMode.Import).PageCount);
+            Assert.Equal(2, PdfReader.Open(f.Final + "b5_2.pdf", PdfDocumentOpenMode.Import).PageCount); // a JPEG and a G4 TIFF page
             Assert.Equal(1, PdfReader.Open(f.Final + "b5_4.pdf", PdfDocumentOpenMode.Import).PageCount);
             Assert.Equal(new[] { "PROC1|OFICINA|A123|123|Ana Diaz|\\\\srv\\docs\\b5_2.pdf", "PROC1|OFICINA|B456|123|Ana Diaz|\\\\srv\\docs\\b5_4.pdf" },
                 File.ReadAllLines(f.Final + "b5.txt"));
@@ -181,6 +187,7 @@ namespace Tests.BatchService
         {
             BarcoderSeparator w = (BarcoderSeparator)f.Load("<ProcessorType>separator</ProcessorType><FormatConsolidate>pdf</FormatConsolidate>").Processors[0];
             string fil = f.Batch("b7", "png", null, null, Code(BarcodeFormat.QR_CODE, "EXP-1"), null, Code(BarcodeFormat.QR_CODE, "EXP-2"));
+            f.G4Page(fil, 1);
             Assert.True(w.doMultiIndex(fil));
             Assert.Empty(f.Files(f.Inter));
             string[] pdfs = f.Files(f.Final);
