@@ -179,7 +179,8 @@ namespace Barcodes {
                 // histogram valley when the histogram is bimodal.
                 this.RunDetectors(detectors, 128, detected);
                 this.grayHistogram.ComputeStatistics();
-                results.AddRange(detected);
+                // The detectors' results count toward MaxResults too, after the line results.
+                results.AddRange(detected.GetRange(0, Math.Min(detected.Count, Math.Max(0, options.MaxResults - results.Count))));
             }
             Candidate[] array = new Candidate[results.Count];
             for (int i = 0; i < results.Count; i++)
