@@ -259,7 +259,7 @@ namespace Barcodes
 					}
 				}
 			}
-			// Bars and gaps give 2n - 1 elements, which must be a length that GetStartStopIndex
+			// Bars and gaps give 2n - 1 elements, which must be a length that ComputeIndex
 			// accepts.
 			if (this.ComputeIndex(upperCount * 2 - 1) == -1)
 			{

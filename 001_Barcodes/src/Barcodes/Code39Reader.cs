@@ -16,7 +16,7 @@ namespace Barcodes
 
 		/// <summary>
 		/// Each entry lists the nine element widths of one character as digits, 1 narrow and 2
-		/// wide. Its index is the character value that FormatResult maps to text.
+		/// wide. Its index is the character value that Transform maps to text.
 		/// </summary>
 		private int[] characterPatterns = new int[]
 		{

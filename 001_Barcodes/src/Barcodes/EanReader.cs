@@ -1,7 +1,7 @@
 namespace Barcodes
 {
 	/// <summary>
-	/// Reads product barcodes. Digits are kept as raw values 0–9 until ConvertDigits turns them
+	/// Reads product barcodes. Digits are kept as raw values 0–9 until Transform turns them
 	/// into text.
 	/// </summary>
 	internal class EanReader : D

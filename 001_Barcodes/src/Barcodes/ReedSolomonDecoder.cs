@@ -46,8 +46,9 @@ namespace Barcodes
 			{
 				this.logTable[i] = 0;
 			}
-			// Builds expTable[j] = α^j for j in 0..254. logTable[0] stays 0 and means nothing, so
-			// zero must be handled separately. With 285, α^8 = 256 XOR 285 = 29.
+			// Builds expTable[j] = α^j for j in 0..fieldMax-1 (254 in GF(256), 62 in GF(64)).
+			// logTable[0] stays 0 and means nothing, so zero must be handled separately. With 285,
+			// α^8 = 256 XOR 285 = 29.
 			int value = 1;
 			for (int j = 0; j < this.fieldMax; j++)
 			{
@@ -113,7 +114,8 @@ namespace Barcodes
 				this.BackSubstitute(errorCount);
 				for (int j = 0; j < errorCount; j++)
 				{
-					// Positions count back from the block end; 0 stands for 255.
+					// Positions count back from the block end; 0 stands for 255, which only a GF(256)
+					// block of 255 codewords reaches.
 					int position = this.blockLength - ((this.errorPositions[j] != 0) ? this.errorPositions[j] : 255);
 					codewords[i + position * blockCount] ^= this.errorValues[j];
 				}
@@ -207,8 +209,8 @@ namespace Barcodes
 
 		/// <summary>
 		/// Weights codeword i by α^(length−i), so syndrome j is the sum of c_i·α^((j+firstRoot)(length−i)).
-		/// 255 marks zero codewords, which have no log. It then fills half rows of the augmented
-		/// matrix, row r holding syndromes r..r+half.
+		/// fieldMax (255, or 63 in GF(64)) marks zero codewords, which have no log. It then fills
+		/// half rows of the augmented matrix, row r holding syndromes r..r+half.
 		/// </summary>
 		private void ComputeSyndromes(int[] codewords, int length, int half, int stride, int offset)
 		{
@@ -251,8 +253,8 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Eliminates over GF(256) on a size×(size+1) augmented matrix. A column without a pivot
-		/// costs one row, so the return value is the rank.
+		/// Eliminates over GF(256) or GF(64) on a size×(size+1) augmented matrix. A column
+		/// without a pivot costs one row, so the return value is the rank.
 		/// </summary>
 		private int Eliminate(int size)
 		{

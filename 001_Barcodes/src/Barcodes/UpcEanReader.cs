@@ -26,7 +26,7 @@ namespace Barcodes
 			supplementalLength = supplementalCodeLen;
 			bool_1 = true;
 			// The 2-digit form uses 13 runs and the 5-digit form 31. Those are the counts
-			// MatchSupplementalGuard accepts.
+			// ComputeIndex accepts.
 			int_0 = (supplementalCodeLen == 2) ? 11 : 12;
 		}
 
