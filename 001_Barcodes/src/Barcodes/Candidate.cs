@@ -24,10 +24,6 @@ namespace Barcodes
 
 		private int votes;
 
-		private int rotation;
-
-		private int threshold;
-
 		public Candidate(string text, LineCandidate first, LineCandidate second, int type)
 		{
 			this.text = text;
@@ -42,9 +38,7 @@ namespace Barcodes
 			this.text = text;
 			this.region = region;
 			this.bounds = region.GetBoundingBox();
-			this.rotation = rotation;
 			this.type = type;
-			this.threshold = threshold;
 			this.votes = 1;
 		}
 
