@@ -4,7 +4,7 @@ namespace Barcodes
 
 	internal class Code39Reader : BarcodeDecoder
 	{
-		private const int StartStopCode = 39;
+		protected const int StartStopCode = 39;
 
 		private Hashtable patternTable;
 

@@ -7,8 +7,6 @@ namespace Barcodes
 	/// </summary>
 	internal class GradientFill : Code39Reader
 	{
-		private const int StartStop = 39;
-
 		internal GradientFill(bool checkSumFlag, bool code39Ex) : base(checkSumFlag, code39Ex)
 		{
 		}
@@ -18,7 +16,7 @@ namespace Barcodes
 			int best = 32767;
 			for (int i = (runs[0] == 0) ? 3 : 1; i + 9 <= runCount; i += 2)
 			{
-				if (this.MatchCharacter(runs, i, true) != StartStop)
+				if (this.MatchCharacter(runs, i, true) != StartStopCode)
 				{
 					continue;
 				}
@@ -32,11 +30,11 @@ namespace Barcodes
 				bool stop = i >= 11 && runs[i - 1] < width / 3 && this.MatchCharacter(runs, i - 10, true) != -1;
 				if (start)
 				{
-					this.method_5(x, y, runs, i, 9, angle, StartStop, true, group);
+					this.method_5(x, y, runs, i, 9, angle, StartStopCode, true, group);
 				}
 				if (stop)
 				{
-					this.method_5(x, y, runs, i, 9, angle, StartStop, false, group);
+					this.method_5(x, y, runs, i, 9, angle, StartStopCode, false, group);
 				}
 				if ((start || stop) && width < best)
 				{
