@@ -32,12 +32,7 @@ namespace A
 		/// </summary>
 		internal static byte smethod_6(byte value)
 		{
-			int result = 0;
-			for (int i = 0; i < 8; i++)
-			{
-				result = result << 1 | value >> i & 1;
-			}
-			return (byte)result;
+			return (byte)TiffEncoder.ReverseBits(value);
 		}
 
 		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)

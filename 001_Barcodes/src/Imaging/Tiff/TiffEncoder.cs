@@ -1174,7 +1174,7 @@ namespace Imaging.Tiff
 			}
 		}
 
-		private static int ReverseBits(int value)
+		internal static int ReverseBits(int value)
 		{
 			value = (((value << 7 & 128) | (value << 5 & 64) | (value << 3 & 32) | (value << 1 & 16) | (value >> 7 & 1) | (value >> 5 & 2) | (value >> 3 & 4) | (value >> 1 & 8)));
 			return value & 255;
