@@ -63,47 +63,26 @@ namespace Tests.Codecs
 		}
 
 		[Fact]
-		public void ReadImagesDecodesCcittG4Pages()
+		public void MultiPageLoaderDecodesCcittG4Pages()
 		{
 			// Bits set are black in a white-is-zero fax image.
 			Pixel black = (x, y) => (byte)((x / 5 + y / 3) % 2);
-			List<GifFrame> frames = Read(WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, 16, black, 40, 30, 21, 9));
-			Assert.Equal(2, frames.Count);
-			for (int page = 0; page < 2; page++)
-			{
-				GifHeader header = frames[page].GetHeader();
-				Assert.Equal(page == 0 ? 40u : 21u, header.Width);
-				Assert.Equal(page == 0 ? 30u : 9u, header.Height);
-				Assert.Equal(1, header.BitCount);
-				PaletteEntry[] palette = frames[page].GetColorTable();
-				byte[] row = new byte[RowMath.GetStride((int)header.Width, 1)];
-				for (int y = 0; y < header.Height; y++)
-				{
-					frames[page].ReadRow(row, y, row.Length);
-					for (int x = 0; x < header.Width; x++)
-					{
-						int index = row[x >> 3] >> 7 - (x & 7) & 1;
-						Assert.Equal(black(x, y) == 1 ? 0 : 255, palette[index].Red);
-					}
-				}
-			}
-		}
-
-		[Fact]
-		public void MultiPageLoaderGivesTiffPagesAsBitmaps()
-		{
-			Pixel black = (x, y) => (byte)(x == y ? 1 : 0);
 			string file = Path.GetTempFileName();
-			File.WriteAllBytes(file, WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, 20, black, 37, 20, 38, 20));
+			File.WriteAllBytes(file, WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, 16, black, 40, 30, 21, 9));
 			MultiPageLoader loader = MultiPageLoader.Load(file, global::Barcodes.ImageFormat.Tiff);
 			File.Delete(file);
 			Assert.Equal(2, loader.mList.Count);
-			Assert.Equal(38, loader.mList[1].Width);
-			for (int y = 0; y < 20; y++)
+			for (int page = 0; page < 2; page++)
 			{
-				for (int x = 0; x < 37; x++)
+				var bitmap = loader.mList[page];
+				Assert.Equal(page == 0 ? 40 : 21, bitmap.Width);
+				Assert.Equal(page == 0 ? 30 : 9, bitmap.Height);
+				for (int y = 0; y < bitmap.Height; y++)
 				{
-					Assert.Equal(black(x, y) == 1 ? 0 : 255, loader.mList[0].GetPixel(x, y).R);
+					for (int x = 0; x < bitmap.Width; x++)
+					{
+						Assert.Equal(black(x, y) == 1 ? 0 : 255, bitmap.GetPixel(x, y).R);
+					}
 				}
 			}
 		}
