@@ -1029,12 +1029,13 @@ namespace Barcodes
 			for (int i = 0; i < moduleCounts.Length; i++)
 			{
 				int modules = moduleCounts[i];
-				// Candidates need at least two pixels per module; since counts ascend, the rest
-				// are left at score 0.
+				// Candidates need at least two pixels per module; a count that needs more keeps
+				// score 0. The rectangle counts do not ascend (32 comes before 26), so the loop
+				// goes on.
 				bool tooShort = sideLength < modules * 2;
 				if (tooShort)
 				{
-					break;
+					continue;
 				}
 				int startX = this.Points.XCoords[fromCorner] + fromOffsetX / modules;
 				int startY = this.Points.YCoords[fromCorner] + fromOffsetY / modules;
