@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using BitMiracle.LibTiff.Classic;
+using Tests.Codecs;
 using TiffCompression = BitMiracle.LibTiff.Classic.Compression;
 using ZenteDor.Barcode.DetectBatch.Core;
 using ZXing;
@@ -84,27 +85,8 @@ namespace Tests.BatchService
             string page = lines[n];
             lines[n] = page.Substring(0, page.LastIndexOf('.')) + ".tif";
             using (Bitmap bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(Inter + page))))
-            using (Tiff tif = Tiff.Open(Inter + lines[n], "w"))
-            {
-                tif.SetField(TiffTag.IMAGEWIDTH, bmp.Width);
-                tif.SetField(TiffTag.IMAGELENGTH, bmp.Height);
-                tif.SetField(TiffTag.BITSPERSAMPLE, 1);
-                tif.SetField(TiffTag.SAMPLESPERPIXEL, 1);
-                tif.SetField(TiffTag.COMPRESSION, TiffCompression.CCITTFAX4);
-                tif.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISWHITE);
-                tif.SetField(TiffTag.XRESOLUTION, 200.0);
-                tif.SetField(TiffTag.YRESOLUTION, 200.0);
-                tif.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
-                tif.SetField(TiffTag.ROWSPERSTRIP, bmp.Height);
-                for (int y = 0; y < bmp.Height; y++)
-                {
-                    byte[] row = new byte[(bmp.Width + 7) / 8];
-                    for (int x = 0; x < bmp.Width; x++)
-                        if (bmp.GetPixel(x, y).GetBrightness() < 0.5f)
-                            row[x / 8] |= (byte)(0x80 >> (x % 8));
-                    tif.WriteScanline(row, y);
-                }
-            }
+                File.WriteAllBytes(Inter + lines[n], TiffReaderTests.WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, bmp.Height,
+                    (x, y) => (byte)(bmp.GetPixel(x, y).GetBrightness() < 0.5f ? 1 : 0), bmp.Width, bmp.Height));
             File.Delete(Inter + page);
             File.WriteAllLines(fil, lines);
         }

@@ -13,9 +13,10 @@ namespace Tests.Codecs
 {
 	public class TiffReaderTests
 	{
-		private delegate byte Pixel(int x, int y);
+		internal delegate byte Pixel(int x, int y);
 
-		private static byte[] WriteTiff(TiffCompression compression, int bitsPerSample, Photometric photometric, int rowsPerStrip, Pixel pixel, params int[] sizes)
+		/// <summary>Pages of the given sizes at 200 dpi, as a scanner writes them.</summary>
+		internal static byte[] WriteTiff(TiffCompression compression, int bitsPerSample, Photometric photometric, int rowsPerStrip, Pixel pixel, params int[] sizes)
 		{
 			MemoryStream memory = new MemoryStream();
 			Tiff tiff = Tiff.ClientOpen("test", "w", memory, new TiffStream());
@@ -29,6 +30,9 @@ namespace Tests.Codecs
 				tiff.SetField(TiffTag.PHOTOMETRIC, photometric);
 				tiff.SetField(TiffTag.COMPRESSION, compression);
 				tiff.SetField(TiffTag.ROWSPERSTRIP, rowsPerStrip);
+				tiff.SetField(TiffTag.XRESOLUTION, 200.0);
+				tiff.SetField(TiffTag.YRESOLUTION, 200.0);
+				tiff.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
 				byte[] row = new byte[(width * bitsPerSample + 7) / 8];
 				for (int y = 0; y < height; y++)
 				{
