@@ -45,6 +45,8 @@ namespace ZenteDor.General.Core.Threading
         }
         public void start()
         {
+            // Checked here, on the caller's thread, so the running worker keeps its handle.
+            if (status == StatusThread.RUNNING) throw new Exception("Thread is running");
             __thread = new System.Threading.Thread(execute);
             __thread.Name = name;
             __thread.Start();

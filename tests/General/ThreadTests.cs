@@ -45,6 +45,7 @@ namespace Tests.General
             Assert.True(named.started.WaitOne(5000));
             Assert.Equal("lector", named.ranOn);
             Assert.Equal(StatusThread.RUNNING, named.getStatus());
+            Assert.Equal("Thread is running", Assert.Throws<System.Exception>(() => named.start()).Message);
             named.release.Set();
             WaitFor(() => named.getStatus() == StatusThread.STOPPED);
             Assert.Equal(StatusThread.STOPPED, named.getStatus());
