@@ -36,13 +36,21 @@ namespace ZenteDor.General.Core
             }
             catch (Exception ex)
             {
-                string sSource = "BoticaSell"; // nombre del origen del evento
-                // The event source is created only when missing because creating an existing one
-                // fails.
-                if (!EventLog.SourceExists(sSource))
-                    EventLog.CreateEventSource(sSource, "Application");
-                //escribimos el Evento
-                EventLog.WriteEntry(sSource, ex.ToString());
+                try
+                {
+                    string sSource = "BoticaSell"; // nombre del origen del evento
+                    // The event source is created only when missing because creating an existing one
+                    // fails.
+                    if (!EventLog.SourceExists(sSource))
+                        EventLog.CreateEventSource(sSource, "Application");
+                    //escribimos el Evento
+                    EventLog.WriteEntry(sSource, ex.ToString());
+                }
+                catch (Exception)
+                {
+                    // Without rights on the event log (no administrator) the error is dropped, as
+                    // the other overload does, so logging never fails the caller.
+                }
             }
         }
         /// <summary>

@@ -55,11 +55,18 @@ namespace Tests.General
                 Assert.Equal(2, lines.Length);
                 Assert.EndsWith("[primero]", lines[0].TrimEnd('\r'));
                 Assert.EndsWith("[segundo][Main]", lines[1].TrimEnd('\r'));
+
+                // The log file cannot be opened and the event log cannot be written either.
+                File.Delete(path);
+                Directory.CreateDirectory(path);
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:/dev/null/log");
+                logger.Write("sin permisos");
             }
             finally
             {
                 DEBUG.setLoggin(false);
-                File.Delete(path);
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+                if (Directory.Exists(path)) Directory.Delete(path); else File.Delete(path);
             }
         }
     }
