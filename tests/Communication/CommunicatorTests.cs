@@ -19,14 +19,25 @@ namespace Tests.Communication
         static void Exchange(Communicator c, Socket peer)
         {
             c.setTimeout(3000);
+            peer.ReceiveTimeout = 3000;
             Assert.Equal(15, c.Write("hello"));
             Assert.Equal("0000000005hello", Receive(peer, 15));
+            Assert.Equal(2, c.Write(new byte[] { 65, 7 }));
+            Assert.Equal("0000000002A\u0007", Receive(peer, 12));
             peer.Send(Encoding.ASCII.GetBytes("0000000003abc0000000006second"));
             Assert.Equal("abc", c.Read());
             Assert.Equal("second", c.Read());
+            // The length prefix arrives in two segments.
+            peer.Send(Encoding.ASCII.GetBytes("00000"));
+            string read = null;
+            var reading = new System.Threading.Thread(() => read = c.Read());
+            reading.Start();
+            System.Threading.Thread.Sleep(300);
+            peer.Send(Encoding.ASCII.GetBytes("00002ok"));
+            reading.Join();
+            Assert.Equal("ok", read);
             c.Disconnect();
             Assert.False(c.isConnected());
-            peer.ReceiveTimeout = 3000;
             Assert.Equal(0, peer.Receive(new byte[1]));
         }
 

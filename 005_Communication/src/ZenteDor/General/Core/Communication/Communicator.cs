@@ -220,7 +220,8 @@ namespace ZenteDor.General.Core.Communication
                 if (this.reader == null)
                     this.reader = new System.IO.StreamReader(new NetworkStream(this.socket));
                 var buffer = new char[10];
-                if (this.reader.Read(buffer,0,10) <= 0)
+                // ReadBlock waits for all ten digits, which may arrive in several segments.
+                if (this.reader.ReadBlock(buffer,0,10) < 10)
                     return null;
                 int size = 0;
                 try
@@ -282,10 +283,11 @@ namespace ZenteDor.General.Core.Communication
                     this.firstOperation = 2;
                 var stream = new NetworkStream(this.socket);
                 this.writer = new System.IO.StreamWriter(stream);
-                // Each byte goes out as its decimal text with no separator or length prefix, so
-                // bytes 65 and 7 are sent as "657".
+                // Framed as Write(string) frames text, one character per byte, so bytes 65 and 7
+                // are sent as "0000000002A\u0007" and Read gives them back as "A\u0007".
+                this.writer.Write(message.Length.ToString().PadLeft(10,'0'));
                 foreach (var c in message)
-                    this.writer.Write((int) c);
+                    this.writer.Write((char) c);
 
                 this.writer.Flush();
 

@@ -43,10 +43,12 @@ namespace ZenteDor.General.Core.Communication
                 ftpRequest.ContentLength = fileContents.Length;
 
                 //Grab the request stream and write the contents of the file to it.
-                Stream requestStream = ftpRequest.GetRequestStream();
-                // ContentLength was set to this exact byte count before the stream was requested.
-                requestStream.Write(fileContents, 0, fileContents.Length);
-                requestStream.Close();
+                using (Stream requestStream = ftpRequest.GetRequestStream())
+                {
+                    // ContentLength was set to this exact byte count before the stream was requested.
+                    requestStream.Write(fileContents, 0, fileContents.Length);
+                    requestStream.Close();
+                }
 
                 // Grab the response so we get the status info in the 'response'
                 FtpWebResponse response = (FtpWebResponse)ftpRequest.GetResponse();

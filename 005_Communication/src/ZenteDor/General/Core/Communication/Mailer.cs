@@ -66,11 +66,13 @@ namespace ZenteDor.General.Core.Communication
 
                 }
 
-                var smtp = new SmtpClient(this.IPServer);
-                smtp.Credentials = CredentialCache.DefaultNetworkCredentials;
-                // 300000 ms is five minutes.
-                smtp.Timeout = 300000;
-                smtp.Send(message);
+                using (var smtp = new SmtpClient(this.IPServer))
+                {
+                    smtp.Credentials = CredentialCache.DefaultNetworkCredentials;
+                    // 300000 ms is five minutes.
+                    smtp.Timeout = 300000;
+                    smtp.Send(message);
+                }
                 // Disposing the attachments releases the file handles they hold open; the catch
                 // does the same on failure.
                 message.Attachments.Dispose();

@@ -136,8 +136,10 @@ namespace ZenteDor.General.Core.Communication
                 }
                 finally
                 {
-                    // Cleared even if QUIT cannot be sent, so connect can be called again. The
-                    // QUIT reply is not read.
+                    // Closed and cleared even if QUIT cannot be sent, so connect can be called again.
+                    // The QUIT reply is not read.
+                    if (socket != null)
+                        socket.Close();
                     socket = null;
                 }
             }
@@ -208,8 +210,10 @@ namespace ZenteDor.General.Core.Communication
                 // directory.
                 System.String filename = file.Name;
 
-                // The overload below closes the stream after a completed transfer.
-                return stor(new FileStream(file.FullName, FileMode.Open, FileAccess.Read), filename);
+                // The overload below closes the stream after a completed transfer; using closes it
+                // when the transfer fails.
+                using (FileStream input = new FileStream(file.FullName, FileMode.Open, FileAccess.Read))
+                    return stor(input, filename);
             }
         }
 
@@ -261,8 +265,10 @@ namespace ZenteDor.General.Core.Communication
                 TcpClient dataSocket = new TcpClient(ip, port);
 
                 response = readAll();
-                if (!response.StartsWith("150"))
+                // 150 opens the data connection; 125 says it is already open.
+                if (!response.StartsWith("150") && !response.StartsWith("125"))
                 {
+                    dataSocket.Close();
                     throw new System.IO.IOException("SimpleFTP was not allowed to send the file: " + response);
                 }
 
@@ -387,7 +393,7 @@ namespace ZenteDor.General.Core.Communication
             // reply code via StartsWith.
             do
             {
-                sbyte c = (sbyte)reader.Read();
+                char c = (char)reader.Read();
                 line += ((char)c).ToString();
                 ready = (reader.Peek() != -1);
                 if (DEBUG) System.Console.Out.WriteLine("< " + ((char)c).ToString());
