@@ -130,8 +130,8 @@ namespace ZenteDor.General.Core.DataBase
 			{
 				throw new Exception("Need connection first.");
 			}
-			// Every command below joins oTran while it is set. It is cleared only by Disconnect,
-			// not by a commit or rollback.
+			// Every command below joins oTran while it is set. A commit, a rollback or Disconnect
+			// clears it.
 			oTran = oCn.BeginTransaction();
 		}
 
@@ -141,13 +141,19 @@ namespace ZenteDor.General.Core.DataBase
 		public void CommitTransaction()
 		{
 			if (oCn.State == ConnectionState.Open && oTran != null)
+			{
 				oTran.Commit();
+				oTran = null;
+			}
 		}
 
 		public void RollbackTransaction()
 		{
 			if (oCn.State == ConnectionState.Open && oTran != null)
+			{
 				oTran.Rollback();
+				oTran = null;
+			}
 		}
 
 		#endregion
@@ -264,14 +270,6 @@ namespace ZenteDor.General.Core.DataBase
 
 					odr = oCmd.ExecuteReader();
 
-					// Output values are copied back by index, which relies on oCmd.Parameters
-					// keeping the order they were added in.
-					for(int i = 0; i < parameters.GetLength(0);i++)
-					{
-						if(parameters[i].Direction == Parameter.Directions.InOut || parameters[i].Direction == Parameter.Directions.Out)
-							parameters[i].Value = oCmd.Parameters[i].Value;
-					}
-
 					// No rows gives null rather than an empty table, and the early return closes
 					// the reader and command itself.
 					if (odr.HasRows)
@@ -279,6 +277,12 @@ namespace ZenteDor.General.Core.DataBase
 					else
 					{
 						odr.Close();
+						// OLE DB sets output values only once the reader is closed.
+						for(int i = 0; i < parameters.GetLength(0);i++)
+						{
+							if(parameters[i].Direction == Parameter.Directions.InOut || parameters[i].Direction == Parameter.Directions.Out)
+								parameters[i].Value = oCmd.Parameters[i].Value;
+						}
 						oCmd.Dispose();
 						if (!this.isHandledConnected)
 							CloseConnection();
@@ -307,6 +311,15 @@ namespace ZenteDor.General.Core.DataBase
 
 					odr.Close();
 					odr = null;
+
+					// Output values are copied back by index, which relies on oCmd.Parameters
+					// keeping the order they were added in. OLE DB sets them only once the reader
+					// is closed.
+					for(int i = 0; i < parameters.GetLength(0);i++)
+					{
+						if(parameters[i].Direction == Parameter.Directions.InOut || parameters[i].Direction == Parameter.Directions.Out)
+							parameters[i].Value = oCmd.Parameters[i].Value;
+					}
 					oCmd.Dispose();
 					oCmd = null;
 
@@ -350,7 +363,7 @@ namespace ZenteDor.General.Core.DataBase
 					oDa.SelectCommand.Transaction = oTran;
 			
 				// A table that is not already in the DataSet is created here and added only if it
-				// gets rows. An existing table is refilled in place.
+				// gets rows. An existing table is refilled in place and stays where it is.
 				if(oDt == null)
 					oDt = new DataTable(dataTableName);
 
@@ -363,7 +376,7 @@ namespace ZenteDor.General.Core.DataBase
 					oDt.Dispose();
 					oDt = null;
 				}
-				else
+				else if (oDt.DataSet != dataset)
 					dataset.Tables.Add(oDt);
 
 				oDa.Dispose();
@@ -413,9 +426,9 @@ namespace ZenteDor.General.Core.DataBase
 
 				object valor = cmd.ExecuteScalar();
 
-				// A null or DBNull result becomes -1. Any other value is cast to decimal, for
-				// example 42m becomes 42L; a non-decimal type throws.
-				long lastIdentity = (valor == null || valor == DBNull.Value)?(-1):(System.Decimal.ToInt64((System.Decimal)valor));
+				// A null or DBNull result becomes -1. Any other number is converted, for example 42m
+				// (SQL Server) or 42 (Access) becomes 42L.
+				long lastIdentity = (valor == null || valor == DBNull.Value)?(-1):(Convert.ToInt64(valor));
 
 				cmd.Dispose();
 				cmd = null;

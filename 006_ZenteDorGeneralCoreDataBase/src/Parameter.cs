@@ -129,9 +129,9 @@ namespace ZenteDor.General.Core.DataBase
 			strParameterName  = name;
 			oParameterValue   = value;
 			oType             = Types.Varchar;
-			// A null value throws here. The size is the text length, for example "abc" gives 3,
-			// which can truncate a longer output value.
-			intSize =  value.ToString().Length;
+			// The size is the text length, for example "abc" gives 3 and null gives 0, which can
+			// truncate a longer output value.
+			intSize =  Convert.ToString(value).Length;
             oDirection        = Directions.In;
 		}
 
@@ -143,7 +143,7 @@ namespace ZenteDor.General.Core.DataBase
 
 			// For other types the size stays 0, leaving it to the provider.
 			if(type == Types.Varchar || type == Types.Char)
-				intSize       = value.ToString().Length;
+				intSize       = Convert.ToString(value).Length;
 
 			oDirection        = Directions.In;
 		}
@@ -155,7 +155,7 @@ namespace ZenteDor.General.Core.DataBase
 			oParameterValue   = value;
 			oDirection        = direction;
 			oType             = Types.Varchar;
-			intSize           = value.ToString().Length;
+			intSize           = Convert.ToString(value).Length;
 		}
 
 		public Parameter(string name,object value,Types type,Directions direction)
