@@ -491,11 +491,15 @@ namespace SelmeTec
             XFont font = new XFont("Verdana", 12);
             
             gfx.DrawString(text, font, XBrushes.Black, 80.0, 600.0, XStringFormats.Default);
+            gfx.Dispose();
 
             // GetTempFileName creates a zero-byte file. The PDF is written to that name plus
             // ".pdf", so the shell opens it by extension.
             string tempName = System.IO.Path.GetTempFileName() + ".pdf";
             document.Save(tempName);
+            document.Dispose();
+            barcodeStream.Dispose();
+            barcode.Dispose();
 
             // Open the PDF in the default editor
             System.Diagnostics.Process.Start(tempName);
@@ -508,10 +512,13 @@ namespace SelmeTec
 
         /// <summary>
         /// KeyPreview is set on the form, so these keys work whatever control has focus. F2 adds
-        /// even under the root, F3 skips the root, and F10 acts only at level 3.
+        /// even under the root, F3 skips the root, and F10 acts only at level 3. With no node
+        /// selected they do nothing.
         /// </summary>
         private void ConfigurationDocumentalStructure_KeyUp(object sender, KeyEventArgs e)
         {
+            if (tvDocumentalStructure.SelectedNode == null)
+                return;
             if (e.KeyCode == Keys.F2)
             {
                 if (tvDocumentalStructure.SelectedNode.Level >= 0)

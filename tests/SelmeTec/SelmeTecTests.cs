@@ -191,6 +191,9 @@ namespace Tests
             var f = Open(Write("s.go", Sample));
             Click(f, "btnNew");
             Assert.Empty(Tree(f).Nodes.Cast<TreeNode>().Single().Nodes);
+            Assert.Null(Tree(f).SelectedNode);
+            foreach (Keys key in new[] { Keys.F2, Keys.F3, Keys.F10 })
+                Key(f, key);
             Assert.EndsWith("NewStructure.go", Find<TextBox>(f, "txtFileName").Text);
         }
 
