@@ -36,7 +36,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
             }
             return false;
         }
-        public void moveFiles(string filename, string pathDestination, bool correctIndexation, ArrayList toDeleteSeparator, bool isXMLIndex)
+        public bool moveFiles(string filename, string pathDestination, bool correctIndexation, ArrayList toDeleteSeparator, bool isXMLIndex)
         {
 
             try
@@ -101,13 +101,14 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 }
 
 
-
+                return true;
             }
             catch (Exception ex)
             {
-                // Errors here are only recorded in strCurrentError, not rethrown. A partly moved
-                // batch is therefore not reported by the caller's return value.
+                // Errors here are recorded in strCurrentError, not rethrown, and reported by
+                // returning false, so the caller does not report a partly moved batch as processed.
                 strCurrentError = "Error moving files:" + ex.ToString();
+                return false;
             }
         }
         public string getBarcode(string filename, int barcodeType)
@@ -312,7 +313,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
 
             //Move files to destination
 
-            moveFiles(tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")), data.FinalPath, true, sepFilesToDelete, config.XmlIndex || config.IndexByGroup);
+            if (!moveFiles(tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")), data.FinalPath, true, sepFilesToDelete, config.XmlIndex || config.IndexByGroup))
+                return false;
             DateTime endTime = DateTime.Now;
             //Log the processing part
             logger.Write("Processed batch:" + tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")) + " - Files:" + (allLines.Length - 2) + " - Time:" + (endTime - initTime).TotalMilliseconds + " ms");

@@ -172,7 +172,7 @@ namespace Tests.BatchService
         }
 
         [Fact]
-        public void NextGMovesABatchWithoutFirstBarcodeToTheErrorFolder()
+        public void NextGFailsABatchWithoutFirstBarcodeOrWhosePagesCannotBeMoved()
         {
             BarcoderNG w = (BarcoderNG)f.Load("").Processors[0];
             string fil = f.Batch("b6", "png", null, Code(BarcodeFormat.CODE_128, "X123"));
@@ -180,6 +180,8 @@ namespace Tests.BatchService
             Assert.Empty(f.Files(f.Inter));
             Assert.Empty(f.Files(f.Final));
             Assert.Equal(new[] { "b6.dtg", "b6.fil", "b6_0.png", "b6_1.png" }, f.Files(f.Error));
+            Directory.Delete(f.Final);
+            Assert.False(w.doNormalIndex(f.Batch("b7", "png", Code(BarcodeFormat.CODE_128, "X123"))));
         }
 
         [Fact]
