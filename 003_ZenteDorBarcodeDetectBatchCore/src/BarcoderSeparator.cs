@@ -440,14 +440,15 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                 // non-empty read counts as a separator.
                 string strCode=getBarcode(data.IntermediaPath+pathfiles[i],9);                
                 if (!strCode.Equals("")){
-                    strCurrentBarCode = strCode;
                     logger.Write("Found a barcode:" + strCode);
                     // When a code is found, the pages gathered so far become one document. The
-                    // file name uses the code just read plus a timestamp down to the millisecond,
-                    // so two documents closed within one second still get distinct names.
+                    // file name uses the code of the separator before them (none before the first)
+                    // plus a timestamp down to the millisecond, so two documents closed within one
+                    // second still get distinct names.
                     if(filesLocal.Count>0)
                         doSaveMultiWithIndex(filesLocal,strCurrentBarCode,
                             strCurrentBarCode+"-"+DateTime.Now.ToString("yyyyMMddHHmmssfff")+".pdf","Separator",filename+".dtg");
+                    strCurrentBarCode = strCode;
                     // With UseSeparator, the barcode page is only marked for the count and is not
                     // added to any document. Without it, the barcode page opens the next document.
                     if (config.UseSeparator){

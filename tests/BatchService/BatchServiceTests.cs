@@ -188,8 +188,8 @@ namespace Tests.BatchService
         public void SeparatorSplitsTheBatchIntoPdfsNamedByTheirQrCode()
         {
             BarcoderSeparator w = (BarcoderSeparator)f.Load("<ProcessorType>separator</ProcessorType><FormatConsolidate>pdf</FormatConsolidate>").Processors[0];
-            string fil = f.Batch("b7", "png", null, null, Code(BarcodeFormat.QR_CODE, "EXP-1"), null, Code(BarcodeFormat.QR_CODE, "EXP-2"));
-            f.G4Page(fil, 1);
+            string fil = f.Batch("b7", "png", Code(BarcodeFormat.QR_CODE, "EXP-1"), null, null, Code(BarcodeFormat.QR_CODE, "EXP-2"), null);
+            f.G4Page(fil, 2);
             Assert.True(w.doMultiIndex(fil));
             Assert.Empty(f.Files(f.Inter));
             string[] pdfs = f.Files(f.Final);
