@@ -416,14 +416,15 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
             // shares that name.
             string filename=tmpCurrentFilenameGo.Substring(0,tmpCurrentFilenameGo.LastIndexOf("."));
             
-            // In the .dtg file, line 0 holds the office title and line 1 holds the mail flag,
-            // which is true only when the line reads "TRUE" in any letter case. A .dtg file with
-            // fewer than two lines throws here.
+            // In the .dtg file, line 0 holds the office title, the mail subject, and line 1 holds
+            // the mail flag, which is true only when the line reads "TRUE" in any letter case. A
+            // .dtg file with fewer than two lines throws here.
             string[] dataBatch = System.IO.File.ReadAllLines(filename + ".dtg");
             if (dataBatch.Length>=0)
                 officeTitle = dataBatch[0];
             else
                 officeTitle="";
+            strTitleToEMail = officeTitle;
             flagSendMail = dataBatch[1].ToUpper().Equals("TRUE");
             logger.Write("Starting processing batch:" + filename + " - Files:" + (pathfiles.Length-2));
             

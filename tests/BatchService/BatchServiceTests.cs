@@ -214,8 +214,9 @@ namespace Tests.BatchService
             try
             {
                 WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, 20);
-                w = (Barcoder)f.Load("<activeEmail>yes</activeEmail><toEmail>ops@example.com</toEmail><fromEmail>scanner@example.com</fromEmail>"
-                    + "<passwordEmail></passwordEmail><hostEmail>127.0.0.1</hostEmail><portEmail>" + port + "</portEmail><ShowProcess>yes</ShowProcess>").Processors[0];
+                string mail = "<activeEmail>yes</activeEmail><toEmail>ops@example.com</toEmail><fromEmail>scanner@example.com</fromEmail>"
+                    + "<passwordEmail></passwordEmail><hostEmail>127.0.0.1</hostEmail><portEmail>" + port + "</portEmail>";
+                w = (Barcoder)f.Load(mail + "<ShowProcess>yes</ShowProcess>").Processors[0];
                 f.Batch("m1", "png", Code(BarcodeFormat.CODE_128, "X123"), null);
                 f.Batch("m2", "png", null, null);
                 w.start();
@@ -226,6 +227,11 @@ namespace Tests.BatchService
                 Assert.Single(mails, m => m.Contains("Subject: ERROR: PROC1|OFICINA - ") && m.Contains("Barcode not detected on 1st page"));
                 w.Stop();
                 WaitFor(() => w.getStatus() == StatusThread.STOPPED, 30);
+                w = (Barcoder)f.Load(mail + "<ProcessorType>separator</ProcessorType><FormatConsolidate>pdf</FormatConsolidate>").Processors[0];
+                f.Batch("m3", "png", Code(BarcodeFormat.QR_CODE, "EXP-1"), null);
+                w.start();
+                WaitFor(() => Directory.GetFiles(mailbox + "/new").Length == 3, 60);
+                Assert.Single(Directory.GetFiles(mailbox + "/new").Select(File.ReadAllText), m => m.Contains("Subject: PROC1|OFICINA") && m.Contains("SEPARADORES:1"));
             }
             finally
             {
