@@ -558,8 +558,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
             int pixelValue = 128;
             int height = source.Height;
             int width = source.Width;
-            // A pixel becomes a set (white) bit only when the sum of its three read bytes is above
-            // 500. With opaque alpha at 255, green plus red must exceed 245 to pass.
+            // A pixel becomes a set (white) bit only when the sum of its blue, green and red bytes
+            // is above 500.
             int threshold = 500;
 
             for (int y = 0; y < height; y++)
@@ -575,7 +575,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 for (int x = 0; x < width; x++)
                 {
                     // Compute pixel brightness
-                    pixelTotal = sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2] + sourceBuffer[sourceIndex + 3];
+                    pixelTotal = sourceBuffer[sourceIndex] + sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2];
                     if (pixelTotal > threshold)
                     {
                         destinationValue += (byte)pixelValue;

@@ -324,10 +324,10 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                 destinationValue = 0;
                 pixelValue = 128;
                 for (int x = 0; x < width; x++){
-                    // This sums bytes 1 to 3 of each 4-byte pixel, giving at most 765. Anything
-                    // above 500 becomes a set bit. For example, 200+200+200=600 is set, and
-                    // 150+150+150=450 stays clear.
-                    pixelTotal = sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2] + sourceBuffer[sourceIndex + 3];
+                    // This sums bytes 0 to 2 (blue, green, red) of each 4-byte pixel, giving at
+                    // most 765. Anything above 500 becomes a set bit. For example, 200+200+200=600
+                    // is set, and 150+150+150=450 stays clear.
+                    pixelTotal = sourceBuffer[sourceIndex] + sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2];
                     if (pixelTotal > threshold){
                         destinationValue += (byte)pixelValue;
                     }

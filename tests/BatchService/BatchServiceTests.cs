@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -198,6 +199,9 @@ namespace Tests.BatchService
             Assert.Matches(@"^EXP-2-\d{17}\.pdf$", pdfs[1]);
             Assert.Equal(2, PdfReader.Open(f.Final + pdfs[0], PdfDocumentOpenMode.Import).PageCount);
             Assert.Equal(1, PdfReader.Open(f.Final + pdfs[1], PdfDocumentOpenMode.Import).PageCount);
+            Bitmap gray = new Bitmap(1, 1); // the TIFF consolidation's bitonal conversion: mid-gray turns black
+            gray.SetPixel(0, 0, Color.Gray);
+            Assert.Equal(Color.Black.ToArgb(), w.ConvertToBitonal(gray).GetPixel(0, 0).ToArgb());
         }
 
         [Fact]
