@@ -340,7 +340,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 {
                     // PDFsharp imports PNG, JPEG and BMP but not TIFF: such a page goes in as PNG.
                     MemoryStream png = new MemoryStream();
-                    FromFile(data.IntermediaPath + file).Save(png, ImageFormat.Png);
+                    using (Image tiff = FromFile(data.IntermediaPath + file))
+                        tiff.Save(png, ImageFormat.Png);
                     image = XImage.FromStream(png);
                 }
 
@@ -422,8 +423,11 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                             break;
                         // Every page is replaced by a bitonal copy because CCITT Group 4
                         // compression only accepts 1bpp images. Pages after the first null are
-                        // left unconverted.
-                        bmp[i] = ConvertToBitonal((Bitmap)bmp[i].Clone());
+                        // left unconverted. The page and its clone are released.
+                        Bitmap page = (Bitmap)bmp[i].Clone();
+                        bmp[i].Dispose();
+                        bmp[i] = ConvertToBitonal(page);
+                        page.Dispose();
                     }
 
                     if (bmp.Length == 1)

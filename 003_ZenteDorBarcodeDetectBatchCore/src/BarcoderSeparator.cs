@@ -145,7 +145,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                 catch (InvalidOperationException){
                     // A page PDFsharp cannot import (TIFF) is handed to it as PNG.
                     MemoryStream png = new MemoryStream();
-                    FromFile(data.IntermediaPath + current).Save(png, ImageFormat.Png);
+                    using (Image tiff = FromFile(data.IntermediaPath + current))
+                        tiff.Save(png, ImageFormat.Png);
                     xImage = XImage.FromStream(png);
                 }
                 
@@ -197,8 +198,11 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                         if (bmp[i] == null)
                             break;                        
                         // A clone is converted so the bitmap produced by FromFile is replaced by a
-                        // 1-bit copy. CCITT4 compression needs bilevel images.
-                        bmp[i] = ConvertToBitonal((Bitmap) bmp[i].Clone());
+                        // 1-bit copy. CCITT4 compression needs bilevel images. Both are released.
+                        Bitmap page = (Bitmap) bmp[i].Clone();
+                        bmp[i].Dispose();
+                        bmp[i] = ConvertToBitonal(page);
+                        page.Dispose();
                     }
                     if (bmp.Length == 1){
                         EncoderParameters encoderParams = new EncoderParameters(1);
