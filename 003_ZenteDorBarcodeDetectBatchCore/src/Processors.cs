@@ -45,9 +45,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
         }
         public void Stop()
         {
-            // Also guards against a list not yet built; config itself is only set once run has
-            // begun.
-            if (this.config.Processors == null) return;
+            // Returns quietly before run has set config or while the list is not yet built.
+            if (this.config == null || this.config.Processors == null) return;
             foreach(Barcoder barcoder in this.config.Processors)
             {
                 try
