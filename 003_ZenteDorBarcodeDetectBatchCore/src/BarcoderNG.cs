@@ -36,7 +36,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
             }
             return false;
         }
-        public void moveFiles(string filename, string pathDestination, bool correctIndexation, ArrayList toDeleteSeparator, bool isXMLIndex)
+        public bool moveFiles(string filename, string pathDestination, bool correctIndexation, ArrayList toDeleteSeparator, bool isXMLIndex)
         {
 
             try
@@ -101,13 +101,14 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 }
 
 
-
+                return true;
             }
             catch (Exception ex)
             {
-                // Errors here are only recorded in strCurrentError, not rethrown. A partly moved
-                // batch is therefore not reported by the caller's return value.
+                // Errors here are recorded in strCurrentError, not rethrown, and reported by
+                // returning false, so the caller does not report a partly moved batch as processed.
                 strCurrentError = "Error moving files:" + ex.ToString();
+                return false;
             }
         }
         public string getBarcode(string filename, int barcodeType)
@@ -312,7 +313,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
 
             //Move files to destination
 
-            moveFiles(tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")), data.FinalPath, true, sepFilesToDelete, config.XmlIndex || config.IndexByGroup);
+            if (!moveFiles(tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")), data.FinalPath, true, sepFilesToDelete, config.XmlIndex || config.IndexByGroup))
+                return false;
             DateTime endTime = DateTime.Now;
             //Log the processing part
             logger.Write("Processed batch:" + tmpCurrentFilenameGo.Substring(0, tmpCurrentFilenameGo.LastIndexOf(".")) + " - Files:" + (allLines.Length - 2) + " - Time:" + (endTime - initTime).TotalMilliseconds + " ms");
@@ -338,7 +340,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 {
                     // PDFsharp imports PNG, JPEG and BMP but not TIFF: such a page goes in as PNG.
                     MemoryStream png = new MemoryStream();
-                    FromFile(data.IntermediaPath + file).Save(png, ImageFormat.Png);
+                    using (Image tiff = FromFile(data.IntermediaPath + file))
+                        tiff.Save(png, ImageFormat.Png);
                     image = XImage.FromStream(png);
                 }
 
@@ -420,8 +423,11 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                             break;
                         // Every page is replaced by a bitonal copy because CCITT Group 4
                         // compression only accepts 1bpp images. Pages after the first null are
-                        // left unconverted.
-                        bmp[i] = ConvertToBitonal((Bitmap)bmp[i].Clone());
+                        // left unconverted. The page and its clone are released.
+                        Bitmap page = (Bitmap)bmp[i].Clone();
+                        bmp[i].Dispose();
+                        bmp[i] = ConvertToBitonal(page);
+                        page.Dispose();
                     }
 
                     if (bmp.Length == 1)
@@ -556,8 +562,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core
             int pixelValue = 128;
             int height = source.Height;
             int width = source.Width;
-            // A pixel becomes a set (white) bit only when the sum of its three read bytes is above
-            // 500. With opaque alpha at 255, green plus red must exceed 245 to pass.
+            // A pixel becomes a set (white) bit only when the sum of its blue, green and red bytes
+            // is above 500.
             int threshold = 500;
 
             for (int y = 0; y < height; y++)
@@ -573,7 +579,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 for (int x = 0; x < width; x++)
                 {
                     // Compute pixel brightness
-                    pixelTotal = sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2] + sourceBuffer[sourceIndex + 3];
+                    pixelTotal = sourceBuffer[sourceIndex] + sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2];
                     if (pixelTotal > threshold)
                     {
                         destinationValue += (byte)pixelValue;

@@ -145,7 +145,8 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                 catch (InvalidOperationException){
                     // A page PDFsharp cannot import (TIFF) is handed to it as PNG.
                     MemoryStream png = new MemoryStream();
-                    FromFile(data.IntermediaPath + current).Save(png, ImageFormat.Png);
+                    using (Image tiff = FromFile(data.IntermediaPath + current))
+                        tiff.Save(png, ImageFormat.Png);
                     xImage = XImage.FromStream(png);
                 }
                 
@@ -197,8 +198,11 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                         if (bmp[i] == null)
                             break;                        
                         // A clone is converted so the bitmap produced by FromFile is replaced by a
-                        // 1-bit copy. CCITT4 compression needs bilevel images.
-                        bmp[i] = ConvertToBitonal((Bitmap) bmp[i].Clone());
+                        // 1-bit copy. CCITT4 compression needs bilevel images. Both are released.
+                        Bitmap page = (Bitmap) bmp[i].Clone();
+                        bmp[i].Dispose();
+                        bmp[i] = ConvertToBitonal(page);
+                        page.Dispose();
                     }
                     if (bmp.Length == 1){
                         EncoderParameters encoderParams = new EncoderParameters(1);
@@ -324,10 +328,10 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                 destinationValue = 0;
                 pixelValue = 128;
                 for (int x = 0; x < width; x++){
-                    // This sums bytes 1 to 3 of each 4-byte pixel, giving at most 765. Anything
-                    // above 500 becomes a set bit. For example, 200+200+200=600 is set, and
-                    // 150+150+150=450 stays clear.
-                    pixelTotal = sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2] + sourceBuffer[sourceIndex + 3];
+                    // This sums bytes 0 to 2 (blue, green, red) of each 4-byte pixel, giving at
+                    // most 765. Anything above 500 becomes a set bit. For example, 200+200+200=600
+                    // is set, and 150+150+150=450 stays clear.
+                    pixelTotal = sourceBuffer[sourceIndex] + sourceBuffer[sourceIndex + 1] + sourceBuffer[sourceIndex + 2];
                     if (pixelTotal > threshold){
                         destinationValue += (byte)pixelValue;
                     }
@@ -416,14 +420,15 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
             // shares that name.
             string filename=tmpCurrentFilenameGo.Substring(0,tmpCurrentFilenameGo.LastIndexOf("."));
             
-            // In the .dtg file, line 0 holds the office title and line 1 holds the mail flag,
-            // which is true only when the line reads "TRUE" in any letter case. A .dtg file with
-            // fewer than two lines throws here.
+            // In the .dtg file, line 0 holds the office title, the mail subject, and line 1 holds
+            // the mail flag, which is true only when the line reads "TRUE" in any letter case. A
+            // .dtg file with fewer than two lines throws here.
             string[] dataBatch = System.IO.File.ReadAllLines(filename + ".dtg");
             if (dataBatch.Length>=0)
                 officeTitle = dataBatch[0];
             else
                 officeTitle="";
+            strTitleToEMail = officeTitle;
             flagSendMail = dataBatch[1].ToUpper().Equals("TRUE");
             logger.Write("Starting processing batch:" + filename + " - Files:" + (pathfiles.Length-2));
             
@@ -440,14 +445,15 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
                 // non-empty read counts as a separator.
                 string strCode=getBarcode(data.IntermediaPath+pathfiles[i],9);                
                 if (!strCode.Equals("")){
-                    strCurrentBarCode = strCode;
                     logger.Write("Found a barcode:" + strCode);
                     // When a code is found, the pages gathered so far become one document. The
-                    // file name uses the code just read plus a timestamp down to the millisecond,
-                    // so two documents closed within one second still get distinct names.
+                    // file name uses the code of the separator before them (none before the first)
+                    // plus a timestamp down to the millisecond, so two documents closed within one
+                    // second still get distinct names.
                     if(filesLocal.Count>0)
                         doSaveMultiWithIndex(filesLocal,strCurrentBarCode,
                             strCurrentBarCode+"-"+DateTime.Now.ToString("yyyyMMddHHmmssfff")+".pdf","Separator",filename+".dtg");
+                    strCurrentBarCode = strCode;
                     // With UseSeparator, the barcode page is only marked for the count and is not
                     // added to any document. Without it, the barcode page opens the next document.
                     if (config.UseSeparator){

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -172,7 +173,7 @@ namespace Tests.BatchService
         }
 
         [Fact]
-        public void NextGMovesABatchWithoutFirstBarcodeToTheErrorFolder()
+        public void NextGFailsABatchWithoutFirstBarcodeOrWhosePagesCannotBeMoved()
         {
             BarcoderNG w = (BarcoderNG)f.Load("").Processors[0];
             string fil = f.Batch("b6", "png", null, Code(BarcodeFormat.CODE_128, "X123"));
@@ -180,14 +181,16 @@ namespace Tests.BatchService
             Assert.Empty(f.Files(f.Inter));
             Assert.Empty(f.Files(f.Final));
             Assert.Equal(new[] { "b6.dtg", "b6.fil", "b6_0.png", "b6_1.png" }, f.Files(f.Error));
+            Directory.Delete(f.Final);
+            Assert.False(w.doNormalIndex(f.Batch("b7", "png", Code(BarcodeFormat.CODE_128, "X123"))));
         }
 
         [Fact]
         public void SeparatorSplitsTheBatchIntoPdfsNamedByTheirQrCode()
         {
             BarcoderSeparator w = (BarcoderSeparator)f.Load("<ProcessorType>separator</ProcessorType><FormatConsolidate>pdf</FormatConsolidate>").Processors[0];
-            string fil = f.Batch("b7", "png", null, null, Code(BarcodeFormat.QR_CODE, "EXP-1"), null, Code(BarcodeFormat.QR_CODE, "EXP-2"));
-            f.G4Page(fil, 1);
+            string fil = f.Batch("b7", "png", Code(BarcodeFormat.QR_CODE, "EXP-1"), null, null, Code(BarcodeFormat.QR_CODE, "EXP-2"), null);
+            f.G4Page(fil, 2);
             Assert.True(w.doMultiIndex(fil));
             Assert.Empty(f.Files(f.Inter));
             string[] pdfs = f.Files(f.Final);
@@ -196,6 +199,9 @@ namespace Tests.BatchService
             Assert.Matches(@"^EXP-2-\d{17}\.pdf$", pdfs[1]);
             Assert.Equal(2, PdfReader.Open(f.Final + pdfs[0], PdfDocumentOpenMode.Import).PageCount);
             Assert.Equal(1, PdfReader.Open(f.Final + pdfs[1], PdfDocumentOpenMode.Import).PageCount);
+            Bitmap gray = new Bitmap(1, 1); // the TIFF consolidation's bitonal conversion: mid-gray turns black
+            gray.SetPixel(0, 0, Color.Gray);
+            Assert.Equal(Color.Black.ToArgb(), w.ConvertToBitonal(gray).GetPixel(0, 0).ToArgb());
         }
 
         [Fact]
@@ -212,8 +218,9 @@ namespace Tests.BatchService
             try
             {
                 WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, 20);
-                w = (Barcoder)f.Load("<activeEmail>yes</activeEmail><toEmail>ops@example.com</toEmail><fromEmail>scanner@example.com</fromEmail>"
-                    + "<passwordEmail></passwordEmail><hostEmail>127.0.0.1</hostEmail><portEmail>" + port + "</portEmail><ShowProcess>yes</ShowProcess>").Processors[0];
+                string mail = "<activeEmail>yes</activeEmail><toEmail>ops@example.com</toEmail><fromEmail>scanner@example.com</fromEmail>"
+                    + "<passwordEmail></passwordEmail><hostEmail>127.0.0.1</hostEmail><portEmail>" + port + "</portEmail>";
+                w = (Barcoder)f.Load(mail + "<ShowProcess>yes</ShowProcess>").Processors[0];
                 f.Batch("m1", "png", Code(BarcodeFormat.CODE_128, "X123"), null);
                 f.Batch("m2", "png", null, null);
                 w.start();
@@ -224,6 +231,11 @@ namespace Tests.BatchService
                 Assert.Single(mails, m => m.Contains("Subject: ERROR: PROC1|OFICINA - ") && m.Contains("Barcode not detected on 1st page"));
                 w.Stop();
                 WaitFor(() => w.getStatus() == StatusThread.STOPPED, 30);
+                w = (Barcoder)f.Load(mail + "<ProcessorType>separator</ProcessorType><FormatConsolidate>pdf</FormatConsolidate>").Processors[0];
+                f.Batch("m3", "png", Code(BarcodeFormat.QR_CODE, "EXP-1"), null);
+                w.start();
+                WaitFor(() => Directory.GetFiles(mailbox + "/new").Length == 3, 60);
+                Assert.Single(Directory.GetFiles(mailbox + "/new").Select(File.ReadAllText), m => m.Contains("Subject: PROC1|OFICINA") && m.Contains("SEPARADORES:1"));
             }
             finally
             {
