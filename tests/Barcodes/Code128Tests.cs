@@ -1,4 +1,5 @@
 using System.Drawing;
+using Drawing.Shapes;
 using Xunit;
 using ZXing;
 using BarcodeReader = BarcodeLib.BarcodeReader.BarcodeReader;
@@ -65,6 +66,21 @@ namespace Tests.Barcodes
 			CopyModules(BarcodeReaderTests.Page(BarcodeFormat.UPC_E, "0223456"), page, 3, 10);
 			string[] found = BarcodeReader.read(page, BarcodeReader.UPCE);
 			Assert.True(found == null || found.Length == 0);
+		}
+
+		[Fact]
+		public void Code93_ReadsAWideTerminationBar()
+		{
+			// The stop's last bar is 5 pixels, not 3: rounded from the left its runs miss the
+			// pattern, and the retry that rounds one run the other way must take all seven runs.
+			Bitmap page = BarcodeReaderTests.Page(BarcodeFormat.CODE_93, "CODE93");
+			using (Graphics g = Graphics.FromImage(page))
+			{
+				g.FillRectangle(Brushes.Black, 313, 40, 2, 120);
+			}
+			// BarcodeReader2's trial code may replace the first character; the check symbols are
+			// not text.
+			Assert.Equal("ODE93", Assert.Single(BarcodeReader2.read(page, BarcodeReader2.CODE93)).Substring(1));
 		}
 	}
 }

@@ -221,8 +221,8 @@ namespace Barcodes
 					worst = l;
 				}
 			}
-			Array.Copy(scaled, 0, widths, 0, 6);
-			for (int m = 0; m < 6; m++)
+			Array.Copy(scaled, 0, widths, 0, length);
+			for (int m = 0; m < length; m++)
 			{
 				int width = widths[m] / total;
 				int remainder = widths[m] % total;
@@ -305,8 +305,8 @@ namespace Barcodes
 					worst = s;
 				}
 			}
-			Array.Copy(scaled, 0, widths, 0, 6);
-			for (int back = 5; back >= 0; back--)
+			Array.Copy(scaled, 0, widths, 0, length);
+			for (int back = length - 1; back >= 0; back--)
 			{
 				int width = widths[back] / total;
 				int remainder = widths[back] % total;
@@ -358,9 +358,9 @@ namespace Barcodes
 				string text = "";
 				bool shifted = false;
 				int shift = 0;
-				// Skips the start symbol and stops before the stop symbol, and also before the two
-				// check symbols when checksums are used.
-				int end = useChecksum ? (values.Length - 3) : (values.Length - 1);
+				// Skips the start symbol and stops before the two check symbols, which every symbol
+				// has whether or not they are verified, and the stop symbol.
+				int end = values.Length - 3;
 				for (int j = 1; j < end; j++)
 				{
 					int value = (int)values[j];
