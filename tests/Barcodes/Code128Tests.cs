@@ -82,5 +82,26 @@ namespace Tests.Barcodes
 			// not text.
 			Assert.Equal("ODE93", Assert.Single(BarcodeReader2.read(page, BarcodeReader2.CODE93)).Substring(1));
 		}
+
+		/// <summary>
+		/// The digit before the center guard is damaged (pixels from x; 1 black, 0 white), so the
+		/// row reads no further; the end guard there must not close a short number.
+		/// </summary>
+		[Theory]
+		[InlineData(BarcodeReader.UPCA, BarcodeFormat.UPC_A, "012782678902", 167, "111111111")]
+		[InlineData(BarcodeReader.EAN13, BarcodeFormat.EAN_13, "0123495678902", 154, "011111111100000000010000")]
+		public void UpcEan_DamagedDigit_GivesNoShortNumber(int type, BarcodeFormat format, string text, int x, string pixels)
+		{
+			Bitmap page = BarcodeReaderTests.Page(format, text);
+			for (int i = 0; i < pixels.Length; i++)
+			{
+				for (int y = 40; y < 160; y++)
+				{
+					page.SetPixel(x + i, y, pixels[i] == '1' ? Color.Black : Color.White);
+				}
+			}
+			string[] found = BarcodeReader.read(page, type);
+			Assert.True(found == null || found.Length == 0);
+		}
 	}
 }

@@ -212,7 +212,7 @@ namespace Barcodes
 						value = this.method_14(row, offset, 4, 7, 0, 19, false);
 						if (value < 0 || value >= 20)
 						{
-							break;
+							return false;
 						}
 						this.digits.Add(value);
 						offset += 4;
@@ -223,7 +223,7 @@ namespace Barcodes
 						value = this.method_14(row, offset, 5, 5, 50, 50, false);
 						if (value != 50)
 						{
-							break;
+							return false;
 						}
 						offset += 5;
 						position = 7;

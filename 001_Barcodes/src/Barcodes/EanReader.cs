@@ -132,7 +132,7 @@ namespace Barcodes
 						value = method_14(widths, position, 5, 5, 30, 30, false);
 						if (value != 30)
 						{
-							break;
+							return;
 						}
 						position += 5;
 						continue;
@@ -140,7 +140,7 @@ namespace Barcodes
 					value = method_14(widths, position, 4, 7, 0, 9, false);
 					if (value < 0 || value >= 10)
 					{
-						break;
+						return;
 					}
 					this.digits.Add(value);
 					position += 4;
