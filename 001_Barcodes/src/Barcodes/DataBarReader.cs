@@ -180,7 +180,7 @@ namespace Barcodes
 					if (code < 0 || code >= 10)
 					{
 						// A bad digit after the separator drops the row. One before it only stops
-						// the loop, and the end pattern is then tried at that position.
+						// the loop, and the row is dropped below, as index stays under 8.
 						if (index > 4)
 						{
 							return;
@@ -192,7 +192,7 @@ namespace Barcodes
 					index++;
 				}
 				code = this.method_14(runs, position, 7, 10, 20, 29, false);
-				if (code >= 20)
+				if (code >= 20 && index == 8)
 				{
 					this.values.Add(code - 20);
 					this.method_12(this.values, start, end);
