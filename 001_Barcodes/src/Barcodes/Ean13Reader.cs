@@ -169,6 +169,7 @@ namespace Barcodes
 				this.DecodeAccumulated(sums, first, last, rowCount);
 			}
 			this.collectedRows.Clear();
+			this.rowCounts.Clear();
 		}
 
 		/// <summary>
