@@ -1,4 +1,5 @@
 using System.Drawing;
+using Barcodes;
 using Drawing.Shapes;
 using Xunit;
 using ZXing;
@@ -102,6 +103,19 @@ namespace Tests.Barcodes
 			}
 			string[] found = BarcodeReader.read(page, type);
 			Assert.True(found == null || found.Length == 0);
+		}
+
+		[Fact]
+		public void PlanetScanRowGivesTheSmallestModule()
+		{
+			// One row across two PLANET-like symbols whose bars and spaces are 4, then 2 pixels
+			// wide; the smallest module is the second one's stop window, 16 pixels over 9 runs.
+			int[] runs = new int[40];
+			for (int i = 0; i < 25; i++)
+			{
+				runs[i] = i % 12 == 0 ? 100 : i < 12 ? 4 : 2;
+			}
+			Assert.Equal(16 / 9, new Interleaved2of5Decoder(null).ScanRow(0, 0, 25, runs, 90, 128));
 		}
 	}
 }

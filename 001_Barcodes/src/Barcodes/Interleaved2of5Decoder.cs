@@ -96,7 +96,7 @@ namespace Barcodes
 					if (match > 0)
 					{
 						this.method_5(row, column, runs, start, 8, lineIndex, match, true, step);
-						if (width < minModule)
+						if (width / 8 < minModule)
 						{
 							minModule = width / 8;
 						}
@@ -110,7 +110,7 @@ namespace Barcodes
 					if (match > 0)
 					{
 						this.method_5(row, column, runs, start, 9, lineIndex, match, false, step);
-						if (width < minModule)
+						if (width / 9 < minModule)
 						{
 							minModule = width / 9;
 						}
