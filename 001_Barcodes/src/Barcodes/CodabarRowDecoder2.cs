@@ -70,7 +70,7 @@ namespace Barcodes
 					if (match > 0)
 					{
 						this.method_5(row, column, runs, start, 8, context, match, true, direction);
-						if (windowWidth < result)
+						if (windowWidth / 8 < result)
 						{
 							result = windowWidth / 8;
 						}
