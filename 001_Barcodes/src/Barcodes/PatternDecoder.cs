@@ -68,10 +68,9 @@ namespace Barcodes
 						if (match > 0)
 						{
 							this.addResultPoint(line, offset, runs, start, 8, scanIndex, match, true, direction);
-							if (total < result)
+							if (total / 8 < result)
 							{
-								// The stored value is the per-run average (total / 8), while the
-								// comparison uses the full total.
+								// The stored value is the per-run average (total / 8).
 								result = total / 8;
 							}
 						}
