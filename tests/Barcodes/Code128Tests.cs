@@ -117,5 +117,19 @@ namespace Tests.Barcodes
 			}
 			Assert.Equal(16 / 9, new Interleaved2of5Decoder(null).ScanRow(0, 0, 25, runs, 90, 128));
 		}
+
+		[Fact]
+		public void LineFitDropsAnOutlyingFragment()
+		{
+			// Fragments 5 wide at x = 10 on rows 0-9, but at x = 40 on row 5.
+			var line = new LineCandidate(90, 0, new BarElement(10, 0, 5, 1), false, 0, 7, 128);
+			for (int y = 1; y < 10; y++)
+			{
+				line.AddSegment(new BarElement(y == 5 ? 40 : 10, y, 5, 1));
+			}
+			Assert.True(line.Fit());
+			Assert.Equal(0, line.GetSlope(), 6);
+			Assert.Equal(14, line.GetIntercept(), 6);
+		}
 	}
 }

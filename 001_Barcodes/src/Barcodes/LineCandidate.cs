@@ -566,7 +566,11 @@ namespace Barcodes
                 }
                 segments.RemoveAt(worstIndex);
                 // Subtracting the point keeps the running sums equal to the remaining segments.
-                Accumulate(-worstX, -worstY);
+                sumX -= worstX;
+                sumY -= worstY;
+                sumXY -= worstX * worstY;
+                sumXX -= worstX * worstX;
+                sumYY -= worstY * worstY;
                 totalWidth -= worstWidth;
             }
             return false;
