@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Threading;
 using Barcodes;
 using Drawing.Shapes;
 using Xunit;
@@ -103,6 +104,38 @@ namespace Tests.Barcodes
 			}
 			string[] found = BarcodeReader.read(page, type);
 			Assert.True(found == null || found.Length == 0);
+		}
+
+		/// <summary>
+		/// Another thread keeps building decoders while this one reads: their tables are their own.
+		/// </summary>
+		[Theory]
+		[InlineData(BarcodeReader.INTERLEAVED25, BarcodeFormat.ITF, "12345678")]
+		[InlineData(BarcodeReader.CODABAR, BarcodeFormat.CODABAR, "A40156B")]
+		public void ReadsWhileAnotherThreadBuildsReaders(int type, BarcodeFormat format, string text)
+		{
+			Bitmap page = BarcodeReaderTests.Page(format, text);
+			bool done = false;
+			var other = new Thread(() =>
+			{
+				while (!Volatile.Read(ref done))
+				{
+					BarcodeDecoder decoder = type == BarcodeReader.CODABAR ? new CodabarRowDecoder() : (BarcodeDecoder)new LinearCodeDecoder(false);
+				}
+			});
+			other.Start();
+			try
+			{
+				for (int i = 0; i < 20; i++)
+				{
+					Assert.Equal(new[] { text }, BarcodeReader.read(page, type));
+				}
+			}
+			finally
+			{
+				Volatile.Write(ref done, true);
+				other.Join();
+			}
 		}
 
 		[Fact]

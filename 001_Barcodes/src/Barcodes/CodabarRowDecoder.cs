@@ -32,7 +32,7 @@ namespace Barcodes
         /* C  */  "0001011",
         /* D  */ "0001110"};
 
-        private static Hashtable CODEBAR_LOOKUP; //will contain the sequences of the CODEBAR_TABLE Array as keys with their index position as the value
+        private Hashtable CODEBAR_LOOKUP; //will contain the sequences of the CODEBAR_TABLE Array as keys with their index position as the value
 
         /// <summary>
         /// List of characters that are used in the CODEBAR_TABLE
@@ -51,8 +51,6 @@ namespace Barcodes
 
         public CodabarRowDecoder()
         {//initial setup for the CODEBAR reading functions
-            // The lookup is static but rebuilt by every constructor; all instances fill it with
-            // the same keys.
             CODEBAR_LOOKUP = null;
             CODEBAR_LOOKUP = new Hashtable();
             for (int i = 0; i < CODEBAR_TABLE.Length; i++) //load up our hashtable

@@ -15,7 +15,7 @@ namespace Barcodes
 		/// the digit it stands for.
 		/// </summary>
 		private string[] patterns = new string[]{"00110", "10001", "01001", "11000", "00101", "10100", "01100", "00011", "10010", "01010"};
-		private static Hashtable patternTable;
+		private Hashtable patternTable;
 		private ArrayList digits;
 		private bool useCheckSum;
 		private char[] barPattern;
@@ -25,8 +25,6 @@ namespace Barcodes
 
 		public LinearCodeDecoder(bool checkSumFlag)
 		{
-			// The table is static but rebuilt by every constructor. The contents are the same each
-			// time, since the patterns never change.
 			patternTable = null;
 			patternTable = new Hashtable();
 			for (var i = 0; i < patterns.Length; i++)

@@ -526,7 +526,7 @@ namespace Barcodes
 
 		private const int SeparatorPattern = 1100;
 
-		private static Hashtable patternTable;
+		private Hashtable patternTable;
 
 		private int[] oddPatterns = new int[]
 		{
