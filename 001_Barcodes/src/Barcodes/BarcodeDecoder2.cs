@@ -98,6 +98,8 @@ namespace Barcodes
                 // column pass and pairing undone.
                 if (method_1().Count > 100000)
                 {
+                    arrayList_1.Clear();
+                    arrayList_0.Clear();
                     return;
                 }
             }
@@ -224,6 +226,8 @@ namespace Barcodes
             // A region needs three pairs, so fewer than three ends the scan.
             if (pairCount < 3)
             {
+                arrayList_1.Clear();
+                arrayList_0.Clear();
                 return;
             }
             for (int first = 0; first < pairCount; first++)
