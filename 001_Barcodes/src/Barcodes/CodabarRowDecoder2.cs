@@ -313,7 +313,7 @@ namespace Barcodes
 					}
 				}
 			}
-			if (this.ComputeIndex(lowerCount * 2 - 1) == -1)
+			if (this.ComputeIndex(lowerCount * 2 - 1) == -1 || lowerCount != upperCount)
 			{
 				return;
 			}
