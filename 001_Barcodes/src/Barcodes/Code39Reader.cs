@@ -495,7 +495,11 @@ namespace Barcodes
 				}
 				if (shift == '$')
 				{
-					// For example, $A gives 'A' - '@' = 1.
+					// For example, $A gives 'A' - '@' = 1. Only $A to $Z are valid.
+					if (current < 'A' || current > 'Z')
+					{
+						return null;
+					}
 					text += (char)(current - '@');
 				}
 				else
