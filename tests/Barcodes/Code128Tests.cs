@@ -154,7 +154,7 @@ namespace Tests.Barcodes
 		[Fact]
 		public void LineFitDropsAnOutlyingFragment()
 		{
-			// Fragments 5 wide at x = 10 on rows 0-9, but at x = 40 on row 5.
+			// Fragments 5 wide at x = 10 on rows 0-9 (right edges at x = 14), but at x = 40 on row 5.
 			var line = new LineCandidate(90, 0, new BarElement(10, 0, 5, 1), false, 0, 7, 128);
 			for (int y = 1; y < 10; y++)
 			{
