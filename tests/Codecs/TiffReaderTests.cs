@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using A;
 using Drawing.Shapes;
 using BitMiracle.LibTiff.Classic;
@@ -89,6 +90,30 @@ namespace Tests.Codecs
 					}
 				}
 			}
+		}
+
+		[Fact]
+		public void ReadImagesEndsOnDamagedFiles()
+		{
+			// No TIFF byte order: an error and no page.
+			List<GifFrame> frames = new List<GifFrame>();
+			Assert.True(TiffReader.ReadImages(frames, new ByteStream(new MemoryStream(new byte[] { 88, 88, 0, 42, 0, 0, 0, 8 }))) < 0);
+			Assert.Empty(frames);
+			// A directory that names itself as the next one is one page.
+			byte[] file = WriteTiff(TiffCompression.LZW, 8, Photometric.MINISBLACK, 200, (x, y) => (byte)(x + y), 200, 200);
+			int directory = BitConverter.ToInt32(file, 4);
+			byte[] loop = (byte[])file.Clone();
+			BitConverter.GetBytes(directory).CopyTo(loop, directory + 2 + 12 * BitConverter.ToInt16(file, directory));
+			Assert.Single(Read(loop));
+			// A file that ends 1000 bytes into its LZW strip (a copy at the end) gives the page as far as it goes.
+			int entry = directory + 2;
+			while (BitConverter.ToInt16(file, entry) != 273)
+			{
+				entry += 12;
+			}
+			byte[] cut = file.Concat(file.Skip(BitConverter.ToInt32(file, entry + 8)).Take(1000)).ToArray();
+			BitConverter.GetBytes(file.Length).CopyTo(cut, entry + 8);
+			Assert.Single(Read(cut));
 		}
 
 		[Fact]

@@ -70,7 +70,7 @@ namespace Imaging.Tiff
                     output[length++] = (byte)code;
                     previous = code;
                 }
-                else if (next < 4096)
+                else if (next < 4096 || code < 0)
                 {
                     if (code < 0)
                     {

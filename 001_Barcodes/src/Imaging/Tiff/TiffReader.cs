@@ -21,8 +21,8 @@ namespace Imaging.Tiff
 
 		internal static int ReadImages(List<GifFrame> frames, ByteStream stream)
 		{
-			int result = 0;
 			int count = ReadDirectory(stream);
+			int result = count < 0 ? count : 0;
 			for (int i = 0; i < count; i++)
 			{
 				GifFrame frame = new GifFrame();
@@ -52,13 +52,13 @@ namespace Imaging.Tiff
 			header.IfdOffset = stream.method_10(header.IsBigEndian());
 			if (!header.IsValidByteOrder())
 			{
-				return 7;
+				return -7;
 			}
 			stream.method_0(header.IfdOffset + state.int_1);
 			short entryCount = stream.method_7(header.IsBigEndian());
 			if (entryCount > 500)
 			{
-				return 7;
+				return -7;
 			}
 			state.short_0 = header.ByteOrder;
 			NativeCodes[] entries = new NativeCodes[500];
@@ -68,6 +68,7 @@ namespace Imaging.Tiff
 			}
 			int pageCount = 0;
 			int nextOffset;
+			HashSet<int> offsets = new HashSet<int> { header.IfdOffset };
 			do
 			{
 				ReadEntries(stream, entries, entryCount);
@@ -82,7 +83,7 @@ namespace Imaging.Tiff
 				}
 				pageCount++;
 			}
-			while (nextOffset != 0);
+			while (nextOffset != 0 && offsets.Add(nextOffset));
 			entries = null;
 			return pageCount;
 		}
