@@ -16,9 +16,16 @@ namespace Tests.Codecs
 	{
 		internal delegate byte Pixel(int x, int y);
 
-		/// <summary>Pages of the given sizes at 200 dpi, as a scanner writes them.</summary>
 		internal static byte[] WriteTiff(TiffCompression compression, int bitsPerSample, Photometric photometric, int rowsPerStrip, Pixel pixel, params int[] sizes)
+			=> WriteTiff(compression, bitsPerSample, photometric, PlanarConfig.CONTIG, rowsPerStrip, pixel, sizes);
+
+		/// <summary>Pages of the given sizes at 200 dpi, as a scanner writes them. RGB and CIELab pages have 3 samples,
+		/// sample s of a pixel being pixel(x * 3 + s, y); a 16-bit sample holds pixel's value in its high byte and the
+		/// inverse in its low byte.</summary>
+		internal static byte[] WriteTiff(TiffCompression compression, int bitsPerSample, Photometric photometric, PlanarConfig planar, int rowsPerStrip, Pixel pixel, params int[] sizes)
 		{
+			int samples = photometric == Photometric.RGB || photometric == Photometric.CIELAB ? 3 : 1;
+			int planes = planar == PlanarConfig.SEPARATE ? samples : 1;
 			MemoryStream memory = new MemoryStream();
 			Tiff tiff = Tiff.ClientOpen("test", "w", memory, new TiffStream());
 			for (int page = 0; page < sizes.Length; page += 2)
@@ -27,32 +34,42 @@ namespace Tests.Codecs
 				tiff.SetField(TiffTag.IMAGEWIDTH, width);
 				tiff.SetField(TiffTag.IMAGELENGTH, height);
 				tiff.SetField(TiffTag.BITSPERSAMPLE, bitsPerSample);
-				tiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);
+				tiff.SetField(TiffTag.SAMPLESPERPIXEL, samples);
+				tiff.SetField(TiffTag.PLANARCONFIG, planar);
 				tiff.SetField(TiffTag.PHOTOMETRIC, photometric);
 				tiff.SetField(TiffTag.COMPRESSION, compression);
 				tiff.SetField(TiffTag.ROWSPERSTRIP, rowsPerStrip);
 				tiff.SetField(TiffTag.XRESOLUTION, 200.0);
 				tiff.SetField(TiffTag.YRESOLUTION, 200.0);
 				tiff.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
-				byte[] row = new byte[(width * bitsPerSample + 7) / 8];
-				for (int y = 0; y < height; y++)
+				byte[] row = new byte[(width * samples / planes * bitsPerSample + 7) / 8];
+				for (int plane = 0; plane < planes; plane++)
 				{
-					for (int x = 0; x < width; x++)
+					for (int y = 0; y < height; y++)
 					{
-						if (bitsPerSample == 8)
+						for (int x = 0; x < width; x++)
 						{
-							row[x] = pixel(x, y);
+							if (bitsPerSample >= 8)
+							{
+								for (int s = 0; s < samples / planes; s++)
+								{
+									int i = (x * samples / planes + s) * bitsPerSample / 8;
+									byte value = pixel(x * samples + plane + s, y);
+									row[i] = bitsPerSample == 16 ? (byte)~value : value;
+									row[i + bitsPerSample / 8 - 1] = value;
+								}
+							}
+							else if (pixel(x, y) != 0)
+							{
+								row[x >> 3] |= (byte)(128 >> (x & 7));
+							}
+							else
+							{
+								row[x >> 3] &= (byte)~(128 >> (x & 7));
+							}
 						}
-						else if (pixel(x, y) != 0)
-						{
-							row[x >> 3] |= (byte)(128 >> (x & 7));
-						}
-						else
-						{
-							row[x >> 3] &= (byte)~(128 >> (x & 7));
-						}
+						tiff.WriteScanline(row, y, (short)plane);
 					}
-					tiff.WriteScanline(row, y);
 				}
 				tiff.WriteDirectory();
 			}
@@ -88,6 +105,27 @@ namespace Tests.Codecs
 					{
 						Assert.Equal(black(x, y) == 1 ? 0 : 255, bitmap.GetPixel(x, y).R);
 					}
+				}
+			}
+		}
+
+		[Theory]
+		[InlineData(TiffCompression.NONE, 16, Photometric.MINISBLACK, PlanarConfig.CONTIG, new byte[] { 200 }, new byte[] { 200 })]
+		[InlineData(TiffCompression.NONE, 16, Photometric.RGB, PlanarConfig.CONTIG, new byte[] { 10, 20, 30 }, new byte[] { 30, 20, 10 })]
+		[InlineData(TiffCompression.NONE, 8, Photometric.RGB, PlanarConfig.SEPARATE, new byte[] { 10, 20, 30 }, new byte[] { 30, 20, 10 })]
+		[InlineData(TiffCompression.LZW, 8, Photometric.RGB, PlanarConfig.SEPARATE, new byte[] { 10, 20, 30 }, new byte[] { 30, 20, 10 })]
+		[InlineData(TiffCompression.NONE, 8, Photometric.CIELAB, PlanarConfig.CONTIG, new byte[] { 128, 196, 0 }, new byte[] { 98, 124, 19 })]
+		public void ReadImagesDecodesSampleFormats(TiffCompression compression, int bitsPerSample, Photometric photometric, PlanarConfig planar, byte[] samples, byte[] bgr)
+		{
+			// Little-endian 16-bit samples, separate planes and CIELab (a* = -60, a green) in frames of 8-bit gray or BGR.
+			GifFrame frame = Assert.Single(Read(WriteTiff(compression, bitsPerSample, photometric, planar, 3, (x, y) => samples[x % samples.Length], 9, 3)));
+			byte[] row = new byte[RowMath.GetStride(9, frame.GetHeader().BitCount)];
+			for (int y = 0; y < 3; y++)
+			{
+				frame.ReadRow(row, y, row.Length);
+				for (int i = 0; i < 9 * bgr.Length; i++)
+				{
+					Assert.Equal(bgr[i % bgr.Length], row[i]);
 				}
 			}
 		}

@@ -55,5 +55,7 @@ namespace LzwModel
 		internal NativeCodes b_0; // StripOffsets entry
 		internal byte[] byte_0;   // 4-bit inversion table
 		internal DictEntry[] class17_0;
+		internal byte[] Planes;   // PlanarConfiguration 2: each plane's rows, plane after plane
+		internal int PlaneRows;   // rows kept in Planes so far
 	}
 }

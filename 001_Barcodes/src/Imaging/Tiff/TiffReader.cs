@@ -318,6 +318,11 @@ namespace Imaging.Tiff
 				{
 					try
 					{
+						// Planes 0 to 3; a three-plane page gives its last plane as the fourth, which MergePlanes then leaves.
+						Array.Copy(state.Planes, planeSize * y, third, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.int_2 + y), second, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.int_2 * 2 + y), first, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.int_2 * (state.int_8 - 1) + y), fourth, 0, planeSize);
 						MergePlanes(state, merged, first, second, third, fourth);
 						result = frame.WriteRow(merged, y, mergedSize);
 						if (result < 0)
@@ -1301,7 +1306,7 @@ namespace Imaging.Tiff
 			int count;
 			if (state.int_4 >= state.int_2)
 			{
-				count = height;
+				count = state.int_2;
 			}
 			else
 			{
@@ -1409,6 +1414,11 @@ namespace Imaging.Tiff
 			width = AlignedRowSize(state.int_3, state.int_9);
 			if (state.C == 2)
 			{
+				if (state.Planes == null)
+				{
+					state.Planes = new byte[width * state.int_2 * state.int_8];
+				}
+				Array.Copy(row, 0, state.Planes, width * state.PlaneRows++, width);
 				return 0;
 			}
 			if (state.a == 0)
@@ -1701,7 +1711,7 @@ namespace Imaging.Tiff
 				byte[] output = new byte[width + 100];
 				if (state.int_8 == 1)
 				{
-					int source = 0;
+					int source = state.short_0 == 18761 ? 1 : 0;
 					for (int x = 0; x < state.int_3; x++)
 					{
 						output[x] = row[source];
@@ -1716,7 +1726,7 @@ namespace Imaging.Tiff
 						output[target + 2] = row[source + 1];
 						output[target + 1] = row[source + 3];
 						output[target] = row[source + 5];
-						source += 8;
+						source += 6;
 					}
 				}
 				else
@@ -2059,8 +2069,8 @@ namespace Imaging.Tiff
 		{
 			double lightness = row[offset] & 255;
 			lightness = (lightness / 2.55 + 16.0) / 25.0;
-			double a = row[offset + 1];
-			double b = row[offset + 2];
+			double a = (sbyte)row[offset + 1];
+			double b = (sbyte)row[offset + 2];
 			double x = 0.982 * Math.Pow(a / 500.0 + 0.215443469 * lightness, 3.0);
 			double y = Math.Pow(lightness, 3.0) / 100.0;
 			double z = 1.183 * Math.Pow(0.215443469 * lightness - b / 200.0, 3.0);
