@@ -155,6 +155,21 @@ namespace Tests.Codecs
 		}
 
 		[Fact]
+		public void WriteImageKeepsGrayPalette()
+		{
+			PaletteEntry[] palette = new PaletteEntry[256];
+			for (int i = 0; i < 256; i++)
+			{
+				palette[i] = new PaletteEntry { Red = (byte)(i / 2), Green = (byte)(i / 2), Blue = (byte)(i / 2) };
+			}
+			GifFrame frame = new GifFrame(4, 2, 8, 0, 0, 0, new byte[8]);
+			frame.SetColorTable(palette);
+			MemoryStream memory = new MemoryStream();
+			Assert.Equal(0, TiffEncoder.WriteImage(frame, new ByteStream(memory)));
+			Assert.Equal(100, Assert.Single(Read(memory.ToArray())).GetColorTable()[200].Green);
+		}
+
+		[Fact]
 		public void ReadImagesDecodesJpegWithTables()
 		{
 			Pixel gray = (x, y) => (byte)(x < 32 ? 40 : 200);

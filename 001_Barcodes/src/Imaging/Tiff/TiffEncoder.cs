@@ -773,7 +773,7 @@ namespace Imaging.Tiff
 			}
 			global::Gif.PaletteEntry[] colors = frame.GetColorTable();
 			int index = 0;
-			if (header.BitsPerPixel != 8 && header.BitsPerPixel != 4)
+			if (header.BitsPerPixel != 8)
 			{
 				int level = 0;
 				while (index != 1 << header.BitsPerPixel)
@@ -802,7 +802,7 @@ namespace Imaging.Tiff
 				{
 					return 1;
 				}
-				if ((colors[index].Green & 255) > limit + 128)
+				if ((colors[index].Green & 255) != limit)
 				{
 					return 1;
 				}
