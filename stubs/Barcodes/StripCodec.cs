@@ -42,7 +42,7 @@ namespace A
 			int count;
 			if (state.b_0.ItemCount <= 1 + shortType)
 			{
-				count = shortType == 0 ? state.int_6 : state.int_6 >> (strip == 0 ? 16 : 0) & 65535;
+				count = shortType == 0 || state.b_0.ItemCount == 1 ? state.int_6 : state.int_6 >> (strip == 0 ? 16 : 0) & 65535;
 			}
 			else
 			{

@@ -554,7 +554,7 @@ namespace Imaging.Tiff
 					state.int_4 = value;
 					break;
 				case 279:
-					state.int_6 = entries[i].Offset;
+					state.int_6 = entries[i].ItemCount == 1 ? value : entries[i].Offset;
 					state.int_7 = entries[i].SecondaryState;
 					break;
 				case 282:
@@ -1025,7 +1025,7 @@ namespace Imaging.Tiff
 			for (;;)
 			{
 				int read = stream.method_11(buffer, prefixLength, bufferSize - prefixLength);
-				if (read < 0)
+				if (read <= 0)
 				{
 					return -12;
 				}
