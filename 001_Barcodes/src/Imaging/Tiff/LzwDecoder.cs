@@ -179,7 +179,7 @@ namespace Imaging.Tiff
 			{
 				writer.CodeSize++;
 			}
-			LzwDecoder.WriteCode(output, 257, writer, stream);
+			result = LzwDecoder.WriteCode(output, 257, writer, stream);
 			if (result < 0)
 			{
 				return -9;

@@ -40,7 +40,7 @@ namespace Imaging.Tiff
             // Remove embedded marker sequences from the input data.
             for (int currentIndex = 0; currentIndex < byteCount; currentIndex++)
             {
-                if ((inputBuffer[currentIndex] == 0x5a) &&
+                while ((inputBuffer[currentIndex] == 0x5a) &&
                     (inputBuffer[currentIndex + 3] == 0xd3) &&
                     (inputBuffer[currentIndex + 4] == 0xee) &&
                     (inputBuffer[currentIndex + 5] == 0xfb))

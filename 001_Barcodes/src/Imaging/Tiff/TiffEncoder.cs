@@ -1050,7 +1050,8 @@ namespace Imaging.Tiff
 				{
 					if (mode != 34)
 					{
-						if (mode != 35)
+						// Before the last flush every mode writes whole words only and keeps the part-filled one.
+						if (mode != 35 && isLast != 0)
 						{
 							int count = 0;
 							int wordIndex = 0;
