@@ -773,7 +773,7 @@ namespace Imaging.Tiff
 			}
 			global::Gif.PaletteEntry[] colors = frame.GetColorTable();
 			int index = 0;
-			if (header.BitsPerPixel != 8 && header.BitsPerPixel != 4)
+			if (header.BitsPerPixel != 8)
 			{
 				int level = 0;
 				while (index != 1 << header.BitsPerPixel)
@@ -802,7 +802,7 @@ namespace Imaging.Tiff
 				{
 					return 1;
 				}
-				if ((colors[index].Green & 255) > limit + 128)
+				if ((colors[index].Green & 255) != limit)
 				{
 					return 1;
 				}
@@ -1050,7 +1050,8 @@ namespace Imaging.Tiff
 				{
 					if (mode != 34)
 					{
-						if (mode != 35)
+						// Before the last flush every mode writes whole words only and keeps the part-filled one.
+						if (mode != 35 && isLast != 0)
 						{
 							int count = 0;
 							int wordIndex = 0;

@@ -21,8 +21,8 @@ namespace Imaging.Tiff
 
 		internal static int ReadImages(List<GifFrame> frames, ByteStream stream)
 		{
-			int result = 0;
 			int count = ReadDirectory(stream);
+			int result = count < 0 ? count : 0;
 			for (int i = 0; i < count; i++)
 			{
 				GifFrame frame = new GifFrame();
@@ -52,13 +52,13 @@ namespace Imaging.Tiff
 			header.IfdOffset = stream.method_10(header.IsBigEndian());
 			if (!header.IsValidByteOrder())
 			{
-				return 7;
+				return -7;
 			}
 			stream.method_0(header.IfdOffset + state.int_1);
 			short entryCount = stream.method_7(header.IsBigEndian());
 			if (entryCount > 500)
 			{
-				return 7;
+				return -7;
 			}
 			state.short_0 = header.ByteOrder;
 			NativeCodes[] entries = new NativeCodes[500];
@@ -68,6 +68,7 @@ namespace Imaging.Tiff
 			}
 			int pageCount = 0;
 			int nextOffset;
+			HashSet<int> offsets = new HashSet<int> { header.IfdOffset };
 			do
 			{
 				ReadEntries(stream, entries, entryCount);
@@ -82,7 +83,7 @@ namespace Imaging.Tiff
 				}
 				pageCount++;
 			}
-			while (nextOffset != 0);
+			while (nextOffset != 0 && offsets.Add(nextOffset));
 			entries = null;
 			return pageCount;
 		}
@@ -317,6 +318,11 @@ namespace Imaging.Tiff
 				{
 					try
 					{
+						// Planes 0 to 3; a three-plane page gives its last plane as the fourth, which MergePlanes then leaves.
+						Array.Copy(state.Planes, planeSize * y, third, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.int_2 + y), second, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.int_2 * 2 + y), first, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.int_2 * (state.int_8 - 1) + y), fourth, 0, planeSize);
 						MergePlanes(state, merged, first, second, third, fourth);
 						result = frame.WriteRow(merged, y, mergedSize);
 						if (result < 0)
@@ -548,7 +554,7 @@ namespace Imaging.Tiff
 					state.int_4 = value;
 					break;
 				case 279:
-					state.int_6 = entries[i].Offset;
+					state.int_6 = entries[i].ItemCount == 1 ? value : entries[i].Offset;
 					state.int_7 = entries[i].SecondaryState;
 					break;
 				case 282:
@@ -1019,7 +1025,7 @@ namespace Imaging.Tiff
 			for (;;)
 			{
 				int read = stream.method_11(buffer, prefixLength, bufferSize - prefixLength);
-				if (read < 0)
+				if (read <= 0)
 				{
 					return -12;
 				}
@@ -1300,7 +1306,7 @@ namespace Imaging.Tiff
 			int count;
 			if (state.int_4 >= state.int_2)
 			{
-				count = height;
+				count = state.int_2;
 			}
 			else
 			{
@@ -1408,6 +1414,11 @@ namespace Imaging.Tiff
 			width = AlignedRowSize(state.int_3, state.int_9);
 			if (state.C == 2)
 			{
+				if (state.Planes == null)
+				{
+					state.Planes = new byte[width * state.int_2 * state.int_8];
+				}
+				Array.Copy(row, 0, state.Planes, width * state.PlaneRows++, width);
 				return 0;
 			}
 			if (state.a == 0)
@@ -1700,7 +1711,7 @@ namespace Imaging.Tiff
 				byte[] output = new byte[width + 100];
 				if (state.int_8 == 1)
 				{
-					int source = 0;
+					int source = state.short_0 == 18761 ? 1 : 0;
 					for (int x = 0; x < state.int_3; x++)
 					{
 						output[x] = row[source];
@@ -1715,7 +1726,7 @@ namespace Imaging.Tiff
 						output[target + 2] = row[source + 1];
 						output[target + 1] = row[source + 3];
 						output[target] = row[source + 5];
-						source += 8;
+						source += 6;
 					}
 				}
 				else
@@ -2058,8 +2069,8 @@ namespace Imaging.Tiff
 		{
 			double lightness = row[offset] & 255;
 			lightness = (lightness / 2.55 + 16.0) / 25.0;
-			double a = row[offset + 1];
-			double b = row[offset + 2];
+			double a = (sbyte)row[offset + 1];
+			double b = (sbyte)row[offset + 2];
 			double x = 0.982 * Math.Pow(a / 500.0 + 0.215443469 * lightness, 3.0);
 			double y = Math.Pow(lightness, 3.0) / 100.0;
 			double z = 1.183 * Math.Pow(0.215443469 * lightness - b / 200.0, 3.0);
