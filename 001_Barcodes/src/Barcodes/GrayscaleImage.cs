@@ -40,6 +40,7 @@ namespace Barcodes
 				graphics.DrawImage(source, new System.Drawing.Point(0, 0));
 				graphics.Dispose();
 				this.LoadPixels(bitmap);
+				bitmap.Dispose();
 			}
 			this.columnBuffer = new int[this.width];
 			this.rowBuffer = new int[this.height];
