@@ -55,7 +55,7 @@ namespace Barcodes
 				}
 				else
 				{
-					if (fileName.EndsWith(".jpg"))
+					if (fileName.EndsWith(".jpg") || fileName.EndsWith(".jpeg"))
 					{
 						result = 3;
 					}
@@ -67,7 +67,7 @@ namespace Barcodes
 						}
 						else
 						{
-							if (fileName.EndsWith(".tif"))
+							if (fileName.EndsWith(".tif") || fileName.EndsWith(".tiff"))
 							{
 								result = 5;
 							}
