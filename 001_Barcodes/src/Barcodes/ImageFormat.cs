@@ -41,7 +41,7 @@ namespace Barcodes
 		}
 		internal static int DetectFormat(string fileName)
 		{
-			fileName = fileName.ToLower();
+			fileName = fileName.ToLowerInvariant();
 			int result;
 			if (fileName.EndsWith(".bmp"))
 			{

@@ -108,7 +108,7 @@ namespace BarcodeLib.BarcodeReader
             try
             {
                 // Both endings are checked because a name ending in TIFF does not end in TIF.
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                     isTiff = true;
                 if (!isTiff)
                 {
@@ -219,7 +219,7 @@ namespace BarcodeLib.BarcodeReader
 
             try
             {
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                     isTiff = true;
                 if (!isTiff)
                 {
@@ -323,7 +323,7 @@ namespace BarcodeLib.BarcodeReader
 
             try
             {
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                     isTiff = true;
                 if (!isTiff)
                 {
@@ -423,7 +423,7 @@ namespace BarcodeLib.BarcodeReader
 
             try
             {
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                     isTiff = true;
                 if (!isTiff)
                 {

@@ -275,7 +275,7 @@ namespace Drawing.Shapes
             {
                 // The type check uses only the file name suffix and ignores case. Any name ending
                 // in TIF or TIFF takes the multi-page path, whatever the file holds.
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                 {
                     isTIFF = true;
                 }
@@ -513,7 +513,7 @@ namespace Drawing.Shapes
             try
             {
                 // Uses the same case-insensitive suffix test as read().
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                 {
                     isTIFF = true;
                 }
