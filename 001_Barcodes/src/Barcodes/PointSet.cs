@@ -43,10 +43,10 @@ namespace Barcodes
 				maxY = ((this.YCoords[i] > maxY) ? this.YCoords[i] : maxY);
 			}
 			BarElement result;
-			// Degenerate bounds with zero width or height yield null, which MatrixDecoder's
-			// constructor stores without checking.
-			bool hasArea = minX < maxX && minY < maxY;
-			if (hasArea)
+			// Points on one row or column give a box of zero height or width; only an empty set
+			// yields null.
+			bool hasPoints = minX <= maxX && minY <= maxY;
+			if (hasPoints)
 			{
 				result = new BarElement(minX, minY, maxX - minX, maxY - minY);
 			}
