@@ -367,7 +367,7 @@ namespace Drawing.Shapes
                     }
                     else
                     {
-                        // The bitmaps in this list are not disposed here.
+                        // Each page bitmap of this list is disposed once it is read.
                         List<Bitmap> imgList = decodeTIFFFile(fileName);
                         foreach(Bitmap curImg in imgList)
                         {
@@ -381,6 +381,10 @@ namespace Drawing.Shapes
                             catch (Exception Ex)
                             {
                                 continue;
+                            }
+                            finally
+                            {
+                                curImg.Dispose();
                             }
                             if ((nowBarcodes != null) && (nowBarcodes.Length > 0))
                             {
@@ -601,7 +605,7 @@ namespace Drawing.Shapes
                     }
                     else
                     {
-                        // These page bitmaps are not disposed here.
+                        // Each page bitmap of this list is disposed once it is read.
                         List<Bitmap> imgList = decodeTIFFFile(fileName);
                         foreach (Bitmap curImg in imgList)
                         {
@@ -615,6 +619,10 @@ namespace Drawing.Shapes
                             catch (Exception Ex)
                             {
                                 continue;
+                            }
+                            finally
+                            {
+                                curImg.Dispose();
                             }
                             if ((nowBarcodes != null) && (nowBarcodes.Length > 0))
                             {
