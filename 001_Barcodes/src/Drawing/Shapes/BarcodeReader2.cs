@@ -648,9 +648,10 @@ namespace Drawing.Shapes
             }
 
             // save a copy of the image with the found barcodes outlined
+            Bitmap debugImage = null;
             try
             {
-                Bitmap debugImage = new Bitmap(imgPtr);
+                debugImage = new Bitmap(imgPtr);
                 Graphics graphics = Graphics.FromImage(debugImage);
                 if (returnValue != null)
                 {
@@ -659,23 +660,29 @@ namespace Drawing.Shapes
                     float penWidth = (float)(Math.Min(imgPtr.Width, imgPtr.Height) / 100d);
                     for (int i = 0; i < returnValue.Length; i++)
                     {
-                        Pen pen = new Pen(new SolidBrush(Color.Red), penWidth);
+                        Pen pen = new Pen(Color.Red, penWidth);
                         // Each edge gets its own colour, so the order of the corners (1 to 4) can
                         // be seen in the saved image.
                         graphics.DrawLine(pen, returnValue[i].X1, returnValue[i].Y1, returnValue[i].X2, returnValue[i].Y2);
-                        pen = new Pen(new SolidBrush(Color.Green), penWidth);
+                        pen.Color = Color.Green;
                         graphics.DrawLine(pen, returnValue[i].X2, returnValue[i].Y2, returnValue[i].X3, returnValue[i].Y3);
-                        pen = new Pen(new SolidBrush(Color.Purple), penWidth);
+                        pen.Color = Color.Purple;
                         graphics.DrawLine(pen, returnValue[i].X3, returnValue[i].Y3, returnValue[i].X4, returnValue[i].Y4);
-                        pen = new Pen(new SolidBrush(Color.Blue), penWidth);
+                        pen.Color = Color.Blue;
                         graphics.DrawLine(pen, returnValue[i].X4, returnValue[i].Y4, returnValue[i].X1, returnValue[i].Y1);
+                        pen.Dispose();
                     }
                 }
+                graphics.Dispose();
                 debugImage.Save("E:\\Barcodes\\~Debug\\" + Path.GetFileName(fileName) + ".bmp");
                 debugImage.Dispose();
             }
             catch (Exception Ex)
             {
+                if (debugImage != null)
+                {
+                    debugImage.Dispose();
+                }
             }
 
             if (imgPtr != null)
