@@ -1,7 +1,10 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using BitMiracle.LibTiff.Classic;
 using Drawing.Shapes;
+using Tests.Codecs;
 using Xunit;
 using ZXing;
 
@@ -163,6 +166,26 @@ namespace Tests.Barcodes
             {
                 AssertRead("T", BarcodeReader2.read(image, 0x800));
             }
+        }
+
+        /// <summary>
+        /// System.Drawing under Mono ignores MONO_IOMAP, so it cannot open the TIFF by its Windows
+        /// name; the reader then takes the pages from its own TIFF loader.
+        /// </summary>
+        [Fact]
+        public void ReadsTiffThatSystemDrawingCannotOpen()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".tif");
+            using (Bitmap page = BarcodeReaderTests.Page(BarcodeFormat.CODE_39, "FALLBACK"))
+            {
+                File.WriteAllBytes(file, TiffReaderTests.WriteTiff(BitMiracle.LibTiff.Classic.Compression.NONE, 8, Photometric.MINISBLACK, 16, (x, y) => page.GetPixel(x, y).R, page.Width, page.Height));
+            }
+            string name = file.Replace('/', '\\');
+            string[] read = BarcodeReader2.read(name, BarcodeReader2.CODE39);
+            Quadrilateral[] details = BarcodeReader2.readInDetails(name, BarcodeReader2.CODE39);
+            File.Delete(file);
+            AssertRead("FALLBACK", read);
+            AssertRead("FALLBACK", details.Select(q => q.Data).ToArray());
         }
 
         /// <summary>
