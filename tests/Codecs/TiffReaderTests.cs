@@ -66,6 +66,30 @@ namespace Tests.Codecs
 			return frames;
 		}
 
+		/// <summary>
+		/// What the GIF coder writes it reads back. Rows are stored bottom-up, so byte 39 is the last
+		/// pixel written; it starts a string not seen before.
+		/// </summary>
+		[Fact]
+		public void GifWrittenReadsBack()
+		{
+			byte[] pixels = new byte[40 * 6];
+			for (int i = 0; i < pixels.Length; i++)
+			{
+				pixels[i] = (byte)(i / 3 % 5);
+			}
+			pixels[39] = 9;
+			GifFrame frame = new GifFrame(40, 6, 8, 0, 0, 0, pixels);
+			GifImage gray = new GifImage { ColorTable = new PaletteEntry[256] };
+			RowMath.SetDefaultPalette(gray);
+			frame.SetColorTable(gray.ColorTable);
+			MemoryStream gif = new MemoryStream();
+			Assert.Equal(0, GifEncoding.GifEncoder.WriteGif(frame, new ByteStream(gif)));
+			GifFrame read = new GifFrame();
+			Assert.Equal(0, GifEncoding.GifReader.ReadGif(read, new ByteStream(gif)));
+			Assert.Equal(pixels, read.GetData());
+		}
+
 		[Fact]
 		public void MultiPageLoaderDecodesCcittG4Pages()
 		{
