@@ -275,7 +275,7 @@ namespace Drawing.Shapes
             {
                 // The type check uses only the file name suffix and ignores case. Any name ending
                 // in TIF or TIFF takes the multi-page path, whatever the file holds.
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                 {
                     isTIFF = true;
                 }
@@ -367,7 +367,7 @@ namespace Drawing.Shapes
                     }
                     else
                     {
-                        // The bitmaps in this list are not disposed here.
+                        // Each page bitmap of this list is disposed once it is read.
                         List<Bitmap> imgList = decodeTIFFFile(fileName);
                         foreach(Bitmap curImg in imgList)
                         {
@@ -381,6 +381,10 @@ namespace Drawing.Shapes
                             catch (Exception Ex)
                             {
                                 continue;
+                            }
+                            finally
+                            {
+                                curImg.Dispose();
                             }
                             if ((nowBarcodes != null) && (nowBarcodes.Length > 0))
                             {
@@ -513,7 +517,7 @@ namespace Drawing.Shapes
             try
             {
                 // Uses the same case-insensitive suffix test as read().
-                if (fileName.ToUpper().EndsWith("TIF") || fileName.ToUpper().EndsWith("TIFF"))
+                if (fileName.ToUpperInvariant().EndsWith("TIF") || fileName.ToUpperInvariant().EndsWith("TIFF"))
                 {
                     isTIFF = true;
                 }
@@ -601,7 +605,7 @@ namespace Drawing.Shapes
                     }
                     else
                     {
-                        // These page bitmaps are not disposed here.
+                        // Each page bitmap of this list is disposed once it is read.
                         List<Bitmap> imgList = decodeTIFFFile(fileName);
                         foreach (Bitmap curImg in imgList)
                         {
@@ -615,6 +619,10 @@ namespace Drawing.Shapes
                             catch (Exception Ex)
                             {
                                 continue;
+                            }
+                            finally
+                            {
+                                curImg.Dispose();
                             }
                             if ((nowBarcodes != null) && (nowBarcodes.Length > 0))
                             {
@@ -640,9 +648,10 @@ namespace Drawing.Shapes
             }
 
             // save a copy of the image with the found barcodes outlined
+            Bitmap debugImage = null;
             try
             {
-                Bitmap debugImage = new Bitmap(imgPtr);
+                debugImage = new Bitmap(imgPtr);
                 Graphics graphics = Graphics.FromImage(debugImage);
                 if (returnValue != null)
                 {
@@ -651,23 +660,29 @@ namespace Drawing.Shapes
                     float penWidth = (float)(Math.Min(imgPtr.Width, imgPtr.Height) / 100d);
                     for (int i = 0; i < returnValue.Length; i++)
                     {
-                        Pen pen = new Pen(new SolidBrush(Color.Red), penWidth);
+                        Pen pen = new Pen(Color.Red, penWidth);
                         // Each edge gets its own colour, so the order of the corners (1 to 4) can
                         // be seen in the saved image.
                         graphics.DrawLine(pen, returnValue[i].X1, returnValue[i].Y1, returnValue[i].X2, returnValue[i].Y2);
-                        pen = new Pen(new SolidBrush(Color.Green), penWidth);
+                        pen.Color = Color.Green;
                         graphics.DrawLine(pen, returnValue[i].X2, returnValue[i].Y2, returnValue[i].X3, returnValue[i].Y3);
-                        pen = new Pen(new SolidBrush(Color.Purple), penWidth);
+                        pen.Color = Color.Purple;
                         graphics.DrawLine(pen, returnValue[i].X3, returnValue[i].Y3, returnValue[i].X4, returnValue[i].Y4);
-                        pen = new Pen(new SolidBrush(Color.Blue), penWidth);
+                        pen.Color = Color.Blue;
                         graphics.DrawLine(pen, returnValue[i].X4, returnValue[i].Y4, returnValue[i].X1, returnValue[i].Y1);
+                        pen.Dispose();
                     }
                 }
+                graphics.Dispose();
                 debugImage.Save("E:\\Barcodes\\~Debug\\" + Path.GetFileName(fileName) + ".bmp");
                 debugImage.Dispose();
             }
             catch (Exception Ex)
             {
+                if (debugImage != null)
+                {
+                    debugImage.Dispose();
+                }
             }
 
             if (imgPtr != null)
