@@ -193,25 +193,28 @@ namespace Tests.Codecs
 			Assert.Equal(100, Assert.Single(Read(memory.ToArray())).GetColorTable()[200].Green);
 		}
 
-		[Fact]
-		public void ReadImagesDecodesJpegWithTables()
+		[Theory]
+		[InlineData(48, 24)]
+		[InlineData(16, 8)]
+		public void ReadImagesDecodesJpegWithTables(int rowsPerStrip, int bitCount)
 		{
+			// One strip gives 24-bit rows; several strips, each a JPEG stream, fill the page's gray rows.
 			Pixel gray = (x, y) => (byte)(x < 32 ? 40 : 200);
-			List<GifFrame> frames = Read(WriteTiff(TiffCompression.JPEG, 8, Photometric.MINISBLACK, 48, gray, 64, 48));
+			List<GifFrame> frames = Read(WriteTiff(TiffCompression.JPEG, 8, Photometric.MINISBLACK, rowsPerStrip, gray, 64, 48));
 			GifFrame frame = Assert.Single(frames);
 			GifHeader header = frame.GetHeader();
 			Assert.Equal(64u, header.Width);
 			Assert.Equal(48u, header.Height);
-			Assert.Equal(24, header.BitCount);
-			byte[] row = new byte[RowMath.GetStride(64, 24)];
+			Assert.Equal(bitCount, header.BitCount);
+			byte[] row = new byte[RowMath.GetStride(64, bitCount)];
 			for (int y = 0; y < 48; y += 7)
 			{
 				frame.ReadRow(row, y, row.Length);
 				foreach (int x in new[] { 3, 20, 45, 60 })
 				{
-					for (int channel = 0; channel < 3; channel++)
+					for (int channel = 0; channel < bitCount / 8; channel++)
 					{
-						Assert.InRange(row[x * 3 + channel], gray(x, y) - 12, gray(x, y) + 12);
+						Assert.InRange(row[x * bitCount / 8 + channel], gray(x, y) - 12, gray(x, y) + 12);
 					}
 				}
 			}

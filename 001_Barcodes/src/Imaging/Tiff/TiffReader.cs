@@ -1359,9 +1359,13 @@ namespace Imaging.Tiff
 					sizes[i] = ToHostInt32(stream.J(), (short)byteOrder);
 				}
 			}
-			new GifFrame();
+			// Each strip is a JPEG stream of its own: it is decoded as 24-bit rows into stripFrame
+			// and its rows are copied into the page from row y, one byte of three for gray pages.
+			GifFrame stripFrame = new GifFrame();
 			int height = state.int_2;
-			RowMath.smethod_0(state.int_3, state.int_9 * state.int_8);
+			int stride = RowMath.smethod_0(state.int_3, state.int_9 * state.int_8);
+			byte[] decoded = new byte[RowMath.smethod_0(state.int_3, 24)];
+			byte[] row = new byte[stride];
 			int y = 0;
 			int strip = 0;
 			SeekToStrip(stream, 0, state);
@@ -1388,8 +1392,23 @@ namespace Imaging.Tiff
 				{
 					return -12;
 				}
+				int offset = stream.GetPosition();
 				byte[] data = new byte[sizes[strip] + 1000];
 				stream.method_11(data, 0, sizes[strip]);
+				int result = SupplementalCodec.smethod_2(stripFrame, stream, offset);
+				if (result < 0)
+				{
+					return result;
+				}
+				for (int r = 0; r < rows; r++)
+				{
+					stripFrame.ReadRow(decoded, r, decoded.Length);
+					for (int x = 0; x < state.int_3 * state.int_8; x++)
+					{
+						row[x] = decoded[x * 3 / state.int_8];
+					}
+					frame.WriteRow(row, y + r, stride);
+				}
 				y += rows;
 				strip++;
 				SeekToStrip(stream, strip, state);
