@@ -19,7 +19,8 @@ namespace A
 
 		internal static int smethod_1(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
 		{
-			return DecodeStrip(state.int_10 == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, Group3Opt.UNKNOWN, rows, y, state, stream, frame);
+			// G3 1-D: no option bit set (UNKNOWN, -1, cannot be written as the tag's value).
+			return DecodeStrip(state.int_10 == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
 		}
 
 		internal static int smethod_7(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)

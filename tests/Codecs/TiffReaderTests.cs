@@ -108,13 +108,15 @@ namespace Tests.Codecs
 			Assert.Equal(pixels, read.GetData());
 		}
 
-		[Fact]
-		public void MultiPageLoaderDecodesCcittG4Pages()
+		[Theory]
+		[InlineData(TiffCompression.CCITTFAX4)]
+		[InlineData(TiffCompression.CCITTFAX3)]
+		public void MultiPageLoaderDecodesCcittPages(TiffCompression compression)
 		{
 			// Bits set are black in a white-is-zero fax image.
 			Pixel black = (x, y) => (byte)((x / 5 + y / 3) % 2);
 			string file = Path.GetTempFileName();
-			File.WriteAllBytes(file, WriteTiff(TiffCompression.CCITTFAX4, 1, Photometric.MINISWHITE, 16, black, 40, 30, 21, 9));
+			File.WriteAllBytes(file, WriteTiff(compression, 1, Photometric.MINISWHITE, 16, black, 40, 30, 21, 9));
 			MultiPageLoader loader = MultiPageLoader.Load(file, global::Barcodes.ImageFormat.Tiff);
 			File.Delete(file);
 			Assert.Equal(2, loader.mList.Count);
