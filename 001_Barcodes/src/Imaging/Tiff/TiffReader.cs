@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using A;
 using Coding;
 using Gif;
@@ -1392,10 +1393,9 @@ namespace Imaging.Tiff
 				{
 					return -12;
 				}
-				int offset = stream.GetPosition();
 				byte[] data = new byte[sizes[strip] + 1000];
 				stream.method_11(data, 0, sizes[strip]);
-				int result = SupplementalCodec.smethod_2(stripFrame, stream, offset);
+				int result = SupplementalCodec.smethod_2(stripFrame, new ByteStream(new MemoryStream(data, 0, sizes[strip])), 0);
 				if (result < 0)
 				{
 					return result;
