@@ -100,13 +100,13 @@ namespace ZenteDor.General.Core
             char c = cc.ToCharArray()[0];
 
             if (c >= 'A' && c <= 'Z')
-                return c - 65;
+                return c - 'A';
 
             if (c >= 'a' && c <= 'z')
-                return c - 97 + 26;
+                return c - 'a' + 26;
 
             if (c >= '0' && c <= '9')
-                return c - 48 + 52;
+                return c - '0' + 52;
 
             if (c == '+')
                 return 62;
