@@ -137,11 +137,11 @@ namespace ZenteDor.Barcode.DetectBatch.Core
             { }
             processImage.Dispose();
             processImage = null;
-            // Type 10 results are returned raw. All other codes are accepted only when everything
+            // PDF417 results are returned raw. All other codes are accepted only when everything
             // after their first character matches a configured valid type, and the configured
             // value is returned. For example, a read of "X123" maps to a valid type "A123".
             // Unmatched codes become "".
-            if (barcodeType == 10)
+            if (barcodeType == BarcodeReader.PDF417)
                 return number;
             if (!number.Equals(""))
             {
@@ -209,7 +209,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 logger.Write("Processing - " + i + " - " + allLines[i]);
                 string currentBarCode = "";
                 if (config.UseSeparator)
-                    currentBarCode = getBarcode(data.IntermediaPath + allLines[i], i == 1 ? 10 : 1);
+                    currentBarCode = getBarcode(data.IntermediaPath + allLines[i], i == 1 ? BarcodeReader.PDF417 : BarcodeReader.CODE128);
                 else
                 {
                     // Without separators, the configured default type is assigned to the first
@@ -740,7 +740,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                 logger.Write("Processing - " + i + " - " + allLines[i]);
                 string currentBarCode = "";
                 if (config.UseSeparator)
-                    currentBarCode = getBarcode(data.IntermediaPath + allLines[i], 1);
+                    currentBarCode = getBarcode(data.IntermediaPath + allLines[i], BarcodeReader.CODE128);
                 else
                 {
                     currentBarCode = i == 0 ? config.DefaultDocumentType : "";

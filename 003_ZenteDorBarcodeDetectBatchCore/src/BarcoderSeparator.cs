@@ -110,7 +110,7 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
             // For any other type, the code must match a config.ValidTypes entry from its second
             // character on. The configured entry is returned, so its first character wins. For
             // example, "X123" matching "A123" returns "A123". No match returns "".
-            if (barcodeType == 9)
+            if (barcodeType == BarcodeReader.QRCODE)
                 return strCode;
             
             else{
@@ -441,9 +441,9 @@ namespace ZenteDor.Barcode.DetectBatch.Core{
             currentQuantityFilesProcessed = pathfiles.Length - 2;
             for (int i = 0; i < pathfiles.Length - 2; i++){
                 logger.Write("Processing - " + i + " - " + pathfiles[i]);
-                // Type 9 returns the raw code without checking it against config.ValidTypes. Any
+                // QRCODE returns the raw code without checking it against config.ValidTypes. Any
                 // non-empty read counts as a separator.
-                string strCode=getBarcode(data.IntermediaPath+pathfiles[i],9);                
+                string strCode=getBarcode(data.IntermediaPath+pathfiles[i],BarcodeReader.QRCODE);                
                 if (!strCode.Equals("")){
                     logger.Write("Found a barcode:" + strCode);
                     // When a code is found, the pages gathered so far become one document. The
