@@ -329,21 +329,21 @@ namespace ZenteDor.Barcode.DetectBatch.Core
                         XmlNode error = ls.Item(i).ChildNodes[2];
 
                         logger.Write("Processor for:" + intermedia + "-" + final + error);
-                        ProcessorData data = new ProcessorData(((XmlElement)ls.Item(i)).Attributes[0].Value, intermedia.InnerText.ToString(), final.InnerText.ToString(), error.InnerText.ToString());
+                        ProcessorData data = new ProcessorData(ls.Item(i).Attributes[0].Value, intermedia.InnerText.ToString(), final.InnerText.ToString(), error.InnerText.ToString());
                         // An unknown processor type adds no worker for that entry, with no error.
                         switch(this.processorType.ToLower())
                         {
                             case ("filemanager"):
-                                processors.Add(new BarcoderBI(((XmlElement)ls.Item(i)).Attributes[0].Value, data, this));    
+                                processors.Add(new BarcoderBI(ls.Item(i).Attributes[0].Value, data, this));    
                                 break;                            
                             case ("nextg"):
-                                processors.Add(new BarcoderNG(((XmlElement)ls.Item(i)).Attributes[0].Value, data, this));
+                                processors.Add(new BarcoderNG(ls.Item(i).Attributes[0].Value, data, this));
                                 break;
                             case ("separator"):
-                                processors.Add(new BarcoderSeparator(((XmlElement)ls.Item(i)).Attributes[0].Value, data, this));
+                                processors.Add(new BarcoderSeparator(ls.Item(i).Attributes[0].Value, data, this));
                                 break;
                             case ("sharepoint"):
-                                processors.Add(new BarcoderSharePoint(((XmlElement)ls.Item(i)).Attributes[0].Value, data, this));
+                                processors.Add(new BarcoderSharePoint(ls.Item(i).Attributes[0].Value, data, this));
                                 break;
                         }
                     }
