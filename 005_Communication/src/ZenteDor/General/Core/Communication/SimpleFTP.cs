@@ -394,9 +394,9 @@ namespace ZenteDor.General.Core.Communication
             do
             {
                 char c = (char)reader.Read();
-                line += ((char)c).ToString();
+                line += c.ToString();
                 ready = (reader.Peek() != -1);
-                if (DEBUG) System.Console.Out.WriteLine("< " + ((char)c).ToString());
+                if (DEBUG) System.Console.Out.WriteLine("< " + c.ToString());
 
             } while (ready);
 
