@@ -66,7 +66,7 @@ namespace ZenteDor.General.Core.Communication
             {
                 // A non-blocking connect that has started but not finished raises WSAEWOULDBLOCK
                 // (10035). Any other error is fatal.
-                if (ex.ErrorCode != 10035) // WSAEWOULDBLOCK - This is OK as we are using non blocking IO
+                if (ex.ErrorCode != (int) SocketError.WouldBlock) // WSAEWOULDBLOCK - This is OK as we are using non blocking IO
                 {
                     // Fatal error
                     socket.Close ();
