@@ -243,17 +243,17 @@ namespace ZenteDor.General.Core.Communication
                     return null;
                 // Reads in chunks of at most 8192 characters until the announced count is reached.
                 // A stream end before that gives null.
-                var buffer2 = new char[Math.Min(size, 8192)];
+                var chunk = new char[Math.Min(size, 8192)];
                 
                 int totalRead = 0;
                 var totalString = new System.Text.StringBuilder();
                 while (totalRead < size)
                 {
-                    int bytesRead =this.reader.Read(buffer2, 0, Math.Min(buffer2.Length, size - totalRead));
-                    if (bytesRead <= 0)
+                    int charsRead =this.reader.Read(chunk, 0, Math.Min(chunk.Length, size - totalRead));
+                    if (charsRead <= 0)
                         return null;
-                    totalString.Append(buffer2, 0, bytesRead);
-                    totalRead += bytesRead;
+                    totalString.Append(chunk, 0, charsRead);
+                    totalRead += charsRead;
                 }
                 
                 return totalString.ToString();
