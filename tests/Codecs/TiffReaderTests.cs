@@ -145,7 +145,7 @@ namespace Tests.Codecs
 		{
 			// Little-endian 16-bit samples, separate planes and CIELab (a* = -60, a green) in frames of 8-bit gray or BGR.
 			GifFrame frame = Assert.Single(Read(WriteTiff(compression, bitsPerSample, photometric, planar, 3, (x, y) => samples[x % samples.Length], 9, 3)));
-			byte[] row = new byte[RowMath.GetStride(9, frame.GetHeader().BitCount)];
+			byte[] row = new byte[RowMath.GetStride(9, frame.GetHeader().BitsPerPixel)];
 			for (int y = 0; y < 3; y++)
 			{
 				frame.ReadRow(row, y, row.Length);
@@ -207,7 +207,7 @@ namespace Tests.Codecs
 			GifHeader header = frame.GetHeader();
 			Assert.Equal(64u, header.Width);
 			Assert.Equal(48u, header.Height);
-			Assert.Equal(bitCount, header.BitCount);
+			Assert.Equal(bitCount, header.BitsPerPixel);
 			byte[] row = new byte[RowMath.GetStride(64, bitCount)];
 			for (int y = 0; y < 48; y += 7)
 			{

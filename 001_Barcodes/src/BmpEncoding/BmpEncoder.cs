@@ -11,7 +11,7 @@ namespace BmpEncoding
 		internal static int WriteBmp(GifFrame frame, ByteStream output)
 		{
 			Gif.GifHeader header = frame.GetHeader();
-			int rowSize = RowMath.smethod_0((int)header.L, header.ushort_1);
+			int rowSize = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			BmpFileHeader fileHeader = new BmpFileHeader();
 			// 16973 is 0x424D, so written little-endian it puts the two signature bytes 'B','M'
 			// first.
@@ -23,23 +23,23 @@ namespace BmpEncoding
 			fileHeader.uint_1 = (uint)(54L + frame.GetColorTableSize());
 			// The file size is the pixel-data offset plus padded row size times row count. For
 			// example, with a 1078 offset, 100-byte rows and 50 rows it is 6078.
-			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.m));
+			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.Height));
 			output.method_13(fileHeader.ushort_0);
 			output.method_18(fileHeader.uint_0, false);
 			output.method_14(fileHeader.ushort_1, false);
 			output.method_14(fileHeader.ushort_2, false);
 			output.method_18(fileHeader.uint_1, false);
-			output.method_18(header.l, false);
-			output.method_18(header.L, false);
-			output.method_18(header.m, false);
-			output.method_14(header.ushort_0, false);
-			output.method_14(header.ushort_1, false);
-			output.method_18(header.M, false);
-			output.method_18(header.n, false);
-			output.method_18(header.N, false);
-			output.method_18(header.o, false);
-			output.method_18(header.O, false);
-			output.method_18(header.p, false);
+			output.method_18(header.Size, false);
+			output.method_18(header.Width, false);
+			output.method_18(header.Height, false);
+			output.method_14(header.Planes, false);
+			output.method_14(header.BitsPerPixel, false);
+			output.method_18(header.Compression, false);
+			output.method_18(header.ImageSize, false);
+			output.method_18(header.XResolution, false);
+			output.method_18(header.YResolution, false);
+			output.method_18(header.ColorsUsed, false);
+			output.method_18(header.ColorsImportant, false);
 			PaletteEntry[] palette = frame.GetColorTable();
 			if (palette != null && palette.Length > 0)
 			{
@@ -56,11 +56,11 @@ namespace BmpEncoding
 				output.method_21(paletteBytes, 0, paletteBytes.Length);
 			}
 			byte[] rowData = new byte[rowSize];
-			// BMP stores rows bottom-up, so pass j reads source row m - 1 - j. For example, with m
-			// = 4 the order is 3, 2, 1, 0.
-			for (int j = 0; j < (int)header.m; j++)
+			// BMP stores rows bottom-up, so pass j reads source row Height - 1 - j. For example,
+			// with Height = 4 the order is 3, 2, 1, 0.
+			for (int j = 0; j < (int)header.Height; j++)
 			{
-				frame.ReadRow(rowData, (int)((long)((ulong)header.m) - (long)j - 1L), rowData.Length);
+				frame.ReadRow(rowData, (int)((long)((ulong)header.Height) - (long)j - 1L), rowData.Length);
 				output.method_21(rowData, 0, rowData.Length);
 			}
 			return 0;
@@ -73,30 +73,30 @@ namespace BmpEncoding
 		internal static Class50 BuildBmpBuffer(GifFrame frame)
 		{
 			Gif.GifHeader header = frame.GetHeader();
-			int rowSize = RowMath.smethod_0((int)header.L, header.ushort_1);
+			int rowSize = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			BmpFileHeader fileHeader = new BmpFileHeader();
 			fileHeader.ushort_0 = 16973;
 			fileHeader.ushort_1 = 0;
 			fileHeader.ushort_2 = 0;
 			fileHeader.uint_1 = (uint)(54L + frame.GetColorTableSize());
-			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.m));
+			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.Height));
 			Class50 buffer = new Class50((int)fileHeader.uint_0);
 			buffer.method_4(fileHeader.ushort_0);
 			buffer.method_9(fileHeader.uint_0, false);
 			buffer.method_5(fileHeader.ushort_1, false);
 			buffer.method_5(fileHeader.ushort_2, false);
 			buffer.method_9(fileHeader.uint_1, false);
-			buffer.method_9(header.l, false);
-			buffer.method_9(header.L, false);
-			buffer.method_9(header.m, false);
-			buffer.method_5(header.ushort_0, false);
-			buffer.method_5(header.ushort_1, false);
-			buffer.method_9(header.M, false);
-			buffer.method_9(header.n, false);
-			buffer.method_9(header.N, false);
-			buffer.method_9(header.o, false);
-			buffer.method_9(header.O, false);
-			buffer.method_9(header.p, false);
+			buffer.method_9(header.Size, false);
+			buffer.method_9(header.Width, false);
+			buffer.method_9(header.Height, false);
+			buffer.method_5(header.Planes, false);
+			buffer.method_5(header.BitsPerPixel, false);
+			buffer.method_9(header.Compression, false);
+			buffer.method_9(header.ImageSize, false);
+			buffer.method_9(header.XResolution, false);
+			buffer.method_9(header.YResolution, false);
+			buffer.method_9(header.ColorsUsed, false);
+			buffer.method_9(header.ColorsImportant, false);
 			PaletteEntry[] palette = frame.GetColorTable();
 			if (palette != null && palette.Length > 0)
 			{
@@ -112,9 +112,9 @@ namespace BmpEncoding
 				buffer.method_12(paletteBytes, 0, paletteBytes.Length);
 			}
 			byte[] rowData = new byte[rowSize];
-			for (int j = 0; j < (int)header.m; j++)
+			for (int j = 0; j < (int)header.Height; j++)
 			{
-				frame.ReadRow(rowData, (int)((long)((ulong)header.m) - (long)j - 1L), rowData.Length);
+				frame.ReadRow(rowData, (int)((long)((ulong)header.Height) - (long)j - 1L), rowData.Length);
 				buffer.method_12(rowData, 0, rowData.Length);
 			}
 			return buffer;

@@ -24,12 +24,12 @@ namespace BmpEncoding
 				image.Header.Width = stream.ReadUInt16(false);
 				image.Header.Height = stream.ReadUInt16(false);
 				image.Header.Planes = stream.ReadUInt16(false);
-				image.Header.BitCount = stream.ReadUInt16(false);
+				image.Header.BitsPerPixel = stream.ReadUInt16(false);
 				image.Header.Size = 40u;
 				image.Header.Compression = 0u;
-				image.Header.ImageSize = (uint)(RowMath.GetStride((int)image.Header.Width, image.Header.BitCount) * (long)image.Header.Height);
-				image.Header.XPelsPerMeter = 0u;
-				image.Header.YPelsPerMeter = 0u;
+				image.Header.ImageSize = (uint)(RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel) * (long)image.Header.Height);
+				image.Header.XResolution = 0u;
+				image.Header.YResolution = 0u;
 				image.Header.ColorsUsed = 0u;
 				image.Header.ColorsImportant = 0u;
 			}
@@ -47,18 +47,18 @@ namespace BmpEncoding
 					image.Header.Height = (uint)height;
 				}
 				image.Header.Planes = stream.ReadUInt16(false);
-				image.Header.BitCount = stream.ReadUInt16(false);
+				image.Header.BitsPerPixel = stream.ReadUInt16(false);
 				image.Header.Compression = stream.ReadUInt32(false);
 				image.Header.ImageSize = stream.ReadUInt32(false);
-				image.Header.XPelsPerMeter = stream.ReadUInt32(false);
-				image.Header.YPelsPerMeter = stream.ReadUInt32(false);
+				image.Header.XResolution = stream.ReadUInt32(false);
+				image.Header.YResolution = stream.ReadUInt32(false);
 				image.Header.ColorsUsed = stream.ReadUInt32(false);
 				image.Header.ColorsImportant = stream.ReadUInt32(false);
 			}
 			stream.Seek(14 + headerSize);
-			if (image.Header.BitCount <= 8)
+			if (image.Header.BitsPerPixel <= 8)
 			{
-				image.ColorTable = new PaletteEntry[1 << image.Header.BitCount];
+				image.ColorTable = new PaletteEntry[1 << image.Header.BitsPerPixel];
 				for (int i = 0; i < image.ColorTable.Length; i++)
 				{
 					image.ColorTable[i] = new PaletteEntry();
@@ -85,7 +85,7 @@ namespace BmpEncoding
 			}
 			else
 			{
-				if (image.Header.BitCount == 16)
+				if (image.Header.BitsPerPixel == 16)
 				{
 					image.ColorTable = new PaletteEntry[256];
 					for (int l = 0; l < image.ColorTable.Length; l++)
@@ -102,7 +102,7 @@ namespace BmpEncoding
 		}
 		private static int ReadRows(GifImage image, ByteStream stream, GifFrame frame, bool topDown)
 		{
-			int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitCount);
+			int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel);
 			if (stride <= 0)
 			{
 				return -1;

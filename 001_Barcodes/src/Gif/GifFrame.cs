@@ -15,17 +15,17 @@ namespace Gif
             image.Header = new GifHeader();
             // A 40-byte info header with one plane and no palette counts; the image size is the
             // data length.
-            image.Header.l = 40u;
-            image.Header.L = width;
-            image.Header.m = height;
-            image.Header.ushort_0 = 1;
-            image.Header.ushort_1 = bitCount;
-            image.Header.M = compression;
-            image.Header.n = (uint)data.Length;
-            image.Header.N = xPelsPerMeter;
-            image.Header.o = yPelsPerMeter;
-            image.Header.O = 0u;
-            image.Header.p = 0u;
+            image.Header.Size = 40u;
+            image.Header.Width = width;
+            image.Header.Height = height;
+            image.Header.Planes = 1;
+            image.Header.BitsPerPixel = bitCount;
+            image.Header.Compression = compression;
+            image.Header.ImageSize = (uint)data.Length;
+            image.Header.XResolution = xPelsPerMeter;
+            image.Header.YResolution = yPelsPerMeter;
+            image.Header.ColorsUsed = 0u;
+            image.Header.ColorsImportant = 0u;
             image.Data = new byte[data.Length];
             global::System.Array.Copy(data, 0, image.Data, 0, data.Length);
         }
@@ -37,23 +37,23 @@ namespace Gif
         /// </summary>
         internal int NeedsColorTable()
         {
-            if (image.Header.ushort_1 >= 24)
+            if (image.Header.BitsPerPixel >= 24)
             {
                 return 1;
             }
-            if (image.Header.ushort_1 == 8)
+            if (image.Header.BitsPerPixel == 8)
             {
                 if (image.ColorTable[0].Blue > 40)
                 {
                     return 1;
                 }
-                if ((int)image.Header.ushort_1 != 1 && image.ColorTable[255].Blue < 128)
+                if (image.Header.BitsPerPixel != 1 && image.ColorTable[255].Blue < 128)
                 {
                     return 1;
                 }
             }
-            // Walks 2^bitCount entries, so the palette must hold at least that many.
-            for (int i = 0; i != 1 << image.Header.ushort_1; i++)
+            // Walks 2^BitsPerPixel entries, so the palette must hold at least that many.
+            for (int i = 0; i != 1 << image.Header.BitsPerPixel; i++)
             {
                 if (image.ColorTable[i].Blue != image.ColorTable[i].Green)
                 {
@@ -113,19 +113,19 @@ namespace Gif
 
         internal int CopyFrom(GifImage source)
         {
-            if (source.Header.L <= 0u)
+            if (source.Header.Width <= 0u)
             {
                 return -1;
             }
-            if (source.Header.m <= 0u)
+            if (source.Header.Height <= 0u)
             {
                 return -1;
             }
-            if (source.Header.ushort_1 <= 0)
+            if (source.Header.BitsPerPixel <= 0)
             {
                 return -1;
             }
-            image.Header = source.Header.method_0();
+            image.Header = source.Header.Clone();
             if (source.ColorTable != null && source.ColorTable.Length > 0)
             {
                 image.ColorTable = new PaletteEntry[source.ColorTable.Length];
@@ -133,29 +133,29 @@ namespace Gif
             }
             // With no stored image size, the size is taken as height times the row stride, and the
             // source header is updated with it.
-            if (source.Header.n == 0)
+            if (source.Header.ImageSize == 0)
             {
-                int stride = RowMath.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
-                source.Header.n = image.Header.m * (uint)stride;
+                int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel);
+                source.Header.ImageSize = image.Header.Height * (uint)stride;
             }
-            image.Data = new byte[(long)source.Header.n];
+            image.Data = new byte[source.Header.ImageSize];
             return 0;
         }
 
         internal int WriteRow(byte[] row, int rowIndex, int length)
         {
-            int stride = RowMath.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
+            int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel);
             // Rows are stored bottom-up, so row 0 lands at the last stride; for height 10 and
             // stride 12, row 0 starts at byte 108.
-            int offset = (int)((long)image.Header.m - rowIndex - 1L) * stride;
+            int offset = (int)((long)image.Header.Height - rowIndex - 1L) * stride;
             global::System.Array.Copy(row, 0, image.Data, offset, length);
             return 0;
         }
 
         internal int ReadRow(byte[] row, int rowIndex, int length)
         {
-            int stride = RowMath.smethod_0((int)image.Header.L, (int)image.Header.ushort_1);
-            int offset = (int)((long)image.Header.m - rowIndex - 1L) * stride;
+            int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel);
+            int offset = (int)((long)image.Header.Height - rowIndex - 1L) * stride;
             global::System.Array.Copy(image.Data, offset, row, 0, length);
             return 0;
         }

@@ -12,7 +12,7 @@ namespace GifEncoding
 		/// </summary>
 		internal static int WriteGif(GifFrame frame, ByteStream output)
 		{
-			if (frame.GetHeader().ushort_1 > 8)
+			if (frame.GetHeader().BitsPerPixel > 8)
 			{
 				return -1;
 			}
@@ -23,13 +23,13 @@ namespace GifEncoding
 			screen.byte_0[1] = 73;
 			screen.byte_0[2] = 70;
 			screen.byte_0[3] = 56;
-			// Writes version "89a" when bit 0x1000 of O is set, otherwise "87a". The same bit adds
+			// Writes version "89a" when bit 0x1000 of ColorsUsed is set, otherwise "87a". The same bit adds
 			// the graphic control block.
-			screen.byte_0[4] = (byte)(((header.O & 4096u) == 0u) ? 55 : 57);
+			screen.byte_0[4] = (byte)(((header.ColorsUsed & 4096u) == 0u) ? 55 : 57);
 			screen.byte_0[5] = 97;
-			screen.short_0 = (short)header.L;
-			screen.short_1 = (short)header.m;
-			if (header.ushort_1 == 1)
+			screen.short_0 = (short)header.Width;
+			screen.short_1 = (short)header.Height;
+			if (header.BitsPerPixel == 1)
 			{
 				// 1-bit images still get a full 256-entry global table (size code 7), which is why
 				// the 135 flag is used.
@@ -37,7 +37,7 @@ namespace GifEncoding
 			}
 			else
 			{
-				screen.byte_1 = (byte)(128 | header.ushort_1 - 1);
+				screen.byte_1 = (byte)(128 | header.BitsPerPixel - 1);
 			}
 			screen.byte_2 = 0;
 			screen.byte_3 = 0;
@@ -50,7 +50,7 @@ namespace GifEncoding
 			PaletteEntry[] palette = frame.GetColorTable();
 			byte[] colorTable = new byte[768];
 			int colorCount;
-			if (header.ushort_1 == 1)
+			if (header.BitsPerPixel == 1)
 			{
 				// Only entries 0 and 1 are set, to black and white. The rest of the 768-byte table
 				// stays zero.
@@ -64,7 +64,7 @@ namespace GifEncoding
 			}
 			else
 			{
-				colorCount = 1 << (int)header.ushort_1;
+				colorCount = 1 << (int)header.BitsPerPixel;
 				int index = 0;
 				for (int i = 0; i != colorCount; i++)
 				{
@@ -74,7 +74,7 @@ namespace GifEncoding
 				}
 			}
 			output.method_21(colorTable, 0, colorCount * 3);
-			if ((header.O & 4096u) != 0u)
+			if ((header.ColorsUsed & 4096u) != 0u)
 			{
 				output.method_12(33);
 				output.method_12(249);
@@ -84,8 +84,8 @@ namespace GifEncoding
 				control.byte_0 = 4;
 				control.byte_1 = 1;
 				control.short_0 = 0;
-				// The low byte of O is written as the transparent colour index.
-				control.byte_2 = (byte)(header.O & 255u);
+				// The low byte of ColorsUsed is written as the transparent colour index.
+				control.byte_2 = (byte)(header.ColorsUsed & 255u);
 				output.method_12(control.byte_0);
 				output.method_12(control.byte_1);
 				output.method_15(control.short_0);
@@ -96,9 +96,9 @@ namespace GifEncoding
 			GifImageDescriptor descriptor = new GifImageDescriptor();
 			descriptor.short_0 = 0;
 			descriptor.short_1 = 0;
-			descriptor.short_2 = (short)header.L;
-			descriptor.short_3 = (short)header.m;
-			if (header.ushort_1 == 1)
+			descriptor.short_2 = (short)header.Width;
+			descriptor.short_3 = (short)header.Height;
+			if (header.BitsPerPixel == 1)
 			{
 				descriptor.short_4 = 2055;
 			}
@@ -106,7 +106,7 @@ namespace GifEncoding
 			{
 				// The low three bits hold depth - 1, which WriteImageData turns into the LZW
 				// minimum code size. The high byte holds the depth.
-				descriptor.short_4 = (short)(header.ushort_1 - 1 | header.ushort_1 << 8);
+				descriptor.short_4 = (short)(header.BitsPerPixel - 1 | header.BitsPerPixel << 8);
 			}
 			short flags = descriptor.short_4;
 			output.method_16(descriptor.short_0, false);
@@ -114,7 +114,7 @@ namespace GifEncoding
 			output.method_16(descriptor.short_2, false);
 			output.method_16(descriptor.short_3, false);
 			output.method_16(descriptor.short_4, false);
-			int result = GifEncoder.WriteImageData(frame, output, (int)header.L, (int)header.m, (int)flags);
+			int result = GifEncoder.WriteImageData(frame, output, (int)header.Width, (int)header.Height, (int)flags);
 			if (result < 0)
 			{
 				return -9;
@@ -149,15 +149,15 @@ namespace GifEncoding
 			int endCode = clearCode + 1;
 			int codeSize = (int)((ushort)(flags & 7) + 1);
 			int index = width;
-			int rowSize = RowMath.smethod_0((int)header.L, header.ushort_1);
-			int pixelsPerRow = (int)header.L;
+			int rowSize = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
+			int pixelsPerRow = (int)header.Width;
 			int rowCount = height;
 			int nextCode = clearCode + 2;
 			BitReader bits = new BitReader();
 			bits.int_2 = 0;
 			bits.short_0 = (short)((ushort)codeSize + 1);
 			int codeLimit = 1 << (int)bits.short_0;
-			byte[] pixels = new byte[rowSize * 4 + (long)((ulong)header.L)];
+			byte[] pixels = new byte[rowSize * 4 + (long)((ulong)header.Width)];
 			byte[] rowData = new byte[rowSize * 4];
 			byte[] block = new byte[300];
 			for (int k = 0; k < 300; k++)
@@ -171,7 +171,7 @@ namespace GifEncoding
 			{
 				return status;
 			}
-			if (header.ushort_1 == 4)
+			if (header.BitsPerPixel == 4)
 			{
 				int nibbleOffset = 0;
 				index = 0;
@@ -188,7 +188,7 @@ namespace GifEncoding
 					index++;
 				}
 			}
-			else if (header.ushort_1 == 1)
+			else if (header.BitsPerPixel == 1)
 			{
 				byte mask = 128;
 				int byteIndex = 0;
@@ -239,7 +239,7 @@ namespace GifEncoding
 					{
 						row++;
 					}
-					if (header.ushort_1 == 4)
+					if (header.BitsPerPixel == 4)
 					{
 						int nibbleOffset = 0;
 						index = 0;
@@ -256,7 +256,7 @@ namespace GifEncoding
 							index++;
 						}
 					}
-					else if (header.ushort_1 == 1)
+					else if (header.BitsPerPixel == 1)
 					{
 						byte mask = 128;
 						int byteIndex = 0;

@@ -89,7 +89,7 @@ namespace GifEncoding
 			marker = stream.ReadByte();
 			descriptor.Flags |= (short)((marker & 255) << 8);
 			GifReader.SetImageHeader(descriptor, image);
-			int colorCount = 1 << image.Header.BitCount;
+			int colorCount = 1 << image.Header.BitsPerPixel;
 			image.ColorTable = new PaletteEntry[colorCount];
 			for (int entry = 0; entry < colorCount; entry++)
 			{
@@ -143,11 +143,11 @@ namespace GifEncoding
 			image.Header.Width = (uint)(ushort)descriptor.Width;
 			image.Header.Height = (uint)(ushort)descriptor.Height;
 			image.Header.Planes = 1;
-			image.Header.BitCount = bitCount;
+			image.Header.BitsPerPixel = bitCount;
 			image.Header.Compression = 0u;
 			image.Header.ImageSize = (uint)imageSize;
-			image.Header.XPelsPerMeter = 0u;
-			image.Header.YPelsPerMeter = 0u;
+			image.Header.XResolution = 0u;
+			image.Header.YResolution = 0u;
 			image.Header.ColorsImportant = 0u;
 		}
 		private static int DecodeImage(ByteStream stream, byte[] buffer, GifImage image, int flags, GifFrame frame)
@@ -183,7 +183,7 @@ namespace GifEncoding
 				return 0;
 			}
 			byte[] pixels = new byte[image.Header.Width * 10u + 500u];
-			int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitCount);
+			int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel);
 			int pass = 0;
 			int row = 0;
 			int rowsWritten = 0;
@@ -319,9 +319,9 @@ namespace GifEncoding
 					}
 					while (pixelCount >= image.Header.Width)
 					{
-						if (image.Header.BitCount <= 4)
+						if (image.Header.BitsPerPixel <= 4)
 						{
-							GifReader.PackPixels(pixels, (int)image.Header.Width, image.Header.BitCount);
+							GifReader.PackPixels(pixels, (int)image.Header.Width, image.Header.BitsPerPixel);
 						}
 						if (!interlaced || image.Header.Height < 8u)
 						{

@@ -59,10 +59,10 @@ namespace Drawing.Shapes
 			GifHeader header = frame.GetHeader();
 			int width = (int)header.Width;
 			int height = (int)header.Height;
-			PixelFormat format = header.BitCount == 1 ? PixelFormat.Format1bppIndexed : header.BitCount == 4 ? PixelFormat.Format4bppIndexed : header.BitCount == 8 ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
+			PixelFormat format = header.BitsPerPixel == 1 ? PixelFormat.Format1bppIndexed : header.BitsPerPixel == 4 ? PixelFormat.Format4bppIndexed : header.BitsPerPixel == 8 ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb;
 			Bitmap bitmap = new Bitmap(width, height, format);
 			PaletteEntry[] table = frame.GetColorTable();
-			if (header.BitCount <= 8 && table != null)
+			if (header.BitsPerPixel <= 8 && table != null)
 			{
 				ColorPalette palette = bitmap.Palette;
 				for (int i = 0; i < palette.Entries.Length && i < table.Length; i++)
@@ -71,7 +71,7 @@ namespace Drawing.Shapes
 				}
 				bitmap.Palette = palette;
 			}
-			int stride = RowMath.GetStride(width, header.BitCount);
+			int stride = RowMath.GetStride(width, header.BitsPerPixel);
 			byte[] row = new byte[stride];
 			BitmapData data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, format);
 			for (int y = 0; y < height; y++)

@@ -15,40 +15,40 @@ namespace Imaging.Tiff
 			GifHeader header = frame.GetHeader();
 			GifEncoding.BitReader writer = new GifEncoding.BitReader();
 			LzwDecoder.ResetTable(table);
-			int stride = RowMath.GetStride((int)header.Width, header.BitCount);
+			int stride = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			int index = column;
 			int rowBytes = 0;
-			if (header.BitCount == 1)
+			if (header.BitsPerPixel == 1)
 			{
 				rowBytes = (int)(header.Width + 7u) / 8;
 			}
 			else
 			{
-				if (header.BitCount == 4)
+				if (header.BitsPerPixel == 4)
 				{
 					rowBytes = (int)(header.Width + 1u) / 2;
 				}
 				else
 				{
-					if (header.BitCount == 8)
+					if (header.BitsPerPixel == 8)
 					{
 						rowBytes = (int)header.Width;
 					}
 					else
 					{
-						if (header.BitCount == 16)
+						if (header.BitsPerPixel == 16)
 						{
 							rowBytes = (int)header.Width * 2;
 						}
 						else
 						{
-							if (header.BitCount == 24)
+							if (header.BitsPerPixel == 24)
 							{
 								rowBytes = (int)header.Width * 3;
 							}
 							else
 							{
-								if (header.BitCount == 32)
+								if (header.BitsPerPixel == 32)
 								{
 									rowBytes = (int)header.Width * 4;
 								}
@@ -72,7 +72,7 @@ namespace Imaging.Tiff
 			{
 				return result;
 			}
-			if (header.BitCount == 24)
+			if (header.BitsPerPixel == 24)
 			{
 				for (index = 0; index < stride; index += 3)
 				{
@@ -81,7 +81,7 @@ namespace Imaging.Tiff
 					line[index] = swap;
 				}
 			}
-			if (header.Compression == 200u && header.BitCount == 32)
+			if (header.Compression == 200u && header.BitsPerPixel == 32)
 			{
 				for (index = 0; index < stride; index += 4)
 				{
@@ -109,7 +109,7 @@ namespace Imaging.Tiff
 						{
 							return result;
 						}
-						if (header.BitCount == 24)
+						if (header.BitsPerPixel == 24)
 						{
 							for (index = 0; index < stride; index += 3)
 							{
@@ -118,7 +118,7 @@ namespace Imaging.Tiff
 								line[index] = swap;
 							}
 						}
-						if (header.Compression == 200u && header.BitCount == 32)
+						if (header.Compression == 200u && header.BitsPerPixel == 32)
 						{
 							for (index = 0; index < stride; index += 4)
 							{

@@ -20,15 +20,15 @@ namespace Imaging.Tiff
 
             state = new WorkState();
 
-            rowStride = RowMath.smethod_0((int)image.Header.L, 1);
+            rowStride = RowMath.GetStride((int)image.Header.Width, 1);
 
-            rowBytes = (int)(image.Header.L + 7) / 8;
+            rowBytes = (int)(image.Header.Width + 7) / 8;
 
-            planeBuffer = new byte[rowBytes * image.Header.m];
+            planeBuffer = new byte[rowBytes * image.Header.Height];
 
             rowBuffer = new byte[rowStride];
 
-            for (row = 0; row < image.Header.m; row++)
+            for (row = 0; row < image.Header.Height; row++)
             {
                 result = frame.ReadRow(rowBuffer, row, rowStride);
 
@@ -40,7 +40,7 @@ namespace Imaging.Tiff
                 }
             }
 
-            global::LzwDecoder.smethod_13(state, (int)image.Header.L, (int)image.Header.m, 1, planeBuffer, output);
+            global::LzwDecoder.smethod_13(state, (int)image.Header.Width, (int)image.Header.Height, 1, planeBuffer, output);
 
             global::LzwDecoder.smethod_21(state);
 

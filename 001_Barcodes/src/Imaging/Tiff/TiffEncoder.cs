@@ -341,7 +341,7 @@ namespace Imaging.Tiff
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				if (header.ColorMode == 0u)
+				if (header.Compression == 0u)
 				{
 					entry.Offset = 5;
 				}

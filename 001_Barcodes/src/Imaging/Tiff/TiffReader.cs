@@ -180,8 +180,8 @@ namespace Imaging.Tiff
 						state.int_0 = null;
 					}
 					SupplementalCodec.smethod_0(0);
-					frame.GetHeader().N = (uint)state.b;
-					frame.GetHeader().o = (uint)state.B;
+					frame.GetHeader().XResolution = (uint)state.b;
+					frame.GetHeader().YResolution = (uint)state.B;
 					if (jpegResult >= 0)
 					{
 						return state.i;
@@ -200,9 +200,9 @@ namespace Imaging.Tiff
 				return -1;
 			}
 			FillHeader(state, image.Header);
-			if (image.Header.ushort_1 < 24)
+			if (image.Header.BitsPerPixel < 24)
 			{
-				image.ColorTable = new PaletteEntry[1 << image.Header.ushort_1];
+				image.ColorTable = new PaletteEntry[1 << image.Header.BitsPerPixel];
 				for (int i = 0; i < image.ColorTable.Length; i++)
 				{
 					image.ColorTable[i] = new PaletteEntry();
@@ -214,13 +214,13 @@ namespace Imaging.Tiff
 			}
 			else if (state.int_8 == 4 && state.int_9 == 1)
 			{
-				RowMath.smethod_2(image);
+				RowMath.SetCmykPalette(image);
 			}
-			else if (image.Header.ushort_1 < 24)
+			else if (image.Header.BitsPerPixel < 24)
 			{
-				RowMath.smethod_1(image);
+				RowMath.SetDefaultPalette(image);
 			}
-			if (state.int_9 == 2 && image.Header.ushort_1 == 4)
+			if (state.int_9 == 2 && image.Header.BitsPerPixel == 4)
 			{
 				image.ColorTable[12].Blue = 255;
 				image.ColorTable[12].Green = 255;
@@ -749,46 +749,46 @@ namespace Imaging.Tiff
 			{
 				state.int_9 = 1;
 			}
-			header.l = 40u;
-			header.L = (uint)state.int_3;
-			header.m = (uint)state.int_2;
-			header.ushort_0 = 1;
-			header.M = 0u;
+			header.Size = 40u;
+			header.Width = (uint)state.int_3;
+			header.Height = (uint)state.int_2;
+			header.Planes = 1;
+			header.Compression = 0u;
 			if (state.int_8 == 0)
 			{
 				state.int_8 = 1;
 			}
-			header.ushort_1 = (ushort)(state.int_9 * state.int_8);
+			header.BitsPerPixel = (ushort)(state.int_9 * state.int_8);
 			if (state.int_8 == 2)
 			{
-				header.ushort_1 = (ushort)state.int_9;
+				header.BitsPerPixel = (ushort)state.int_9;
 			}
-			if (header.ushort_1 == 32 || state.int_8 == 3 || header.ushort_1 == 64 || state.int_8 == 4)
+			if (header.BitsPerPixel == 32 || state.int_8 == 3 || header.BitsPerPixel == 64 || state.int_8 == 4)
 			{
-				header.ushort_1 = 24;
+				header.BitsPerPixel = 24;
 			}
-			else if (header.ushort_1 > 1 && header.ushort_1 < 4)
+			else if (header.BitsPerPixel > 1 && header.BitsPerPixel < 4)
 			{
-				header.ushort_1 = 4;
+				header.BitsPerPixel = 4;
 			}
-			else if (header.ushort_1 == 12 && state.int_8 == 1)
+			else if (header.BitsPerPixel == 12 && state.int_8 == 1)
 			{
-				header.ushort_1 = 8;
+				header.BitsPerPixel = 8;
 			}
-			else if (header.ushort_1 == 16 && state.int_8 == 1)
+			else if (header.BitsPerPixel == 16 && state.int_8 == 1)
 			{
-				header.ushort_1 = 8;
+				header.BitsPerPixel = 8;
 			}
 			else if (state.int_8 >= 5)
 			{
-				header.ushort_1 = 24;
+				header.BitsPerPixel = 24;
 			}
-			header.n = (uint)(RowMath.smethod_0((int)header.L, (short)header.ushort_1) * (long)(ulong)header.m);
-			header.N = (uint)state.b;
-			header.o = (uint)state.B;
-			header.O = 0u;
-			header.p = 0u;
-			state.h = RowMath.smethod_0((int)header.L, header.ushort_1);
+			header.ImageSize = (uint)(RowMath.GetStride((int)header.Width, (short)header.BitsPerPixel) * (long)(ulong)header.Height);
+			header.XResolution = (uint)state.b;
+			header.YResolution = (uint)state.B;
+			header.ColorsUsed = 0u;
+			header.ColorsImportant = 0u;
+			state.h = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 		}
 
 		private static int SeekToStrip(ByteStream stream, int strip, DecodeState state)
@@ -1364,8 +1364,8 @@ namespace Imaging.Tiff
 			// and its rows are copied into the page from row y, one byte of three for gray pages.
 			GifFrame stripFrame = new GifFrame();
 			int height = state.int_2;
-			int stride = RowMath.smethod_0(state.int_3, state.int_9 * state.int_8);
-			byte[] decoded = new byte[RowMath.smethod_0(state.int_3, 24)];
+			int stride = RowMath.GetStride(state.int_3, state.int_9 * state.int_8);
+			byte[] decoded = new byte[RowMath.GetStride(state.int_3, 24)];
 			byte[] row = new byte[stride];
 			int y = 0;
 			int strip = 0;
@@ -1829,7 +1829,7 @@ namespace Imaging.Tiff
 			{
 				stream.method_0(colorMapOffset + state.int_1);
 			}
-			int count = 1 << image.Header.ushort_1;
+			int count = 1 << image.Header.BitsPerPixel;
 			short[] values = new short[count * 3];
 			if (values == null)
 			{
