@@ -18,35 +18,35 @@ namespace GifEncoding
 			}
 			Gif.GifHeader header = frame.GetHeader();
 			GifHeader screen = new GifHeader();
-			screen.byte_0 = new byte[8];
-			screen.byte_0[0] = 71;
-			screen.byte_0[1] = 73;
-			screen.byte_0[2] = 70;
-			screen.byte_0[3] = 56;
+			screen.Signature = new byte[8];
+			screen.Signature[0] = 71;
+			screen.Signature[1] = 73;
+			screen.Signature[2] = 70;
+			screen.Signature[3] = 56;
 			// Writes version "89a" when bit 0x1000 of ColorsUsed is set, otherwise "87a". The same bit adds
 			// the graphic control block.
-			screen.byte_0[4] = (byte)(((header.ColorsUsed & 4096u) == 0u) ? 55 : 57);
-			screen.byte_0[5] = 97;
-			screen.short_0 = (short)header.Width;
-			screen.short_1 = (short)header.Height;
+			screen.Signature[4] = (byte)(((header.ColorsUsed & 4096u) == 0u) ? 55 : 57);
+			screen.Signature[5] = 97;
+			screen.ScreenWidth = (short)header.Width;
+			screen.ScreenHeight = (short)header.Height;
 			if (header.BitsPerPixel == 1)
 			{
 				// 1-bit images still get a full 256-entry global table (size code 7), which is why
 				// the 135 flag is used.
-				screen.byte_1 = 135;
+				screen.Flags = 135;
 			}
 			else
 			{
-				screen.byte_1 = (byte)(128 | header.BitsPerPixel - 1);
+				screen.Flags = (byte)(128 | header.BitsPerPixel - 1);
 			}
-			screen.byte_2 = 0;
-			screen.byte_3 = 0;
-			output.method_21(screen.byte_0, 0, 6);
-			output.method_16(screen.short_0, false);
-			output.method_16(screen.short_1, false);
-			output.method_12(screen.byte_1);
-			output.method_12(screen.byte_2);
-			output.method_12(screen.byte_3);
+			screen.BackgroundIndex = 0;
+			screen.AspectRatio = 0;
+			output.method_21(screen.Signature, 0, 6);
+			output.method_16(screen.ScreenWidth, false);
+			output.method_16(screen.ScreenHeight, false);
+			output.method_12(screen.Flags);
+			output.method_12(screen.BackgroundIndex);
+			output.method_12(screen.AspectRatio);
 			PaletteEntry[] palette = frame.GetColorTable();
 			byte[] colorTable = new byte[768];
 			int colorCount;
@@ -64,7 +64,7 @@ namespace GifEncoding
 			}
 			else
 			{
-				colorCount = 1 << (int)header.BitsPerPixel;
+				colorCount = 1 << header.BitsPerPixel;
 				int index = 0;
 				for (int i = 0; i != colorCount; i++)
 				{
@@ -79,42 +79,41 @@ namespace GifEncoding
 				output.method_12(33);
 				output.method_12(249);
 				GifGraphicControl control = new GifGraphicControl();
-				control.byte_1 = 0;
-				control.byte_2 = 0;
-				control.byte_0 = 4;
-				control.byte_1 = 1;
-				control.short_0 = 0;
+				control.Flags = 0;
+				control.TransparentIndex = 0;
+				control.BlockSize = 4;
+				control.Flags = 1;
+				control.Delay = 0;
 				// The low byte of ColorsUsed is written as the transparent colour index.
-				control.byte_2 = (byte)(header.ColorsUsed & 255u);
-				output.method_12(control.byte_0);
-				output.method_12(control.byte_1);
-				output.method_15(control.short_0);
-				output.method_12(control.byte_2);
+				control.TransparentIndex = (byte)(header.ColorsUsed & 255u);
+				output.method_12(control.BlockSize);
+				output.method_12(control.Flags);
+				output.method_15(control.Delay);
+				output.method_12(control.TransparentIndex);
 				output.method_12(0);
 			}
 			output.method_12(44);
 			GifImageDescriptor descriptor = new GifImageDescriptor();
-			descriptor.short_0 = 0;
-			descriptor.short_1 = 0;
-			descriptor.short_2 = (short)header.Width;
-			descriptor.short_3 = (short)header.Height;
+			descriptor.Left = 0;
+			descriptor.Top = 0;
+			descriptor.Width = (short)header.Width;
+			descriptor.Height = (short)header.Height;
 			if (header.BitsPerPixel == 1)
 			{
-				descriptor.short_4 = 2055;
+				descriptor.Flags = 2055;
 			}
 			else
 			{
 				// The low three bits hold depth - 1, which WriteImageData turns into the LZW
 				// minimum code size. The high byte holds the depth.
-				descriptor.short_4 = (short)(header.BitsPerPixel - 1 | header.BitsPerPixel << 8);
+				descriptor.Flags = (short)(header.BitsPerPixel - 1 | header.BitsPerPixel << 8);
 			}
-			short flags = descriptor.short_4;
-			output.method_16(descriptor.short_0, false);
-			output.method_16(descriptor.short_1, false);
-			output.method_16(descriptor.short_2, false);
-			output.method_16(descriptor.short_3, false);
-			output.method_16(descriptor.short_4, false);
-			int result = GifEncoder.WriteImageData(frame, output, (int)header.Width, (int)header.Height, (int)flags);
+			output.method_16(descriptor.Left, false);
+			output.method_16(descriptor.Top, false);
+			output.method_16(descriptor.Width, false);
+			output.method_16(descriptor.Height, false);
+			output.method_16(descriptor.Flags, false);
+			int result = GifEncoder.WriteImageData(frame, output, (int)header.Width, (int)header.Height, descriptor.Flags);
 			if (result < 0)
 			{
 				return -9;
@@ -145,19 +144,19 @@ namespace GifEncoding
 			}
 			// For example, a depth of 8 gives a minimum code size of 8, clear code 256, end code
 			// 257, first free code 258, and 9-bit codes at first.
-			int clearCode = 1 << (int)((ushort)(flags & 7) + 1);
+			int clearCode = 1 << (flags & 7) + 1;
 			int endCode = clearCode + 1;
-			int codeSize = (int)((ushort)(flags & 7) + 1);
+			int codeSize = (flags & 7) + 1;
 			int index = width;
 			int rowSize = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			int pixelsPerRow = (int)header.Width;
 			int rowCount = height;
 			int nextCode = clearCode + 2;
 			BitReader bits = new BitReader();
-			bits.int_2 = 0;
-			bits.short_0 = (short)((ushort)codeSize + 1);
-			int codeLimit = 1 << (int)bits.short_0;
-			byte[] pixels = new byte[rowSize * 4 + (long)((ulong)header.Width)];
+			bits.BitPosition = 0;
+			bits.CodeSize = (short)(codeSize + 1);
+			int codeLimit = 1 << bits.CodeSize;
+			byte[] pixels = new byte[rowSize * 4 + header.Width];
 			byte[] rowData = new byte[rowSize * 4];
 			byte[] block = new byte[300];
 			for (int k = 0; k < 300; k++)
@@ -173,17 +172,16 @@ namespace GifEncoding
 			}
 			if (header.BitsPerPixel == 4)
 			{
-				int nibbleOffset = 0;
 				index = 0;
 				while (index != pixelsPerRow)
 				{
 					if ((index & 1) != 0)
 					{
-						pixels[index] = (byte)((int)rowData[index + nibbleOffset >> 1] & 15);
+						pixels[index] = (byte)(rowData[index >> 1] & 15);
 					}
 					else
 					{
-						pixels[index] = (byte)((int)rowData[index + nibbleOffset >> 1] >> 4);
+						pixels[index] = (byte)(rowData[index >> 1] >> 4);
 					}
 					index++;
 				}
@@ -241,17 +239,16 @@ namespace GifEncoding
 					}
 					if (header.BitsPerPixel == 4)
 					{
-						int nibbleOffset = 0;
 						index = 0;
 						while (index != pixelsPerRow)
 						{
 							if ((index & 1) != 0)
 							{
-								pixels[index] = (byte)((int)rowData[index + nibbleOffset >> 1] & 15);
+								pixels[index] = (byte)(rowData[index >> 1] & 15);
 							}
 							else
 							{
-								pixels[index] = (byte)((int)rowData[index + nibbleOffset >> 1] >> 4);
+								pixels[index] = (byte)(rowData[index >> 1] >> 4);
 							}
 							index++;
 						}
@@ -303,14 +300,14 @@ namespace GifEncoding
 					// bit. At 12 bits a clear code is sent and the table is reset instead.
 					if (nextCode == codeLimit + 1)
 					{
-						if (bits.short_0 == 12)
+						if (bits.CodeSize == 12)
 						{
 							status = GifEncoder.WriteCode(block, clearCode, bits, output, reverseBits);
 							if (status < 0)
 							{
 								return -9;
 							}
-							bits.short_0 = (short)((ushort)codeSize + 1);
+							bits.CodeSize = (short)(codeSize + 1);
 							nextCode = (short)(clearCode + 2);
 							index = 0;
 							while (index < 4096)
@@ -323,9 +320,9 @@ namespace GifEncoding
 						}
 						else
 						{
-							bits.short_0++;
+							bits.CodeSize++;
 						}
-						codeLimit = 1 << (int)bits.short_0;
+						codeLimit = 1 << bits.CodeSize;
 						if (codeLimit == 4096)
 						{
 							// The limit is capped at 4080 so the reset happens before codes run
@@ -336,20 +333,18 @@ namespace GifEncoding
 					prefix = pixel;
 				}
 			}
+			status = GifEncoder.WriteCode(block, prefix, bits, output, reverseBits);
+			if (status < 0)
 			{
-				status = GifEncoder.WriteCode(block, prefix, bits, output, reverseBits);
-				if (status < 0)
-				{
-					return -9;
-				}
+				return -9;
 			}
 			status = GifEncoder.WriteCode(block, endCode, bits, output, reverseBits);
 			if (status < 0)
 			{
 				return -9;
 			}
-			index = bits.int_2 >> 3;
-			if ((bits.int_2 & 7) != 0)
+			index = bits.BitPosition >> 3;
+			if ((bits.BitPosition & 7) != 0)
 			{
 				index++;
 			}
@@ -372,9 +367,9 @@ namespace GifEncoding
 		/// </summary>
 		private static int WriteCode(byte[] buffer, int code, BitReader bits, ByteStream output, byte[] reverseBits)
 		{
-			if (bits.int_2 >> 3 >= 253)
+			if (bits.BitPosition >> 3 >= 253)
 			{
-				int count = bits.int_2 >> 3;
+				int count = bits.BitPosition >> 3;
 				for (int i = 0; i != count; i++)
 				{
 					buffer[i] = reverseBits[buffer[i] & 255];
@@ -386,23 +381,23 @@ namespace GifEncoding
 				{
 					buffer[j] = 0;
 				}
-				buffer[0] = (byte)((int)buffer[count] & 65280 >> (bits.int_2 & 7));
-				bits.int_2 &= 7;
+				buffer[0] = (byte)(buffer[count] & 65280 >> (bits.BitPosition & 7));
+				bits.BitPosition &= 7;
 			}
-			int index = bits.int_2 >> 3;
-			code = GifEncoder.ReverseCode((short)code, (int)bits.short_0, reverseBits);
-			int shift = bits.int_2 & 7;
-			buffer[index] |= (byte)(code << 16 - (int)bits.short_0 >> shift + 8);
+			int index = bits.BitPosition >> 3;
+			code = GifEncoder.ReverseCode((short)code, bits.CodeSize, reverseBits);
+			int shift = bits.BitPosition & 7;
+			buffer[index] |= (byte)(code << 16 - bits.CodeSize >> shift + 8);
 			index++;
-			shift = 8 - (bits.int_2 & 7);
-			buffer[index] = (byte)(code << 16 - (int)bits.short_0 + shift >> 8);
+			shift = 8 - (bits.BitPosition & 7);
+			buffer[index] = (byte)(code << 16 - bits.CodeSize + shift >> 8);
 			shift += 8;
-			if (shift < (int)bits.short_0)
+			if (shift < bits.CodeSize)
 			{
 				index++;
-				buffer[index] = (byte)(code << 16 - (int)bits.short_0 + shift >> 8);
+				buffer[index] = (byte)(code << 16 - bits.CodeSize + shift >> 8);
 			}
-			bits.int_2 = (short)(bits.int_2 + (int)bits.short_0);
+			bits.BitPosition = (short)(bits.BitPosition + bits.CodeSize);
 			return 0;
 		}
 
@@ -411,39 +406,39 @@ namespace GifEncoding
 			short num = code;
 			if (width == 4)
 			{
-				num = (short)(((int)num << 3 & 8) | ((int)num << 1 & 4) | (num >> 3 & 1) | (num >> 1 & 2));
+				num = (short)((num << 3 & 8) | (num << 1 & 4) | (num >> 3 & 1) | (num >> 1 & 2));
 			}
 			else if (width == 5)
 			{
-				num = (short)(((int)num << 4 & 16) | ((int)num << 2 & 8) | (num >> 4 & 1) | (num >> 2 & 2) | (num & 4));
+				num = (short)((num << 4 & 16) | (num << 2 & 8) | (num >> 4 & 1) | (num >> 2 & 2) | (num & 4));
 			}
 			else if (width == 6)
 			{
-				num = (short)(((int)num << 5 & 32) | ((int)num << 3 & 16) | ((int)num << 1 & 8) | (num >> 5 & 1) | (num >> 3 & 2) | (num >> 1 & 4));
+				num = (short)((num << 5 & 32) | (num << 3 & 16) | (num << 1 & 8) | (num >> 5 & 1) | (num >> 3 & 2) | (num >> 1 & 4));
 			}
 			else if (width == 7)
 			{
-				num = (short)(((int)num << 6 & 64) | ((int)num << 4 & 32) | ((int)num << 2 & 16) | (num >> 6 & 1) | (num >> 4 & 2) | (num >> 2 & 4) | (num & 8));
+				num = (short)((num << 6 & 64) | (num << 4 & 32) | (num << 2 & 16) | (num >> 6 & 1) | (num >> 4 & 2) | (num >> 2 & 4) | (num & 8));
 			}
 			else if (width == 8)
 			{
-				num = reverseBits[(int)num & 255];
+				num = reverseBits[num & 255];
 			}
 			else if (width == 9)
 			{
-				num = (short)(((int)num << 8 & 256) | ((int)num << 6 & 128) | ((int)num << 4 & 64) | ((int)num << 2 & 32) | (num >> 8 & 1) | (num >> 6 & 2) | (num >> 4 & 4) | (num >> 2 & 8) | (num & 16));
+				num = (short)((num << 8 & 256) | (num << 6 & 128) | (num << 4 & 64) | (num << 2 & 32) | (num >> 8 & 1) | (num >> 6 & 2) | (num >> 4 & 4) | (num >> 2 & 8) | (num & 16));
 			}
 			else if (width == 10)
 			{
-				num = (short)(((int)num << 9 & 512) | ((int)num << 7 & 256) | ((int)num << 5 & 128) | ((int)num << 3 & 64) | ((int)num << 1 & 32) | (num >> 9 & 1) | (num >> 7 & 2) | (num >> 5 & 4) | (num >> 3 & 8) | (num >> 1 & 16));
+				num = (short)((num << 9 & 512) | (num << 7 & 256) | (num << 5 & 128) | (num << 3 & 64) | (num << 1 & 32) | (num >> 9 & 1) | (num >> 7 & 2) | (num >> 5 & 4) | (num >> 3 & 8) | (num >> 1 & 16));
 			}
 			else if (width == 11)
 			{
-				num = (short)(((int)num << 10 & 1024) | ((int)num << 8 & 512) | ((int)num << 6 & 256) | ((int)num << 4 & 128) | ((int)num << 2 & 64) | (num >> 10 & 1) | (num >> 8 & 2) | (num >> 6 & 4) | (num >> 4 & 8) | (num >> 2 & 16) | (num & 32));
+				num = (short)((num << 10 & 1024) | (num << 8 & 512) | (num << 6 & 256) | (num << 4 & 128) | (num << 2 & 64) | (num >> 10 & 1) | (num >> 8 & 2) | (num >> 6 & 4) | (num >> 4 & 8) | (num >> 2 & 16) | (num & 32));
 			}
 			else if (width == 12)
 			{
-				num = (short)(((int)num << 11 & 2048) | ((int)num << 9 & 1024) | ((int)num << 7 & 512) | ((int)num << 5 & 256) | ((int)num << 3 & 128) | ((int)num << 1 & 64) | (num >> 11 & 1) | (num >> 9 & 2) | (num >> 7 & 4) | (num >> 5 & 8) | (num >> 3 & 16) | (num >> 1 & 32));
+				num = (short)((num << 11 & 2048) | (num << 9 & 1024) | (num << 7 & 512) | (num << 5 & 256) | (num << 3 & 128) | (num << 1 & 64) | (num >> 11 & 1) | (num >> 9 & 2) | (num >> 7 & 4) | (num >> 5 & 8) | (num >> 3 & 16) | (num >> 1 & 32));
 			}
 			return num;
 		}
@@ -462,15 +457,15 @@ namespace GifEncoding
 		{
 			if (parent == -1)
 			{
-				table[(int)prefix].short_0 = nextCode;
+				table[prefix].short_0 = nextCode;
 			}
 			else
 			{
-				table[(int)(-(int)parent)].short_1 = nextCode;
+				table[-parent].short_1 = nextCode;
 			}
 			if (nextCode < 4096)
 			{
-				table[(int)nextCode].byte_0 = (byte)pixel;
+				table[nextCode].byte_0 = (byte)pixel;
 			}
 			nextCode += 1;
 			return nextCode;
@@ -482,18 +477,18 @@ namespace GifEncoding
 		/// </summary>
 		private static short FindCode(short prefix, short pixel, CodeEntry[] table)
 		{
-			short code = table[(int)prefix].short_0;
+			short code = table[prefix].short_0;
 			if (code < 0)
 			{
 				return -1;
 			}
-			while (table[(int)code].byte_0 != (byte)pixel)
+			while (table[code].byte_0 != (byte)pixel)
 			{
 				short previous = code;
-				code = table[(int)code].short_1;
+				code = table[code].short_1;
 				if (code < 0)
 				{
-					return (short)(-(int)previous);
+					return (short)-previous;
 				}
 			}
 			return code;

@@ -58,7 +58,7 @@ namespace Imaging.Tiff
 				}
 			}
 			int nextCode = 258;
-			writer.BitOffset = 0;
+			writer.BitPosition = 0;
 			writer.CodeSize = 9;
 			int limit = 1 << writer.CodeSize;
 			byte[] row = new byte[stride * 6];
@@ -184,8 +184,8 @@ namespace Imaging.Tiff
 			{
 				return -9;
 			}
-			int byteCount = writer.BitOffset >> 3;
-			if ((writer.BitOffset & 7) != 0)
+			int byteCount = writer.BitPosition >> 3;
+			if ((writer.BitPosition & 7) != 0)
 			{
 				byteCount++;
 			}
@@ -197,19 +197,19 @@ namespace Imaging.Tiff
 		}
 		private static int WriteCode(byte[] buffer, short code, GifEncoding.BitReader writer, ByteStream stream)
 		{
-			if (writer.BitOffset >> 3 >= 1000)
+			if (writer.BitPosition >> 3 >= 1000)
 			{
-				int count = writer.BitOffset >> 3;
+				int count = writer.BitPosition >> 3;
 				int written = stream.Write(buffer, 0, count);
 				if (written != count)
 				{
 					return -9;
 				}
-				writer.BitOffset &= 7;
-				if (writer.BitOffset != 0)
+				writer.BitPosition &= 7;
+				if (writer.BitPosition != 0)
 				{
 					buffer[0] = buffer[count];
-					buffer[0] &= (byte)(65280 >> writer.BitOffset);
+					buffer[0] &= (byte)(65280 >> writer.BitPosition);
 				}
 				else
 				{
@@ -220,18 +220,18 @@ namespace Imaging.Tiff
 					buffer[i] = 0;
 				}
 			}
-			int target = writer.BitOffset >> 3;
-			int shift = writer.BitOffset & 7;
+			int target = writer.BitPosition >> 3;
+			int shift = writer.BitPosition & 7;
 			buffer[target] |= (byte)(code << 16 - writer.CodeSize >> shift + 8);
 			target++;
-			shift = 8 - (writer.BitOffset & 7);
+			shift = 8 - (writer.BitPosition & 7);
 			buffer[target] = (byte)(code << 16 - writer.CodeSize + shift >> 8);
 			if ((shift += 8) < writer.CodeSize)
 			{
 				target++;
 				buffer[target] = (byte)(code << 16 - writer.CodeSize + shift >> 8);
 			}
-			writer.BitOffset = (short)(writer.BitOffset + writer.CodeSize);
+			writer.BitPosition = (short)(writer.BitPosition + writer.CodeSize);
 			return 0;
 		}
 		internal static CodeEntry[] CreateTable()

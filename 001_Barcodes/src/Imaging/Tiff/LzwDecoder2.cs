@@ -30,12 +30,12 @@ namespace Imaging.Tiff
             int limit = 0;
             int next = 0;
             int length = 0;
-            reader.int_2 = 0;
+            reader.BitPosition = 0;
             int previous = 0;
-            reader.short_0 = 9;
-            reader.int_0 = 0;
-            reader.int_1 = (1 << reader.short_0) - 1;
-            reader.int_4 = 0;
+            reader.CodeSize = 9;
+            reader.BitsAvailable = 0;
+            reader.CodeMask = (1 << reader.CodeSize) - 1;
+            reader.ByteIndex = 0;
 
             // The stream must begin with the clear code.
             int code = ReadCode(input, readBuffer, reader);
@@ -56,10 +56,10 @@ namespace Imaging.Tiff
                         table[next].int_1 = 1;
                         table[next].int_0 = -1;
                     }
-                    reader.short_0 = 9;
-                    reader.int_1 = (1 << reader.short_0) - 1;
+                    reader.CodeSize = 9;
+                    reader.CodeMask = (1 << reader.CodeSize) - 1;
                     next = 258;
-                    limit = 1 << reader.short_0;
+                    limit = 1 << reader.CodeSize;
                     code = ReadCode(input, readBuffer, reader);
                     // A missing code or a full output buffer fills the remaining rows and reports
                     // failure.
@@ -132,11 +132,11 @@ namespace Imaging.Tiff
                     // 4097 entries.
                     if (++next == limit - 1)
                     {
-                        if (reader.short_0 != 12)
+                        if (reader.CodeSize != 12)
                         {
-                            reader.short_0++;
+                            reader.CodeSize++;
                         }
-                        reader.int_1 = (1 << reader.short_0) - 1;
+                        reader.CodeMask = (1 << reader.CodeSize) - 1;
                         limit <<= 1;
                     }
                 }
@@ -192,20 +192,20 @@ namespace Imaging.Tiff
         /// </summary>
         private static int ReadCode(A.ByteStream input, byte[] buffer, BitReader reader)
         {
-            if (reader.int_0 < (reader.short_0 & 65535))
+            if (reader.BitsAvailable < (reader.CodeSize & 65535))
             {
-                if (reader.int_0 == 0)
+                if (reader.BitsAvailable == 0)
                 {
                     int read = input.method_11(buffer, 0, 300000);
                     if (read == 0)
                     {
                         return -12;
                     }
-                    reader.int_0 = 2400000;
-                    reader.int_2 = 0;
-                    reader.int_4 = 0;
+                    reader.BitsAvailable = 2400000;
+                    reader.BitPosition = 0;
+                    reader.ByteIndex = 0;
                 }
-                else if (reader.int_0 > 8)
+                else if (reader.BitsAvailable > 8)
                 {
                     buffer[0] = buffer[299998];
                     buffer[1] = buffer[299999];
@@ -215,8 +215,8 @@ namespace Imaging.Tiff
                         return -12;
                     }
                     // 2399984 is 299998 bytes of bits; 2399992 is 299999 bytes.
-                    reader.int_0 += 2399984;
-                    reader.int_4 = 0;
+                    reader.BitsAvailable += 2399984;
+                    reader.ByteIndex = 0;
                 }
                 else
                 {
@@ -226,29 +226,29 @@ namespace Imaging.Tiff
                     {
                         return -12;
                     }
-                    reader.int_0 += 2399992;
-                    reader.int_4 = 0;
+                    reader.BitsAvailable += 2399992;
+                    reader.ByteIndex = 0;
                 }
             }
 
             // Reads four bytes so a 12-bit code at any bit offset fits in the window.
-            int bits = buffer[reader.int_4] & 255;
+            int bits = buffer[reader.ByteIndex] & 255;
             bits <<= 8;
-            bits |= buffer[reader.int_4 + 1] & 255;
+            bits |= buffer[reader.ByteIndex + 1] & 255;
             bits <<= 8;
-            bits |= buffer[reader.int_4 + 2] & 255;
+            bits |= buffer[reader.ByteIndex + 2] & 255;
             bits <<= 8;
-            bits |= buffer[reader.int_4 + 3] & 255;
-            int shift = 32 - reader.short_0 - reader.int_2;
-            int code = (bits >> shift) & reader.int_1;
-            reader.int_2 = (short)(reader.int_2 + (reader.short_0 - 8));
-            reader.int_4++;
-            while (reader.int_2 > 7)
+            bits |= buffer[reader.ByteIndex + 3] & 255;
+            int shift = 32 - reader.CodeSize - reader.BitPosition;
+            int code = (bits >> shift) & reader.CodeMask;
+            reader.BitPosition = (short)(reader.BitPosition + (reader.CodeSize - 8));
+            reader.ByteIndex++;
+            while (reader.BitPosition > 7)
             {
-                reader.int_2 -= 8;
-                reader.int_4++;
+                reader.BitPosition -= 8;
+                reader.ByteIndex++;
             }
-            reader.int_0 -= reader.short_0;
+            reader.BitsAvailable -= reader.CodeSize;
             return code;
         }
 
