@@ -13,7 +13,7 @@ namespace BmpEncoding
 			Gif.GifHeader header = frame.GetHeader();
 			int rowSize = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			BmpFileHeader fileHeader = new BmpFileHeader();
-			// 16973 is 0x424D, so written little-endian it puts the two signature bytes 'B','M'
+			// 16973 is 0x424D, so written big-endian it puts the two signature bytes 'B','M'
 			// first.
 			fileHeader.ushort_0 = 16973;
 			fileHeader.ushort_1 = 0;
@@ -60,7 +60,7 @@ namespace BmpEncoding
 			// with Height = 4 the order is 3, 2, 1, 0.
 			for (int j = 0; j < (int)header.Height; j++)
 			{
-				frame.ReadRow(rowData, (int)((long)((ulong)header.Height) - (long)j - 1L), rowData.Length);
+				frame.ReadRow(rowData, (int)(header.Height - j - 1L), rowData.Length);
 				output.method_21(rowData, 0, rowData.Length);
 			}
 			return 0;
@@ -114,7 +114,7 @@ namespace BmpEncoding
 			byte[] rowData = new byte[rowSize];
 			for (int j = 0; j < (int)header.Height; j++)
 			{
-				frame.ReadRow(rowData, (int)((long)((ulong)header.Height) - (long)j - 1L), rowData.Length);
+				frame.ReadRow(rowData, (int)(header.Height - j - 1L), rowData.Length);
 				buffer.method_12(rowData, 0, rowData.Length);
 			}
 			return buffer;

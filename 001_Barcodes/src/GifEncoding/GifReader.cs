@@ -161,7 +161,7 @@ namespace GifEncoding
 			}
 			if (flags >> 8 == 0)
 			{
-				flags = (short)((flags & 7) + 1 << 8);
+				flags = (flags & 7) + 1 << 8;
 			}
 			int rootSize = flags >> 8;
 			int clearCode = 1 << (flags >> 8);
@@ -265,10 +265,6 @@ namespace GifEncoding
 								table[nextCode].Prefix = previousCode;
 							}
 							previousCode = code;
-							if (nextCode < 4096)
-							{
-								table[nextCode].Prefix = table[nextCode].Prefix;
-							}
 							if (nextCode < 4096 && ++nextCode == nextLimit)
 							{
 								if (reader.CodeSize != 12)
