@@ -1,4 +1,4 @@
-namespace ns7
+namespace Compression.Deflate
 {
 	/// <summary>
 	/// Reads the bits of a byte array least significant first, as deflate data is packed.
@@ -20,7 +20,7 @@ namespace ns7
 		/// <summary>
 		/// The next count bits without dropping them, or -1 when fewer are left.
 		/// </summary>
-		internal int method_0(int count)
+		internal int PeekBits(int count)
 		{
 			while (bitCount < count && position < input.Length)
 			{
@@ -34,7 +34,7 @@ namespace ns7
 			return (int)(bits & ((1u << count) - 1));
 		}
 
-		internal void a(int count)
+		internal void DropBits(int count)
 		{
 			bits >>= count;
 			bitCount -= count;
@@ -46,7 +46,7 @@ namespace ns7
 		/// <summary>
 		/// Reverses the low 16 bits.
 		/// </summary>
-		internal static int smethod_0(int value)
+		internal static int Reverse16(int value)
 		{
 			int result = 0;
 			for (int i = 0; i < 16; i++)

@@ -1,4 +1,3 @@
-using ns7;
 using System;
 
 namespace Compression.Deflate
@@ -65,7 +64,7 @@ namespace Compression.Deflate
 			int[] nextCodes = new int[16];
 			for (int i = 0; i < codeLengths.Length; i++)
 			{
-				int length = (int)codeLengths[i];
+				int length = codeLengths[i];
 				if (length > 0)
 				{
 					lengthCounts[length]++;
@@ -99,17 +98,17 @@ namespace Compression.Deflate
 				{
 					// Codes are reversed because the deflate format sends Huffman codes most
 					// significant bit first while the reader takes bits LSB-first.
-					this.table[BitUtil.smethod_0(i)] = (short)(-treePointer << 4 | bits);
+					this.table[BitUtil.Reverse16(i)] = (short)(-treePointer << 4 | bits);
 					treePointer += 1 << bits - 9;
 				}
 			}
 			for (int symbol = 0; symbol < codeLengths.Length; symbol++)
 			{
-				int length = (int)codeLengths[symbol];
+				int length = codeLengths[symbol];
 				if (length != 0)
 				{
 					code = nextCodes[length];
-					int reversed = BitUtil.smethod_0(code);
+					int reversed = BitUtil.Reverse16(code);
 					if (length <= 9)
 					{
 						// A short code fills every 9-bit slot whose low bits match it. A 7-bit
@@ -123,7 +122,7 @@ namespace Compression.Deflate
 					}
 					else
 					{
-						int subTree = (int)this.table[reversed & 511];
+						int subTree = this.table[reversed & 511];
 						int subTreeEnd = 1 << (subTree & MaxBits);
 						subTree = -(subTree >> 4);
 						do
@@ -141,36 +140,36 @@ namespace Compression.Deflate
 		internal int ReadSymbol(BitReader input)
 		{
 			int lookahead;
-			// method_0 returns a negative value when fewer than 9 bits remain. Then only the bits
+			// PeekBits returns a negative value when fewer than 9 bits remain. Then only the bits
 			// left are used, and the symbol counts only if its length fits in them.
-			if ((lookahead = input.method_0(9)) >= 0)
+			if ((lookahead = input.PeekBits(9)) >= 0)
 			{
-				int entry = (int)this.table[lookahead];
+				int entry = this.table[lookahead];
 				int subTree;
 				int result;
 				if (entry >= 0)
 				{
-					input.a(entry & MaxBits);
+					input.DropBits(entry & MaxBits);
 					result = entry >> 4;
 				}
 				else
 				{
 					subTree = -(entry >> 4);
 					int bitLength = entry & MaxBits;
-					if ((lookahead = input.method_0(bitLength)) >= 0)
+					if ((lookahead = input.PeekBits(bitLength)) >= 0)
 					{
-						entry = (int)this.table[subTree | lookahead >> 9];
-						input.a(entry & MaxBits);
+						entry = this.table[subTree | lookahead >> 9];
+						input.DropBits(entry & MaxBits);
 						result = entry >> 4;
 					}
 					else
 					{
 						int availableBits = input.AvailableBits;
-						lookahead = input.method_0(availableBits);
-						entry = (int)this.table[subTree | lookahead >> 9];
+						lookahead = input.PeekBits(availableBits);
+						entry = this.table[subTree | lookahead >> 9];
 						if ((entry & MaxBits) <= availableBits)
 						{
-							input.a(entry & MaxBits);
+							input.DropBits(entry & MaxBits);
 							result = entry >> 4;
 						}
 						else
@@ -183,11 +182,11 @@ namespace Compression.Deflate
 				return result;
 			}
 			int remainingBits = input.AvailableBits;
-			lookahead = input.method_0(remainingBits);
-			int shortEntry = (int)this.table[lookahead];
+			lookahead = input.PeekBits(remainingBits);
+			int shortEntry = this.table[lookahead];
 			if (shortEntry >= 0 && (shortEntry & MaxBits) <= remainingBits)
 			{
-				input.a(shortEntry & MaxBits);
+				input.DropBits(shortEntry & MaxBits);
 				return shortEntry >> 4;
 			}
 			return -1;
