@@ -403,44 +403,43 @@ namespace GifEncoding
 
 		private static short ReverseCode(short code, int width, byte[] reverseBits)
 		{
-			short num = code;
 			if (width == 4)
 			{
-				num = (short)((num << 3 & 8) | (num << 1 & 4) | (num >> 3 & 1) | (num >> 1 & 2));
+				code = (short)((code << 3 & 8) | (code << 1 & 4) | (code >> 3 & 1) | (code >> 1 & 2));
 			}
 			else if (width == 5)
 			{
-				num = (short)((num << 4 & 16) | (num << 2 & 8) | (num >> 4 & 1) | (num >> 2 & 2) | (num & 4));
+				code = (short)((code << 4 & 16) | (code << 2 & 8) | (code >> 4 & 1) | (code >> 2 & 2) | (code & 4));
 			}
 			else if (width == 6)
 			{
-				num = (short)((num << 5 & 32) | (num << 3 & 16) | (num << 1 & 8) | (num >> 5 & 1) | (num >> 3 & 2) | (num >> 1 & 4));
+				code = (short)((code << 5 & 32) | (code << 3 & 16) | (code << 1 & 8) | (code >> 5 & 1) | (code >> 3 & 2) | (code >> 1 & 4));
 			}
 			else if (width == 7)
 			{
-				num = (short)((num << 6 & 64) | (num << 4 & 32) | (num << 2 & 16) | (num >> 6 & 1) | (num >> 4 & 2) | (num >> 2 & 4) | (num & 8));
+				code = (short)((code << 6 & 64) | (code << 4 & 32) | (code << 2 & 16) | (code >> 6 & 1) | (code >> 4 & 2) | (code >> 2 & 4) | (code & 8));
 			}
 			else if (width == 8)
 			{
-				num = reverseBits[num & 255];
+				code = reverseBits[code & 255];
 			}
 			else if (width == 9)
 			{
-				num = (short)((num << 8 & 256) | (num << 6 & 128) | (num << 4 & 64) | (num << 2 & 32) | (num >> 8 & 1) | (num >> 6 & 2) | (num >> 4 & 4) | (num >> 2 & 8) | (num & 16));
+				code = (short)((code << 8 & 256) | (code << 6 & 128) | (code << 4 & 64) | (code << 2 & 32) | (code >> 8 & 1) | (code >> 6 & 2) | (code >> 4 & 4) | (code >> 2 & 8) | (code & 16));
 			}
 			else if (width == 10)
 			{
-				num = (short)((num << 9 & 512) | (num << 7 & 256) | (num << 5 & 128) | (num << 3 & 64) | (num << 1 & 32) | (num >> 9 & 1) | (num >> 7 & 2) | (num >> 5 & 4) | (num >> 3 & 8) | (num >> 1 & 16));
+				code = (short)((code << 9 & 512) | (code << 7 & 256) | (code << 5 & 128) | (code << 3 & 64) | (code << 1 & 32) | (code >> 9 & 1) | (code >> 7 & 2) | (code >> 5 & 4) | (code >> 3 & 8) | (code >> 1 & 16));
 			}
 			else if (width == 11)
 			{
-				num = (short)((num << 10 & 1024) | (num << 8 & 512) | (num << 6 & 256) | (num << 4 & 128) | (num << 2 & 64) | (num >> 10 & 1) | (num >> 8 & 2) | (num >> 6 & 4) | (num >> 4 & 8) | (num >> 2 & 16) | (num & 32));
+				code = (short)((code << 10 & 1024) | (code << 8 & 512) | (code << 6 & 256) | (code << 4 & 128) | (code << 2 & 64) | (code >> 10 & 1) | (code >> 8 & 2) | (code >> 6 & 4) | (code >> 4 & 8) | (code >> 2 & 16) | (code & 32));
 			}
 			else if (width == 12)
 			{
-				num = (short)((num << 11 & 2048) | (num << 9 & 1024) | (num << 7 & 512) | (num << 5 & 256) | (num << 3 & 128) | (num << 1 & 64) | (num >> 11 & 1) | (num >> 9 & 2) | (num >> 7 & 4) | (num >> 5 & 8) | (num >> 3 & 16) | (num >> 1 & 32));
+				code = (short)((code << 11 & 2048) | (code << 9 & 1024) | (code << 7 & 512) | (code << 5 & 256) | (code << 3 & 128) | (code << 1 & 64) | (code >> 11 & 1) | (code >> 9 & 2) | (code >> 7 & 4) | (code >> 5 & 8) | (code >> 3 & 16) | (code >> 1 & 32));
 			}
-			return num;
+			return code;
 		}
 
 		private static byte ReverseBits(int value)
