@@ -147,7 +147,7 @@ namespace Gif
             int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel);
             // Rows are stored bottom-up, so row 0 lands at the last stride; for height 10 and
             // stride 12, row 0 starts at byte 108.
-            int offset = (int)((long)image.Header.Height - rowIndex - 1L) * stride;
+            int offset = (int)(image.Header.Height - rowIndex - 1L) * stride;
             global::System.Array.Copy(row, 0, image.Data, offset, length);
             return 0;
         }
@@ -155,7 +155,7 @@ namespace Gif
         internal int ReadRow(byte[] row, int rowIndex, int length)
         {
             int stride = RowMath.GetStride((int)image.Header.Width, image.Header.BitsPerPixel);
-            int offset = (int)((long)image.Header.Height - rowIndex - 1L) * stride;
+            int offset = (int)(image.Header.Height - rowIndex - 1L) * stride;
             global::System.Array.Copy(image.Data, offset, row, 0, length);
             return 0;
         }

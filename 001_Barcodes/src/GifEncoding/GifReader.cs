@@ -330,7 +330,7 @@ namespace GifEncoding
 						}
 						if (pixelCount > image.Header.Width)
 						{
-							Array.Copy(pixels, (long)image.Header.Width, pixels, 0L, pixelCount - image.Header.Width);
+							Array.Copy(pixels, image.Header.Width, pixels, 0L, pixelCount - image.Header.Width);
 						}
 						pixelCount -= (int)image.Header.Width;
 						rowsWritten++;
