@@ -150,7 +150,6 @@ namespace GifEncoding
 			int index = width;
 			int rowSize = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			int pixelsPerRow = (int)header.Width;
-			int rowCount = height;
 			int nextCode = clearCode + 2;
 			BitReader bits = new BitReader();
 			bits.BitPosition = 0;
@@ -220,12 +219,12 @@ namespace GifEncoding
 				return -9;
 			}
 			short prefix = (short)(pixels[position++] & 255);
-			while (row < rowCount)
+			while (row < height)
 			{
 				short pixel = (short)(pixels[position++] & 255);
 				if (position == pixelsPerRow)
 				{
-					if (++row < rowCount)
+					if (++row < height)
 					{
 						status = frame.ReadRow(rowData, row, rowSize);
 						if (status < 0)
