@@ -4,36 +4,40 @@
 using Barcodes;
 using Coding;
 
-internal class LzwDecoder
+namespace Imaging
 {
-	internal static void smethod_24(DecoderState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-
-	internal static void smethod_25(DecoderState state, int maxWidth, int maxHeight) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-
-	internal static int smethod_28(DecoderState state, byte[] data, int length, int[] used)
+	internal class JbigCoder
 	{
-		CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-		return -1;
+		internal static void InitDecoder(DecoderState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
+
+		internal static void SetMaxSize(DecoderState state, int maxWidth, int maxHeight) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
+
+		/// <summary>
+		/// Feeds length bytes of data; used[0] gets the bytes taken. Returns 0 when the image is
+		/// complete, 2 when more data is wanted, anything else on an error.
+		/// </summary>
+		internal static int DecodeChunk(DecoderState state, byte[] data, int length, int[] used)
+		{
+			CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
+			return -1;
+		}
+
+		internal static byte[] GetImage(DecoderState state, int plane)
+		{
+			CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
+			return null;
+		}
+
+		internal static void FreeDecoder(DecoderState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
+
+		internal static void InitEncoder(JbigEncoderState state, int width, int height, int planes, byte[] data, ByteStream output) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
+
+		internal static void Encode(JbigEncoderState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
+
+		internal static void FreeEncoder(JbigEncoderState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
 	}
 
-	internal static byte[] smethod_29(DecoderState state, int plane)
-	{
-		CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-		return null;
-	}
-
-	internal static void smethod_30(DecoderState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-
-	internal static void smethod_13(A.WorkState state, int width, int height, int planes, byte[] data, A.ByteStream output) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-
-	internal static void smethod_21(A.WorkState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-
-	internal static void smethod_22(A.WorkState state) => CodecErrors.ThrowError(CodecErrors.FeatureUnsupported);
-}
-
-namespace A
-{
-	internal class WorkState
+	internal class JbigEncoderState
 	{
 	}
 }

@@ -4,26 +4,26 @@ using System;
 using System.IO;
 using BitMiracle.LibTiff.Classic;
 using TiffCompression = BitMiracle.LibTiff.Classic.Compression;
+using LibTiff = BitMiracle.LibTiff.Classic.Tiff;
 using Gif;
 using Imaging.Tiff;
-using LzwModel;
 
-namespace A
+namespace Imaging
 {
 	internal class StripCodec
 	{
-		internal static int smethod_0(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		internal static int smethod_0(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			return DecodeStrip(TiffCompression.CCITTFAX4, Group3Opt.UNKNOWN, rows, y, state, stream, frame);
 		}
 
-		internal static int smethod_1(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		internal static int smethod_1(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			// G3 1-D: no option bit set (UNKNOWN, -1, cannot be written as the tag's value).
 			return DecodeStrip(state.int_10 == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
 		}
 
-		internal static int smethod_7(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		internal static int smethod_7(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			return DecodeStrip(TiffCompression.CCITTFAX3, Group3Opt.ENCODING2D, rows, y, state, stream, frame);
 		}
@@ -36,7 +36,7 @@ namespace A
 			return (byte)TiffEncoder.ReverseBits(value);
 		}
 
-		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int strip = y / Math.Max(state.int_4, 1);
 			int shortType = state.int_7 == 3 ? 1 : 0;
@@ -59,7 +59,7 @@ namespace A
 			int photometric = state.a ^ 1;
 			using (MemoryStream memory = new MemoryStream())
 			{
-				Tiff writer = Tiff.ClientOpen("strip", "w", memory, new TiffStream());
+				LibTiff writer = LibTiff.ClientOpen("strip", "w", memory, new TiffStream());
 				writer.SetField(TiffTag.IMAGEWIDTH, state.int_3);
 				writer.SetField(TiffTag.IMAGELENGTH, rows);
 				writer.SetField(TiffTag.ROWSPERSTRIP, rows);
@@ -74,7 +74,7 @@ namespace A
 				writer.WriteRawStrip(0, data, count);
 				writer.WriteDirectory();
 				memory.Position = 0;
-				Tiff reader = Tiff.ClientOpen("strip", "r", memory, new TiffStream());
+				LibTiff reader = LibTiff.ClientOpen("strip", "r", memory, new TiffStream());
 				if (reader == null || reader.ReadEncodedStrip(0, decoded, 0, decoded.Length) < 0)
 				{
 					return -12;

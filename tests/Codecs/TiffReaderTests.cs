@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using A;
+using Imaging;
 using Drawing.Shapes;
 using BitMiracle.LibTiff.Classic;
 using TiffCompression = BitMiracle.LibTiff.Classic.Compression;

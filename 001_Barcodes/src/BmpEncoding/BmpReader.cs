@@ -1,4 +1,4 @@
-using A;
+using Imaging;
 using Gif;
 namespace BmpEncoding
 {

@@ -1,5 +1,5 @@
 using System;
-using A;
+using Imaging;
 using Gif;
 
 namespace GifEncoding

@@ -1,4 +1,4 @@
-using A;
+using Imaging;
 using Gif;
 using System;
 namespace GifEncoding
@@ -154,10 +154,10 @@ namespace GifEncoding
 		{
 			int previousCode = 0;
 			int nextLimit = 0;
-			LzwModel.DictEntry[] table = new LzwModel.DictEntry[4097];
+			DictEntry[] table = new DictEntry[4097];
 			for (int entry = 0; entry < 4097; entry++)
 			{
-				table[entry] = new LzwModel.DictEntry();
+				table[entry] = new DictEntry();
 			}
 			if (flags >> 8 == 0)
 			{

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
-using A;
+using Imaging;
 using Barcodes;
 using Gif;
 using Imaging.Tiff;

@@ -1,4 +1,3 @@
-using A;
 
 namespace Imaging.Tiff
 {

@@ -1,298 +1,264 @@
-using A;
-using Barcodes;
-using Gif;
 using System;
+using Gif;
+using GifEncoding;
+
 namespace Imaging.Tiff
 {
-	internal class LzwDecoder
-	{
-		private static int ClearCode = 256;
-		private static int EndCode = 257;
-		private static int MinCodeSize = 8;
-		private static int FlushThreshold = 1000;
-		internal static int Decompress(ByteStream stream, int offset, int column, int rowCount, int firstRow, GifFrame frame, CodeEntry[] table)
-		{
-			GifHeader header = frame.GetHeader();
-			GifEncoding.BitReader writer = new GifEncoding.BitReader();
-			LzwDecoder.ResetTable(table);
-			int stride = RowMath.GetStride((int)header.Width, header.BitCount);
-			int index = column;
-			int rowBytes = 0;
-			if (header.BitCount == 1)
-			{
-				rowBytes = (int)(header.Width + 7u) / 8;
-			}
-			else
-			{
-				if (header.BitCount == 4)
-				{
-					rowBytes = (int)(header.Width + 1u) / 2;
-				}
-				else
-				{
-					if (header.BitCount == 8)
-					{
-						rowBytes = (int)header.Width;
-					}
-					else
-					{
-						if (header.BitCount == 16)
-						{
-							rowBytes = (int)header.Width * 2;
-						}
-						else
-						{
-							if (header.BitCount == 24)
-							{
-								rowBytes = (int)header.Width * 3;
-							}
-							else
-							{
-								if (header.BitCount == 32)
-								{
-									rowBytes = (int)header.Width * 4;
-								}
-							}
-						}
-					}
-				}
-			}
-			int nextCode = 258;
-			writer.BitOffset = 0;
-			writer.CodeSize = 9;
-			int limit = 1 << writer.CodeSize;
-			byte[] row = new byte[stride * 6];
-			byte[] line = new byte[stride * 6];
-			byte[] output = new byte[2100];
-			ByteSwap.Clear(output, 0, 2000);
-			int rowIndex = firstRow;
-			int position = 0;
-			int result = frame.ReadRow(line, rowIndex, stride);
-			if (result < 0)
-			{
-				return result;
-			}
-			if (header.BitCount == 24)
-			{
-				for (index = 0; index < stride; index += 3)
-				{
-					byte swap = line[index + 2];
-					line[index + 2] = line[index];
-					line[index] = swap;
-				}
-			}
-			if (header.Compression == 200u && header.BitCount == 32)
-			{
-				for (index = 0; index < stride; index += 4)
-				{
-					byte swap = line[index + 2];
-					line[index + 2] = line[index];
-					line[index] = swap;
-				}
-			}
-			Array.Copy(line, offset, row, 0, rowBytes);
-			result = LzwDecoder.WriteCode(output, 256, writer, stream);
-			if (result < 0)
-			{
-				return -9;
-			}
-			short current = (short)(row[position++] & 255);
-			while (rowIndex < rowCount + firstRow)
-			{
-				short next = (short)(row[position++] & 255);
-				if (position >= rowBytes)
-				{
-					if (++rowIndex < rowCount + firstRow)
-					{
-						result = frame.ReadRow(line, rowIndex, stride);
-						if (result < 0)
-						{
-							return result;
-						}
-						if (header.BitCount == 24)
-						{
-							for (index = 0; index < stride; index += 3)
-							{
-								byte swap = line[index + 2];
-								line[index + 2] = line[index];
-								line[index] = swap;
-							}
-						}
-						if (header.Compression == 200u && header.BitCount == 32)
-						{
-							for (index = 0; index < stride; index += 4)
-							{
-								byte swap = line[index + 2];
-								line[index + 2] = line[index];
-								line[index] = swap;
-							}
-						}
-					}
-					Array.Copy(line, offset, row, 0, rowBytes);
-					position = 0;
-				}
-				short found = LzwDecoder.FindEntry(current, next, table);
-				if (found < 0)
-				{
-					result = LzwDecoder.WriteCode(output, current, writer, stream);
-					if (result < 0)
-					{
-						return -9;
-					}
-					nextCode = LzwDecoder.AddEntry(found, current, next, (short)nextCode, table);
-					if (nextCode >= limit)
-					{
-						if (writer.CodeSize != 12)
-						{
-							writer.CodeSize++;
-						}
-						else
-						{
-							result = LzwDecoder.WriteCode(output, 256, writer, stream);
-							if (result < 0)
-							{
-								return -9;
-							}
-							writer.CodeSize = 9;
-							nextCode = 258;
-							LzwDecoder.ResetTable(table);
-						}
-						limit = 1 << writer.CodeSize;
-						if (limit == 4096)
-						{
-							limit = 4080;
-						}
-					}
-					current = next;
-				}
-				else
-				{
-					current = found;
-				}
-			}
-			result = LzwDecoder.WriteCode(output, current, writer, stream);
-			if (result < 0)
-			{
-				return -9;
-			}
-			if (++nextCode == limit && writer.CodeSize != 12)
-			{
-				writer.CodeSize++;
-			}
-			result = LzwDecoder.WriteCode(output, 257, writer, stream);
-			if (result < 0)
-			{
-				return -9;
-			}
-			int byteCount = writer.BitOffset >> 3;
-			if ((writer.BitOffset & 7) != 0)
-			{
-				byteCount++;
-			}
-			if (stream.Write(output, 0, byteCount) != byteCount)
-			{
-				return -9;
-			}
-			return 0;
-		}
-		private static int WriteCode(byte[] buffer, short code, GifEncoding.BitReader writer, ByteStream stream)
-		{
-			if (writer.BitOffset >> 3 >= 1000)
-			{
-				int count = writer.BitOffset >> 3;
-				int written = stream.Write(buffer, 0, count);
-				if (written != count)
-				{
-					return -9;
-				}
-				writer.BitOffset &= 7;
-				if (writer.BitOffset != 0)
-				{
-					buffer[0] = buffer[count];
-					buffer[0] &= (byte)(65280 >> writer.BitOffset);
-				}
-				else
-				{
-					buffer[0] = 0;
-				}
-				for (int i = 1; i < 1001; i++)
-				{
-					buffer[i] = 0;
-				}
-			}
-			int target = writer.BitOffset >> 3;
-			int shift = writer.BitOffset & 7;
-			buffer[target] |= (byte)(code << 16 - writer.CodeSize >> shift + 8);
-			target++;
-			shift = 8 - (writer.BitOffset & 7);
-			buffer[target] = (byte)(code << 16 - writer.CodeSize + shift >> 8);
-			if ((shift += 8) < writer.CodeSize)
-			{
-				target++;
-				buffer[target] = (byte)(code << 16 - writer.CodeSize + shift >> 8);
-			}
-			writer.BitOffset = (short)(writer.BitOffset + writer.CodeSize);
-			return 0;
-		}
-		internal static CodeEntry[] CreateTable()
-		{
-			CodeEntry[] result = new CodeEntry[4197];
-			for (int i = 0; i < 4097; i++)
-			{
-				result[i] = new CodeEntry();
-			}
-			return result;
-		}
-		internal static void ReleaseTable(CodeEntry[] table)
-		{
-			table = null;
-		}
-		private static short AddEntry(short previous, short parent, short suffix, short code, CodeEntry[] table)
-		{
-			if (previous == -1)
-			{
-				table[(int)parent].FirstChild = code;
-			}
-			else
-			{
-				table[-previous].NextSibling = code;
-			}
-			if (code < 4096)
-			{
-				table[(int)code].Suffix = (byte)suffix;
-			}
-			code++;
-			return code;
-		}
-		private static short FindEntry(short parent, short suffix, CodeEntry[] table)
-		{
-			short entry = table[(int)parent].FirstChild;
-			if (entry < 0)
-			{
-				return -1;
-			}
-			while (true)
-			{
-				if (table[(int)entry].Suffix == (byte)suffix)
-				{
-					return entry;
-				}
-				short last = entry;
-				entry = table[(int)entry].NextSibling;
-				if (entry < 0)
-				{
-					return (short)(-last);
-				}
-			}
-		}
-		private static void ResetTable(CodeEntry[] table)
-		{
-			for (int i = 0; i < 4097; i++)
-			{
-				table[i].FirstChild = -1;
-				table[i].NextSibling = -1;
-				table[i].Suffix = 255;
-			}
-		}
-	}
+    internal class LzwDecoder
+    {
+        private static int maxCodeBits = 12;
+
+        private static int endCode = 257;
+
+        private static int clearCode = 256;
+
+        internal LzwDecoder()
+        {
+        }
+
+        /// <summary>
+        /// Decodes a variable-width LZW stream into rows starting at row; returns 1 when rowCount
+        /// rows are done, -3 on bad data, or a negative row-processing result.
+        /// </summary>
+        internal static int Decode(ByteStream input, byte[] readBuffer, int row, int rowLength,
+            byte[] output, int rowCount, GifFrame frame, TiffPageState state)
+        {
+            byte lastByte = 0;
+            BitReader reader = new BitReader();
+            int firstRow = row;
+            int limit = 0;
+            int next = 0;
+            int length = 0;
+            reader.int_2 = 0;
+            int previous = 0;
+            reader.short_0 = 9;
+            reader.int_0 = 0;
+            reader.int_1 = (1 << reader.short_0) - 1;
+            reader.int_4 = 0;
+
+            // The stream must begin with the clear code.
+            int code = ReadCode(input, readBuffer, reader);
+            if (code != 256)
+            {
+                return -3;
+            }
+
+            bool firstBlock = true;
+            while (true)
+            {
+                DictEntry[] table = state.class17_0;
+                if (code == 256)
+                {
+                    for (next = 0; next < 256; next++)
+                    {
+                        table[next].byte_0 = (byte)next;
+                        table[next].int_1 = 1;
+                        table[next].int_0 = -1;
+                    }
+                    reader.short_0 = 9;
+                    reader.int_1 = (1 << reader.short_0) - 1;
+                    next = 258;
+                    limit = 1 << reader.short_0;
+                    code = ReadCode(input, readBuffer, reader);
+                    // A missing code or a full output buffer fills the remaining rows and reports
+                    // failure.
+                    if (code < 0 || length >= output.Length)
+                    {
+                        return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                    }
+                    output[length++] = (byte)code;
+                    previous = code;
+                }
+                else if (next < 4096 || code < 0)
+                {
+                    if (code < 0)
+                    {
+                        return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                    }
+                    // Every new entry is one byte longer than the previous string.
+                    table[next].int_1 = table[previous].int_1 + 1;
+                    if (code < next)
+                    {
+                        int entry = code;
+                        if (length + table[code].int_1 > output.Length)
+                        {
+                            return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                        }
+                        length += table[code].int_1;
+                        int position = length - 1;
+                        while (entry >= 0)
+                        {
+                            output[position] = table[entry].byte_0;
+                            lastByte = output[position];
+                            position--;
+                            entry = table[entry].int_0;
+                        }
+                        table[next].byte_0 = lastByte;
+                        table[next].int_0 = previous;
+                    }
+                    else if (code == next)
+                    {
+                        int entry = previous;
+                        if (length + table[next].int_1 > output.Length)
+                        {
+                            return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
+                        }
+                        length += table[next].int_1;
+                        int position = length - 2;
+                        while (entry >= 0)
+                        {
+                            output[position] = table[entry].byte_0;
+                            lastByte = output[position];
+                            position--;
+                            entry = table[entry].int_0;
+                        }
+                        table[next].byte_0 = lastByte;
+                        table[next].int_0 = previous;
+                        output[length - 1] = lastByte;
+                    }
+                    else
+                    {
+                        // A code beyond the next entry is invalid; remaining rows are still
+                        // processed before failing.
+                        while (row - firstRow < rowCount)
+                        {
+                            TiffReader.PostProcessRow(output, row++, 0, frame, state);
+                        }
+                        return -3;
+                    }
+                    previous = code;
+                    // Code width grows one entry before the limit, up to 12 bits; the table holds
+                    // 4097 entries.
+                    if (++next == limit - 1)
+                    {
+                        if (reader.short_0 != 12)
+                        {
+                            reader.short_0++;
+                        }
+                        reader.int_1 = (1 << reader.short_0) - 1;
+                        limit <<= 1;
+                    }
+                }
+
+                // Rows are not emitted after the first code; afterwards each full row is processed
+                // and the rest shifted down.
+                if (!firstBlock)
+                {
+                    while (length >= rowLength)
+                    {
+                        int result = TiffReader.PostProcessRow(output, row, 0, frame, state);
+                        if (result < 0)
+                        {
+                            return result;
+                        }
+                        if (length >= rowLength)
+                        {
+                            Array.Copy(output, rowLength, output, 0, length - rowLength);
+                        }
+                        length -= rowLength;
+                        if (++row - firstRow == rowCount)
+                        {
+                            return 1;
+                        }
+                    }
+                }
+                firstBlock = false;
+
+                code = ReadCode(input, readBuffer, reader);
+                if (code == 257)
+                {
+                    while (row - firstRow < rowCount)
+                    {
+                        TiffReader.PostProcessRow(output, row++, 0, frame, state);
+                    }
+                    return 1;
+                }
+            }
+        }
+
+        private static int FillRemainingRows(byte[] output, int row, int firstRow, int rowCount, GifFrame frame, TiffPageState state)
+        {
+            while (row - firstRow < rowCount)
+            {
+                TiffReader.PostProcessRow(output, row++, 0, frame, state);
+            }
+            return -3;
+        }
+
+        /// <summary>
+        /// Reads the next code MSB first from a 300000-byte buffer; int_0 counts bits left, and
+        /// refills keep the last one or two unread bytes at the front.
+        /// </summary>
+        private static int ReadCode(ByteStream input, byte[] buffer, BitReader reader)
+        {
+            if (reader.int_0 < (reader.short_0 & 65535))
+            {
+                if (reader.int_0 == 0)
+                {
+                    int read = input.method_11(buffer, 0, 300000);
+                    if (read == 0)
+                    {
+                        return -12;
+                    }
+                    reader.int_0 = 2400000;
+                    reader.int_2 = 0;
+                    reader.int_4 = 0;
+                }
+                else if (reader.int_0 > 8)
+                {
+                    buffer[0] = buffer[299998];
+                    buffer[1] = buffer[299999];
+                    int read = input.method_11(buffer, 2, 299998);
+                    if (read == 0)
+                    {
+                        return -12;
+                    }
+                    // 2399984 is 299998 bytes of bits; 2399992 is 299999 bytes.
+                    reader.int_0 += 2399984;
+                    reader.int_4 = 0;
+                }
+                else
+                {
+                    buffer[0] = buffer[299999];
+                    int read = input.method_11(buffer, 1, 299999);
+                    if (read == 0)
+                    {
+                        return -12;
+                    }
+                    reader.int_0 += 2399992;
+                    reader.int_4 = 0;
+                }
+            }
+
+            // Reads four bytes so a 12-bit code at any bit offset fits in the window.
+            int bits = buffer[reader.int_4] & 255;
+            bits <<= 8;
+            bits |= buffer[reader.int_4 + 1] & 255;
+            bits <<= 8;
+            bits |= buffer[reader.int_4 + 2] & 255;
+            bits <<= 8;
+            bits |= buffer[reader.int_4 + 3] & 255;
+            int shift = 32 - reader.short_0 - reader.int_2;
+            int code = (bits >> shift) & reader.int_1;
+            reader.int_2 = (short)(reader.int_2 + (reader.short_0 - 8));
+            reader.int_4++;
+            while (reader.int_2 > 7)
+            {
+                reader.int_2 -= 8;
+                reader.int_4++;
+            }
+            reader.int_0 -= reader.short_0;
+            return code;
+        }
+
+        internal static int InitTable(TiffPageState state)
+        {
+            state.class17_0 = new DictEntry[4097];
+            for (int i = 0; i < 4097; i++)
+            {
+                state.class17_0[i] = new DictEntry();
+            }
+            return 0;
+        }
+    }
 }

@@ -1,7 +1,6 @@
 using System;
 
 using Gif;
-using A;
 
 namespace Imaging.Tiff
 {
@@ -13,12 +12,12 @@ namespace Imaging.Tiff
 
         internal static int EncodePlane(ByteStream output, GifImage image, GifFrame frame)
         {
-            WorkState state;
+            JbigEncoderState state;
             int rowStride, rowBytes, result;
             byte[] planeBuffer, rowBuffer, bytes;
             int row;
 
-            state = new WorkState();
+            state = new JbigEncoderState();
 
             rowStride = RowMath.smethod_0((int)image.Header.L, 1);
 
@@ -40,11 +39,11 @@ namespace Imaging.Tiff
                 }
             }
 
-            global::LzwDecoder.smethod_13(state, (int)image.Header.L, (int)image.Header.m, 1, planeBuffer, output);
+            JbigCoder.InitEncoder(state, (int)image.Header.L, (int)image.Header.m, 1, planeBuffer, output);
 
-            global::LzwDecoder.smethod_21(state);
+            JbigCoder.Encode(state);
 
-            global::LzwDecoder.smethod_22(state);
+            JbigCoder.FreeEncoder(state);
 
             return 0;
         }

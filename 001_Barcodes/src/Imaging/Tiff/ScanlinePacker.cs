@@ -1,7 +1,6 @@
 using System;
 
 using Gif;
-using A;
 
 namespace Imaging.Tiff
 {

@@ -2,7 +2,7 @@ namespace Imaging.Tiff
 {
 	internal class TiffEncoder
 	{
-		internal static int WriteImage(global::Gif.GifFrame frame, A.ByteStream stream)
+		internal static int WriteImage(global::Gif.GifFrame frame, ByteStream stream)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			WriterState state = TiffEncoder.CreateWriterState();
@@ -20,7 +20,7 @@ namespace Imaging.Tiff
 			{
 				headerLength = 0;
 			}
-			tiffHeader.IfdOffset = Barcodes.ByteSwap.Swap32(tiffHeader.IfdOffset);
+			tiffHeader.IfdOffset = ByteSwap.Swap32(tiffHeader.IfdOffset);
 			int ifdOffset;
 			if (tiffHeader.ByteOrder == 18761)
 			{
@@ -41,8 +41,8 @@ namespace Imaging.Tiff
 				tiffHeader.ByteOrder = 18761;
 				tiffHeader.Magic = 42;
 				tiffHeader.IfdOffset = 8;
-				tiffHeader.Magic = Barcodes.ByteSwap.Swap16(tiffHeader.Magic);
-				tiffHeader.IfdOffset = Barcodes.ByteSwap.Swap32(tiffHeader.IfdOffset);
+				tiffHeader.Magic = ByteSwap.Swap16(tiffHeader.Magic);
+				tiffHeader.IfdOffset = ByteSwap.Swap32(tiffHeader.IfdOffset);
 				stream.WriteInt16(tiffHeader.ByteOrder);
 				stream.WriteInt16(tiffHeader.Magic);
 				headerLength = stream.WriteInt32(tiffHeader.IfdOffset);
@@ -81,7 +81,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int WriteIfd(A.ByteStream stream, int offset, short byteOrder)
+		internal static int WriteIfd(ByteStream stream, int offset, short byteOrder)
 		{
 			int stripEnd = 0;
 			int dataEnd = 0;
@@ -204,9 +204,9 @@ namespace Imaging.Tiff
 					}
 				}
 			}
-			dataEnd = Barcodes.ByteSwap.Swap32(dataEnd);
+			dataEnd = ByteSwap.Swap32(dataEnd);
 			stream.WriteInt32(dataEnd);
-			dataEnd = Barcodes.ByteSwap.Swap32(dataEnd);
+			dataEnd = ByteSwap.Swap32(dataEnd);
 			stream.Seek(dataEnd);
 			return dataEnd;
 		}
@@ -219,7 +219,7 @@ namespace Imaging.Tiff
 			};
 		}
 
-		internal static int WriteTags(A.ByteStream stream, global::Gif.GifFrame frame, int compression, int dataOffset, WriterState state)
+		internal static int WriteTags(ByteStream stream, global::Gif.GifFrame frame, int compression, int dataOffset, WriterState state)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			int paletteSize = 0;
@@ -250,9 +250,9 @@ namespace Imaging.Tiff
 			{
 				entryCount += 2;
 			}
-			entryCount = Barcodes.ByteSwap.Swap16(entryCount);
+			entryCount = ByteSwap.Swap16(entryCount);
 			short written = (short)stream.WriteInt16(entryCount);
-			entryCount = Barcodes.ByteSwap.Swap16(entryCount);
+			entryCount = ByteSwap.Swap16(entryCount);
 			if (written != 2)
 			{
 				return -9;
@@ -593,7 +593,7 @@ namespace Imaging.Tiff
 				}
 			}
 			int nextIfd = 0;
-			nextIfd = Barcodes.ByteSwap.Swap32(0);
+			nextIfd = ByteSwap.Swap32(0);
 			stream.WriteInt32(nextIfd);
 			if (TiffEncoder.ExtraTags != null)
 			{
@@ -614,31 +614,31 @@ namespace Imaging.Tiff
 				if (header.XResolution != 0u && header.YResolution != 0u)
 				{
 					resolution = (int)header.XResolution;
-					resolution = Barcodes.ByteSwap.Swap32(resolution);
+					resolution = ByteSwap.Swap32(resolution);
 					stream.WriteInt32(resolution);
 					resolution = 1;
-					resolution = Barcodes.ByteSwap.Swap32(1);
+					resolution = ByteSwap.Swap32(1);
 					stream.WriteInt32(resolution);
 					resolution = (int)header.YResolution;
-					resolution = Barcodes.ByteSwap.Swap32(resolution);
+					resolution = ByteSwap.Swap32(resolution);
 					stream.WriteInt32(resolution);
 					resolution = 1;
-					resolution = Barcodes.ByteSwap.Swap32(1);
+					resolution = ByteSwap.Swap32(1);
 					stream.WriteInt32(resolution);
 				}
 				else
 				{
 					defaultResolution = 640;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 					defaultResolution = 9;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 					defaultResolution = 480;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 					defaultResolution = 7;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 				}
 				short[] palette = new short[paletteSize * 6];
@@ -647,15 +647,15 @@ namespace Imaging.Tiff
 				{
 					short value = colors[k].Blue;
 					value = (short)(value << 8);
-					value = Barcodes.ByteSwap.Swap16(value);
+					value = ByteSwap.Swap16(value);
 					palette[k + (paletteSize << 1)] = value;
 					value = colors[k].Green;
 					value = (short)(value << 8);
-					value = Barcodes.ByteSwap.Swap16(value);
+					value = ByteSwap.Swap16(value);
 					palette[k + paletteSize] = value;
 					value = colors[k].Red;
 					value = (short)(value << 8);
-					value = Barcodes.ByteSwap.Swap16(value);
+					value = ByteSwap.Swap16(value);
 					palette[k] = value;
 				}
 				for (int l = 0; l != paletteSize * 3; l++)
@@ -668,16 +668,16 @@ namespace Imaging.Tiff
 				if (compression == 3 && header.XResolution == 0u && header.YResolution == 0u)
 				{
 					int value = 200;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 200;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					int count = stream.WriteInt32(value);
 					if (count != 4)
 					{
@@ -687,16 +687,16 @@ namespace Imaging.Tiff
 				else if (header.XResolution != 0u && header.YResolution != 0u)
 				{
 					int value = (int)header.XResolution;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = (int)header.YResolution;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					int count = stream.WriteInt32(value);
 					if (count != 4)
 					{
@@ -706,16 +706,16 @@ namespace Imaging.Tiff
 				else
 				{
 					int value = 640;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 9;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 480;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 7;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					int count = stream.WriteInt32(value);
 					if (count != 4)
 					{
@@ -725,7 +725,7 @@ namespace Imaging.Tiff
 				if (header.BitsPerPixel == 24)
 				{
 					short bits = 8;
-					bits = Barcodes.ByteSwap.Swap16(bits);
+					bits = ByteSwap.Swap16(bits);
 					stream.WriteInt16(bits);
 					stream.WriteInt16(bits);
 					short count = (short)stream.WriteInt16(bits);
@@ -737,7 +737,7 @@ namespace Imaging.Tiff
 				else if (header.BitsPerPixel == 32)
 				{
 					short bits = 8;
-					bits = Barcodes.ByteSwap.Swap16(bits);
+					bits = ByteSwap.Swap16(bits);
 					stream.WriteInt16(bits);
 					stream.WriteInt16(bits);
 					stream.WriteInt16(bits);
@@ -811,7 +811,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int CompressData(A.ByteStream stream, global::Gif.GifFrame frame, int reverseBits, int mode)
+		internal static int CompressData(ByteStream stream, global::Gif.GifFrame frame, int reverseBits, int mode)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			int previousCount = 0;
@@ -1042,7 +1042,7 @@ namespace Imaging.Tiff
 			return state.Tables.SuffixTable[run][0] & 65535;
 		}
 
-		private static int FlushBits(A.ByteStream stream, int mode, int isLast, CompressionState state, int isFirst)
+		private static int FlushBits(ByteStream stream, int mode, int isLast, CompressionState state, int isFirst)
 		{
 			if (mode != 4)
 			{

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using A;
 using Coding;
 using Gif;
-using LzwModel;
 
 namespace Imaging.Tiff
 {
@@ -43,7 +41,7 @@ namespace Imaging.Tiff
 
 		internal static int ReadDirectory(ByteStream stream)
 		{
-			DecodeState state = new DecodeState();
+			TiffPageState state = new TiffPageState();
 			state.int_0 = null;
 			state.int_1 = 0;
 			stream.method_0(0L);
@@ -91,7 +89,7 @@ namespace Imaging.Tiff
 
 		internal static int DecodeImage(GifFrame frame, ByteStream stream, int pageIndex)
 		{
-			DecodeState state = new DecodeState();
+			TiffPageState state = new TiffPageState();
 			state.int_0 = null;
 			state.int_1 = 0;
 			stream.method_0(0L);
@@ -388,9 +386,9 @@ namespace Imaging.Tiff
 			{
 				for (int i = 0; i < count; i++)
 				{
-					entries[i].PrimaryState = Barcodes.ByteSwap.smethod_6(entries[i].PrimaryState);
-					entries[i].SecondaryState = Barcodes.ByteSwap.smethod_6(entries[i].SecondaryState);
-					entries[i].ItemCount = Barcodes.ByteSwap.smethod_9(entries[i].ItemCount);
+					entries[i].PrimaryState = ByteSwap.smethod_6(entries[i].PrimaryState);
+					entries[i].SecondaryState = ByteSwap.smethod_6(entries[i].SecondaryState);
+					entries[i].ItemCount = ByteSwap.smethod_9(entries[i].ItemCount);
 					switch (entries[i].SecondaryState)
 					{
 					case 1:
@@ -398,45 +396,45 @@ namespace Imaging.Tiff
 						{
 							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
 							pair[1] = (short)(entries[i].Offset & 65535);
-							Barcodes.ByteSwap.smethod_7(pair);
+							ByteSwap.smethod_7(pair);
 							entries[i].Offset = pair[0] & 65535;
 							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+							entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
 						}
 						break;
 					case 2:
-						entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+						entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
 						break;
 					case 3:
 						if (entries[i].ItemCount <= 2)
 						{
 							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
 							pair[1] = (short)(entries[i].Offset & 65535);
-							Barcodes.ByteSwap.smethod_7(pair);
+							ByteSwap.smethod_7(pair);
 							entries[i].Offset = pair[0] & 65535;
 							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+							entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
 						}
 						break;
 					case 4:
 					case 5:
-						entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+						entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
 						break;
 					default:
-						entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+						entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
 						break;
 					}
 				}
 			}
 		}
 
-		private static int ParseEntries(NativeCodes[] entries, DecodeState state, short byteOrder, int count, ByteStream stream)
+		private static int ParseEntries(NativeCodes[] entries, TiffPageState state, short byteOrder, int count, ByteStream stream)
 		{
 			int units = 0;
 			state.int_2 = 0;
@@ -674,7 +672,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int GetEntryValue(NativeCodes entry, short byteOrder, ByteStream stream, DecodeState state)
+		private static int GetEntryValue(NativeCodes entry, short byteOrder, ByteStream stream, TiffPageState state)
 		{
 			switch (entry.SecondaryState)
 			{
@@ -735,7 +733,7 @@ namespace Imaging.Tiff
 			}
 		}
 
-		private static void FillHeader(DecodeState state, GifHeader header)
+		private static void FillHeader(TiffPageState state, GifHeader header)
 		{
 			if (state.int_2 == 0 && state.int_3 == 1728)
 			{
@@ -791,7 +789,7 @@ namespace Imaging.Tiff
 			state.h = RowMath.smethod_0((int)header.L, header.ushort_1);
 		}
 
-		private static int SeekToStrip(ByteStream stream, int strip, DecodeState state)
+		private static int SeekToStrip(ByteStream stream, int strip, TiffPageState state)
 		{
 			if (state.H != 0)
 			{
@@ -854,7 +852,7 @@ namespace Imaging.Tiff
 			return stripOffset;
 		}
 
-		private static int ReadUncompressed(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadUncompressed(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int readSize = 0;
 			int rowsPerRead = 0;
@@ -979,7 +977,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int ReadStreamCoded(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadStreamCoded(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int[] consumed = new int[1];
 			DecoderState decoder = new DecoderState();
@@ -1020,8 +1018,8 @@ namespace Imaging.Tiff
 			state.int_6 += prefixLength;
 			SeekToStrip(stream, 0, state);
 			int total = 0;
-			global::LzwDecoder.smethod_24(decoder);
-			global::LzwDecoder.smethod_25(decoder, maxWidth, maxHeight);
+			JbigCoder.InitDecoder(decoder);
+			JbigCoder.SetMaxSize(decoder, maxWidth, maxHeight);
 			int status = 2;
 			for (;;)
 			{
@@ -1044,7 +1042,7 @@ namespace Imaging.Tiff
 				consumed[0] = 0;
 				while (read > 0 && (status == 2 || status == 0))
 				{
-					status = global::LzwDecoder.smethod_28(decoder, buffer, read, consumed);
+					status = JbigCoder.DecodeChunk(decoder, buffer, read, consumed);
 					read -= consumed[0];
 				}
 				if ((status != 2 && status != 0) || total >= state.int_6)
@@ -1052,7 +1050,7 @@ namespace Imaging.Tiff
 					break;
 				}
 			}
-			byte[] decoded = global::LzwDecoder.smethod_29(decoder, 0);
+			byte[] decoded = JbigCoder.GetImage(decoder, 0);
 			for (int y = 0; y < state.int_2; y++)
 			{
 				if (state.int_9 == 2)
@@ -1073,12 +1071,12 @@ namespace Imaging.Tiff
 					return result;
 				}
 			}
-			global::LzwDecoder.smethod_30(decoder);
+			JbigCoder.FreeDecoder(decoder);
 			buffer = null;
 			return 0;
 		}
 
-		private static int ReadPackBits(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadPackBits(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int readSize = 0;
 			byte[] buffer = new byte[300200];
@@ -1205,7 +1203,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int ReadFaxStrips(DecodeState state, ByteStream stream, int compression, GifFrame frame)
+		private static int ReadFaxStrips(TiffPageState state, ByteStream stream, int compression, GifFrame frame)
 		{
 			byte[] buffer = new byte[300300];
 			if (buffer == null)
@@ -1261,7 +1259,7 @@ namespace Imaging.Tiff
 			return result;
 		}
 
-		private static int ReadLzwStrips(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadLzwStrips(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			byte[] buffer = new byte[301000];
 			if (buffer == null)
@@ -1299,7 +1297,7 @@ namespace Imaging.Tiff
 			int strip = 0;
 			int rowInPlane = 0;
 			SeekToStrip(stream, 0, state);
-			int status = LzwDecoder2.InitTable(state);
+			int status = LzwDecoder.InitTable(state);
 			if (status < 0)
 			{
 				return status;
@@ -1315,7 +1313,7 @@ namespace Imaging.Tiff
 			}
 			while (y < height)
 			{
-				LzwDecoder2.Decode(stream, buffer, y, rowBytes, rows, count, frame, state);
+				LzwDecoder.Decode(stream, buffer, y, rowBytes, rows, count, frame, state);
 				y += count;
 				rowInPlane += count;
 				if (rowInPlane == state.int_2)
@@ -1341,7 +1339,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int ReadJpegStrips(DecodeState state, ByteStream stream, GifFrame frame, int byteOrder)
+		private static int ReadJpegStrips(TiffPageState state, ByteStream stream, GifFrame frame, int byteOrder)
 		{
 			int stripCount = (state.int_2 + state.int_4 - 1) / state.int_4;
 			int[] sizes = new int[stripCount * 4 + 1000];
@@ -1424,7 +1422,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int PostProcessRow(byte[] row, int rowIndex, int width, GifFrame frame, DecodeState state)
+		internal static int PostProcessRow(byte[] row, int rowIndex, int width, GifFrame frame, TiffPageState state)
 		{
 			if (state.int_10 == 2 || state.int_10 == 3 || state.int_10 == 4 || state.int_10 == 45)
 			{
@@ -1819,7 +1817,7 @@ namespace Imaging.Tiff
 			return frame.WriteRow(row, rowIndex, state.h);
 		}
 
-		private static int ReadColorMap(int colorMapOffset, GifImage image, ByteStream stream, DecodeState state)
+		private static int ReadColorMap(int colorMapOffset, GifImage image, ByteStream stream, TiffPageState state)
 		{
 			if (state.D != 0)
 			{
@@ -1915,7 +1913,7 @@ namespace Imaging.Tiff
 		internal static int ReadImageSize(ByteStream stream)
 		{
 			TiffHeader header = new TiffHeader();
-			DecodeState state = new DecodeState();
+			TiffPageState state = new TiffPageState();
 			state.int_1 = (int)stream.method_0(0L);
 			header.ByteOrder = stream.method_6();
 			header.Magic = stream.method_6();
@@ -1980,7 +1978,7 @@ namespace Imaging.Tiff
 			return pageCount;
 		}
 
-		private static int MergePlanes(DecodeState state, byte[] output, byte[] first, byte[] second, byte[] third, byte[] fourth)
+		private static int MergePlanes(TiffPageState state, byte[] output, byte[] first, byte[] second, byte[] third, byte[] fourth)
 		{
 			if (state.int_9 == 8)
 			{
@@ -2131,7 +2129,7 @@ namespace Imaging.Tiff
 		private static int ReadTagValue(ByteStream stream, int tag, int[] values, byte[] buffer, int maxLength, int pageIndex)
 		{
 			TiffHeader header = new TiffHeader();
-			DecodeState state = new DecodeState();
+			TiffPageState state = new TiffPageState();
 			state.int_1 = (int)stream.method_1(0L);
 			header.ByteOrder = stream.method_6();
 			header.Magic = stream.method_6();

@@ -1,24 +1,9 @@
-using Imaging.Tiff;
-
-namespace LzwModel
+namespace Imaging.Tiff
 {
-	/// <summary>
-	/// One string of the LZW decoder's dictionary: its prefix code, its length and its last byte.
-	/// </summary>
-	internal class DictEntry
-	{
-		internal int Prefix;
-		internal int Length;
-		internal byte Suffix;
-		internal int int_0 { get => Prefix; set => Prefix = value; }
-		internal int int_1 { get => Length; set => Length = value; }
-		internal byte byte_0 { get => Suffix; set => Suffix = value; }
-	}
-
 	/// <summary>
 	/// What TiffReader keeps from one image directory, named by tag in the comments.
 	/// </summary>
-	internal class DecodeState
+	internal class TiffPageState
 	{
 		internal int[] int_0;     // strip offsets, read on first use
 		internal int int_1;       // offset of the TIFF data in the stream

@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace A
+namespace Imaging
 {
 	/// <summary>
 	/// Seekable reader and writer over a stream. Calls without a byte-order flag are big-endian; a
@@ -145,10 +145,7 @@ namespace A
 		internal short short_1 { get => NextSibling; set => NextSibling = value; }
 		internal byte byte_0 { get => Suffix; set => Suffix = value; }
 	}
-}
 
-namespace Barcodes
-{
 	internal class ByteSwap
 	{
 		internal static short Swap16(short value) => (short)(value >> 8 & 255 | value << 8);
