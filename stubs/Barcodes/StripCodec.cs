@@ -48,12 +48,12 @@ namespace Imaging
 			else
 			{
 				int position = stream.GetPosition();
-				stream.method_0(state.int_6 + state.int_1 + (strip << 2 - shortType));
-				count = shortType == 0 ? TiffReader.ToHostInt32(stream.J(), state.short_0) : TiffReader.ToHostInt16(stream.method_6(), state.short_0) & 65535;
-				stream.method_0(position);
+				stream.Seek(state.int_6 + state.int_1 + (strip << 2 - shortType));
+				count = shortType == 0 ? TiffReader.ToHostInt32(stream.ReadInt32(), state.short_0) : TiffReader.ToHostInt16(stream.ReadInt16(), state.short_0) & 65535;
+				stream.Seek(position);
 			}
 			byte[] data = new byte[count];
-			count = stream.method_11(data, 0, count);
+			count = stream.Read(data, 0, count);
 			int rowBytes = (state.int_3 + 7) / 8;
 			byte[] decoded = new byte[rowBytes * rows];
 			int photometric = state.a ^ 1;

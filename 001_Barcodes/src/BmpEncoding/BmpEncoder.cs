@@ -15,31 +15,31 @@ namespace BmpEncoding
 			BmpFileHeader fileHeader = new BmpFileHeader();
 			// 16973 is 0x424D, so written little-endian it puts the two signature bytes 'B','M'
 			// first.
-			fileHeader.ushort_0 = 16973;
-			fileHeader.ushort_1 = 0;
-			fileHeader.ushort_2 = 0;
+			fileHeader.Type = 16973;
+			fileHeader.Reserved1 = 0;
+			fileHeader.Reserved2 = 0;
 			// The pixel data starts after the 14 + 40 = 54 header bytes plus the palette, so this
 			// offset must track the palette size.
-			fileHeader.uint_1 = (uint)(54L + frame.GetColorTableSize());
+			fileHeader.DataOffset = (uint)(54L + frame.GetColorTableSize());
 			// The file size is the pixel-data offset plus padded row size times row count. For
 			// example, with a 1078 offset, 100-byte rows and 50 rows it is 6078.
-			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.m));
-			output.method_13(fileHeader.ushort_0);
-			output.method_18(fileHeader.uint_0, false);
-			output.method_14(fileHeader.ushort_1, false);
-			output.method_14(fileHeader.ushort_2, false);
-			output.method_18(fileHeader.uint_1, false);
-			output.method_18(header.l, false);
-			output.method_18(header.L, false);
-			output.method_18(header.m, false);
-			output.method_14(header.ushort_0, false);
-			output.method_14(header.ushort_1, false);
-			output.method_18(header.M, false);
-			output.method_18(header.n, false);
-			output.method_18(header.N, false);
-			output.method_18(header.o, false);
-			output.method_18(header.O, false);
-			output.method_18(header.p, false);
+			fileHeader.FileSize = (uint)((long)((ulong)fileHeader.DataOffset) + (long)((ulong)rowSize * (ulong)header.m));
+			output.WriteUInt16(fileHeader.Type);
+			output.WriteUInt32(fileHeader.FileSize, false);
+			output.WriteUInt16(fileHeader.Reserved1, false);
+			output.WriteUInt16(fileHeader.Reserved2, false);
+			output.WriteUInt32(fileHeader.DataOffset, false);
+			output.WriteUInt32(header.l, false);
+			output.WriteUInt32(header.L, false);
+			output.WriteUInt32(header.m, false);
+			output.WriteUInt16(header.ushort_0, false);
+			output.WriteUInt16(header.ushort_1, false);
+			output.WriteUInt32(header.M, false);
+			output.WriteUInt32(header.n, false);
+			output.WriteUInt32(header.N, false);
+			output.WriteUInt32(header.o, false);
+			output.WriteUInt32(header.O, false);
+			output.WriteUInt32(header.p, false);
 			PaletteEntry[] palette = frame.GetColorTable();
 			if (palette != null && palette.Length > 0)
 			{
@@ -53,7 +53,7 @@ namespace BmpEncoding
 					paletteBytes[index++] = palette[i].Red;
 					paletteBytes[index++] = palette[i].Reserved;
 				}
-				output.method_21(paletteBytes, 0, paletteBytes.Length);
+				output.Write(paletteBytes, 0, paletteBytes.Length);
 			}
 			byte[] rowData = new byte[rowSize];
 			// BMP stores rows bottom-up, so pass j reads source row m - 1 - j. For example, with m
@@ -61,7 +61,7 @@ namespace BmpEncoding
 			for (int j = 0; j < (int)header.m; j++)
 			{
 				frame.ReadRow(rowData, (int)((long)((ulong)header.m) - (long)j - 1L), rowData.Length);
-				output.method_21(rowData, 0, rowData.Length);
+				output.Write(rowData, 0, rowData.Length);
 			}
 			return 0;
 		}
@@ -70,33 +70,33 @@ namespace BmpEncoding
 		/// Builds the same BMP layout as WriteBmp in a buffer sized to the computed file size. This
 		/// must stay byte-for-byte in step with WriteBmp.
 		/// </summary>
-		internal static Class50 BuildBmpBuffer(GifFrame frame)
+		internal static MemoryByteStream BuildBmpBuffer(GifFrame frame)
 		{
 			Gif.GifHeader header = frame.GetHeader();
 			int rowSize = RowMath.smethod_0((int)header.L, header.ushort_1);
 			BmpFileHeader fileHeader = new BmpFileHeader();
-			fileHeader.ushort_0 = 16973;
-			fileHeader.ushort_1 = 0;
-			fileHeader.ushort_2 = 0;
-			fileHeader.uint_1 = (uint)(54L + frame.GetColorTableSize());
-			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.m));
-			Class50 buffer = new Class50((int)fileHeader.uint_0);
-			buffer.method_4(fileHeader.ushort_0);
-			buffer.method_9(fileHeader.uint_0, false);
-			buffer.method_5(fileHeader.ushort_1, false);
-			buffer.method_5(fileHeader.ushort_2, false);
-			buffer.method_9(fileHeader.uint_1, false);
-			buffer.method_9(header.l, false);
-			buffer.method_9(header.L, false);
-			buffer.method_9(header.m, false);
-			buffer.method_5(header.ushort_0, false);
-			buffer.method_5(header.ushort_1, false);
-			buffer.method_9(header.M, false);
-			buffer.method_9(header.n, false);
-			buffer.method_9(header.N, false);
-			buffer.method_9(header.o, false);
-			buffer.method_9(header.O, false);
-			buffer.method_9(header.p, false);
+			fileHeader.Type = 16973;
+			fileHeader.Reserved1 = 0;
+			fileHeader.Reserved2 = 0;
+			fileHeader.DataOffset = (uint)(54L + frame.GetColorTableSize());
+			fileHeader.FileSize = (uint)((long)((ulong)fileHeader.DataOffset) + (long)((ulong)rowSize * (ulong)header.m));
+			MemoryByteStream buffer = new MemoryByteStream((int)fileHeader.FileSize);
+			buffer.WriteUInt16(fileHeader.Type);
+			buffer.WriteUInt32(fileHeader.FileSize, false);
+			buffer.WriteUInt16(fileHeader.Reserved1, false);
+			buffer.WriteUInt16(fileHeader.Reserved2, false);
+			buffer.WriteUInt32(fileHeader.DataOffset, false);
+			buffer.WriteUInt32(header.l, false);
+			buffer.WriteUInt32(header.L, false);
+			buffer.WriteUInt32(header.m, false);
+			buffer.WriteUInt16(header.ushort_0, false);
+			buffer.WriteUInt16(header.ushort_1, false);
+			buffer.WriteUInt32(header.M, false);
+			buffer.WriteUInt32(header.n, false);
+			buffer.WriteUInt32(header.N, false);
+			buffer.WriteUInt32(header.o, false);
+			buffer.WriteUInt32(header.O, false);
+			buffer.WriteUInt32(header.p, false);
 			PaletteEntry[] palette = frame.GetColorTable();
 			if (palette != null && palette.Length > 0)
 			{
@@ -109,13 +109,13 @@ namespace BmpEncoding
 					paletteBytes[index++] = palette[i].Red;
 					paletteBytes[index++] = palette[i].Reserved;
 				}
-				buffer.method_12(paletteBytes, 0, paletteBytes.Length);
+				buffer.Write(paletteBytes, 0, paletteBytes.Length);
 			}
 			byte[] rowData = new byte[rowSize];
 			for (int j = 0; j < (int)header.m; j++)
 			{
 				frame.ReadRow(rowData, (int)((long)((ulong)header.m) - (long)j - 1L), rowData.Length);
-				buffer.method_12(rowData, 0, rowData.Length);
+				buffer.Write(rowData, 0, rowData.Length);
 			}
 			return buffer;
 		}

@@ -41,12 +41,12 @@ namespace GifEncoding
 			}
 			screen.byte_2 = 0;
 			screen.byte_3 = 0;
-			output.method_21(screen.byte_0, 0, 6);
-			output.method_16(screen.short_0, false);
-			output.method_16(screen.short_1, false);
-			output.method_12(screen.byte_1);
-			output.method_12(screen.byte_2);
-			output.method_12(screen.byte_3);
+			output.Write(screen.byte_0, 0, 6);
+			output.WriteInt16(screen.short_0, false);
+			output.WriteInt16(screen.short_1, false);
+			output.WriteByte(screen.byte_1);
+			output.WriteByte(screen.byte_2);
+			output.WriteByte(screen.byte_3);
 			PaletteEntry[] palette = frame.GetColorTable();
 			byte[] colorTable = new byte[768];
 			int colorCount;
@@ -73,11 +73,11 @@ namespace GifEncoding
 					colorTable[index++] = palette[i].Blue;
 				}
 			}
-			output.method_21(colorTable, 0, colorCount * 3);
+			output.Write(colorTable, 0, colorCount * 3);
 			if ((header.O & 4096u) != 0u)
 			{
-				output.method_12(33);
-				output.method_12(249);
+				output.WriteByte(33);
+				output.WriteByte(249);
 				GifGraphicControl control = new GifGraphicControl();
 				control.byte_1 = 0;
 				control.byte_2 = 0;
@@ -86,13 +86,13 @@ namespace GifEncoding
 				control.short_0 = 0;
 				// The low byte of O is written as the transparent colour index.
 				control.byte_2 = (byte)(header.O & 255u);
-				output.method_12(control.byte_0);
-				output.method_12(control.byte_1);
-				output.method_15(control.short_0);
-				output.method_12(control.byte_2);
-				output.method_12(0);
+				output.WriteByte(control.byte_0);
+				output.WriteByte(control.byte_1);
+				output.WriteInt16(control.short_0);
+				output.WriteByte(control.byte_2);
+				output.WriteByte(0);
 			}
-			output.method_12(44);
+			output.WriteByte(44);
 			GifImageDescriptor descriptor = new GifImageDescriptor();
 			descriptor.short_0 = 0;
 			descriptor.short_1 = 0;
@@ -109,11 +109,11 @@ namespace GifEncoding
 				descriptor.short_4 = (short)(header.ushort_1 - 1 | header.ushort_1 << 8);
 			}
 			short flags = descriptor.short_4;
-			output.method_16(descriptor.short_0, false);
-			output.method_16(descriptor.short_1, false);
-			output.method_16(descriptor.short_2, false);
-			output.method_16(descriptor.short_3, false);
-			output.method_16(descriptor.short_4, false);
+			output.WriteInt16(descriptor.short_0, false);
+			output.WriteInt16(descriptor.short_1, false);
+			output.WriteInt16(descriptor.short_2, false);
+			output.WriteInt16(descriptor.short_3, false);
+			output.WriteInt16(descriptor.short_4, false);
 			int result = GifEncoder.WriteImageData(frame, output, (int)header.L, (int)header.m, (int)flags);
 			if (result < 0)
 			{
@@ -134,9 +134,9 @@ namespace GifEncoding
 			for (int i = 0; i < 4096; i++)
 			{
 				table[i] = new CodeEntry();
-				table[i].short_0 = -1;
-				table[i].short_1 = -1;
-				table[i].byte_0 = byte.MaxValue;
+				table[i].FirstChild = -1;
+				table[i].NextSibling = -1;
+				table[i].Suffix = byte.MaxValue;
 			}
 			byte[] reverseBits = new byte[256];
 			for (int j = 0; j != 256; j++)
@@ -315,9 +315,9 @@ namespace GifEncoding
 							index = 0;
 							while (index < 4096)
 							{
-								table[index].short_0 = -1;
-								table[index].short_1 = -1;
-								table[index].byte_0 = byte.MaxValue;
+								table[index].FirstChild = -1;
+								table[index].NextSibling = -1;
+								table[index].Suffix = byte.MaxValue;
 								index++;
 							}
 						}
@@ -358,10 +358,10 @@ namespace GifEncoding
 				block[l] = reverseBits[block[l] & 255];
 			}
 			byte length = (byte)index;
-			output.method_12(length);
-			output.method_21(block, 0, index);
-			output.method_12(0);
-			output.method_12(59);
+			output.WriteByte(length);
+			output.Write(block, 0, index);
+			output.WriteByte(0);
+			output.WriteByte(59);
 			return 0;
 		}
 
@@ -380,8 +380,8 @@ namespace GifEncoding
 					buffer[i] = reverseBits[buffer[i] & 255];
 				}
 				byte length = (byte)count;
-				output.method_12(length);
-				output.method_21(buffer, 0, count);
+				output.WriteByte(length);
+				output.Write(buffer, 0, count);
 				for (int j = 0; j < count; j++)
 				{
 					buffer[j] = 0;
@@ -462,15 +462,15 @@ namespace GifEncoding
 		{
 			if (parent == -1)
 			{
-				table[(int)prefix].short_0 = nextCode;
+				table[(int)prefix].FirstChild = nextCode;
 			}
 			else
 			{
-				table[(int)(-(int)parent)].short_1 = nextCode;
+				table[(int)(-(int)parent)].NextSibling = nextCode;
 			}
 			if (nextCode < 4096)
 			{
-				table[(int)nextCode].byte_0 = (byte)pixel;
+				table[(int)nextCode].Suffix = (byte)pixel;
 			}
 			nextCode += 1;
 			return nextCode;
@@ -482,15 +482,15 @@ namespace GifEncoding
 		/// </summary>
 		private static short FindCode(short prefix, short pixel, CodeEntry[] table)
 		{
-			short code = table[(int)prefix].short_0;
+			short code = table[(int)prefix].FirstChild;
 			if (code < 0)
 			{
 				return -1;
 			}
-			while (table[(int)code].byte_0 != (byte)pixel)
+			while (table[(int)code].Suffix != (byte)pixel)
 			{
 				short previous = code;
-				code = table[(int)code].short_1;
+				code = table[(int)code].NextSibling;
 				if (code < 0)
 				{
 					return (short)(-(int)previous);

@@ -50,7 +50,7 @@ namespace GifEncoding
 					do
 					{
 						marker = stream.ReadByte();
-						stream.Skip(marker & 255);
+						stream.SeekRelative(marker & 255);
 					}
 					while (marker != 0);
 					marker = stream.ReadByte();

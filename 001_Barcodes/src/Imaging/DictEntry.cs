@@ -8,8 +8,5 @@ namespace Imaging
 		internal int Prefix;
 		internal int Length;
 		internal byte Suffix;
-		internal int int_0 { get => Prefix; set => Prefix = value; }
-		internal int int_1 { get => Length; set => Length = value; }
-		internal byte byte_0 { get => Suffix; set => Suffix = value; }
 	}
 }

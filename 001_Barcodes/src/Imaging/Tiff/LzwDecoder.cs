@@ -51,9 +51,9 @@ namespace Imaging.Tiff
                 {
                     for (next = 0; next < 256; next++)
                     {
-                        table[next].byte_0 = (byte)next;
-                        table[next].int_1 = 1;
-                        table[next].int_0 = -1;
+                        table[next].Suffix = (byte)next;
+                        table[next].Length = 1;
+                        table[next].Prefix = -1;
                     }
                     reader.short_0 = 9;
                     reader.int_1 = (1 << reader.short_0) - 1;
@@ -76,44 +76,44 @@ namespace Imaging.Tiff
                         return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
                     }
                     // Every new entry is one byte longer than the previous string.
-                    table[next].int_1 = table[previous].int_1 + 1;
+                    table[next].Length = table[previous].Length + 1;
                     if (code < next)
                     {
                         int entry = code;
-                        if (length + table[code].int_1 > output.Length)
+                        if (length + table[code].Length > output.Length)
                         {
                             return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
                         }
-                        length += table[code].int_1;
+                        length += table[code].Length;
                         int position = length - 1;
                         while (entry >= 0)
                         {
-                            output[position] = table[entry].byte_0;
+                            output[position] = table[entry].Suffix;
                             lastByte = output[position];
                             position--;
-                            entry = table[entry].int_0;
+                            entry = table[entry].Prefix;
                         }
-                        table[next].byte_0 = lastByte;
-                        table[next].int_0 = previous;
+                        table[next].Suffix = lastByte;
+                        table[next].Prefix = previous;
                     }
                     else if (code == next)
                     {
                         int entry = previous;
-                        if (length + table[next].int_1 > output.Length)
+                        if (length + table[next].Length > output.Length)
                         {
                             return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
                         }
-                        length += table[next].int_1;
+                        length += table[next].Length;
                         int position = length - 2;
                         while (entry >= 0)
                         {
-                            output[position] = table[entry].byte_0;
+                            output[position] = table[entry].Suffix;
                             lastByte = output[position];
                             position--;
-                            entry = table[entry].int_0;
+                            entry = table[entry].Prefix;
                         }
-                        table[next].byte_0 = lastByte;
-                        table[next].int_0 = previous;
+                        table[next].Suffix = lastByte;
+                        table[next].Prefix = previous;
                         output[length - 1] = lastByte;
                     }
                     else
@@ -195,7 +195,7 @@ namespace Imaging.Tiff
             {
                 if (reader.int_0 == 0)
                 {
-                    int read = input.method_11(buffer, 0, 300000);
+                    int read = input.Read(buffer, 0, 300000);
                     if (read == 0)
                     {
                         return -12;
@@ -208,7 +208,7 @@ namespace Imaging.Tiff
                 {
                     buffer[0] = buffer[299998];
                     buffer[1] = buffer[299999];
-                    int read = input.method_11(buffer, 2, 299998);
+                    int read = input.Read(buffer, 2, 299998);
                     if (read == 0)
                     {
                         return -12;
@@ -220,7 +220,7 @@ namespace Imaging.Tiff
                 else
                 {
                     buffer[0] = buffer[299999];
-                    int read = input.method_11(buffer, 1, 299999);
+                    int read = input.Read(buffer, 1, 299999);
                     if (read == 0)
                     {
                         return -12;

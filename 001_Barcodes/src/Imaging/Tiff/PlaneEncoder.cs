@@ -50,7 +50,7 @@ namespace Imaging.Tiff
 
         internal static void WriteBytes(byte[] data, int count, ByteStream output)
         {
-            output.method_21(data, 0, count);
+            output.Write(data, 0, count);
         }
     }
 }

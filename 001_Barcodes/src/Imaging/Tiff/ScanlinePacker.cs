@@ -32,7 +32,7 @@ namespace Imaging.Tiff
 
             inputBuffer = new byte[byteCount + 4000];
 
-            input.method_11(inputBuffer, 0, byteCount);
+            input.Read(inputBuffer, 0, byteCount);
 
             index = 0;
 

@@ -12,7 +12,7 @@ namespace Imaging.Tiff
 			tiffHeader.Magic = stream.ReadInt16();
 			tiffHeader.IfdOffset = stream.ReadInt32();
 			int headerLength;
-			if (stream.ResultState > 0)
+			if (stream.BytesRead > 0)
 			{
 				headerLength = 8;
 			}
@@ -262,26 +262,26 @@ namespace Imaging.Tiff
 			entry.SecondaryState = 4;
 			entry.ItemCount = 1;
 			entry.Offset = 0;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 256;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
 			entry.Offset = (int)header.Width;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 257;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
 			entry.Offset = (int)header.Height;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 258;
 			entry.SecondaryState = 3;
 			if (header.BitsPerPixel < 24)
@@ -306,10 +306,10 @@ namespace Imaging.Tiff
 				entry.ItemCount = 4;
 				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 259;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
@@ -321,10 +321,10 @@ namespace Imaging.Tiff
 			{
 				entry.Offset = compression;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 262;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
@@ -362,10 +362,10 @@ namespace Imaging.Tiff
 			{
 				entry.Offset = 1;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 266;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
@@ -377,10 +377,10 @@ namespace Imaging.Tiff
 			{
 				entry.Offset = 1;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 273;
 			entry.SecondaryState = 4;
 			entry.ItemCount = 1;
@@ -398,18 +398,18 @@ namespace Imaging.Tiff
 			{
 				entry.Offset += 8;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 274;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
 			entry.Offset = TiffEncoder.Orientation;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 277;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
@@ -425,70 +425,70 @@ namespace Imaging.Tiff
 			{
 				entry.Offset = 4;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 278;
 			entry.SecondaryState = 4;
 			entry.ItemCount = 1;
 			entry.Offset = (int)header.Height;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 279;
 			entry.SecondaryState = 4;
 			entry.ItemCount = 1;
 			entry.Offset = (int)(rowBytes * (long)header.Height);
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			state.StripByteCountsPosition = stream.GetPosition() - 4;
 			entry.PrimaryState = 282;
 			entry.SecondaryState = 5;
 			entry.ItemCount = 1;
 			entry.Offset = 12 * entryCount + 6 + dataOffset + TiffEncoder.ExtraOffset;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 283;
 			entry.SecondaryState = 5;
 			entry.ItemCount = 1;
 			entry.Offset = 12 * entryCount + 14 + dataOffset + TiffEncoder.ExtraOffset;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 284;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
 			entry.Offset = 1;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			if (compression == 3)
 			{
 				entry.PrimaryState = 292;
 				entry.SecondaryState = 4;
 				entry.ItemCount = 1;
 				entry.Offset = 4;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
+				stream.WriteInt16(entry.PrimaryState, false);
+				stream.WriteInt16(entry.SecondaryState, false);
+				stream.WriteInt32(entry.ItemCount, false);
+				stream.WriteInt32(entry.Offset, false);
 			}
 			entry.PrimaryState = 296;
 			entry.SecondaryState = 3;
 			entry.ItemCount = 1;
 			entry.Offset = 2;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 306;
 			entry.SecondaryState = 2;
 			entry.ItemCount = 20;
@@ -506,10 +506,10 @@ namespace Imaging.Tiff
 			{
 				entry.Offset += 8;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			entry.PrimaryState = 315;
 			entry.SecondaryState = 2;
 			entry.ItemCount = 200;
@@ -527,20 +527,20 @@ namespace Imaging.Tiff
 			{
 				entry.Offset += 8;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.PrimaryState, false);
+			stream.WriteInt16(entry.SecondaryState, false);
+			stream.WriteInt32(entry.ItemCount, false);
+			stream.WriteInt32(entry.Offset, false);
 			if (usePalette)
 			{
 				entry.PrimaryState = 320;
 				entry.SecondaryState = 3;
 				entry.ItemCount = (1 << header.BitsPerPixel) * 3;
 				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
+				stream.WriteInt16(entry.PrimaryState, false);
+				stream.WriteInt16(entry.SecondaryState, false);
+				stream.WriteInt32(entry.ItemCount, false);
+				stream.WriteInt32(entry.Offset, false);
 			}
 			if (compression == 6)
 			{
@@ -548,18 +548,18 @@ namespace Imaging.Tiff
 				entry.SecondaryState = 4;
 				entry.ItemCount = 1;
 				entry.Offset = 12 * entryCount + 12 + dataOffset + 240 + 16;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
+				stream.WriteInt16(entry.PrimaryState, false);
+				stream.WriteInt16(entry.SecondaryState, false);
+				stream.WriteInt32(entry.ItemCount, false);
+				stream.WriteInt32(entry.Offset, false);
 				entry.PrimaryState = 514;
 				entry.SecondaryState = 4;
 				entry.ItemCount = 1;
 				entry.Offset = 0;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
+				stream.WriteInt16(entry.PrimaryState, false);
+				stream.WriteInt16(entry.SecondaryState, false);
+				stream.WriteInt32(entry.ItemCount, false);
+				stream.WriteInt32(entry.Offset, false);
 				state.JpegLengthPosition = stream.GetPosition() - 4;
 			}
 			if (TiffEncoder.ExtraTags != null)
@@ -581,10 +581,10 @@ namespace Imaging.Tiff
 						entry.ItemCount = extraTag.Length;
 						entry.Offset = 12 * entryCount + 6 + dataOffset + extraOffset;
 					}
-					stream.WriteShort(entry.PrimaryState, false);
-					stream.WriteShort(entry.SecondaryState, false);
-					stream.WriteInt(entry.ItemCount, false);
-					stream.WriteInt(entry.Offset, false);
+					stream.WriteInt16(entry.PrimaryState, false);
+					stream.WriteInt16(entry.SecondaryState, false);
+					stream.WriteInt32(entry.ItemCount, false);
+					stream.WriteInt32(entry.Offset, false);
 					if (extraTag.Length > 4)
 					{
 						extraOffset += extraTag.Length;

@@ -44,17 +44,17 @@ namespace Imaging.Tiff
 			TiffPageState state = new TiffPageState();
 			state.int_0 = null;
 			state.int_1 = 0;
-			stream.method_0(0L);
+			stream.Seek(0L);
 			TiffHeader header = new TiffHeader();
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.method_10(header.IsBigEndian());
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32(header.IsBigEndian());
 			if (!header.IsValidByteOrder())
 			{
 				return -7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_7(header.IsBigEndian());
+			stream.Seek(header.IfdOffset + state.int_1);
+			short entryCount = stream.ReadInt16(header.IsBigEndian());
 			if (entryCount > 500)
 			{
 				return -7;
@@ -72,10 +72,10 @@ namespace Imaging.Tiff
 			{
 				ReadEntries(stream, entries, entryCount);
 				FixEntryByteOrder(entries, header.ByteOrder, entryCount);
-				nextOffset = stream.method_10(header.IsBigEndian());
+				nextOffset = stream.ReadInt32(header.IsBigEndian());
 				ParseEntries(entries, state, header.ByteOrder, entryCount, stream);
-				stream.method_0(nextOffset + state.int_1);
-				entryCount = stream.method_7(header.IsBigEndian());
+				stream.Seek(nextOffset + state.int_1);
+				entryCount = stream.ReadInt16(header.IsBigEndian());
 				if (entryCount > 500)
 				{
 					nextOffset = 0;
@@ -92,17 +92,17 @@ namespace Imaging.Tiff
 			TiffPageState state = new TiffPageState();
 			state.int_0 = null;
 			state.int_1 = 0;
-			stream.method_0(0L);
+			stream.Seek(0L);
 			TiffHeader header = new TiffHeader();
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.method_10(header.IsBigEndian());
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32(header.IsBigEndian());
 			if (!header.IsValidByteOrder())
 			{
 				return 7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_7(header.IsBigEndian());
+			stream.Seek(header.IfdOffset + state.int_1);
+			short entryCount = stream.ReadInt16(header.IsBigEndian());
 			if (entryCount > 500)
 			{
 				return 7;
@@ -119,10 +119,10 @@ namespace Imaging.Tiff
 			{
 				ReadEntries(stream, entries, entryCount);
 				FixEntryByteOrder(entries, header.ByteOrder, entryCount);
-				nextOffset = stream.method_10(header.IsBigEndian());
+				nextOffset = stream.ReadInt32(header.IsBigEndian());
 				ParseEntries(entries, state, header.ByteOrder, entryCount, stream);
-				stream.method_0(nextOffset + state.int_1);
-				entryCount = stream.method_7(header.IsBigEndian());
+				stream.Seek(nextOffset + state.int_1);
+				entryCount = stream.ReadInt16(header.IsBigEndian());
 				if (entryCount > 500)
 				{
 					nextOffset = 0;
@@ -147,7 +147,7 @@ namespace Imaging.Tiff
 			{
 				if (state.int_10 == 7 || (state.int_10 == 6 && state.F == 0) || (state.E != 0 && state.int_10 != 4 && state.int_10 != 5))
 				{
-					stream.method_0(state.E + state.int_1);
+					stream.Seek(state.E + state.int_1);
 					if (state.int_4 != state.int_2)
 					{
 						SupplementalCodec.smethod_0(state.int_4);
@@ -157,14 +157,14 @@ namespace Imaging.Tiff
 						SupplementalCodec.smethod_1(state.K, stream);
 					}
 					int jpegResult;
-					if (stream.method_6() == -40)
+					if (stream.ReadInt16() == -40)
 					{
 						jpegResult = SupplementalCodec.smethod_2(frame, stream, state.E + state.int_1);
 					}
 					else
 					{
 						SeekToStrip(stream, 0, state);
-						if (stream.method_6() == -40)
+						if (stream.ReadInt16() == -40)
 						{
 							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.b_0.Offset + state.int_1);
 						}
@@ -386,9 +386,9 @@ namespace Imaging.Tiff
 			{
 				for (int i = 0; i < count; i++)
 				{
-					entries[i].PrimaryState = ByteSwap.smethod_6(entries[i].PrimaryState);
-					entries[i].SecondaryState = ByteSwap.smethod_6(entries[i].SecondaryState);
-					entries[i].ItemCount = ByteSwap.smethod_9(entries[i].ItemCount);
+					entries[i].PrimaryState = ByteSwap.Swap16(entries[i].PrimaryState);
+					entries[i].SecondaryState = ByteSwap.Swap16(entries[i].SecondaryState);
+					entries[i].ItemCount = ByteSwap.Swap32(entries[i].ItemCount);
 					switch (entries[i].SecondaryState)
 					{
 					case 1:
@@ -396,38 +396,38 @@ namespace Imaging.Tiff
 						{
 							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
 							pair[1] = (short)(entries[i].Offset & 65535);
-							ByteSwap.smethod_7(pair);
+							ByteSwap.Swap16(pair);
 							entries[i].Offset = pair[0] & 65535;
 							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
+							entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
 						}
 						break;
 					case 2:
-						entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
+						entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
 						break;
 					case 3:
 						if (entries[i].ItemCount <= 2)
 						{
 							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
 							pair[1] = (short)(entries[i].Offset & 65535);
-							ByteSwap.smethod_7(pair);
+							ByteSwap.Swap16(pair);
 							entries[i].Offset = pair[0] & 65535;
 							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
+							entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
 						}
 						break;
 					case 4:
 					case 5:
-						entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
+						entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
 						break;
 					default:
-						entries[i].Offset = ByteSwap.smethod_9(entries[i].Offset);
+						entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
 						break;
 					}
 				}
@@ -558,7 +558,7 @@ namespace Imaging.Tiff
 					break;
 				case 282:
 					state.b = value;
-					value = stream.J();
+					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
 					if (value != 0)
 					{
@@ -567,7 +567,7 @@ namespace Imaging.Tiff
 					break;
 				case 283:
 					state.B = value;
-					value = stream.J();
+					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
 					if (value != 0)
 					{
@@ -596,20 +596,20 @@ namespace Imaging.Tiff
 					units = value;
 					break;
 				case 306:
-					stream.method_0(entries[i].Offset + state.int_1);
+					stream.Seek(entries[i].Offset + state.int_1);
 					if (dateTimeBuffer == null)
 					{
 						dateTimeBuffer = new byte[40];
 					}
-					stream.method_11(dateTimeBuffer, 0, 40);
+					stream.Read(dateTimeBuffer, 0, 40);
 					break;
 				case 315:
-					stream.method_0(entries[i].Offset + state.int_1);
+					stream.Seek(entries[i].Offset + state.int_1);
 					if (artistBuffer == null)
 					{
 						artistBuffer = new byte[200];
 					}
-					stream.method_11(artistBuffer, 0, 200);
+					stream.Read(artistBuffer, 0, 200);
 					break;
 				case 317:
 					state.d = value;
@@ -681,16 +681,16 @@ namespace Imaging.Tiff
 				{
 					return entry.Offset >> 24 & 255;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				return stream.method_3() & 255;
+				stream.Seek(entry.Offset + state.int_1);
+				return stream.ReadByte() & 255;
 			case 2:
 			{
 				if (entry.ItemCount <= 4)
 				{
 					return entry.Offset;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				int value = stream.J();
+				stream.Seek(entry.Offset + state.int_1);
+				int value = stream.ReadInt32();
 				value = ToHostInt32(value, state.short_0);
 				return value;
 			}
@@ -705,8 +705,8 @@ namespace Imaging.Tiff
 					short high = (short)(entry.Offset >> 16 & 65535);
 					return high & 65535;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				short value = stream.method_6();
+				stream.Seek(entry.Offset + state.int_1);
+				short value = stream.ReadInt16();
 				value = ToHostInt16(value, state.short_0);
 				return value & 65535;
 			}
@@ -716,15 +716,15 @@ namespace Imaging.Tiff
 				{
 					return entry.Offset;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				int value = stream.J();
+				stream.Seek(entry.Offset + state.int_1);
+				int value = stream.ReadInt32();
 				value = ToHostInt32(value, state.short_0);
 				return value;
 			}
 			case 5:
 			{
-				stream.method_0(entry.Offset + state.int_1);
-				int value = stream.J();
+				stream.Seek(entry.Offset + state.int_1);
+				int value = stream.ReadInt32();
 				value = ToHostInt32(value, state.short_0);
 				return value;
 			}
@@ -797,12 +797,12 @@ namespace Imaging.Tiff
 			}
 			if (state.b_0.ItemCount == 1 && state.b_0.SecondaryState == 4)
 			{
-				stream.method_0(state.b_0.Offset + state.int_1);
+				stream.Seek(state.b_0.Offset + state.int_1);
 				return state.b_0.Offset;
 			}
 			if (state.b_0.ItemCount <= 4 && state.b_0.SecondaryState == 1)
 			{
-				stream.method_0(state.b_0.Offset + state.int_1);
+				stream.Seek(state.b_0.Offset + state.int_1);
 				return state.b_0.Offset;
 			}
 			if (state.b_0.ItemCount <= 2 && state.b_0.SecondaryState == 3)
@@ -816,7 +816,7 @@ namespace Imaging.Tiff
 				{
 					offset = state.b_0.Offset & 65535;
 				}
-				stream.method_0(offset + state.int_1);
+				stream.Seek(offset + state.int_1);
 				return offset;
 			}
 			if (state.int_0 == null)
@@ -830,16 +830,16 @@ namespace Imaging.Tiff
 				{
 					return -1;
 				}
-				stream.method_0(state.b_0.Offset + state.int_1);
+				stream.Seek(state.b_0.Offset + state.int_1);
 				for (int i = 0; i < state.b_0.ItemCount; i++)
 				{
 					if (state.b_0.SecondaryState == 3)
 					{
-						state.int_0[i] = ToHostInt16(stream.method_6(), state.short_0) & 65535;
+						state.int_0[i] = ToHostInt16(stream.ReadInt16(), state.short_0) & 65535;
 					}
 					else
 					{
-						state.int_0[i] = ToHostInt32(stream.J(), state.short_0);
+						state.int_0[i] = ToHostInt32(stream.ReadInt32(), state.short_0);
 					}
 				}
 			}
@@ -848,7 +848,7 @@ namespace Imaging.Tiff
 				return -1;
 			}
 			int stripOffset = state.int_0[strip];
-			stream.method_0(stripOffset + state.int_1);
+			stream.Seek(stripOffset + state.int_1);
 			return stripOffset;
 		}
 
@@ -918,7 +918,7 @@ namespace Imaging.Tiff
 				{
 					strip++;
 					SeekToStrip(stream, strip, state);
-					if (stream.method_11(buffer, 0, readSize) == 0)
+					if (stream.Read(buffer, 0, readSize) == 0)
 					{
 						return 12;
 					}
@@ -958,14 +958,14 @@ namespace Imaging.Tiff
 						{
 							strip++;
 							SeekToStrip(stream, strip, state);
-							stream.method_11(buffer, 0, readSize);
+							stream.Read(buffer, 0, readSize);
 						}
 						rowsInStrip = 0;
 						offset = 0;
 					}
 					else
 					{
-						if (stream.method_11(buffer, 0, readSize) == 0 && y < height)
+						if (stream.Read(buffer, 0, readSize) == 0 && y < height)
 						{
 							return -12;
 						}
@@ -999,10 +999,10 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			stream.method_0(0L);
+			stream.Seek(0L);
 			int[] tagValue = new int[1];
 			int found = ReadTagValue(stream, 34750, tagValue, buffer, 20, 0);
-			stream.method_0(0L);
+			stream.Seek(0L);
 			if (found < 0)
 			{
 				found = ReadTagValue(stream, 33431, tagValue, buffer, 20, 0);
@@ -1023,7 +1023,7 @@ namespace Imaging.Tiff
 			int status = 2;
 			for (;;)
 			{
-				int read = stream.method_11(buffer, prefixLength, bufferSize - prefixLength);
+				int read = stream.Read(buffer, prefixLength, bufferSize - prefixLength);
 				if (read <= 0)
 				{
 					return -12;
@@ -1109,7 +1109,7 @@ namespace Imaging.Tiff
 			int offset = 0;
 			int rowsInStrip = 0;
 			SeekToStrip(stream, 0, state);
-			int read = stream.method_11(buffer, 0, 300000);
+			int read = stream.Read(buffer, 0, 300000);
 			if (read == 0)
 			{
 				return -12;
@@ -1182,7 +1182,7 @@ namespace Imaging.Tiff
 				{
 					strip++;
 					SeekToStrip(stream, strip, state);
-					stream.method_11(buffer, 0, readSize);
+					stream.Read(buffer, 0, readSize);
 					rowsInStrip = 0;
 					offset = 0;
 				}
@@ -1194,7 +1194,7 @@ namespace Imaging.Tiff
 						return -12;
 					}
 					Array.Copy(buffer, offset, buffer, 0, remaining);
-					stream.method_11(buffer, remaining, readSize - remaining);
+					stream.Read(buffer, remaining, readSize - remaining);
 					offset = 0;
 				}
 			}
@@ -1343,19 +1343,19 @@ namespace Imaging.Tiff
 		{
 			int stripCount = (state.int_2 + state.int_4 - 1) / state.int_4;
 			int[] sizes = new int[stripCount * 4 + 1000];
-			stream.method_0(state.int_6 + state.int_1);
+			stream.Seek(state.int_6 + state.int_1);
 			if (state.int_7 == 3)
 			{
 				for (int i = 0; i < stripCount; i++)
 				{
-					sizes[i] = ToHostInt16(stream.method_6(), (short)byteOrder) & 65535;
+					sizes[i] = ToHostInt16(stream.ReadInt16(), (short)byteOrder) & 65535;
 				}
 			}
 			else
 			{
 				for (int i = 0; i < stripCount; i++)
 				{
-					sizes[i] = ToHostInt32(stream.J(), (short)byteOrder);
+					sizes[i] = ToHostInt32(stream.ReadInt32(), (short)byteOrder);
 				}
 			}
 			// Each strip is a JPEG stream of its own: it is decoded as 24-bit rows into stripFrame
@@ -1392,7 +1392,7 @@ namespace Imaging.Tiff
 					return -12;
 				}
 				byte[] data = new byte[sizes[strip] + 1000];
-				stream.method_11(data, 0, sizes[strip]);
+				stream.Read(data, 0, sizes[strip]);
 				int result = SupplementalCodec.smethod_2(stripFrame, new ByteStream(new MemoryStream(data, 0, sizes[strip])), 0);
 				if (result < 0)
 				{
@@ -1821,11 +1821,11 @@ namespace Imaging.Tiff
 		{
 			if (state.D != 0)
 			{
-				stream.method_0(state.D + state.int_1);
+				stream.Seek(state.D + state.int_1);
 			}
 			else
 			{
-				stream.method_0(colorMapOffset + state.int_1);
+				stream.Seek(colorMapOffset + state.int_1);
 			}
 			int count = 1 << image.Header.ushort_1;
 			short[] values = new short[count * 3];
@@ -1835,7 +1835,7 @@ namespace Imaging.Tiff
 			}
 			for (int i = 0; i < count * 3; i++)
 			{
-				values[i] = stream.method_6();
+				values[i] = stream.ReadInt16();
 			}
 			if (state.short_0 == 18761)
 			{
@@ -1914,17 +1914,17 @@ namespace Imaging.Tiff
 		{
 			TiffHeader header = new TiffHeader();
 			TiffPageState state = new TiffPageState();
-			state.int_1 = (int)stream.method_0(0L);
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.J();
+			state.int_1 = (int)stream.Seek(0L);
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32();
 			header.IfdOffset = ToHostInt32(header.IfdOffset, header.ByteOrder);
 			if (header.ByteOrder != 19789 && header.ByteOrder != 18761)
 			{
 				return -7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_6();
+			stream.Seek(header.IfdOffset + state.int_1);
+			short entryCount = stream.ReadInt16();
 			entryCount = ToHostInt16(entryCount, header.ByteOrder);
 			if (entryCount > 550)
 			{
@@ -1954,15 +1954,15 @@ namespace Imaging.Tiff
 			for (;;)
 			{
 				ReadEntries(stream, entries, entryCount);
-				int nextOffset = stream.J();
+				int nextOffset = stream.ReadInt32();
 				nextOffset = ToHostInt32(nextOffset, header.ByteOrder);
 				if (previousOffset == nextOffset)
 				{
 					return pageCount + 1;
 				}
 				previousOffset = nextOffset;
-				stream.method_0(nextOffset + state.int_1);
-				entryCount = stream.method_6();
+				stream.Seek(nextOffset + state.int_1);
+				entryCount = stream.ReadInt16();
 				entryCount = ToHostInt16(entryCount, header.ByteOrder);
 				if (entryCount < 5 || entryCount > 300)
 				{
@@ -2130,17 +2130,17 @@ namespace Imaging.Tiff
 		{
 			TiffHeader header = new TiffHeader();
 			TiffPageState state = new TiffPageState();
-			state.int_1 = (int)stream.method_1(0L);
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.J();
+			state.int_1 = (int)stream.SeekRelative(0L);
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32();
 			header.IfdOffset = ToHostInt32(header.IfdOffset, header.ByteOrder);
 			if (header.ByteOrder != 19789 && header.ByteOrder != 18761)
 			{
 				return -7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_6();
+			stream.Seek(header.IfdOffset + state.int_1);
+			short entryCount = stream.ReadInt16();
 			entryCount = ToHostInt16(entryCount, header.ByteOrder);
 			state.short_0 = header.ByteOrder;
 			NativeCodes[] entries = new NativeCodes[entryCount + 20];
@@ -2156,13 +2156,13 @@ namespace Imaging.Tiff
 			int skipped = 0;
 			while (skipped < pageIndex && nextOffset != 0)
 			{
-				stream.method_1(12 * entryCount);
-				nextOffset = stream.J();
+				stream.SeekRelative(12 * entryCount);
+				nextOffset = stream.ReadInt32();
 				nextOffset = ToHostInt32(nextOffset, header.ByteOrder);
 				if (nextOffset != 0)
 				{
-					stream.method_0(nextOffset);
-					entryCount = stream.method_6();
+					stream.Seek(nextOffset);
+					entryCount = stream.ReadInt16();
 					entryCount = ToHostInt16(entryCount, header.ByteOrder);
 					skipped++;
 				}
@@ -2192,8 +2192,8 @@ namespace Imaging.Tiff
 			{
 				if (entries[index].SecondaryState == 5 && entries[index].ItemCount == 1)
 				{
-					stream.method_0(entries[index].Offset);
-					stream.method_11(buffer, 0, 8);
+					stream.Seek(entries[index].Offset);
+					stream.Read(buffer, 0, 8);
 				}
 				else
 				{
@@ -2202,7 +2202,7 @@ namespace Imaging.Tiff
 			}
 			else
 			{
-				stream.method_0(entries[index].Offset);
+				stream.Seek(entries[index].Offset);
 				int length;
 				if (entries[index].ItemCount > maxLength)
 				{
@@ -2212,7 +2212,7 @@ namespace Imaging.Tiff
 				{
 					length = entries[index].ItemCount;
 				}
-				stream.method_11(buffer, 0, length);
+				stream.Read(buffer, 0, length);
 			}
 			int itemCount = entries[index].ItemCount;
 			entries = null;
@@ -2234,10 +2234,10 @@ namespace Imaging.Tiff
 
 		private static void ReadEntry(ByteStream stream, NativeCodes entry)
 		{
-			entry.PrimaryState = stream.method_6();
-			entry.SecondaryState = stream.method_6();
-			entry.ItemCount = stream.J();
-			entry.Offset = stream.J();
+			entry.PrimaryState = stream.ReadInt16();
+			entry.SecondaryState = stream.ReadInt16();
+			entry.ItemCount = stream.ReadInt32();
+			entry.Offset = stream.ReadInt32();
 		}
 
 		private static byte[] artistBuffer = null;
