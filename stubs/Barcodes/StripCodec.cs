@@ -20,7 +20,7 @@ namespace Imaging
 		internal static int smethod_1(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			// G3 1-D: no option bit set (UNKNOWN, -1, cannot be written as the tag's value).
-			return DecodeStrip(state.int_10 == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
+			return DecodeStrip(state.Compression == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
 		}
 
 		internal static int smethod_7(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
@@ -38,34 +38,34 @@ namespace Imaging
 
 		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
-			int strip = y / Math.Max(state.int_4, 1);
-			int shortType = state.int_7 == 3 ? 1 : 0;
+			int strip = y / Math.Max(state.RowsPerStrip, 1);
+			int shortType = state.StripByteCountsType == 3 ? 1 : 0;
 			int count;
-			if (state.b_0.ItemCount <= 1 + shortType)
+			if (state.StripOffsetsEntry.ItemCount <= 1 + shortType)
 			{
-				count = shortType == 0 || state.b_0.ItemCount == 1 ? state.int_6 : state.int_6 >> (strip == 0 ? 16 : 0) & 65535;
+				count = shortType == 0 || state.StripOffsetsEntry.ItemCount == 1 ? state.StripByteCounts : state.StripByteCounts >> (strip == 0 ? 16 : 0) & 65535;
 			}
 			else
 			{
 				int position = stream.GetPosition();
-				stream.Seek(state.int_6 + state.int_1 + (strip << 2 - shortType));
-				count = shortType == 0 ? TiffReader.ToHostInt32(stream.ReadInt32(), state.short_0) : TiffReader.ToHostInt16(stream.ReadInt16(), state.short_0) & 65535;
+				stream.Seek(state.StripByteCounts + state.BaseOffset + (strip << 2 - shortType));
+				count = shortType == 0 ? TiffReader.ToHostInt32(stream.ReadInt32(), state.ByteOrder) : TiffReader.ToHostInt16(stream.ReadInt16(), state.ByteOrder) & 65535;
 				stream.Seek(position);
 			}
 			byte[] data = new byte[count];
 			count = stream.Read(data, 0, count);
-			int rowBytes = (state.int_3 + 7) / 8;
+			int rowBytes = (state.Width + 7) / 8;
 			byte[] decoded = new byte[rowBytes * rows];
-			int photometric = state.a ^ 1;
+			int photometric = state.Photometric ^ 1;
 			using (MemoryStream memory = new MemoryStream())
 			{
 				LibTiff writer = LibTiff.ClientOpen("strip", "w", memory, new TiffStream());
-				writer.SetField(TiffTag.IMAGEWIDTH, state.int_3);
+				writer.SetField(TiffTag.IMAGEWIDTH, state.Width);
 				writer.SetField(TiffTag.IMAGELENGTH, rows);
 				writer.SetField(TiffTag.ROWSPERSTRIP, rows);
 				writer.SetField(TiffTag.BITSPERSAMPLE, 1);
 				writer.SetField(TiffTag.PHOTOMETRIC, photometric);
-				writer.SetField(TiffTag.FILLORDER, state.c == 2 ? FillOrder.LSB2MSB : FillOrder.MSB2LSB);
+				writer.SetField(TiffTag.FILLORDER, state.FillOrder == 2 ? FillOrder.LSB2MSB : FillOrder.MSB2LSB);
 				writer.SetField(TiffTag.COMPRESSION, compression);
 				if (compression == TiffCompression.CCITTFAX3)
 				{

@@ -46,7 +46,7 @@ namespace Imaging.Tiff
             bool firstBlock = true;
             while (true)
             {
-                DictEntry[] table = state.class17_0;
+                DictEntry[] table = state.LzwTable;
                 if (code == 256)
                 {
                     for (next = 0; next < 256; next++)
@@ -253,10 +253,10 @@ namespace Imaging.Tiff
 
         internal static int InitTable(TiffPageState state)
         {
-            state.class17_0 = new DictEntry[4097];
+            state.LzwTable = new DictEntry[4097];
             for (int i = 0; i < 4097; i++)
             {
-                state.class17_0[i] = new DictEntry();
+                state.LzwTable[i] = new DictEntry();
             }
             return 0;
         }

@@ -42,8 +42,8 @@ namespace Imaging.Tiff
 		internal static int ReadDirectory(ByteStream stream)
 		{
 			TiffPageState state = new TiffPageState();
-			state.int_0 = null;
-			state.int_1 = 0;
+			state.StripOffsets = null;
+			state.BaseOffset = 0;
 			stream.Seek(0L);
 			TiffHeader header = new TiffHeader();
 			header.ByteOrder = stream.ReadInt16();
@@ -53,13 +53,13 @@ namespace Imaging.Tiff
 			{
 				return -7;
 			}
-			stream.Seek(header.IfdOffset + state.int_1);
+			stream.Seek(header.IfdOffset + state.BaseOffset);
 			short entryCount = stream.ReadInt16(header.IsBigEndian());
 			if (entryCount > 500)
 			{
 				return -7;
 			}
-			state.short_0 = header.ByteOrder;
+			state.ByteOrder = header.ByteOrder;
 			NativeCodes[] entries = new NativeCodes[500];
 			for (int i = 0; i < 500; i++)
 			{
@@ -74,7 +74,7 @@ namespace Imaging.Tiff
 				FixEntryByteOrder(entries, header.ByteOrder, entryCount);
 				nextOffset = stream.ReadInt32(header.IsBigEndian());
 				ParseEntries(entries, state, header.ByteOrder, entryCount, stream);
-				stream.Seek(nextOffset + state.int_1);
+				stream.Seek(nextOffset + state.BaseOffset);
 				entryCount = stream.ReadInt16(header.IsBigEndian());
 				if (entryCount > 500)
 				{
@@ -90,8 +90,8 @@ namespace Imaging.Tiff
 		internal static int DecodeImage(GifFrame frame, ByteStream stream, int pageIndex)
 		{
 			TiffPageState state = new TiffPageState();
-			state.int_0 = null;
-			state.int_1 = 0;
+			state.StripOffsets = null;
+			state.BaseOffset = 0;
 			stream.Seek(0L);
 			TiffHeader header = new TiffHeader();
 			header.ByteOrder = stream.ReadInt16();
@@ -101,13 +101,13 @@ namespace Imaging.Tiff
 			{
 				return 7;
 			}
-			stream.Seek(header.IfdOffset + state.int_1);
+			stream.Seek(header.IfdOffset + state.BaseOffset);
 			short entryCount = stream.ReadInt16(header.IsBigEndian());
 			if (entryCount > 500)
 			{
 				return 7;
 			}
-			state.short_0 = header.ByteOrder;
+			state.ByteOrder = header.ByteOrder;
 			NativeCodes[] entries = new NativeCodes[500];
 			for (int i = 0; i < 500; i++)
 			{
@@ -121,7 +121,7 @@ namespace Imaging.Tiff
 				FixEntryByteOrder(entries, header.ByteOrder, entryCount);
 				nextOffset = stream.ReadInt32(header.IsBigEndian());
 				ParseEntries(entries, state, header.ByteOrder, entryCount, stream);
-				stream.Seek(nextOffset + state.int_1);
+				stream.Seek(nextOffset + state.BaseOffset);
 				entryCount = stream.ReadInt16(header.IsBigEndian());
 				if (entryCount > 500)
 				{
@@ -131,65 +131,65 @@ namespace Imaging.Tiff
 			}
 			while (nextOffset != 0 && pageCount <= pageIndex);
 			entries = null;
-			if (state.H != 0)
+			if (state.PageStrip != 0)
 			{
-				state.H = pageIndex;
+				state.PageStrip = pageIndex;
 			}
 			else if (pageIndex != 0 && pageCount - 1 != pageIndex)
 			{
-				if (state.int_0 != null)
+				if (state.StripOffsets != null)
 				{
-					state.int_0 = null;
+					state.StripOffsets = null;
 				}
 				return 12;
 			}
-			if (state.int_10 != 7 || state.int_4 >= state.int_2)
+			if (state.Compression != 7 || state.RowsPerStrip >= state.Height)
 			{
-				if (state.int_10 == 7 || (state.int_10 == 6 && state.F == 0) || (state.E != 0 && state.int_10 != 4 && state.int_10 != 5))
+				if (state.Compression == 7 || (state.Compression == 6 && state.JpegDCTables == 0) || (state.JpegInterchangeFormat != 0 && state.Compression != 4 && state.Compression != 5))
 				{
-					stream.Seek(state.E + state.int_1);
-					if (state.int_4 != state.int_2)
+					stream.Seek(state.JpegInterchangeFormat + state.BaseOffset);
+					if (state.RowsPerStrip != state.Height)
 					{
-						SupplementalCodec.smethod_0(state.int_4);
+						SupplementalCodec.smethod_0(state.RowsPerStrip);
 					}
-					if (state.K != 0)
+					if (state.JpegTables != 0)
 					{
-						SupplementalCodec.smethod_1(state.K, stream);
+						SupplementalCodec.smethod_1(state.JpegTables, stream);
 					}
 					int jpegResult;
 					if (stream.ReadInt16() == -40)
 					{
-						jpegResult = SupplementalCodec.smethod_2(frame, stream, state.E + state.int_1);
+						jpegResult = SupplementalCodec.smethod_2(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
 					}
 					else
 					{
 						SeekToStrip(stream, 0, state);
 						if (stream.ReadInt16() == -40)
 						{
-							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.b_0.Offset + state.int_1);
+							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.StripOffsetsEntry.Offset + state.BaseOffset);
 						}
 						else
 						{
-							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.E + state.int_1);
+							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
 						}
 					}
-					if (state.int_0 != null)
+					if (state.StripOffsets != null)
 					{
-						state.int_0 = null;
+						state.StripOffsets = null;
 					}
 					SupplementalCodec.smethod_0(0);
-					frame.GetHeader().N = (uint)state.b;
-					frame.GetHeader().o = (uint)state.B;
+					frame.GetHeader().N = (uint)state.XResolution;
+					frame.GetHeader().o = (uint)state.YResolution;
 					if (jpegResult >= 0)
 					{
-						return state.i;
+						return state.Rotation;
 					}
 				}
 			}
 			GifImage image = new GifImage();
 			if (image == null)
 			{
-				state.int_0 = null;
+				state.StripOffsets = null;
 				return 12;
 			}
 			image.Header = new GifHeader();
@@ -206,11 +206,11 @@ namespace Imaging.Tiff
 					image.ColorTable[i] = new PaletteEntry();
 				}
 			}
-			if (state.A != 0 && state.a == 3)
+			if (state.ColorMapOffset != 0 && state.Photometric == 3)
 			{
-				ReadColorMap(state.A, image, stream, state);
+				ReadColorMap(state.ColorMapOffset, image, stream, state);
 			}
-			else if (state.int_8 == 4 && state.int_9 == 1)
+			else if (state.SamplesPerPixel == 4 && state.BitsPerSample == 1)
 			{
 				RowMath.smethod_2(image);
 			}
@@ -218,7 +218,7 @@ namespace Imaging.Tiff
 			{
 				RowMath.smethod_1(image);
 			}
-			if (state.int_9 == 2 && image.Header.ushort_1 == 4)
+			if (state.BitsPerSample == 2 && image.Header.ushort_1 == 4)
 			{
 				image.ColorTable[12].Blue = 255;
 				image.ColorTable[12].Green = 255;
@@ -227,69 +227,69 @@ namespace Imaging.Tiff
 			int result = frame.CopyFrom(image);
 			if (result < 0)
 			{
-				state.int_0 = null;
+				state.StripOffsets = null;
 				image = null;
 				return result;
 			}
-			if (state.int_10 == 32010 || state.int_10 == 32008)
+			if (state.Compression == 32010 || state.Compression == 32008)
 			{
 				result = -7;
 				SeekToStrip(stream, 0, state);
-				if (state.int_9 == 1)
+				if (state.BitsPerSample == 1)
 				{
-					result = ScanlinePacker.PackScanlines(frame, stream, state.int_3, state.int_2, 8, state.int_6, 1);
+					result = ScanlinePacker.PackScanlines(frame, stream, state.Width, state.Height, 8, state.StripByteCounts, 1);
 				}
 				else
 				{
-					result = ScanlinePacker.PackScanlines(frame, stream, state.int_3, state.int_2, 10, state.int_6, 4);
+					result = ScanlinePacker.PackScanlines(frame, stream, state.Width, state.Height, 10, state.StripByteCounts, 4);
 				}
-				if (state.int_0 != null)
+				if (state.StripOffsets != null)
 				{
-					state.int_0 = null;
+					state.StripOffsets = null;
 				}
 				if (result >= 0)
 				{
-					return state.i;
+					return state.Rotation;
 				}
 				return result;
 			}
-			if (state.int_10 == 1)
+			if (state.Compression == 1)
 			{
 				result = ReadUncompressed(state, stream, frame);
 			}
-			else if (state.int_10 == 32773)
+			else if (state.Compression == 32773)
 			{
 				result = ReadPackBits(state, stream, frame);
 			}
-			else if (state.int_10 == 2)
+			else if (state.Compression == 2)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 3)
+			else if (state.Compression == 3)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 4)
+			else if (state.Compression == 4)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 45)
+			else if (state.Compression == 45)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 5)
+			else if (state.Compression == 5)
 			{
 				result = ReadLzwStrips(state, stream, frame);
 			}
-			else if (state.int_10 == 6 || state.int_10 == 7)
+			else if (state.Compression == 6 || state.Compression == 7)
 			{
 				result = ReadJpegStrips(state, stream, frame, header.ByteOrder);
 			}
-			else if (state.int_10 == 34661 || state.int_10 == 9 || state.int_10 == 32780)
+			else if (state.Compression == 34661 || state.Compression == 9 || state.Compression == 32780)
 			{
 				result = ReadStreamCoded(state, stream, frame);
 			}
-			else if (state.int_10 == 32777)
+			else if (state.Compression == 32777)
 			{
 				SeekToStrip(stream, 0, state);
 				return result;
@@ -300,33 +300,33 @@ namespace Imaging.Tiff
 			}
 			if (result < 0)
 			{
-				state.int_0 = null;
+				state.StripOffsets = null;
 				image = null;
 				return result;
 			}
-			if (state.C == 2)
+			if (state.PlanarConfiguration == 2)
 			{
-				int planeSize = AlignedRowSize(state.int_3, state.int_9);
-				int mergedSize = AlignedRowSize(state.int_3, 24);
+				int planeSize = AlignedRowSize(state.Width, state.BitsPerSample);
+				int mergedSize = AlignedRowSize(state.Width, 24);
 				byte[] third = new byte[planeSize + 10];
 				byte[] second = new byte[planeSize + 10];
 				byte[] first = new byte[planeSize + 10];
 				byte[] fourth = new byte[planeSize + 10];
 				byte[] merged = new byte[mergedSize + 100];
-				for (int y = 0; y < state.int_2; y++)
+				for (int y = 0; y < state.Height; y++)
 				{
 					try
 					{
 						// Planes 0 to 3; a three-plane page gives its last plane as the fourth, which MergePlanes then leaves.
 						Array.Copy(state.Planes, planeSize * y, third, 0, planeSize);
-						Array.Copy(state.Planes, planeSize * (state.int_2 + y), second, 0, planeSize);
-						Array.Copy(state.Planes, planeSize * (state.int_2 * 2 + y), first, 0, planeSize);
-						Array.Copy(state.Planes, planeSize * (state.int_2 * (state.int_8 - 1) + y), fourth, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.Height + y), second, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.Height * 2 + y), first, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.Height * (state.SamplesPerPixel - 1) + y), fourth, 0, planeSize);
 						MergePlanes(state, merged, first, second, third, fourth);
 						result = frame.WriteRow(merged, y, mergedSize);
 						if (result < 0)
 						{
-							state.int_0 = null;
+							state.StripOffsets = null;
 							third = null;
 							second = null;
 							first = null;
@@ -346,15 +346,15 @@ namespace Imaging.Tiff
 				fourth = null;
 				merged = null;
 			}
-			state.int_0 = null;
+			state.StripOffsets = null;
 			image = null;
-			state.int_0 = null;
-			state.byte_0 = null;
+			state.StripOffsets = null;
+			state.NibbleInversion = null;
 			if (result < 0)
 			{
 				return result;
 			}
-			return state.i;
+			return state.Rotation;
 		}
 
 		internal static int ToHostInt32(int value, short byteOrder)
@@ -437,40 +437,38 @@ namespace Imaging.Tiff
 		private static int ParseEntries(NativeCodes[] entries, TiffPageState state, short byteOrder, int count, ByteStream stream)
 		{
 			int units = 0;
-			state.int_2 = 0;
-			state.int_3 = 0;
-			state.int_4 = -2;
-			state.int_5 = 0;
-			state.int_6 = 0;
-			state.int_7 = 0;
-			state.int_8 = 1;
-			state.int_9 = 1;
-			state.int_10 = 1;
-			state.a = 0;
-			state.A = 0;
-			state.b = 0;
-			state.B = 0;
-			state.c = 1;
-			state.C = 1;
-			state.d = 1;
-			state.D = 0;
-			state.e = 0;
-			state.E = 0;
-			state.G = 0;
-			state.H = 0;
-			state.i = 0;
-			state.I = 0;
-			state.j = 0;
+			state.Height = 0;
+			state.Width = 0;
+			state.RowsPerStrip = -2;
+			state.StripOffsetsValue = 0;
+			state.StripByteCounts = 0;
+			state.StripByteCountsType = 0;
+			state.SamplesPerPixel = 1;
+			state.BitsPerSample = 1;
+			state.Compression = 1;
+			state.Photometric = 0;
+			state.ColorMapOffset = 0;
+			state.XResolution = 0;
+			state.YResolution = 0;
+			state.FillOrder = 1;
+			state.PlanarConfiguration = 1;
+			state.Predictor = 1;
+			state.GrayResponseCurveOffset = 0;
+			state.GrayResponseUnit = 0;
+			state.JpegInterchangeFormat = 0;
+			state.YCbCrSubSampling = 0;
+			state.PageStrip = 0;
+			state.Rotation = 0;
 			orientation = 0;
-			state.F = 0;
-			state.K = 0;
-			if (state.int_10 != 3 && state.int_10 != 4 && state.int_10 != 2 && state.int_10 != 45)
+			state.JpegDCTables = 0;
+			state.JpegTables = 0;
+			if (state.Compression != 3 && state.Compression != 4 && state.Compression != 2 && state.Compression != 45)
 			{
-				state.a = 0;
+				state.Photometric = 0;
 			}
 			else
 			{
-				state.a = 1;
+				state.Photometric = 1;
 			}
 			for (int i = 0; i < count; i++)
 			{
@@ -487,7 +485,7 @@ namespace Imaging.Tiff
 						entries[i].ItemCount = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
-					state.int_3 = value;
+					state.Width = value;
 					break;
 				case 257:
 				case 323:
@@ -496,107 +494,107 @@ namespace Imaging.Tiff
 						entries[i].ItemCount = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
-					state.int_2 = value;
+					state.Height = value;
 					break;
 				case 258:
-					state.int_9 = value & 65535;
+					state.BitsPerSample = value & 65535;
 					break;
 				case 259:
-					state.int_10 = value;
+					state.Compression = value;
 					break;
 				case 262:
-					state.byte_0 = new byte[256];
-					state.a = value;
+					state.NibbleInversion = new byte[256];
+					state.Photometric = value;
 					for (int j = 0; j != 256; j++)
 					{
-						state.byte_0[j] = (byte)(15 - (j & 15) | 240 - (j & 240));
+						state.NibbleInversion[j] = (byte)(15 - (j & 15) | 240 - (j & 240));
 					}
 					break;
 				case 266:
-					state.c = value;
+					state.FillOrder = value;
 					break;
 				case 273:
-					state.b_0 = entries[i];
-					state.int_5 = value;
+					state.StripOffsetsEntry = entries[i];
+					state.StripOffsetsValue = value;
 					break;
 				case 274:
-					state.i = value;
+					state.Rotation = value;
 					orientation = value;
 					if (orientation != 1 && orientation != 0)
 					{
 						if (orientation == 6)
 						{
-							state.i = 90;
+							state.Rotation = 90;
 						}
 						else if (orientation == 3)
 						{
-							state.i = 180;
+							state.Rotation = 180;
 						}
 						else if (orientation == 8)
 						{
-							state.i = 270;
+							state.Rotation = 270;
 						}
 						else
 						{
-							state.i = orientation;
+							state.Rotation = orientation;
 						}
 					}
 					else
 					{
-						state.i = 0;
+						state.Rotation = 0;
 					}
 					break;
 				case 277:
-					state.int_8 = value;
+					state.SamplesPerPixel = value;
 					break;
 				case 278:
-					state.int_4 = value;
+					state.RowsPerStrip = value;
 					break;
 				case 279:
-					state.int_6 = entries[i].ItemCount == 1 ? value : entries[i].Offset;
-					state.int_7 = entries[i].SecondaryState;
+					state.StripByteCounts = entries[i].ItemCount == 1 ? value : entries[i].Offset;
+					state.StripByteCountsType = entries[i].SecondaryState;
 					break;
 				case 282:
-					state.b = value;
+					state.XResolution = value;
 					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
 					if (value != 0)
 					{
-						state.b /= value;
+						state.XResolution /= value;
 					}
 					break;
 				case 283:
-					state.B = value;
+					state.YResolution = value;
 					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
 					if (value != 0)
 					{
-						state.B /= value;
+						state.YResolution /= value;
 					}
 					break;
 				case 284:
-					if (state.int_8 == 3 || state.int_8 == 4)
+					if (state.SamplesPerPixel == 3 || state.SamplesPerPixel == 4)
 					{
-						state.C = value;
+						state.PlanarConfiguration = value;
 					}
 					break;
 				case 290:
-					state.e = value;
+					state.GrayResponseUnit = value;
 					break;
 				case 291:
-					state.D = entries[i].Offset;
+					state.GrayResponseCurveOffset = entries[i].Offset;
 					break;
 				case 292:
-					if ((value & 1) != 0 && state.int_10 == 3)
+					if ((value & 1) != 0 && state.Compression == 3)
 					{
-						state.int_10 = 45;
+						state.Compression = 45;
 					}
 					break;
 				case 296:
 					units = value;
 					break;
 				case 306:
-					stream.Seek(entries[i].Offset + state.int_1);
+					stream.Seek(entries[i].Offset + state.BaseOffset);
 					if (dateTimeBuffer == null)
 					{
 						dateTimeBuffer = new byte[40];
@@ -604,7 +602,7 @@ namespace Imaging.Tiff
 					stream.Read(dateTimeBuffer, 0, 40);
 					break;
 				case 315:
-					stream.Seek(entries[i].Offset + state.int_1);
+					stream.Seek(entries[i].Offset + state.BaseOffset);
 					if (artistBuffer == null)
 					{
 						artistBuffer = new byte[200];
@@ -612,10 +610,10 @@ namespace Imaging.Tiff
 					stream.Read(artistBuffer, 0, 200);
 					break;
 				case 317:
-					state.d = value;
+					state.Predictor = value;
 					break;
 				case 320:
-					state.A = entries[i].Offset;
+					state.ColorMapOffset = entries[i].Offset;
 					break;
 				case 322:
 					if (entries[i].ItemCount != 1)
@@ -623,50 +621,50 @@ namespace Imaging.Tiff
 						entries[i].ItemCount = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
-					if (value != state.int_3)
+					if (value != state.Width)
 					{
-						state.H = 1;
+						state.PageStrip = 1;
 					}
-					state.int_3 = value;
+					state.Width = value;
 					break;
 				case 324:
-					state.b_0 = entries[i];
-					state.int_5 = value;
+					state.StripOffsetsEntry = entries[i];
+					state.StripOffsetsValue = value;
 					break;
 				case 347:
-					state.K = entries[i].Offset;
+					state.JpegTables = entries[i].Offset;
 					break;
 				case 513:
-					state.E = value;
+					state.JpegInterchangeFormat = value;
 					break;
 				case 519:
-					state.f = entries[i].Offset;
+					state.JpegQTables = entries[i].Offset;
 					break;
 				case 520:
-					state.F = entries[i].Offset;
+					state.JpegDCTables = entries[i].Offset;
 					break;
 				case 521:
-					state.g = entries[i].Offset;
+					state.JpegACTables = entries[i].Offset;
 					break;
 				case 530:
-					state.G = value;
+					state.YCbCrSubSampling = value;
 					break;
 				}
 			}
-			if (state.int_10 == 3 || state.int_10 == 4 || state.int_10 == 2 || state.int_10 == 45)
+			if (state.Compression == 3 || state.Compression == 4 || state.Compression == 2 || state.Compression == 45)
 			{
-				state.a ^= 1;
+				state.Photometric ^= 1;
 			}
 			if (units == 3)
 			{
-				state.b = (int)(state.b * 2.567);
-				state.B = (int)(state.B * 2.567);
+				state.XResolution = (int)(state.XResolution * 2.567);
+				state.YResolution = (int)(state.YResolution * 2.567);
 			}
-			if (state.b_0.ItemCount == 1 || state.int_4 < 0)
+			if (state.StripOffsetsEntry.ItemCount == 1 || state.RowsPerStrip < 0)
 			{
-				if (state.int_4 < state.int_2)
+				if (state.RowsPerStrip < state.Height)
 				{
-					state.int_4 = state.int_2;
+					state.RowsPerStrip = state.Height;
 				}
 			}
 			return 0;
@@ -681,7 +679,7 @@ namespace Imaging.Tiff
 				{
 					return entry.Offset >> 24 & 255;
 				}
-				stream.Seek(entry.Offset + state.int_1);
+				stream.Seek(entry.Offset + state.BaseOffset);
 				return stream.ReadByte() & 255;
 			case 2:
 			{
@@ -689,9 +687,9 @@ namespace Imaging.Tiff
 				{
 					return entry.Offset;
 				}
-				stream.Seek(entry.Offset + state.int_1);
+				stream.Seek(entry.Offset + state.BaseOffset);
 				int value = stream.ReadInt32();
-				value = ToHostInt32(value, state.short_0);
+				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
 			case 3:
@@ -705,9 +703,9 @@ namespace Imaging.Tiff
 					short high = (short)(entry.Offset >> 16 & 65535);
 					return high & 65535;
 				}
-				stream.Seek(entry.Offset + state.int_1);
+				stream.Seek(entry.Offset + state.BaseOffset);
 				short value = stream.ReadInt16();
-				value = ToHostInt16(value, state.short_0);
+				value = ToHostInt16(value, state.ByteOrder);
 				return value & 65535;
 			}
 			case 4:
@@ -716,16 +714,16 @@ namespace Imaging.Tiff
 				{
 					return entry.Offset;
 				}
-				stream.Seek(entry.Offset + state.int_1);
+				stream.Seek(entry.Offset + state.BaseOffset);
 				int value = stream.ReadInt32();
-				value = ToHostInt32(value, state.short_0);
+				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
 			case 5:
 			{
-				stream.Seek(entry.Offset + state.int_1);
+				stream.Seek(entry.Offset + state.BaseOffset);
 				int value = stream.ReadInt32();
-				value = ToHostInt32(value, state.short_0);
+				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
 			default:
@@ -735,33 +733,33 @@ namespace Imaging.Tiff
 
 		private static void FillHeader(TiffPageState state, GifHeader header)
 		{
-			if (state.int_2 == 0 && state.int_3 == 1728)
+			if (state.Height == 0 && state.Width == 1728)
 			{
-				if (state.int_4 == 0)
+				if (state.RowsPerStrip == 0)
 				{
-					state.int_4 = 1045;
+					state.RowsPerStrip = 1045;
 				}
-				state.int_2 = 1045;
+				state.Height = 1045;
 			}
-			if (state.int_9 == 0 && (state.int_10 == 2 || state.int_10 == 3 || state.int_10 == 4 || state.int_10 == 45))
+			if (state.BitsPerSample == 0 && (state.Compression == 2 || state.Compression == 3 || state.Compression == 4 || state.Compression == 45))
 			{
-				state.int_9 = 1;
+				state.BitsPerSample = 1;
 			}
 			header.l = 40u;
-			header.L = (uint)state.int_3;
-			header.m = (uint)state.int_2;
+			header.L = (uint)state.Width;
+			header.m = (uint)state.Height;
 			header.ushort_0 = 1;
 			header.M = 0u;
-			if (state.int_8 == 0)
+			if (state.SamplesPerPixel == 0)
 			{
-				state.int_8 = 1;
+				state.SamplesPerPixel = 1;
 			}
-			header.ushort_1 = (ushort)(state.int_9 * state.int_8);
-			if (state.int_8 == 2)
+			header.ushort_1 = (ushort)(state.BitsPerSample * state.SamplesPerPixel);
+			if (state.SamplesPerPixel == 2)
 			{
-				header.ushort_1 = (ushort)state.int_9;
+				header.ushort_1 = (ushort)state.BitsPerSample;
 			}
-			if (header.ushort_1 == 32 || state.int_8 == 3 || header.ushort_1 == 64 || state.int_8 == 4)
+			if (header.ushort_1 == 32 || state.SamplesPerPixel == 3 || header.ushort_1 == 64 || state.SamplesPerPixel == 4)
 			{
 				header.ushort_1 = 24;
 			}
@@ -769,86 +767,86 @@ namespace Imaging.Tiff
 			{
 				header.ushort_1 = 4;
 			}
-			else if (header.ushort_1 == 12 && state.int_8 == 1)
+			else if (header.ushort_1 == 12 && state.SamplesPerPixel == 1)
 			{
 				header.ushort_1 = 8;
 			}
-			else if (header.ushort_1 == 16 && state.int_8 == 1)
+			else if (header.ushort_1 == 16 && state.SamplesPerPixel == 1)
 			{
 				header.ushort_1 = 8;
 			}
-			else if (state.int_8 >= 5)
+			else if (state.SamplesPerPixel >= 5)
 			{
 				header.ushort_1 = 24;
 			}
 			header.n = (uint)(RowMath.smethod_0((int)header.L, (short)header.ushort_1) * (long)(ulong)header.m);
-			header.N = (uint)state.b;
-			header.o = (uint)state.B;
+			header.N = (uint)state.XResolution;
+			header.o = (uint)state.YResolution;
 			header.O = 0u;
 			header.p = 0u;
-			state.h = RowMath.smethod_0((int)header.L, header.ushort_1);
+			state.RowStride = RowMath.smethod_0((int)header.L, header.ushort_1);
 		}
 
 		private static int SeekToStrip(ByteStream stream, int strip, TiffPageState state)
 		{
-			if (state.H != 0)
+			if (state.PageStrip != 0)
 			{
-				strip = state.H;
+				strip = state.PageStrip;
 			}
-			if (state.b_0.ItemCount == 1 && state.b_0.SecondaryState == 4)
+			if (state.StripOffsetsEntry.ItemCount == 1 && state.StripOffsetsEntry.SecondaryState == 4)
 			{
-				stream.Seek(state.b_0.Offset + state.int_1);
-				return state.b_0.Offset;
+				stream.Seek(state.StripOffsetsEntry.Offset + state.BaseOffset);
+				return state.StripOffsetsEntry.Offset;
 			}
-			if (state.b_0.ItemCount <= 4 && state.b_0.SecondaryState == 1)
+			if (state.StripOffsetsEntry.ItemCount <= 4 && state.StripOffsetsEntry.SecondaryState == 1)
 			{
-				stream.Seek(state.b_0.Offset + state.int_1);
-				return state.b_0.Offset;
+				stream.Seek(state.StripOffsetsEntry.Offset + state.BaseOffset);
+				return state.StripOffsetsEntry.Offset;
 			}
-			if (state.b_0.ItemCount <= 2 && state.b_0.SecondaryState == 3)
+			if (state.StripOffsetsEntry.ItemCount <= 2 && state.StripOffsetsEntry.SecondaryState == 3)
 			{
 				int offset;
 				if (strip == 0)
 				{
-					offset = state.b_0.Offset >> 16 & 65535;
+					offset = state.StripOffsetsEntry.Offset >> 16 & 65535;
 				}
 				else
 				{
-					offset = state.b_0.Offset & 65535;
+					offset = state.StripOffsetsEntry.Offset & 65535;
 				}
-				stream.Seek(offset + state.int_1);
+				stream.Seek(offset + state.BaseOffset);
 				return offset;
 			}
-			if (state.int_0 == null)
+			if (state.StripOffsets == null)
 			{
-				if (state.b_0.ItemCount < 0 || state.b_0.ItemCount > int.MaxValue - 200)
+				if (state.StripOffsetsEntry.ItemCount < 0 || state.StripOffsetsEntry.ItemCount > int.MaxValue - 200)
 				{
 					return -1;
 				}
-				state.int_0 = new int[state.b_0.ItemCount + 200];
-				if (state.int_0 == null)
+				state.StripOffsets = new int[state.StripOffsetsEntry.ItemCount + 200];
+				if (state.StripOffsets == null)
 				{
 					return -1;
 				}
-				stream.Seek(state.b_0.Offset + state.int_1);
-				for (int i = 0; i < state.b_0.ItemCount; i++)
+				stream.Seek(state.StripOffsetsEntry.Offset + state.BaseOffset);
+				for (int i = 0; i < state.StripOffsetsEntry.ItemCount; i++)
 				{
-					if (state.b_0.SecondaryState == 3)
+					if (state.StripOffsetsEntry.SecondaryState == 3)
 					{
-						state.int_0[i] = ToHostInt16(stream.ReadInt16(), state.short_0) & 65535;
+						state.StripOffsets[i] = ToHostInt16(stream.ReadInt16(), state.ByteOrder) & 65535;
 					}
 					else
 					{
-						state.int_0[i] = ToHostInt32(stream.ReadInt32(), state.short_0);
+						state.StripOffsets[i] = ToHostInt32(stream.ReadInt32(), state.ByteOrder);
 					}
 				}
 			}
-			if (strip < 0 || strip >= state.int_0.Length)
+			if (strip < 0 || strip >= state.StripOffsets.Length)
 			{
 				return -1;
 			}
-			int stripOffset = state.int_0[strip];
-			stream.Seek(stripOffset + state.int_1);
+			int stripOffset = state.StripOffsets[strip];
+			stream.Seek(stripOffset + state.BaseOffset);
 			return stripOffset;
 		}
 
@@ -858,25 +856,25 @@ namespace Imaging.Tiff
 			int rowsPerRead = 0;
 			int rowBytes;
 			int planes;
-			if (state.C == 2)
+			if (state.PlanarConfiguration == 2)
 			{
-				rowBytes = (state.int_3 * state.int_9 + 7) / 8;
-				planes = state.int_8;
+				rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
+				planes = state.SamplesPerPixel;
 			}
 			else
 			{
-				if (state.G == 0)
+				if (state.YCbCrSubSampling == 0)
 				{
-					rowBytes = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
+					rowBytes = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
 				}
 				else
 				{
-					rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+					rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 					rowBytes *= 2;
 				}
 				planes = 1;
 			}
-			int height = state.int_2;
+			int height = state.Height;
 			int bufferSize;
 			if (rowBytes > 300000)
 			{
@@ -896,15 +894,15 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			if (state.int_4 >= height)
+			if (state.RowsPerStrip >= height)
 			{
 				readSize = bufferSize / rowBytes * rowBytes;
 				rowsPerRead = bufferSize / rowBytes;
 			}
-			else if (state.int_4 * rowBytes < bufferSize)
+			else if (state.RowsPerStrip * rowBytes < bufferSize)
 			{
-				readSize = state.int_4 * rowBytes;
-				rowsPerRead = state.int_4;
+				readSize = state.RowsPerStrip * rowBytes;
+				rowsPerRead = state.RowsPerStrip;
 			}
 			else
 			{
@@ -914,7 +912,7 @@ namespace Imaging.Tiff
 			int strip = -1;
 			while (planes-- != 0)
 			{
-				if (state.int_4 != height || strip == -1 || state.C == 2)
+				if (state.RowsPerStrip != height || strip == -1 || state.PlanarConfiguration == 2)
 				{
 					strip++;
 					SeekToStrip(stream, strip, state);
@@ -930,19 +928,19 @@ namespace Imaging.Tiff
 				{
 					for (int j = 0; j < rowsPerRead; j++)
 					{
-						if (y >= height || rowsInStrip >= state.int_4)
+						if (y >= height || rowsInStrip >= state.RowsPerStrip)
 						{
 							break;
 						}
-						if (state.c == 2)
+						if (state.FillOrder == 2)
 						{
-							for (int k = 0; k < state.h; k++)
+							for (int k = 0; k < state.RowStride; k++)
 							{
 								buffer[offset + k] = StripCodec.smethod_6(buffer[offset + k]);
 							}
 						}
 						Array.Copy(buffer, offset, row, 0, rowBytes);
-						int result = PostProcessRow(row, y, state.h, frame, state);
+						int result = PostProcessRow(row, y, state.RowStride, frame, state);
 						if (result < 0)
 						{
 							buffer = null;
@@ -952,7 +950,7 @@ namespace Imaging.Tiff
 						y++;
 						rowsInStrip++;
 					}
-					if (rowsInStrip >= state.int_4)
+					if (rowsInStrip >= state.RowsPerStrip)
 					{
 						if (y != height)
 						{
@@ -984,7 +982,7 @@ namespace Imaging.Tiff
 			int maxWidth = int.MaxValue;
 			int maxHeight = int.MaxValue;
 			byte prefixLength = 0;
-			int rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+			int rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 			int bufferSize;
 			if (rowBytes > 300000)
 			{
@@ -1015,7 +1013,7 @@ namespace Imaging.Tiff
 			{
 				prefixLength = 20;
 			}
-			state.int_6 += prefixLength;
+			state.StripByteCounts += prefixLength;
 			SeekToStrip(stream, 0, state);
 			int total = 0;
 			JbigCoder.InitDecoder(decoder);
@@ -1030,10 +1028,10 @@ namespace Imaging.Tiff
 				}
 				read += prefixLength;
 				prefixLength = 0;
-				if (read + total > state.int_6)
+				if (read + total > state.StripByteCounts)
 				{
-					read = state.int_6 - total;
-					total = state.int_6;
+					read = state.StripByteCounts - total;
+					total = state.StripByteCounts;
 				}
 				else
 				{
@@ -1045,17 +1043,17 @@ namespace Imaging.Tiff
 					status = JbigCoder.DecodeChunk(decoder, buffer, read, consumed);
 					read -= consumed[0];
 				}
-				if ((status != 2 && status != 0) || total >= state.int_6)
+				if ((status != 2 && status != 0) || total >= state.StripByteCounts)
 				{
 					break;
 				}
 			}
 			byte[] decoded = JbigCoder.GetImage(decoder, 0);
-			for (int y = 0; y < state.int_2; y++)
+			for (int y = 0; y < state.Height; y++)
 			{
-				if (state.int_9 == 2)
+				if (state.BitsPerSample == 2)
 				{
-					if (y < state.int_2 - 1)
+					if (y < state.Height - 1)
 					{
 						Array.Copy(decoded, rowBytes / 2 * y, buffer, 0, rowBytes);
 					}
@@ -1089,19 +1087,19 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			int height = state.int_2;
-			int rowBytes = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-			if (state.C == 2)
+			int height = state.Height;
+			int rowBytes = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+			if (state.PlanarConfiguration == 2)
 			{
-				if (state.int_8 == 3)
+				if (state.SamplesPerPixel == 3)
 				{
 					height *= 3;
 				}
-				if (state.int_8 == 4)
+				if (state.SamplesPerPixel == 4)
 				{
 					height *= 4;
 				}
-				rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+				rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 			}
 			readSize = 300000;
 			int y = 0;
@@ -1124,7 +1122,7 @@ namespace Imaging.Tiff
 						return -12;
 					}
 					int code = buffer[offset++] & 255;
-					if (state.c == 2)
+					if (state.FillOrder == 2)
 					{
 						code = StripCodec.smethod_6((byte)code) & 255;
 					}
@@ -1135,7 +1133,7 @@ namespace Imaging.Tiff
 						{
 							return -12;
 						}
-						if (state.c == 2)
+						if (state.FillOrder == 2)
 						{
 							for (int k = 0; k < code; k++)
 							{
@@ -1178,7 +1176,7 @@ namespace Imaging.Tiff
 				}
 				y++;
 				rowsInStrip++;
-				if (rowsInStrip >= state.int_4)
+				if (rowsInStrip >= state.RowsPerStrip)
 				{
 					strip++;
 					SeekToStrip(stream, strip, state);
@@ -1210,14 +1208,14 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			int height = state.int_2;
+			int height = state.Height;
 			int y = 0;
 			int strip = 0;
 			SeekToStrip(stream, 0, state);
 			int rows;
-			if (state.int_4 < state.int_2 && state.int_4 != -2)
+			if (state.RowsPerStrip < state.Height && state.RowsPerStrip != -2)
 			{
-				rows = state.int_4;
+				rows = state.RowsPerStrip;
 			}
 			else
 			{
@@ -1248,7 +1246,7 @@ namespace Imaging.Tiff
 				SeekToStrip(stream, strip, state);
 				if (height - y > rows)
 				{
-					rows = state.int_4;
+					rows = state.RowsPerStrip;
 				}
 				else
 				{
@@ -1266,22 +1264,22 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			int height = state.int_2;
-			int rowBytes = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-			if (state.C == 2)
+			int height = state.Height;
+			int rowBytes = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+			if (state.PlanarConfiguration == 2)
 			{
-				if (state.int_8 == 3)
+				if (state.SamplesPerPixel == 3)
 				{
 					height *= 3;
 				}
-				if (state.int_8 == 4)
+				if (state.SamplesPerPixel == 4)
 				{
 					height *= 4;
 				}
-				rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+				rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 			}
 			byte[] rows;
-			if (state.int_9 == 1)
+			if (state.BitsPerSample == 1)
 			{
 				rows = new byte[rowBytes * 10];
 			}
@@ -1303,20 +1301,20 @@ namespace Imaging.Tiff
 				return status;
 			}
 			int count;
-			if (state.int_4 >= state.int_2)
+			if (state.RowsPerStrip >= state.Height)
 			{
-				count = state.int_2;
+				count = state.Height;
 			}
 			else
 			{
-				count = state.int_4;
+				count = state.RowsPerStrip;
 			}
 			while (y < height)
 			{
 				LzwDecoder.Decode(stream, buffer, y, rowBytes, rows, count, frame, state);
 				y += count;
 				rowInPlane += count;
-				if (rowInPlane == state.int_2)
+				if (rowInPlane == state.Height)
 				{
 					rowInPlane = 0;
 				}
@@ -1325,13 +1323,13 @@ namespace Imaging.Tiff
 				{
 					SeekToStrip(stream, strip, state);
 				}
-				if (state.int_2 - rowInPlane > count)
+				if (state.Height - rowInPlane > count)
 				{
-					count = state.int_4;
+					count = state.RowsPerStrip;
 				}
 				else
 				{
-					count = state.int_2 - rowInPlane;
+					count = state.Height - rowInPlane;
 				}
 			}
 			rows = null;
@@ -1341,10 +1339,10 @@ namespace Imaging.Tiff
 
 		private static int ReadJpegStrips(TiffPageState state, ByteStream stream, GifFrame frame, int byteOrder)
 		{
-			int stripCount = (state.int_2 + state.int_4 - 1) / state.int_4;
+			int stripCount = (state.Height + state.RowsPerStrip - 1) / state.RowsPerStrip;
 			int[] sizes = new int[stripCount * 4 + 1000];
-			stream.Seek(state.int_6 + state.int_1);
-			if (state.int_7 == 3)
+			stream.Seek(state.StripByteCounts + state.BaseOffset);
+			if (state.StripByteCountsType == 3)
 			{
 				for (int i = 0; i < stripCount; i++)
 				{
@@ -1361,31 +1359,31 @@ namespace Imaging.Tiff
 			// Each strip is a JPEG stream of its own: it is decoded as 24-bit rows into stripFrame
 			// and its rows are copied into the page from row y, one byte of three for gray pages.
 			GifFrame stripFrame = new GifFrame();
-			int height = state.int_2;
-			int stride = RowMath.smethod_0(state.int_3, state.int_9 * state.int_8);
-			byte[] decoded = new byte[RowMath.smethod_0(state.int_3, 24)];
+			int height = state.Height;
+			int stride = RowMath.smethod_0(state.Width, state.BitsPerSample * state.SamplesPerPixel);
+			byte[] decoded = new byte[RowMath.smethod_0(state.Width, 24)];
 			byte[] row = new byte[stride];
 			int y = 0;
 			int strip = 0;
 			SeekToStrip(stream, 0, state);
 			int rows;
-			if (state.int_4 >= state.int_2)
+			if (state.RowsPerStrip >= state.Height)
 			{
 				rows = height;
 			}
 			else
 			{
-				rows = state.int_4;
+				rows = state.RowsPerStrip;
 			}
 			while (y < height)
 			{
-				if (state.a == 2)
+				if (state.Photometric == 2)
 				{
-					state.K = -state.K;
+					state.JpegTables = -state.JpegTables;
 				}
-				if (state.K != 0)
+				if (state.JpegTables != 0)
 				{
-					SupplementalCodec.smethod_1(state.K, stream);
+					SupplementalCodec.smethod_1(state.JpegTables, stream);
 				}
 				if (sizes[strip] < 0 || sizes[strip] > int.MaxValue - 1000)
 				{
@@ -1401,9 +1399,9 @@ namespace Imaging.Tiff
 				for (int r = 0; r < rows; r++)
 				{
 					stripFrame.ReadRow(decoded, r, decoded.Length);
-					for (int x = 0; x < state.int_3 * state.int_8; x++)
+					for (int x = 0; x < state.Width * state.SamplesPerPixel; x++)
 					{
-						row[x] = decoded[x * 3 / state.int_8];
+						row[x] = decoded[x * 3 / state.SamplesPerPixel];
 					}
 					frame.WriteRow(row, y + r, stride);
 				}
@@ -1412,7 +1410,7 @@ namespace Imaging.Tiff
 				SeekToStrip(stream, strip, state);
 				if (height - y > rows)
 				{
-					rows = state.int_4;
+					rows = state.RowsPerStrip;
 				}
 				else
 				{
@@ -1424,45 +1422,45 @@ namespace Imaging.Tiff
 
 		internal static int PostProcessRow(byte[] row, int rowIndex, int width, GifFrame frame, TiffPageState state)
 		{
-			if (state.int_10 == 2 || state.int_10 == 3 || state.int_10 == 4 || state.int_10 == 45)
+			if (state.Compression == 2 || state.Compression == 3 || state.Compression == 4 || state.Compression == 45)
 			{
 				return frame.WriteRow(row, rowIndex, width);
 			}
-			width = AlignedRowSize(state.int_3, state.int_9);
-			if (state.C == 2)
+			width = AlignedRowSize(state.Width, state.BitsPerSample);
+			if (state.PlanarConfiguration == 2)
 			{
 				if (state.Planes == null)
 				{
-					state.Planes = new byte[width * state.int_2 * state.int_8];
+					state.Planes = new byte[width * state.Height * state.SamplesPerPixel];
 				}
 				Array.Copy(row, 0, state.Planes, width * state.PlaneRows++, width);
 				return 0;
 			}
-			if (state.a == 0)
+			if (state.Photometric == 0)
 			{
-				int byteCount = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-				if (state.int_9 == 1)
+				int byteCount = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+				if (state.BitsPerSample == 1)
 				{
 					for (int i = 0; i != byteCount; i++)
 					{
 						row[i] ^= 255;
 					}
 				}
-				else if (state.int_9 == 4)
+				else if (state.BitsPerSample == 4)
 				{
 					for (int i = 0; i != byteCount; i++)
 					{
-						row[i] = state.byte_0[row[i]];
+						row[i] = state.NibbleInversion[row[i]];
 					}
 				}
-				else if (state.int_9 * state.int_8 == 8)
+				else if (state.BitsPerSample * state.SamplesPerPixel == 8)
 				{
 					for (int i = 0; i != byteCount; i++)
 					{
 						row[i] = (byte)(255 - row[i]);
 					}
 				}
-				else if (state.int_9 * state.int_8 == 24)
+				else if (state.BitsPerSample * state.SamplesPerPixel == 24)
 				{
 					for (int i = 0; i < byteCount; i++)
 					{
@@ -1470,19 +1468,19 @@ namespace Imaging.Tiff
 					}
 				}
 			}
-			if (state.d == 2)
+			if (state.Predictor == 2)
 			{
-				for (int i = state.int_8; i < state.int_8 * state.int_3; i++)
+				for (int i = state.SamplesPerPixel; i < state.SamplesPerPixel * state.Width; i++)
 				{
-					row[i] = (byte)(row[i] + row[i - state.int_8]);
+					row[i] = (byte)(row[i] + row[i - state.SamplesPerPixel]);
 				}
 			}
-			if (state.int_8 >= 3)
+			if (state.SamplesPerPixel >= 3)
 			{
-				int byteCount = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-				if (state.a == 5)
+				int byteCount = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+				if (state.Photometric == 5)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					int target = 0;
 					int source = 0;
 					while (source < byteCount)
@@ -1491,7 +1489,7 @@ namespace Imaging.Tiff
 						int magenta;
 						int yellow;
 						int black;
-						if (state.int_9 == 8)
+						if (state.BitsPerSample == 8)
 						{
 							cyan = row[source] & 255;
 							magenta = row[source + 1] & 255;
@@ -1504,21 +1502,21 @@ namespace Imaging.Tiff
 							magenta = row[source + 2] & 255;
 							yellow = row[source + 4] & 255;
 							black = row[source + 6] & 255;
-							source += state.int_8;
+							source += state.SamplesPerPixel;
 						}
 						row[target] = yellow + black < 255 ? (byte)(255 - (yellow + black)) : (byte)0;
 						row[target + 1] = magenta + black < 255 ? (byte)(255 - (magenta + black)) : (byte)0;
 						row[target + 2] = cyan + black < 255 ? (byte)(255 - (cyan + black)) : (byte)0;
 						target += 3;
-						source += state.int_8;
+						source += state.SamplesPerPixel;
 					}
 				}
-				else if (state.a == 6)
+				else if (state.Photometric == 6)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					byte[] output = new byte[width + 100];
 					int target = 0;
-					for (int source = 0; source < state.int_3 * 2; source += 4)
+					for (int source = 0; source < state.Width * 2; source += 4)
 					{
 						byte luma0 = row[source];
 						byte luma1 = row[source + 1];
@@ -1589,17 +1587,17 @@ namespace Imaging.Tiff
 					output = null;
 					return result;
 				}
-				else if (state.a == 8)
+				else if (state.Photometric == 8)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					for (int i = 0; i < byteCount; i += 3)
 					{
 						LabToBgr(row, i);
 					}
 				}
-				else if (state.int_9 == 8)
+				else if (state.BitsPerSample == 8)
 				{
-					if (state.int_8 == 3)
+					if (state.SamplesPerPixel == 3)
 					{
 						for (int i = 0; i < byteCount; i += 3)
 						{
@@ -1608,7 +1606,7 @@ namespace Imaging.Tiff
 							row[i] = swap;
 						}
 					}
-					else if (state.int_8 == 5)
+					else if (state.SamplesPerPixel == 5)
 					{
 						int target = 0;
 						for (int i = 0; i < byteCount; i += 5)
@@ -1622,7 +1620,7 @@ namespace Imaging.Tiff
 							target += 3;
 						}
 					}
-					else if (state.int_8 == 4)
+					else if (state.SamplesPerPixel == 4)
 					{
 						int target = 0;
 						for (int i = 0; i < byteCount; i += 4)
@@ -1636,11 +1634,11 @@ namespace Imaging.Tiff
 						}
 					}
 				}
-				else if (state.int_9 == 4)
+				else if (state.BitsPerSample == 4)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					byte[] output = new byte[width + 100];
-					if (state.int_8 == 4)
+					if (state.SamplesPerPixel == 4)
 					{
 						int target = 0;
 						int source = 0;
@@ -1673,9 +1671,9 @@ namespace Imaging.Tiff
 					output = null;
 					return result;
 				}
-				else if (state.int_9 == 1)
+				else if (state.BitsPerSample == 1)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					byte[] output = new byte[width + 100];
 					int target = 0;
 					int source = 0;
@@ -1722,23 +1720,23 @@ namespace Imaging.Tiff
 					return result;
 				}
 			}
-			if (state.int_9 == 16 || state.int_9 == 12)
+			if (state.BitsPerSample == 16 || state.BitsPerSample == 12)
 			{
-				width = AlignedRowSize(state.int_3, 24);
+				width = AlignedRowSize(state.Width, 24);
 				byte[] output = new byte[width + 100];
-				if (state.int_8 == 1)
+				if (state.SamplesPerPixel == 1)
 				{
-					int source = state.short_0 == 18761 ? 1 : 0;
-					for (int x = 0; x < state.int_3; x++)
+					int source = state.ByteOrder == 18761 ? 1 : 0;
+					for (int x = 0; x < state.Width; x++)
 					{
 						output[x] = row[source];
 						source += 2;
 					}
 				}
-				else if (state.short_0 == 18761)
+				else if (state.ByteOrder == 18761)
 				{
 					int source = 0;
-					for (int target = 0; target < state.int_3 * 3; target += 3)
+					for (int target = 0; target < state.Width * 3; target += 3)
 					{
 						output[target + 2] = row[source + 1];
 						output[target + 1] = row[source + 3];
@@ -1749,7 +1747,7 @@ namespace Imaging.Tiff
 				else
 				{
 					int source = 0;
-					for (int target = 0; target < state.int_3 * 3; target += 3)
+					for (int target = 0; target < state.Width * 3; target += 3)
 					{
 						output[target + 2] = row[source];
 						output[target + 1] = row[source + 2];
@@ -1757,51 +1755,51 @@ namespace Imaging.Tiff
 						source += 6;
 					}
 				}
-				return frame.WriteRow(output, rowIndex, state.h);
+				return frame.WriteRow(output, rowIndex, state.RowStride);
 			}
-			if (state.int_8 == 2 && state.C == 1 && state.int_9 != 2)
+			if (state.SamplesPerPixel == 2 && state.PlanarConfiguration == 1 && state.BitsPerSample != 2)
 			{
-				for (int i = 0; i < state.int_3 * 2; i += 2)
+				for (int i = 0; i < state.Width * 2; i += 2)
 				{
 					row[i >> 1] = row[i];
 				}
 			}
 			else
 			{
-				if (state.int_9 == 2 && state.int_8 == 1 && state.int_10 == 34661)
+				if (state.BitsPerSample == 2 && state.SamplesPerPixel == 1 && state.Compression == 34661)
 				{
-					width = (state.int_3 * 4 + 7) / 8;
+					width = (state.Width * 4 + 7) / 8;
 					byte[] output = new byte[width + 100];
 					int target = 0;
-					for (int i = 0; i < state.int_3 / 8; i++)
+					for (int i = 0; i < state.Width / 8; i++)
 					{
 						output[target] = (byte)(row[i] & 128);
-						output[target] |= (byte)(row[i + state.int_3 / 8] >> 1 & 64);
+						output[target] |= (byte)(row[i + state.Width / 8] >> 1 & 64);
 						output[target] |= (byte)(row[i] >> 3 & 8);
-						output[target] |= (byte)(row[i + state.int_3 / 8] >> 4 & 4);
+						output[target] |= (byte)(row[i + state.Width / 8] >> 4 & 4);
 						output[target + 1] = (byte)(row[i] << 2 & 128);
-						output[target + 1] |= (byte)(row[i + state.int_3 / 8] << 1 & 64);
+						output[target + 1] |= (byte)(row[i + state.Width / 8] << 1 & 64);
 						output[target + 1] |= (byte)(row[i] >> 1 & 8);
-						output[target + 1] |= (byte)(row[i + state.int_3 / 8] >> 1 & 4);
+						output[target + 1] |= (byte)(row[i + state.Width / 8] >> 1 & 4);
 						output[target + 2] = (byte)(row[i] << 4 & 128);
-						output[target + 2] |= (byte)(row[i + state.int_3 / 8] << 3 & 64);
+						output[target + 2] |= (byte)(row[i + state.Width / 8] << 3 & 64);
 						output[target + 2] |= (byte)(row[i] << 1 & 8);
-						output[target + 2] |= (byte)(row[i + state.int_3 / 8] & 4);
+						output[target + 2] |= (byte)(row[i + state.Width / 8] & 4);
 						output[target + 3] = (byte)(row[i] << 6 & 128);
-						output[target + 3] |= (byte)(row[i + state.int_3 / 8] << 5 & 64);
+						output[target + 3] |= (byte)(row[i + state.Width / 8] << 5 & 64);
 						output[target + 3] |= (byte)(row[i] << 3 & 8);
-						output[target + 3] |= (byte)(row[i + state.int_3 / 8] << 2 & 4);
+						output[target + 3] |= (byte)(row[i + state.Width / 8] << 2 & 4);
 						target += 4;
 					}
-					int result = frame.WriteRow(output, rowIndex, state.h);
+					int result = frame.WriteRow(output, rowIndex, state.RowStride);
 					output = null;
 					return result;
 				}
-				if (state.int_9 == 2 && state.int_8 <= 2)
+				if (state.BitsPerSample == 2 && state.SamplesPerPixel <= 2)
 				{
 					byte[] output = new byte[width + 100];
 					int target = 0;
-					for (int i = 0; i < state.int_3 / 4; i++)
+					for (int i = 0; i < state.Width / 4; i++)
 					{
 						output[target] = (byte)(row[i] & 192);
 						output[target] |= (byte)(row[i] >> 2 & 12);
@@ -1809,23 +1807,23 @@ namespace Imaging.Tiff
 						output[target + 1] |= (byte)(row[i] << 2 & 12);
 						target += 2;
 					}
-					int result = frame.WriteRow(output, rowIndex, state.h);
+					int result = frame.WriteRow(output, rowIndex, state.RowStride);
 					output = null;
 					return result;
 				}
 			}
-			return frame.WriteRow(row, rowIndex, state.h);
+			return frame.WriteRow(row, rowIndex, state.RowStride);
 		}
 
 		private static int ReadColorMap(int colorMapOffset, GifImage image, ByteStream stream, TiffPageState state)
 		{
-			if (state.D != 0)
+			if (state.GrayResponseCurveOffset != 0)
 			{
-				stream.Seek(state.D + state.int_1);
+				stream.Seek(state.GrayResponseCurveOffset + state.BaseOffset);
 			}
 			else
 			{
-				stream.Seek(colorMapOffset + state.int_1);
+				stream.Seek(colorMapOffset + state.BaseOffset);
 			}
 			int count = 1 << image.Header.ushort_1;
 			short[] values = new short[count * 3];
@@ -1837,18 +1835,18 @@ namespace Imaging.Tiff
 			{
 				values[i] = stream.ReadInt16();
 			}
-			if (state.short_0 == 18761)
+			if (state.ByteOrder == 18761)
 			{
 				for (int i = 0; i < count * 3; i++)
 				{
 					short value = values[i];
-					values[i] = ToHostInt16(value, state.short_0);
+					values[i] = ToHostInt16(value, state.ByteOrder);
 				}
 			}
-			if (state.D != 0)
+			if (state.GrayResponseCurveOffset != 0)
 			{
 				int divisor = 2;
-				for (int k = 0; k < state.e; k++)
+				for (int k = 0; k < state.GrayResponseUnit; k++)
 				{
 					divisor = (short)(divisor * 10);
 				}
@@ -1914,7 +1912,7 @@ namespace Imaging.Tiff
 		{
 			TiffHeader header = new TiffHeader();
 			TiffPageState state = new TiffPageState();
-			state.int_1 = (int)stream.Seek(0L);
+			state.BaseOffset = (int)stream.Seek(0L);
 			header.ByteOrder = stream.ReadInt16();
 			header.Magic = stream.ReadInt16();
 			header.IfdOffset = stream.ReadInt32();
@@ -1923,7 +1921,7 @@ namespace Imaging.Tiff
 			{
 				return -7;
 			}
-			stream.Seek(header.IfdOffset + state.int_1);
+			stream.Seek(header.IfdOffset + state.BaseOffset);
 			short entryCount = stream.ReadInt16();
 			entryCount = ToHostInt16(entryCount, header.ByteOrder);
 			if (entryCount > 550)
@@ -1935,7 +1933,7 @@ namespace Imaging.Tiff
 			{
 				capacity = 500;
 			}
-			state.short_0 = header.ByteOrder;
+			state.ByteOrder = header.ByteOrder;
 			NativeCodes[] entries = new NativeCodes[capacity];
 			if (entries == null)
 			{
@@ -1961,7 +1959,7 @@ namespace Imaging.Tiff
 					return pageCount + 1;
 				}
 				previousOffset = nextOffset;
-				stream.Seek(nextOffset + state.int_1);
+				stream.Seek(nextOffset + state.BaseOffset);
 				entryCount = stream.ReadInt16();
 				entryCount = ToHostInt16(entryCount, header.ByteOrder);
 				if (entryCount < 5 || entryCount > 300)
@@ -1969,7 +1967,7 @@ namespace Imaging.Tiff
 					nextOffset = 0;
 				}
 				pageCount++;
-				if (nextOffset == 0 || state.H != 0)
+				if (nextOffset == 0 || state.PageStrip != 0)
 				{
 					break;
 				}
@@ -1980,21 +1978,21 @@ namespace Imaging.Tiff
 
 		private static int MergePlanes(TiffPageState state, byte[] output, byte[] first, byte[] second, byte[] third, byte[] fourth)
 		{
-			if (state.int_9 == 8)
+			if (state.BitsPerSample == 8)
 			{
 				int target = 0;
-				for (int i = 0; i < state.int_3; i++)
+				for (int i = 0; i < state.Width; i++)
 				{
 					output[target++] = first[i];
 					output[target++] = second[i];
 					output[target++] = third[i];
 				}
 			}
-			else if (state.int_9 == 1 && state.int_8 != 4)
+			else if (state.BitsPerSample == 1 && state.SamplesPerPixel != 4)
 			{
 				int source = 0;
 				int mask = 128;
-				for (int j = 0; j < state.int_3 * 3; j += 3)
+				for (int j = 0; j < state.Width * 3; j += 3)
 				{
 					if ((mask & first[source]) != 0)
 					{
@@ -2028,11 +2026,11 @@ namespace Imaging.Tiff
 					}
 				}
 			}
-			else if (state.int_9 == 1 && state.int_8 == 4)
+			else if (state.BitsPerSample == 1 && state.SamplesPerPixel == 4)
 			{
 				int source = 0;
 				int mask = 128;
-				for (int k = 0; k < state.int_3 + 1 >> 1; k++)
+				for (int k = 0; k < state.Width + 1 >> 1; k++)
 				{
 					if ((mask & first[source]) != 0)
 					{
@@ -2130,7 +2128,7 @@ namespace Imaging.Tiff
 		{
 			TiffHeader header = new TiffHeader();
 			TiffPageState state = new TiffPageState();
-			state.int_1 = (int)stream.SeekRelative(0L);
+			state.BaseOffset = (int)stream.SeekRelative(0L);
 			header.ByteOrder = stream.ReadInt16();
 			header.Magic = stream.ReadInt16();
 			header.IfdOffset = stream.ReadInt32();
@@ -2139,10 +2137,10 @@ namespace Imaging.Tiff
 			{
 				return -7;
 			}
-			stream.Seek(header.IfdOffset + state.int_1);
+			stream.Seek(header.IfdOffset + state.BaseOffset);
 			short entryCount = stream.ReadInt16();
 			entryCount = ToHostInt16(entryCount, header.ByteOrder);
-			state.short_0 = header.ByteOrder;
+			state.ByteOrder = header.ByteOrder;
 			NativeCodes[] entries = new NativeCodes[entryCount + 20];
 			for (int i = 0; i < entryCount + 20; i++)
 			{
