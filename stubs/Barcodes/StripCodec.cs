@@ -41,9 +41,9 @@ namespace Imaging
 			int strip = y / Math.Max(state.RowsPerStrip, 1);
 			int shortType = state.StripByteCountsType == 3 ? 1 : 0;
 			int count;
-			if (state.StripOffsetsEntry.ItemCount <= 1 + shortType)
+			if (state.StripOffsetsEntry.Count <= 1 + shortType)
 			{
-				count = shortType == 0 || state.StripOffsetsEntry.ItemCount == 1 ? state.StripByteCounts : state.StripByteCounts >> (strip == 0 ? 16 : 0) & 65535;
+				count = shortType == 0 || state.StripOffsetsEntry.Count == 1 ? state.StripByteCounts : state.StripByteCounts >> (strip == 0 ? 16 : 0) & 65535;
 			}
 			else
 			{

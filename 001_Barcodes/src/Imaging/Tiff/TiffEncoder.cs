@@ -106,10 +106,10 @@ namespace Imaging.Tiff
 					break;
 				}
 			}
-			NativeCodes[] entries = new NativeCodes[entryCount + 20];
+			IfdEntry[] entries = new IfdEntry[entryCount + 20];
 			for (int i = 0; i < entryCount + 20; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 			}
 			stream.SeekRelative(-(12 * entryCount + 4));
 			TiffReader.ReadEntries(stream, entries, entryCount);
@@ -117,51 +117,51 @@ namespace Imaging.Tiff
 			dataEnd = 0;
 			for (int j = 0; j < entryCount; j++)
 			{
-				switch (entries[j].SecondaryState)
+				switch (entries[j].FieldType)
 				{
 				case 1:
-					if (entries[j].ItemCount > 4 && entries[j].Offset > dataEnd)
+					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount;
+						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
 				case 2:
-					if (entries[j].ItemCount > 4 && entries[j].Offset > dataEnd)
+					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount;
+						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
 				case 3:
-					if (entries[j].ItemCount > 2 && entries[j].Offset > dataEnd)
+					if (entries[j].Count > 2 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount * 2;
+						dataEnd = entries[j].ValueOffset + entries[j].Count * 2;
 					}
 					break;
 				case 4:
-					if (entries[j].ItemCount > 1 && entries[j].Offset > dataEnd)
+					if (entries[j].Count > 1 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount * 4;
+						dataEnd = entries[j].ValueOffset + entries[j].Count * 4;
 					}
 					break;
 				case 5:
-					if (entries[j].Offset > dataEnd)
+					if (entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount * 8;
+						dataEnd = entries[j].ValueOffset + entries[j].Count * 8;
 					}
 					break;
 				}
-				if (entries[j].PrimaryState == 273)
+				if (entries[j].Tag == 273)
 				{
-					if (entries[j].ItemCount == 1)
+					if (entries[j].Count == 1)
 					{
-						dataEnd = entries[j].Offset;
+						dataEnd = entries[j].ValueOffset;
 					}
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].SecondaryState == 3)
+						if (entries[j].FieldType == 3)
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 2);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							int lastStrip = TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
 							if (lastStrip > dataEnd)
 							{
@@ -170,7 +170,7 @@ namespace Imaging.Tiff
 						}
 						else
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 4);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 4);
 							int lastStrip = TiffReader.ToHostInt32(stream.ReadInt32(), byteOrder);
 							if (lastStrip > dataEnd)
 							{
@@ -181,23 +181,23 @@ namespace Imaging.Tiff
 					}
 					stripEnd = dataEnd;
 				}
-				if (entries[j].PrimaryState == 279 && dataEnd == stripEnd)
+				if (entries[j].Tag == 279 && dataEnd == stripEnd)
 				{
-					if (entries[j].ItemCount == 1)
+					if (entries[j].Count == 1)
 					{
-						dataEnd += entries[j].Offset;
+						dataEnd += entries[j].ValueOffset;
 					}
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].SecondaryState == 3)
+						if (entries[j].FieldType == 3)
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 2);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							dataEnd += TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
 						}
 						else
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 4);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 4);
 							dataEnd += TiffReader.ToHostInt32(stream.ReadInt32(), byteOrder);
 						}
 						stream.Seek(position);
@@ -257,309 +257,309 @@ namespace Imaging.Tiff
 			{
 				return -9;
 			}
-			NativeCodes entry = new NativeCodes();
-			entry.PrimaryState = 254;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = 0;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 256;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = (int)header.Width;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 257;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = (int)header.Height;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 258;
-			entry.SecondaryState = 3;
+			IfdEntry entry = new IfdEntry();
+			entry.Tag = 254;
+			entry.FieldType = 4;
+			entry.Count = 1;
+			entry.ValueOffset = 0;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 256;
+			entry.FieldType = 3;
+			entry.Count = 1;
+			entry.ValueOffset = (int)header.Width;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 257;
+			entry.FieldType = 3;
+			entry.Count = 1;
+			entry.ValueOffset = (int)header.Height;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 258;
+			entry.FieldType = 3;
 			if (header.BitsPerPixel < 24)
 			{
-				entry.ItemCount = 1;
+				entry.Count = 1;
 				if (header.BitsPerPixel == 4 && compression == 6 && !usePalette)
 				{
-					entry.Offset = 8;
+					entry.ValueOffset = 8;
 				}
 				else
 				{
-					entry.Offset = header.BitsPerPixel;
+					entry.ValueOffset = header.BitsPerPixel;
 				}
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.ItemCount = 3;
-				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
+				entry.Count = 3;
+				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.ItemCount = 4;
-				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
+				entry.Count = 4;
+				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 259;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 259;
+			entry.FieldType = 3;
+			entry.Count = 1;
 			if (compression == 4000)
 			{
-				entry.Offset = 4;
+				entry.ValueOffset = 4;
 			}
 			else
 			{
-				entry.Offset = compression;
+				entry.ValueOffset = compression;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 262;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 262;
+			entry.FieldType = 3;
+			entry.Count = 1;
 			if (header.BitsPerPixel == 24)
 			{
 				if (compression == 7)
 				{
-					entry.Offset = 6;
+					entry.ValueOffset = 6;
 				}
 				else
 				{
-					entry.Offset = 2;
+					entry.ValueOffset = 2;
 				}
 			}
 			else if (header.BitsPerPixel == 32)
 			{
 				if (header.ColorMode == 0u)
 				{
-					entry.Offset = 5;
+					entry.ValueOffset = 5;
 				}
 				else
 				{
-					entry.Offset = 2;
+					entry.ValueOffset = 2;
 				}
 			}
 			else if (usePalette)
 			{
-				entry.Offset = 3;
+				entry.ValueOffset = 3;
 			}
 			else if (compression == 3 || compression == 4 || compression == 2 || compression == 4000)
 			{
-				entry.Offset = 0;
+				entry.ValueOffset = 0;
 			}
 			else
 			{
-				entry.Offset = 1;
+				entry.ValueOffset = 1;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 266;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 266;
+			entry.FieldType = 3;
+			entry.Count = 1;
 			if (compression == 3 || compression == 4)
 			{
-				entry.Offset = 2;
+				entry.ValueOffset = 2;
 			}
 			else
 			{
-				entry.Offset = 1;
+				entry.ValueOffset = 1;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 273;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = 12 * entryCount + 22 + dataOffset + 240 + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 273;
+			entry.FieldType = 4;
+			entry.Count = 1;
+			entry.ValueOffset = 12 * entryCount + 22 + dataOffset + 240 + TiffEncoder.ExtraOffset;
 			if (usePalette)
 			{
 				paletteSize = 1 << header.BitsPerPixel;
-				entry.Offset += paletteSize * 6;
+				entry.ValueOffset += paletteSize * 6;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset += 6;
+				entry.ValueOffset += 6;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset += 8;
+				entry.ValueOffset += 8;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 274;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = TiffEncoder.Orientation;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 277;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 274;
+			entry.FieldType = 3;
+			entry.Count = 1;
+			entry.ValueOffset = TiffEncoder.Orientation;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 277;
+			entry.FieldType = 3;
+			entry.Count = 1;
 			if (header.BitsPerPixel < 24)
 			{
-				entry.Offset = 1;
+				entry.ValueOffset = 1;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset = 3;
+				entry.ValueOffset = 3;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset = 4;
+				entry.ValueOffset = 4;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 278;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = (int)header.Height;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 279;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = (int)(rowBytes * (long)header.Height);
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 278;
+			entry.FieldType = 4;
+			entry.Count = 1;
+			entry.ValueOffset = (int)header.Height;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 279;
+			entry.FieldType = 4;
+			entry.Count = 1;
+			entry.ValueOffset = (int)(rowBytes * (long)header.Height);
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
 			state.StripByteCountsPosition = stream.GetPosition() - 4;
-			entry.PrimaryState = 282;
-			entry.SecondaryState = 5;
-			entry.ItemCount = 1;
-			entry.Offset = 12 * entryCount + 6 + dataOffset + TiffEncoder.ExtraOffset;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 283;
-			entry.SecondaryState = 5;
-			entry.ItemCount = 1;
-			entry.Offset = 12 * entryCount + 14 + dataOffset + TiffEncoder.ExtraOffset;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 284;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = 1;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
+			entry.Tag = 282;
+			entry.FieldType = 5;
+			entry.Count = 1;
+			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 283;
+			entry.FieldType = 5;
+			entry.Count = 1;
+			entry.ValueOffset = 12 * entryCount + 14 + dataOffset + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 284;
+			entry.FieldType = 3;
+			entry.Count = 1;
+			entry.ValueOffset = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
 			if (compression == 3)
 			{
-				entry.PrimaryState = 292;
-				entry.SecondaryState = 4;
-				entry.ItemCount = 1;
-				entry.Offset = 4;
-				stream.WriteInt16(entry.PrimaryState, false);
-				stream.WriteInt16(entry.SecondaryState, false);
-				stream.WriteInt32(entry.ItemCount, false);
-				stream.WriteInt32(entry.Offset, false);
+				entry.Tag = 292;
+				entry.FieldType = 4;
+				entry.Count = 1;
+				entry.ValueOffset = 4;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
 			}
-			entry.PrimaryState = 296;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = 2;
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 306;
-			entry.SecondaryState = 2;
-			entry.ItemCount = 20;
-			entry.Offset = 12 * entryCount + 6 + dataOffset + 16 + TiffEncoder.ExtraOffset;
+			entry.Tag = 296;
+			entry.FieldType = 3;
+			entry.Count = 1;
+			entry.ValueOffset = 2;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 306;
+			entry.FieldType = 2;
+			entry.Count = 20;
+			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
 			{
 				paletteSize = 1 << header.BitsPerPixel;
-				entry.Offset += paletteSize * 6;
+				entry.ValueOffset += paletteSize * 6;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset += 6;
+				entry.ValueOffset += 6;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset += 8;
+				entry.ValueOffset += 8;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
-			entry.PrimaryState = 315;
-			entry.SecondaryState = 2;
-			entry.ItemCount = 200;
-			entry.Offset = 12 * entryCount + 6 + dataOffset + 40 + 16 + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = 315;
+			entry.FieldType = 2;
+			entry.Count = 200;
+			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 40 + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
 			{
 				paletteSize = 1 << header.BitsPerPixel;
-				entry.Offset += paletteSize * 6;
+				entry.ValueOffset += paletteSize * 6;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset += 6;
+				entry.ValueOffset += 6;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset += 8;
+				entry.ValueOffset += 8;
 			}
-			stream.WriteInt16(entry.PrimaryState, false);
-			stream.WriteInt16(entry.SecondaryState, false);
-			stream.WriteInt32(entry.ItemCount, false);
-			stream.WriteInt32(entry.Offset, false);
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
 			if (usePalette)
 			{
-				entry.PrimaryState = 320;
-				entry.SecondaryState = 3;
-				entry.ItemCount = (1 << header.BitsPerPixel) * 3;
-				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
-				stream.WriteInt16(entry.PrimaryState, false);
-				stream.WriteInt16(entry.SecondaryState, false);
-				stream.WriteInt32(entry.ItemCount, false);
-				stream.WriteInt32(entry.Offset, false);
+				entry.Tag = 320;
+				entry.FieldType = 3;
+				entry.Count = (1 << header.BitsPerPixel) * 3;
+				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
 			}
 			if (compression == 6)
 			{
-				entry.PrimaryState = 513;
-				entry.SecondaryState = 4;
-				entry.ItemCount = 1;
-				entry.Offset = 12 * entryCount + 12 + dataOffset + 240 + 16;
-				stream.WriteInt16(entry.PrimaryState, false);
-				stream.WriteInt16(entry.SecondaryState, false);
-				stream.WriteInt32(entry.ItemCount, false);
-				stream.WriteInt32(entry.Offset, false);
-				entry.PrimaryState = 514;
-				entry.SecondaryState = 4;
-				entry.ItemCount = 1;
-				entry.Offset = 0;
-				stream.WriteInt16(entry.PrimaryState, false);
-				stream.WriteInt16(entry.SecondaryState, false);
-				stream.WriteInt32(entry.ItemCount, false);
-				stream.WriteInt32(entry.Offset, false);
+				entry.Tag = 513;
+				entry.FieldType = 4;
+				entry.Count = 1;
+				entry.ValueOffset = 12 * entryCount + 12 + dataOffset + 240 + 16;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
+				entry.Tag = 514;
+				entry.FieldType = 4;
+				entry.Count = 1;
+				entry.ValueOffset = 0;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
 				state.JpegLengthPosition = stream.GetPosition() - 4;
 			}
 			if (TiffEncoder.ExtraTags != null)
@@ -568,23 +568,23 @@ namespace Imaging.Tiff
 				int extraOffset = 0;
 				for (int i = 0; i < TiffEncoder.TagCount - 19; i++)
 				{
-					entry.PrimaryState = (short)extraTag.Tag;
+					entry.Tag = (short)extraTag.Tag;
 					if (extraTag.Length <= 4)
 					{
-						entry.SecondaryState = 4;
-						entry.Offset = extraTag.Value;
-						entry.ItemCount = 1;
+						entry.FieldType = 4;
+						entry.ValueOffset = extraTag.Value;
+						entry.Count = 1;
 					}
 					else
 					{
-						entry.SecondaryState = 2;
-						entry.ItemCount = extraTag.Length;
-						entry.Offset = 12 * entryCount + 6 + dataOffset + extraOffset;
+						entry.FieldType = 2;
+						entry.Count = extraTag.Length;
+						entry.ValueOffset = 12 * entryCount + 6 + dataOffset + extraOffset;
 					}
-					stream.WriteInt16(entry.PrimaryState, false);
-					stream.WriteInt16(entry.SecondaryState, false);
-					stream.WriteInt32(entry.ItemCount, false);
-					stream.WriteInt32(entry.Offset, false);
+					stream.WriteInt16(entry.Tag, false);
+					stream.WriteInt16(entry.FieldType, false);
+					stream.WriteInt32(entry.Count, false);
+					stream.WriteInt32(entry.ValueOffset, false);
 					if (extraTag.Length > 4)
 					{
 						extraOffset += extraTag.Length;

@@ -35,7 +35,7 @@ namespace Imaging.Tiff
 		internal int PageStrip; // page index when strips are pages
 		internal int Rotation; // rotation from Orientation (274)
 		internal int JpegTables; // JPEGTables (347)
-		internal NativeCodes StripOffsetsEntry;
+		internal IfdEntry StripOffsetsEntry;
 		internal byte[] NibbleInversion; // 4-bit inversion table
 		internal DictEntry[] LzwTable;
 		internal byte[] Planes; // PlanarConfiguration 2: each plane's rows, plane after plane

@@ -60,10 +60,10 @@ namespace Imaging.Tiff
 				return -7;
 			}
 			state.ByteOrder = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[500];
+			IfdEntry[] entries = new IfdEntry[500];
 			for (int i = 0; i < 500; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 			}
 			int pageCount = 0;
 			int nextOffset;
@@ -108,10 +108,10 @@ namespace Imaging.Tiff
 				return 7;
 			}
 			state.ByteOrder = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[500];
+			IfdEntry[] entries = new IfdEntry[500];
 			for (int i = 0; i < 500; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 			}
 			int pageCount = 0;
 			int nextOffset;
@@ -166,7 +166,7 @@ namespace Imaging.Tiff
 						SeekToStrip(stream, 0, state);
 						if (stream.ReadInt16() == -40)
 						{
-							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.StripOffsetsEntry.Offset + state.BaseOffset);
+							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 						}
 						else
 						{
@@ -379,62 +379,62 @@ namespace Imaging.Tiff
 			return (short)(value >> 8 & 255 | value << 8);
 		}
 
-		internal static void FixEntryByteOrder(NativeCodes[] entries, short byteOrder, short count)
+		internal static void FixEntryByteOrder(IfdEntry[] entries, short byteOrder, short count)
 		{
 			short[] pair = new short[2];
 			if (byteOrder == 18761)
 			{
 				for (int i = 0; i < count; i++)
 				{
-					entries[i].PrimaryState = ByteSwap.Swap16(entries[i].PrimaryState);
-					entries[i].SecondaryState = ByteSwap.Swap16(entries[i].SecondaryState);
-					entries[i].ItemCount = ByteSwap.Swap32(entries[i].ItemCount);
-					switch (entries[i].SecondaryState)
+					entries[i].Tag = ByteSwap.Swap16(entries[i].Tag);
+					entries[i].FieldType = ByteSwap.Swap16(entries[i].FieldType);
+					entries[i].Count = ByteSwap.Swap32(entries[i].Count);
+					switch (entries[i].FieldType)
 					{
 					case 1:
-						if (entries[i].ItemCount <= 4)
+						if (entries[i].Count <= 4)
 						{
-							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
-							pair[1] = (short)(entries[i].Offset & 65535);
+							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
+							pair[1] = (short)(entries[i].ValueOffset & 65535);
 							ByteSwap.Swap16(pair);
-							entries[i].Offset = pair[0] & 65535;
-							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
+							entries[i].ValueOffset = pair[0] & 65535;
+							entries[i].ValueOffset = entries[i].ValueOffset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
+							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
 					case 2:
-						entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
+						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
 					case 3:
-						if (entries[i].ItemCount <= 2)
+						if (entries[i].Count <= 2)
 						{
-							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
-							pair[1] = (short)(entries[i].Offset & 65535);
+							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
+							pair[1] = (short)(entries[i].ValueOffset & 65535);
 							ByteSwap.Swap16(pair);
-							entries[i].Offset = pair[0] & 65535;
-							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
+							entries[i].ValueOffset = pair[0] & 65535;
+							entries[i].ValueOffset = entries[i].ValueOffset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
+							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
 					case 4:
 					case 5:
-						entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
+						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
 					default:
-						entries[i].Offset = ByteSwap.Swap32(entries[i].Offset);
+						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
 					}
 				}
 			}
 		}
 
-		private static int ParseEntries(NativeCodes[] entries, TiffPageState state, short byteOrder, int count, ByteStream stream)
+		private static int ParseEntries(IfdEntry[] entries, TiffPageState state, short byteOrder, int count, ByteStream stream)
 		{
 			int units = 0;
 			state.Height = 0;
@@ -473,25 +473,25 @@ namespace Imaging.Tiff
 			for (int i = 0; i < count; i++)
 			{
 				int value = GetEntryValue(entries[i], byteOrder, stream, state);
-				if (entries[i].PrimaryState == 0 && entries[i].ItemCount == 0)
+				if (entries[i].Tag == 0 && entries[i].Count == 0)
 				{
 					break;
 				}
-				switch (entries[i].PrimaryState)
+				switch (entries[i].Tag)
 				{
 				case 256:
-					if (entries[i].ItemCount != 1)
+					if (entries[i].Count != 1)
 					{
-						entries[i].ItemCount = 1;
+						entries[i].Count = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
 					state.Width = value;
 					break;
 				case 257:
 				case 323:
-					if (entries[i].ItemCount != 1)
+					if (entries[i].Count != 1)
 					{
-						entries[i].ItemCount = 1;
+						entries[i].Count = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
 					state.Height = value;
@@ -551,8 +551,8 @@ namespace Imaging.Tiff
 					state.RowsPerStrip = value;
 					break;
 				case 279:
-					state.StripByteCounts = entries[i].ItemCount == 1 ? value : entries[i].Offset;
-					state.StripByteCountsType = entries[i].SecondaryState;
+					state.StripByteCounts = entries[i].Count == 1 ? value : entries[i].ValueOffset;
+					state.StripByteCountsType = entries[i].FieldType;
 					break;
 				case 282:
 					state.XResolution = value;
@@ -582,7 +582,7 @@ namespace Imaging.Tiff
 					state.GrayResponseUnit = value;
 					break;
 				case 291:
-					state.GrayResponseCurveOffset = entries[i].Offset;
+					state.GrayResponseCurveOffset = entries[i].ValueOffset;
 					break;
 				case 292:
 					if ((value & 1) != 0 && state.Compression == 3)
@@ -594,7 +594,7 @@ namespace Imaging.Tiff
 					units = value;
 					break;
 				case 306:
-					stream.Seek(entries[i].Offset + state.BaseOffset);
+					stream.Seek(entries[i].ValueOffset + state.BaseOffset);
 					if (dateTimeBuffer == null)
 					{
 						dateTimeBuffer = new byte[40];
@@ -602,7 +602,7 @@ namespace Imaging.Tiff
 					stream.Read(dateTimeBuffer, 0, 40);
 					break;
 				case 315:
-					stream.Seek(entries[i].Offset + state.BaseOffset);
+					stream.Seek(entries[i].ValueOffset + state.BaseOffset);
 					if (artistBuffer == null)
 					{
 						artistBuffer = new byte[200];
@@ -613,12 +613,12 @@ namespace Imaging.Tiff
 					state.Predictor = value;
 					break;
 				case 320:
-					state.ColorMapOffset = entries[i].Offset;
+					state.ColorMapOffset = entries[i].ValueOffset;
 					break;
 				case 322:
-					if (entries[i].ItemCount != 1)
+					if (entries[i].Count != 1)
 					{
-						entries[i].ItemCount = 1;
+						entries[i].Count = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
 					if (value != state.Width)
@@ -632,19 +632,19 @@ namespace Imaging.Tiff
 					state.StripOffsetsValue = value;
 					break;
 				case 347:
-					state.JpegTables = entries[i].Offset;
+					state.JpegTables = entries[i].ValueOffset;
 					break;
 				case 513:
 					state.JpegInterchangeFormat = value;
 					break;
 				case 519:
-					state.JpegQTables = entries[i].Offset;
+					state.JpegQTables = entries[i].ValueOffset;
 					break;
 				case 520:
-					state.JpegDCTables = entries[i].Offset;
+					state.JpegDCTables = entries[i].ValueOffset;
 					break;
 				case 521:
-					state.JpegACTables = entries[i].Offset;
+					state.JpegACTables = entries[i].ValueOffset;
 					break;
 				case 530:
 					state.YCbCrSubSampling = value;
@@ -660,7 +660,7 @@ namespace Imaging.Tiff
 				state.XResolution = (int)(state.XResolution * 2.567);
 				state.YResolution = (int)(state.YResolution * 2.567);
 			}
-			if (state.StripOffsetsEntry.ItemCount == 1 || state.RowsPerStrip < 0)
+			if (state.StripOffsetsEntry.Count == 1 || state.RowsPerStrip < 0)
 			{
 				if (state.RowsPerStrip < state.Height)
 				{
@@ -670,58 +670,58 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int GetEntryValue(NativeCodes entry, short byteOrder, ByteStream stream, TiffPageState state)
+		private static int GetEntryValue(IfdEntry entry, short byteOrder, ByteStream stream, TiffPageState state)
 		{
-			switch (entry.SecondaryState)
+			switch (entry.FieldType)
 			{
 			case 1:
-				if (entry.ItemCount <= 4)
+				if (entry.Count <= 4)
 				{
-					return entry.Offset >> 24 & 255;
+					return entry.ValueOffset >> 24 & 255;
 				}
-				stream.Seek(entry.Offset + state.BaseOffset);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				return stream.ReadByte() & 255;
 			case 2:
 			{
-				if (entry.ItemCount <= 4)
+				if (entry.Count <= 4)
 				{
-					return entry.Offset;
+					return entry.ValueOffset;
 				}
-				stream.Seek(entry.Offset + state.BaseOffset);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				int value = stream.ReadInt32();
 				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
 			case 3:
 			{
-				if (entry.ItemCount == 2)
+				if (entry.Count == 2)
 				{
-					return entry.Offset >> 16 & 65535;
+					return entry.ValueOffset >> 16 & 65535;
 				}
-				if (entry.ItemCount <= 1)
+				if (entry.Count <= 1)
 				{
-					short high = (short)(entry.Offset >> 16 & 65535);
+					short high = (short)(entry.ValueOffset >> 16 & 65535);
 					return high & 65535;
 				}
-				stream.Seek(entry.Offset + state.BaseOffset);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				short value = stream.ReadInt16();
 				value = ToHostInt16(value, state.ByteOrder);
 				return value & 65535;
 			}
 			case 4:
 			{
-				if (entry.ItemCount == 1)
+				if (entry.Count == 1)
 				{
-					return entry.Offset;
+					return entry.ValueOffset;
 				}
-				stream.Seek(entry.Offset + state.BaseOffset);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				int value = stream.ReadInt32();
 				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
 			case 5:
 			{
-				stream.Seek(entry.Offset + state.BaseOffset);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				int value = stream.ReadInt32();
 				value = ToHostInt32(value, state.ByteOrder);
 				return value;
@@ -793,45 +793,45 @@ namespace Imaging.Tiff
 			{
 				strip = state.PageStrip;
 			}
-			if (state.StripOffsetsEntry.ItemCount == 1 && state.StripOffsetsEntry.SecondaryState == 4)
+			if (state.StripOffsetsEntry.Count == 1 && state.StripOffsetsEntry.FieldType == 4)
 			{
-				stream.Seek(state.StripOffsetsEntry.Offset + state.BaseOffset);
-				return state.StripOffsetsEntry.Offset;
+				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
+				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.StripOffsetsEntry.ItemCount <= 4 && state.StripOffsetsEntry.SecondaryState == 1)
+			if (state.StripOffsetsEntry.Count <= 4 && state.StripOffsetsEntry.FieldType == 1)
 			{
-				stream.Seek(state.StripOffsetsEntry.Offset + state.BaseOffset);
-				return state.StripOffsetsEntry.Offset;
+				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
+				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.StripOffsetsEntry.ItemCount <= 2 && state.StripOffsetsEntry.SecondaryState == 3)
+			if (state.StripOffsetsEntry.Count <= 2 && state.StripOffsetsEntry.FieldType == 3)
 			{
 				int offset;
 				if (strip == 0)
 				{
-					offset = state.StripOffsetsEntry.Offset >> 16 & 65535;
+					offset = state.StripOffsetsEntry.ValueOffset >> 16 & 65535;
 				}
 				else
 				{
-					offset = state.StripOffsetsEntry.Offset & 65535;
+					offset = state.StripOffsetsEntry.ValueOffset & 65535;
 				}
 				stream.Seek(offset + state.BaseOffset);
 				return offset;
 			}
 			if (state.StripOffsets == null)
 			{
-				if (state.StripOffsetsEntry.ItemCount < 0 || state.StripOffsetsEntry.ItemCount > int.MaxValue - 200)
+				if (state.StripOffsetsEntry.Count < 0 || state.StripOffsetsEntry.Count > int.MaxValue - 200)
 				{
 					return -1;
 				}
-				state.StripOffsets = new int[state.StripOffsetsEntry.ItemCount + 200];
+				state.StripOffsets = new int[state.StripOffsetsEntry.Count + 200];
 				if (state.StripOffsets == null)
 				{
 					return -1;
 				}
-				stream.Seek(state.StripOffsetsEntry.Offset + state.BaseOffset);
-				for (int i = 0; i < state.StripOffsetsEntry.ItemCount; i++)
+				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
+				for (int i = 0; i < state.StripOffsetsEntry.Count; i++)
 				{
-					if (state.StripOffsetsEntry.SecondaryState == 3)
+					if (state.StripOffsetsEntry.FieldType == 3)
 					{
 						state.StripOffsets[i] = ToHostInt16(stream.ReadInt16(), state.ByteOrder) & 65535;
 					}
@@ -1934,14 +1934,14 @@ namespace Imaging.Tiff
 				capacity = 500;
 			}
 			state.ByteOrder = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[capacity];
+			IfdEntry[] entries = new IfdEntry[capacity];
 			if (entries == null)
 			{
 				return -1;
 			}
 			for (int i = 0; i < capacity; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 				if (entries[i] == null)
 				{
 					return -1;
@@ -2141,10 +2141,10 @@ namespace Imaging.Tiff
 			short entryCount = stream.ReadInt16();
 			entryCount = ToHostInt16(entryCount, header.ByteOrder);
 			state.ByteOrder = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[entryCount + 20];
+			IfdEntry[] entries = new IfdEntry[entryCount + 20];
 			for (int i = 0; i < entryCount + 20; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 				if (entries[i] == null)
 				{
 					return -1;
@@ -2176,7 +2176,7 @@ namespace Imaging.Tiff
 			for (index = 0; index < entryCount; index++)
 			{
 				value = GetEntryValue(entries[index], header.ByteOrder, stream, state);
-				if (entries[index].PrimaryState == (short)tag)
+				if (entries[index].Tag == (short)tag)
 				{
 					break;
 				}
@@ -2186,11 +2186,11 @@ namespace Imaging.Tiff
 				entries = null;
 				return -31;
 			}
-			if (entries[index].SecondaryState != 2 && entries[index].ItemCount <= 4)
+			if (entries[index].FieldType != 2 && entries[index].Count <= 4)
 			{
-				if (entries[index].SecondaryState == 5 && entries[index].ItemCount == 1)
+				if (entries[index].FieldType == 5 && entries[index].Count == 1)
 				{
-					stream.Seek(entries[index].Offset);
+					stream.Seek(entries[index].ValueOffset);
 					stream.Read(buffer, 0, 8);
 				}
 				else
@@ -2200,19 +2200,19 @@ namespace Imaging.Tiff
 			}
 			else
 			{
-				stream.Seek(entries[index].Offset);
+				stream.Seek(entries[index].ValueOffset);
 				int length;
-				if (entries[index].ItemCount > maxLength)
+				if (entries[index].Count > maxLength)
 				{
 					length = maxLength;
 				}
 				else
 				{
-					length = entries[index].ItemCount;
+					length = entries[index].Count;
 				}
 				stream.Read(buffer, 0, length);
 			}
-			int itemCount = entries[index].ItemCount;
+			int itemCount = entries[index].Count;
 			entries = null;
 			if (itemCount != 1)
 			{
@@ -2221,7 +2221,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int ReadEntries(ByteStream stream, NativeCodes[] entries, int count)
+		internal static int ReadEntries(ByteStream stream, IfdEntry[] entries, int count)
 		{
 			for (int i = 0; i < count; i++)
 			{
@@ -2230,12 +2230,12 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static void ReadEntry(ByteStream stream, NativeCodes entry)
+		private static void ReadEntry(ByteStream stream, IfdEntry entry)
 		{
-			entry.PrimaryState = stream.ReadInt16();
-			entry.SecondaryState = stream.ReadInt16();
-			entry.ItemCount = stream.ReadInt32();
-			entry.Offset = stream.ReadInt32();
+			entry.Tag = stream.ReadInt16();
+			entry.FieldType = stream.ReadInt16();
+			entry.Count = stream.ReadInt32();
+			entry.ValueOffset = stream.ReadInt32();
 		}
 
 		private static byte[] artistBuffer = null;

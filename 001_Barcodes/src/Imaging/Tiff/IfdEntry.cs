@@ -4,7 +4,7 @@ namespace Imaging.Tiff
     /// Numeric codes for image-file tags, field types and compression settings, kept as constants
     /// so the reader compares raw values without enums.
     /// </summary>
-    class NativeCodes
+    class IfdEntry
     {
       /// <summary>
       /// Declared as int, while Code12Short below holds the same value as a short, so each
@@ -121,15 +121,15 @@ namespace Imaging.Tiff
       internal const short Code1Fifth = (short)1;
       internal const short Code2Fifth = (short)2;
       /// <summary>
-      /// These instance fields are not set by the constructor, so they start at zero. Offset and
-      /// ItemCount stay 0 until a caller assigns them.
+      /// These instance fields are not set by the constructor, so they start at zero. ValueOffset
+      /// and Count stay 0 until a caller assigns them.
       /// </summary>
-      internal short PrimaryState;
-      internal short SecondaryState;
-      internal int ItemCount;
-      internal int Offset;
+      internal short Tag;
+      internal short FieldType;
+      internal int Count;
+      internal int ValueOffset;
 
-      internal NativeCodes()
+      internal IfdEntry()
       {
       }
     }        
