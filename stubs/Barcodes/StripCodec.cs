@@ -12,18 +12,18 @@ namespace Imaging
 {
 	internal class StripCodec
 	{
-		internal static int smethod_0(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
+		internal static int DecodeG4(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			return DecodeStrip(TiffCompression.CCITTFAX4, Group3Opt.UNKNOWN, rows, y, state, stream, frame);
 		}
 
-		internal static int smethod_1(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
+		internal static int DecodeG3(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			// G3 1-D: no option bit set (UNKNOWN, -1, cannot be written as the tag's value).
 			return DecodeStrip(state.Compression == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
 		}
 
-		internal static int smethod_7(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
+		internal static int DecodeG3TwoDimensional(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			return DecodeStrip(TiffCompression.CCITTFAX3, Group3Opt.ENCODING2D, rows, y, state, stream, frame);
 		}
@@ -31,7 +31,7 @@ namespace Imaging
 		/// <summary>
 		/// Reverses the bit order of a byte.
 		/// </summary>
-		internal static byte smethod_6(byte value)
+		internal static byte ReverseBits(byte value)
 		{
 			return (byte)TiffEncoder.ReverseBits(value);
 		}

@@ -150,34 +150,34 @@ namespace Imaging.Tiff
 					stream.Seek(state.JpegInterchangeFormat + state.BaseOffset);
 					if (state.RowsPerStrip != state.Height)
 					{
-						SupplementalCodec.smethod_0(state.RowsPerStrip);
+						SupplementalCodec.Reset(state.RowsPerStrip);
 					}
 					if (state.JpegTables != 0)
 					{
-						SupplementalCodec.smethod_1(state.JpegTables, stream);
+						SupplementalCodec.ReadTables(state.JpegTables, stream);
 					}
 					int jpegResult;
 					if (stream.ReadInt16() == -40)
 					{
-						jpegResult = SupplementalCodec.smethod_2(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
+						jpegResult = SupplementalCodec.Decode(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
 					}
 					else
 					{
 						SeekToStrip(stream, 0, state);
 						if (stream.ReadInt16() == -40)
 						{
-							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
+							jpegResult = SupplementalCodec.Decode(frame, stream, state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 						}
 						else
 						{
-							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
+							jpegResult = SupplementalCodec.Decode(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
 						}
 					}
 					if (state.StripOffsets != null)
 					{
 						state.StripOffsets = null;
 					}
-					SupplementalCodec.smethod_0(0);
+					SupplementalCodec.Reset(0);
 					frame.GetHeader().N = (uint)state.XResolution;
 					frame.GetHeader().o = (uint)state.YResolution;
 					if (jpegResult >= 0)
@@ -936,7 +936,7 @@ namespace Imaging.Tiff
 						{
 							for (int k = 0; k < state.RowStride; k++)
 							{
-								buffer[offset + k] = StripCodec.smethod_6(buffer[offset + k]);
+								buffer[offset + k] = StripCodec.ReverseBits(buffer[offset + k]);
 							}
 						}
 						Array.Copy(buffer, offset, row, 0, rowBytes);
@@ -1124,7 +1124,7 @@ namespace Imaging.Tiff
 					int code = buffer[offset++] & 255;
 					if (state.FillOrder == 2)
 					{
-						code = StripCodec.smethod_6((byte)code) & 255;
+						code = StripCodec.ReverseBits((byte)code) & 255;
 					}
 					if ((code & 128) == 0)
 					{
@@ -1137,7 +1137,7 @@ namespace Imaging.Tiff
 						{
 							for (int k = 0; k < code; k++)
 							{
-								row[column + k] = StripCodec.smethod_6(buffer[offset + k]);
+								row[column + k] = StripCodec.ReverseBits(buffer[offset + k]);
 							}
 						}
 						else
@@ -1226,15 +1226,15 @@ namespace Imaging.Tiff
 			{
 				if (compression == 4)
 				{
-					result = StripCodec.smethod_0(buffer, rows, y, state, stream, frame);
+					result = StripCodec.DecodeG4(buffer, rows, y, state, stream, frame);
 				}
 				else if (compression == 45)
 				{
-					result = StripCodec.smethod_7(buffer, rows, y, state, stream, frame);
+					result = StripCodec.DecodeG3TwoDimensional(buffer, rows, y, state, stream, frame);
 				}
 				else
 				{
-					result = StripCodec.smethod_1(buffer, rows, y, state, stream, frame);
+					result = StripCodec.DecodeG3(buffer, rows, y, state, stream, frame);
 				}
 				if (result < 0)
 				{
@@ -1383,7 +1383,7 @@ namespace Imaging.Tiff
 				}
 				if (state.JpegTables != 0)
 				{
-					SupplementalCodec.smethod_1(state.JpegTables, stream);
+					SupplementalCodec.ReadTables(state.JpegTables, stream);
 				}
 				if (sizes[strip] < 0 || sizes[strip] > int.MaxValue - 1000)
 				{
@@ -1391,7 +1391,7 @@ namespace Imaging.Tiff
 				}
 				byte[] data = new byte[sizes[strip] + 1000];
 				stream.Read(data, 0, sizes[strip]);
-				int result = SupplementalCodec.smethod_2(stripFrame, new ByteStream(new MemoryStream(data, 0, sizes[strip])), 0);
+				int result = SupplementalCodec.Decode(stripFrame, new ByteStream(new MemoryStream(data, 0, sizes[strip])), 0);
 				if (result < 0)
 				{
 					return result;
