@@ -1,13 +1,13 @@
-
 namespace Imaging.Tiff
 {
 	internal class CodeTables
 	{
 		/// <summary>
-		/// Jagged tables with no logic of their own. They are filled elsewhere.
+		/// Fax run-length codes by run length, each a code and its bit length. Jagged tables with
+		/// no logic of their own. They are filled elsewhere.
 		/// </summary>
-		internal short[][] PrefixTable;
-		internal short[][] SuffixTable;
+		internal short[][] BlackCodes;
+		internal short[][] WhiteCodes;
 		internal CodeTables()
 		{
 		}

@@ -1,4 +1,3 @@
-using Barcodes;
 using Gif;
 using System;
 namespace Imaging.Tiff

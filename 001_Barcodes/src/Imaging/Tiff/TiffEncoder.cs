@@ -1035,11 +1035,11 @@ namespace Imaging.Tiff
 		{
 			if (color != 0)
 			{
-				state.CodeLength = (state.Tables.PrefixTable[run][1] & 65535);
-				return state.Tables.PrefixTable[run][0] & 65535;
+				state.CodeLength = (state.Tables.BlackCodes[run][1] & 65535);
+				return state.Tables.BlackCodes[run][0] & 65535;
 			}
-			state.CodeLength = (state.Tables.SuffixTable[run][1] & 65535);
-			return state.Tables.SuffixTable[run][0] & 65535;
+			state.CodeLength = (state.Tables.WhiteCodes[run][1] & 65535);
+			return state.Tables.WhiteCodes[run][0] & 65535;
 		}
 
 		private static int FlushBits(ByteStream stream, int mode, int isLast, CompressionState state, int isFirst)
@@ -1142,27 +1142,27 @@ namespace Imaging.Tiff
 				state.Tables = TiffEncoder.CachedTables;
 			}
 			state.Tables = new CodeTables();
-			state.Tables.PrefixTable = new short[2561][];
-			state.Tables.SuffixTable = new short[2561][];
+			state.Tables.BlackCodes = new short[2561][];
+			state.Tables.WhiteCodes = new short[2561][];
 			for (int i = 0; i < 2561; i++)
 			{
-				state.Tables.PrefixTable[i] = new short[2];
-				state.Tables.SuffixTable[i] = new short[2];
+				state.Tables.BlackCodes[i] = new short[2];
+				state.Tables.WhiteCodes[i] = new short[2];
 			}
 			for (int run = 0; run < 64; run++)
 			{
-				state.Tables.PrefixTable[run][0] = TiffEncoder.PrefixRunCodes[run * 2];
-				state.Tables.PrefixTable[run][1] = TiffEncoder.PrefixRunCodes[run * 2 + 1];
-				state.Tables.SuffixTable[run][0] = TiffEncoder.SuffixRunCodes[run * 2];
-				state.Tables.SuffixTable[run][1] = TiffEncoder.SuffixRunCodes[run * 2 + 1];
+				state.Tables.BlackCodes[run][0] = TiffEncoder.BlackTerminatingCodes[run * 2];
+				state.Tables.BlackCodes[run][1] = TiffEncoder.BlackTerminatingCodes[run * 2 + 1];
+				state.Tables.WhiteCodes[run][0] = TiffEncoder.WhiteTerminatingCodes[run * 2];
+				state.Tables.WhiteCodes[run][1] = TiffEncoder.WhiteTerminatingCodes[run * 2 + 1];
 			}
 			for (int j = 0; j < 40; j++)
 			{
 				int run = (j + 1) * 64;
-				state.Tables.PrefixTable[run][0] = TiffEncoder.PrefixMakeupCodes[j * 2];
-				state.Tables.PrefixTable[run][1] = TiffEncoder.PrefixMakeupCodes[j * 2 + 1];
-				state.Tables.SuffixTable[run][0] = TiffEncoder.SuffixMakeupCodes[j * 2];
-				state.Tables.SuffixTable[run][1] = TiffEncoder.SuffixMakeupCodes[j * 2 + 1];
+				state.Tables.BlackCodes[run][0] = TiffEncoder.BlackMakeupCodes[j * 2];
+				state.Tables.BlackCodes[run][1] = TiffEncoder.BlackMakeupCodes[j * 2 + 1];
+				state.Tables.WhiteCodes[run][0] = TiffEncoder.WhiteMakeupCodes[j * 2];
+				state.Tables.WhiteCodes[run][1] = TiffEncoder.WhiteMakeupCodes[j * 2 + 1];
 			}
 			TiffEncoder.CachedTables = state.Tables;
 		}
@@ -1186,7 +1186,7 @@ namespace Imaging.Tiff
 		}
 
 		// Code/length pairs for runs 0..63.
-		private static readonly short[] PrefixRunCodes = new short[]
+		private static readonly short[] BlackTerminatingCodes = new short[]
 		{
 			55, 10, 2, 3, 3, 2, 2, 2, 3, 3, 3, 4, 2, 4, 3, 5,
 			5, 6, 4, 6, 4, 7, 5, 7, 7, 7, 4, 8, 7, 8, 24, 9,
@@ -1199,7 +1199,7 @@ namespace Imaging.Tiff
 		};
 
 		// Code/length pairs for runs 64, 128, ..., 2560.
-		private static readonly short[] PrefixMakeupCodes = new short[]
+		private static readonly short[] BlackMakeupCodes = new short[]
 		{
 			15, 10, 200, 12, 201, 12, 91, 12, 51, 12, 52, 12, 53, 12, 108, 13,
 			109, 13, 74, 13, 75, 13, 76, 13, 77, 13, 114, 13, 115, 13, 116, 13,
@@ -1209,7 +1209,7 @@ namespace Imaging.Tiff
 		};
 
 		// Code/length pairs for runs 0..63.
-		private static readonly short[] SuffixRunCodes = new short[]
+		private static readonly short[] WhiteTerminatingCodes = new short[]
 		{
 			53, 8, 7, 6, 7, 4, 8, 4, 11, 4, 12, 4, 14, 4, 15, 4,
 			19, 5, 20, 5, 7, 5, 8, 5, 8, 6, 3, 6, 52, 6, 53, 6,
@@ -1222,7 +1222,7 @@ namespace Imaging.Tiff
 		};
 
 		// Code/length pairs for runs 64, 128, ..., 2560.
-		private static readonly short[] SuffixMakeupCodes = new short[]
+		private static readonly short[] WhiteMakeupCodes = new short[]
 		{
 			27, 5, 18, 5, 23, 6, 55, 7, 54, 8, 55, 8, 100, 8, 101, 8,
 			104, 8, 103, 8, 204, 9, 205, 9, 210, 9, 211, 9, 212, 9, 213, 9,
