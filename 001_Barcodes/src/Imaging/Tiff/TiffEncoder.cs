@@ -22,7 +22,7 @@ namespace Imaging.Tiff
 			}
 			tiffHeader.IfdOffset = ByteSwap.Swap32(tiffHeader.IfdOffset);
 			int ifdOffset;
-			if (tiffHeader.ByteOrder == 18761)
+			if (tiffHeader.ByteOrder == TiffHeader.LittleEndianMarker)
 			{
 				stream.Seek(tiffHeader.IfdOffset);
 				ifdOffset = TiffEncoder.WriteIfd(stream, tiffHeader.IfdOffset, tiffHeader.ByteOrder);
@@ -38,9 +38,9 @@ namespace Imaging.Tiff
 					stream.SeekRelative(-headerLength);
 				}
 				ifdOffset = 0;
-				tiffHeader.ByteOrder = 18761;
+				tiffHeader.ByteOrder = TiffHeader.LittleEndianMarker;
 				tiffHeader.Magic = 42;
-				tiffHeader.IfdOffset = 8;
+				tiffHeader.IfdOffset = TiffHeader.FirstIfdOffset;
 				tiffHeader.Magic = ByteSwap.Swap16(tiffHeader.Magic);
 				tiffHeader.IfdOffset = ByteSwap.Swap32(tiffHeader.IfdOffset);
 				stream.WriteInt16(tiffHeader.ByteOrder);
@@ -119,31 +119,31 @@ namespace Imaging.Tiff
 			{
 				switch (entries[j].FieldType)
 				{
-				case 1:
+				case TiffReader.ByteType:
 					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
-				case 2:
+				case TiffReader.AsciiType:
 					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
-				case 3:
+				case TiffReader.ShortType:
 					if (entries[j].Count > 2 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count * 2;
 					}
 					break;
-				case 4:
+				case TiffReader.LongType:
 					if (entries[j].Count > 1 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count * 4;
 					}
 					break;
-				case 5:
+				case TiffReader.RationalType:
 					if (entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count * 8;
@@ -159,7 +159,7 @@ namespace Imaging.Tiff
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].FieldType == 3)
+						if (entries[j].FieldType == TiffReader.ShortType)
 						{
 							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							int lastStrip = TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
@@ -190,7 +190,7 @@ namespace Imaging.Tiff
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].FieldType == 3)
+						if (entries[j].FieldType == TiffReader.ShortType)
 						{
 							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							dataEnd += TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
@@ -259,7 +259,7 @@ namespace Imaging.Tiff
 			}
 			IfdEntry entry = new IfdEntry();
 			entry.Tag = 254;
-			entry.FieldType = 4;
+			entry.FieldType = TiffReader.LongType;
 			entry.Count = 1;
 			entry.ValueOffset = 0;
 			stream.WriteInt16(entry.Tag, false);
@@ -267,7 +267,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 256;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			entry.ValueOffset = (int)header.Width;
 			stream.WriteInt16(entry.Tag, false);
@@ -275,7 +275,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 257;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			entry.ValueOffset = (int)header.Height;
 			stream.WriteInt16(entry.Tag, false);
@@ -283,7 +283,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 258;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			if (header.BitsPerPixel < 24)
 			{
 				entry.Count = 1;
@@ -311,7 +311,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 259;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			if (compression == 4000)
 			{
@@ -326,7 +326,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 262;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			if (header.BitsPerPixel == 24)
 			{
@@ -367,7 +367,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 266;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			if (compression == 3 || compression == 4)
 			{
@@ -382,7 +382,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 273;
-			entry.FieldType = 4;
+			entry.FieldType = TiffReader.LongType;
 			entry.Count = 1;
 			entry.ValueOffset = 12 * entryCount + 22 + dataOffset + 240 + TiffEncoder.ExtraOffset;
 			if (usePalette)
@@ -403,7 +403,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 274;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			entry.ValueOffset = TiffEncoder.Orientation;
 			stream.WriteInt16(entry.Tag, false);
@@ -411,7 +411,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 277;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			if (header.BitsPerPixel < 24)
 			{
@@ -430,7 +430,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 278;
-			entry.FieldType = 4;
+			entry.FieldType = TiffReader.LongType;
 			entry.Count = 1;
 			entry.ValueOffset = (int)header.Height;
 			stream.WriteInt16(entry.Tag, false);
@@ -438,7 +438,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 279;
-			entry.FieldType = 4;
+			entry.FieldType = TiffReader.LongType;
 			entry.Count = 1;
 			entry.ValueOffset = (int)(rowBytes * (long)header.Height);
 			stream.WriteInt16(entry.Tag, false);
@@ -447,7 +447,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.ValueOffset, false);
 			state.StripByteCountsPosition = stream.GetPosition() - 4;
 			entry.Tag = 282;
-			entry.FieldType = 5;
+			entry.FieldType = TiffReader.RationalType;
 			entry.Count = 1;
 			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + TiffEncoder.ExtraOffset;
 			stream.WriteInt16(entry.Tag, false);
@@ -455,7 +455,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 283;
-			entry.FieldType = 5;
+			entry.FieldType = TiffReader.RationalType;
 			entry.Count = 1;
 			entry.ValueOffset = 12 * entryCount + 14 + dataOffset + TiffEncoder.ExtraOffset;
 			stream.WriteInt16(entry.Tag, false);
@@ -463,7 +463,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 284;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			entry.ValueOffset = 1;
 			stream.WriteInt16(entry.Tag, false);
@@ -473,7 +473,7 @@ namespace Imaging.Tiff
 			if (compression == 3)
 			{
 				entry.Tag = 292;
-				entry.FieldType = 4;
+				entry.FieldType = TiffReader.LongType;
 				entry.Count = 1;
 				entry.ValueOffset = 4;
 				stream.WriteInt16(entry.Tag, false);
@@ -482,7 +482,7 @@ namespace Imaging.Tiff
 				stream.WriteInt32(entry.ValueOffset, false);
 			}
 			entry.Tag = 296;
-			entry.FieldType = 3;
+			entry.FieldType = TiffReader.ShortType;
 			entry.Count = 1;
 			entry.ValueOffset = 2;
 			stream.WriteInt16(entry.Tag, false);
@@ -490,7 +490,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 306;
-			entry.FieldType = 2;
+			entry.FieldType = TiffReader.AsciiType;
 			entry.Count = 20;
 			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
@@ -511,7 +511,7 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			entry.Tag = 315;
-			entry.FieldType = 2;
+			entry.FieldType = TiffReader.AsciiType;
 			entry.Count = 200;
 			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 40 + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
@@ -534,7 +534,7 @@ namespace Imaging.Tiff
 			if (usePalette)
 			{
 				entry.Tag = 320;
-				entry.FieldType = 3;
+				entry.FieldType = TiffReader.ShortType;
 				entry.Count = (1 << header.BitsPerPixel) * 3;
 				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
 				stream.WriteInt16(entry.Tag, false);
@@ -545,7 +545,7 @@ namespace Imaging.Tiff
 			if (compression == 6)
 			{
 				entry.Tag = 513;
-				entry.FieldType = 4;
+				entry.FieldType = TiffReader.LongType;
 				entry.Count = 1;
 				entry.ValueOffset = 12 * entryCount + 12 + dataOffset + 240 + 16;
 				stream.WriteInt16(entry.Tag, false);
@@ -553,7 +553,7 @@ namespace Imaging.Tiff
 				stream.WriteInt32(entry.Count, false);
 				stream.WriteInt32(entry.ValueOffset, false);
 				entry.Tag = 514;
-				entry.FieldType = 4;
+				entry.FieldType = TiffReader.LongType;
 				entry.Count = 1;
 				entry.ValueOffset = 0;
 				stream.WriteInt16(entry.Tag, false);
@@ -571,13 +571,13 @@ namespace Imaging.Tiff
 					entry.Tag = (short)extraTag.Tag;
 					if (extraTag.Length <= 4)
 					{
-						entry.FieldType = 4;
+						entry.FieldType = TiffReader.LongType;
 						entry.ValueOffset = extraTag.Value;
 						entry.Count = 1;
 					}
 					else
 					{
-						entry.FieldType = 2;
+						entry.FieldType = TiffReader.AsciiType;
 						entry.Count = extraTag.Length;
 						entry.ValueOffset = 12 * entryCount + 6 + dataOffset + extraOffset;
 					}

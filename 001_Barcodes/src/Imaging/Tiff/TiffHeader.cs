@@ -13,14 +13,12 @@ namespace Imaging.Tiff
 		}
 		internal bool IsBigEndian()
 		{
-			// Compares against the literal rather than BigEndianMarker; both must stay equal if
-			// either changes.
-			return this.ByteOrder == 19789;
+			return this.ByteOrder == BigEndianMarker;
 		}
 		internal bool IsValidByteOrder()
 		{
 			// Any other ByteOrder value is rejected.
-			return this.ByteOrder == 19789 || this.ByteOrder == 18761;
+			return this.ByteOrder == BigEndianMarker || this.ByteOrder == LittleEndianMarker;
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace Imaging.Tiff
 
 		internal static int ReadImages(List<GifFrame> frames, ByteStream stream)
 		{
-			int count = ReadDirectory(stream);
+			int count = CountPages(stream);
 			int result = count < 0 ? count : 0;
 			for (int i = 0; i < count; i++)
 			{
@@ -39,7 +39,7 @@ namespace Imaging.Tiff
 			return DecodeImage(frame, stream, 0);
 		}
 
-		internal static int ReadDirectory(ByteStream stream)
+		internal static int CountPages(ByteStream stream)
 		{
 			TiffPageState state = new TiffPageState();
 			state.StripOffsets = null;
@@ -359,7 +359,7 @@ namespace Imaging.Tiff
 
 		internal static int ToHostInt32(int value, short byteOrder)
 		{
-			if (byteOrder == 19789)
+			if (byteOrder == TiffHeader.BigEndianMarker)
 			{
 				return value;
 			}
@@ -372,7 +372,7 @@ namespace Imaging.Tiff
 
 		internal static short ToHostInt16(short value, short byteOrder)
 		{
-			if (byteOrder == 19789)
+			if (byteOrder == TiffHeader.BigEndianMarker)
 			{
 				return value;
 			}
@@ -382,7 +382,7 @@ namespace Imaging.Tiff
 		internal static void FixEntryByteOrder(IfdEntry[] entries, short byteOrder, short count)
 		{
 			short[] pair = new short[2];
-			if (byteOrder == 18761)
+			if (byteOrder == TiffHeader.LittleEndianMarker)
 			{
 				for (int i = 0; i < count; i++)
 				{
@@ -391,7 +391,7 @@ namespace Imaging.Tiff
 					entries[i].Count = ByteSwap.Swap32(entries[i].Count);
 					switch (entries[i].FieldType)
 					{
-					case 1:
+					case ByteType:
 						if (entries[i].Count <= 4)
 						{
 							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
@@ -405,10 +405,10 @@ namespace Imaging.Tiff
 							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
-					case 2:
+					case AsciiType:
 						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
-					case 3:
+					case ShortType:
 						if (entries[i].Count <= 2)
 						{
 							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
@@ -422,8 +422,8 @@ namespace Imaging.Tiff
 							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
-					case 4:
-					case 5:
+					case LongType:
+					case RationalType:
 						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
 					default:
@@ -674,14 +674,14 @@ namespace Imaging.Tiff
 		{
 			switch (entry.FieldType)
 			{
-			case 1:
+			case ByteType:
 				if (entry.Count <= 4)
 				{
 					return entry.ValueOffset >> 24 & 255;
 				}
 				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				return stream.ReadByte() & 255;
-			case 2:
+			case AsciiType:
 			{
 				if (entry.Count <= 4)
 				{
@@ -692,7 +692,7 @@ namespace Imaging.Tiff
 				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
-			case 3:
+			case ShortType:
 			{
 				if (entry.Count == 2)
 				{
@@ -708,7 +708,7 @@ namespace Imaging.Tiff
 				value = ToHostInt16(value, state.ByteOrder);
 				return value & 65535;
 			}
-			case 4:
+			case LongType:
 			{
 				if (entry.Count == 1)
 				{
@@ -719,7 +719,7 @@ namespace Imaging.Tiff
 				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
-			case 5:
+			case RationalType:
 			{
 				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				int value = stream.ReadInt32();
@@ -793,17 +793,17 @@ namespace Imaging.Tiff
 			{
 				strip = state.PageStrip;
 			}
-			if (state.StripOffsetsEntry.Count == 1 && state.StripOffsetsEntry.FieldType == 4)
+			if (state.StripOffsetsEntry.Count == 1 && state.StripOffsetsEntry.FieldType == LongType)
 			{
 				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.StripOffsetsEntry.Count <= 4 && state.StripOffsetsEntry.FieldType == 1)
+			if (state.StripOffsetsEntry.Count <= 4 && state.StripOffsetsEntry.FieldType == ByteType)
 			{
 				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.StripOffsetsEntry.Count <= 2 && state.StripOffsetsEntry.FieldType == 3)
+			if (state.StripOffsetsEntry.Count <= 2 && state.StripOffsetsEntry.FieldType == ShortType)
 			{
 				int offset;
 				if (strip == 0)
@@ -831,7 +831,7 @@ namespace Imaging.Tiff
 				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 				for (int i = 0; i < state.StripOffsetsEntry.Count; i++)
 				{
-					if (state.StripOffsetsEntry.FieldType == 3)
+					if (state.StripOffsetsEntry.FieldType == ShortType)
 					{
 						state.StripOffsets[i] = ToHostInt16(stream.ReadInt16(), state.ByteOrder) & 65535;
 					}
@@ -1342,7 +1342,7 @@ namespace Imaging.Tiff
 			int stripCount = (state.Height + state.RowsPerStrip - 1) / state.RowsPerStrip;
 			int[] sizes = new int[stripCount * 4 + 1000];
 			stream.Seek(state.StripByteCounts + state.BaseOffset);
-			if (state.StripByteCountsType == 3)
+			if (state.StripByteCountsType == ShortType)
 			{
 				for (int i = 0; i < stripCount; i++)
 				{
@@ -1726,14 +1726,14 @@ namespace Imaging.Tiff
 				byte[] output = new byte[width + 100];
 				if (state.SamplesPerPixel == 1)
 				{
-					int source = state.ByteOrder == 18761 ? 1 : 0;
+					int source = state.ByteOrder == TiffHeader.LittleEndianMarker ? 1 : 0;
 					for (int x = 0; x < state.Width; x++)
 					{
 						output[x] = row[source];
 						source += 2;
 					}
 				}
-				else if (state.ByteOrder == 18761)
+				else if (state.ByteOrder == TiffHeader.LittleEndianMarker)
 				{
 					int source = 0;
 					for (int target = 0; target < state.Width * 3; target += 3)
@@ -1835,7 +1835,7 @@ namespace Imaging.Tiff
 			{
 				values[i] = stream.ReadInt16();
 			}
-			if (state.ByteOrder == 18761)
+			if (state.ByteOrder == TiffHeader.LittleEndianMarker)
 			{
 				for (int i = 0; i < count * 3; i++)
 				{
@@ -1908,7 +1908,7 @@ namespace Imaging.Tiff
 			return width;
 		}
 
-		internal static int ReadImageSize(ByteStream stream)
+		internal static int CountDirectories(ByteStream stream)
 		{
 			TiffHeader header = new TiffHeader();
 			TiffPageState state = new TiffPageState();
@@ -1917,7 +1917,7 @@ namespace Imaging.Tiff
 			header.Magic = stream.ReadInt16();
 			header.IfdOffset = stream.ReadInt32();
 			header.IfdOffset = ToHostInt32(header.IfdOffset, header.ByteOrder);
-			if (header.ByteOrder != 19789 && header.ByteOrder != 18761)
+			if (header.ByteOrder != TiffHeader.BigEndianMarker && header.ByteOrder != TiffHeader.LittleEndianMarker)
 			{
 				return -7;
 			}
@@ -2133,7 +2133,7 @@ namespace Imaging.Tiff
 			header.Magic = stream.ReadInt16();
 			header.IfdOffset = stream.ReadInt32();
 			header.IfdOffset = ToHostInt32(header.IfdOffset, header.ByteOrder);
-			if (header.ByteOrder != 19789 && header.ByteOrder != 18761)
+			if (header.ByteOrder != TiffHeader.BigEndianMarker && header.ByteOrder != TiffHeader.LittleEndianMarker)
 			{
 				return -7;
 			}
@@ -2186,9 +2186,9 @@ namespace Imaging.Tiff
 				entries = null;
 				return -31;
 			}
-			if (entries[index].FieldType != 2 && entries[index].Count <= 4)
+			if (entries[index].FieldType != AsciiType && entries[index].Count <= 4)
 			{
-				if (entries[index].FieldType == 5 && entries[index].Count == 1)
+				if (entries[index].FieldType == RationalType && entries[index].Count == 1)
 				{
 					stream.Seek(entries[index].ValueOffset);
 					stream.Read(buffer, 0, 8);
