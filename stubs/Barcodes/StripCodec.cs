@@ -39,7 +39,7 @@ namespace Imaging
 		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int strip = y / Math.Max(state.RowsPerStrip, 1);
-			int shortType = state.StripByteCountsType == TiffReader.ShortType ? 1 : 0;
+			int shortType = state.StripByteCountsType == IfdEntry.TypeShort ? 1 : 0;
 			int count;
 			if (state.StripOffsetsEntry.Count <= 1 + shortType)
 			{

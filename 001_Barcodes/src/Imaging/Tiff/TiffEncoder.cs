@@ -119,38 +119,38 @@ namespace Imaging.Tiff
 			{
 				switch (entries[j].FieldType)
 				{
-				case TiffReader.ByteType:
+				case IfdEntry.TypeByte:
 					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
-				case TiffReader.AsciiType:
+				case IfdEntry.TypeAscii:
 					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
-				case TiffReader.ShortType:
+				case IfdEntry.TypeShort:
 					if (entries[j].Count > 2 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count * 2;
 					}
 					break;
-				case TiffReader.LongType:
+				case IfdEntry.TypeLong:
 					if (entries[j].Count > 1 && entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count * 4;
 					}
 					break;
-				case TiffReader.RationalType:
+				case IfdEntry.TypeRational:
 					if (entries[j].ValueOffset > dataEnd)
 					{
 						dataEnd = entries[j].ValueOffset + entries[j].Count * 8;
 					}
 					break;
 				}
-				if (entries[j].Tag == 273)
+				if (entries[j].Tag == IfdEntry.StripOffsets)
 				{
 					if (entries[j].Count == 1)
 					{
@@ -159,7 +159,7 @@ namespace Imaging.Tiff
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].FieldType == TiffReader.ShortType)
+						if (entries[j].FieldType == IfdEntry.TypeShort)
 						{
 							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							int lastStrip = TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
@@ -181,7 +181,7 @@ namespace Imaging.Tiff
 					}
 					stripEnd = dataEnd;
 				}
-				if (entries[j].Tag == 279 && dataEnd == stripEnd)
+				if (entries[j].Tag == IfdEntry.StripByteCounts && dataEnd == stripEnd)
 				{
 					if (entries[j].Count == 1)
 					{
@@ -190,7 +190,7 @@ namespace Imaging.Tiff
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].FieldType == TiffReader.ShortType)
+						if (entries[j].FieldType == IfdEntry.TypeShort)
 						{
 							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							dataEnd += TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
@@ -258,32 +258,32 @@ namespace Imaging.Tiff
 				return -9;
 			}
 			IfdEntry entry = new IfdEntry();
-			entry.Tag = 254;
-			entry.FieldType = TiffReader.LongType;
+			entry.Tag = IfdEntry.NewSubfileType;
+			entry.FieldType = IfdEntry.TypeLong;
 			entry.Count = 1;
 			entry.ValueOffset = 0;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 256;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.ImageWidth;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			entry.ValueOffset = (int)header.Width;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 257;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.ImageLength;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			entry.ValueOffset = (int)header.Height;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 258;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.BitsPerSample;
+			entry.FieldType = IfdEntry.TypeShort;
 			if (header.BitsPerPixel < 24)
 			{
 				entry.Count = 1;
@@ -310,8 +310,8 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 259;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.Compression;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			if (compression == 4000)
 			{
@@ -325,8 +325,8 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 262;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.PhotometricInterpretation;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			if (header.BitsPerPixel == 24)
 			{
@@ -366,8 +366,8 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 266;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.FillOrder;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			if (compression == 3 || compression == 4)
 			{
@@ -381,8 +381,8 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 273;
-			entry.FieldType = TiffReader.LongType;
+			entry.Tag = IfdEntry.StripOffsets;
+			entry.FieldType = IfdEntry.TypeLong;
 			entry.Count = 1;
 			entry.ValueOffset = 12 * entryCount + 22 + dataOffset + 240 + TiffEncoder.ExtraOffset;
 			if (usePalette)
@@ -402,16 +402,16 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 274;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.Orientation;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			entry.ValueOffset = TiffEncoder.Orientation;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 277;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.SamplesPerPixel;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			if (header.BitsPerPixel < 24)
 			{
@@ -429,16 +429,16 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 278;
-			entry.FieldType = TiffReader.LongType;
+			entry.Tag = IfdEntry.RowsPerStrip;
+			entry.FieldType = IfdEntry.TypeLong;
 			entry.Count = 1;
 			entry.ValueOffset = (int)header.Height;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 279;
-			entry.FieldType = TiffReader.LongType;
+			entry.Tag = IfdEntry.StripByteCounts;
+			entry.FieldType = IfdEntry.TypeLong;
 			entry.Count = 1;
 			entry.ValueOffset = (int)(rowBytes * (long)header.Height);
 			stream.WriteInt16(entry.Tag, false);
@@ -446,24 +446,24 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
 			state.StripByteCountsPosition = stream.GetPosition() - 4;
-			entry.Tag = 282;
-			entry.FieldType = TiffReader.RationalType;
+			entry.Tag = IfdEntry.XResolution;
+			entry.FieldType = IfdEntry.TypeRational;
 			entry.Count = 1;
 			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + TiffEncoder.ExtraOffset;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 283;
-			entry.FieldType = TiffReader.RationalType;
+			entry.Tag = IfdEntry.YResolution;
+			entry.FieldType = IfdEntry.TypeRational;
 			entry.Count = 1;
 			entry.ValueOffset = 12 * entryCount + 14 + dataOffset + TiffEncoder.ExtraOffset;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 284;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.PlanarConfiguration;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			entry.ValueOffset = 1;
 			stream.WriteInt16(entry.Tag, false);
@@ -472,8 +472,8 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.ValueOffset, false);
 			if (compression == 3)
 			{
-				entry.Tag = 292;
-				entry.FieldType = TiffReader.LongType;
+				entry.Tag = IfdEntry.T4Options;
+				entry.FieldType = IfdEntry.TypeLong;
 				entry.Count = 1;
 				entry.ValueOffset = 4;
 				stream.WriteInt16(entry.Tag, false);
@@ -481,16 +481,16 @@ namespace Imaging.Tiff
 				stream.WriteInt32(entry.Count, false);
 				stream.WriteInt32(entry.ValueOffset, false);
 			}
-			entry.Tag = 296;
-			entry.FieldType = TiffReader.ShortType;
+			entry.Tag = IfdEntry.ResolutionUnit;
+			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
 			entry.ValueOffset = 2;
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 306;
-			entry.FieldType = TiffReader.AsciiType;
+			entry.Tag = IfdEntry.DateTime;
+			entry.FieldType = IfdEntry.TypeAscii;
 			entry.Count = 20;
 			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
@@ -510,8 +510,8 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			entry.Tag = 315;
-			entry.FieldType = TiffReader.AsciiType;
+			entry.Tag = IfdEntry.Artist;
+			entry.FieldType = IfdEntry.TypeAscii;
 			entry.Count = 200;
 			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 40 + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
@@ -533,8 +533,8 @@ namespace Imaging.Tiff
 			stream.WriteInt32(entry.ValueOffset, false);
 			if (usePalette)
 			{
-				entry.Tag = 320;
-				entry.FieldType = TiffReader.ShortType;
+				entry.Tag = IfdEntry.ColorMap;
+				entry.FieldType = IfdEntry.TypeShort;
 				entry.Count = (1 << header.BitsPerPixel) * 3;
 				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
 				stream.WriteInt16(entry.Tag, false);
@@ -544,16 +544,16 @@ namespace Imaging.Tiff
 			}
 			if (compression == 6)
 			{
-				entry.Tag = 513;
-				entry.FieldType = TiffReader.LongType;
+				entry.Tag = IfdEntry.JpegInterchangeFormat;
+				entry.FieldType = IfdEntry.TypeLong;
 				entry.Count = 1;
 				entry.ValueOffset = 12 * entryCount + 12 + dataOffset + 240 + 16;
 				stream.WriteInt16(entry.Tag, false);
 				stream.WriteInt16(entry.FieldType, false);
 				stream.WriteInt32(entry.Count, false);
 				stream.WriteInt32(entry.ValueOffset, false);
-				entry.Tag = 514;
-				entry.FieldType = TiffReader.LongType;
+				entry.Tag = IfdEntry.JpegInterchangeFormatLength;
+				entry.FieldType = IfdEntry.TypeLong;
 				entry.Count = 1;
 				entry.ValueOffset = 0;
 				stream.WriteInt16(entry.Tag, false);
@@ -571,13 +571,13 @@ namespace Imaging.Tiff
 					entry.Tag = (short)extraTag.Tag;
 					if (extraTag.Length <= 4)
 					{
-						entry.FieldType = TiffReader.LongType;
+						entry.FieldType = IfdEntry.TypeLong;
 						entry.ValueOffset = extraTag.Value;
 						entry.Count = 1;
 					}
 					else
 					{
-						entry.FieldType = TiffReader.AsciiType;
+						entry.FieldType = IfdEntry.TypeAscii;
 						entry.Count = extraTag.Length;
 						entry.ValueOffset = 12 * entryCount + 6 + dataOffset + extraOffset;
 					}

@@ -8,16 +8,6 @@ namespace Imaging.Tiff
 {
 	internal class TiffReader
 	{
-		internal const int ByteType = 1;
-
-		internal const int AsciiType = 2;
-
-		internal const int ShortType = 3;
-
-		internal const int LongType = 4;
-
-		internal const int RationalType = 5;
-
 		internal static int ReadImages(List<GifFrame> frames, ByteStream stream)
 		{
 			int count = CountPages(stream);
@@ -391,7 +381,7 @@ namespace Imaging.Tiff
 					entries[i].Count = ByteSwap.Swap32(entries[i].Count);
 					switch (entries[i].FieldType)
 					{
-					case ByteType:
+					case IfdEntry.TypeByte:
 						if (entries[i].Count <= 4)
 						{
 							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
@@ -405,10 +395,10 @@ namespace Imaging.Tiff
 							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
-					case AsciiType:
+					case IfdEntry.TypeAscii:
 						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
-					case ShortType:
+					case IfdEntry.TypeShort:
 						if (entries[i].Count <= 2)
 						{
 							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
@@ -422,8 +412,8 @@ namespace Imaging.Tiff
 							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
-					case LongType:
-					case RationalType:
+					case IfdEntry.TypeLong:
+					case IfdEntry.TypeRational:
 						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
 					default:
@@ -479,7 +469,7 @@ namespace Imaging.Tiff
 				}
 				switch (entries[i].Tag)
 				{
-				case 256:
+				case IfdEntry.ImageWidth:
 					if (entries[i].Count != 1)
 					{
 						entries[i].Count = 1;
@@ -487,8 +477,8 @@ namespace Imaging.Tiff
 					}
 					state.Width = value;
 					break;
-				case 257:
-				case 323:
+				case IfdEntry.ImageLength:
+				case IfdEntry.TileLength:
 					if (entries[i].Count != 1)
 					{
 						entries[i].Count = 1;
@@ -496,13 +486,13 @@ namespace Imaging.Tiff
 					}
 					state.Height = value;
 					break;
-				case 258:
+				case IfdEntry.BitsPerSample:
 					state.BitsPerSample = value & 65535;
 					break;
-				case 259:
+				case IfdEntry.Compression:
 					state.Compression = value;
 					break;
-				case 262:
+				case IfdEntry.PhotometricInterpretation:
 					state.NibbleInversion = new byte[256];
 					state.Photometric = value;
 					for (int j = 0; j != 256; j++)
@@ -510,14 +500,14 @@ namespace Imaging.Tiff
 						state.NibbleInversion[j] = (byte)(15 - (j & 15) | 240 - (j & 240));
 					}
 					break;
-				case 266:
+				case IfdEntry.FillOrder:
 					state.FillOrder = value;
 					break;
-				case 273:
+				case IfdEntry.StripOffsets:
 					state.StripOffsetsEntry = entries[i];
 					state.StripOffsetsValue = value;
 					break;
-				case 274:
+				case IfdEntry.Orientation:
 					state.Rotation = value;
 					orientation = value;
 					if (orientation != 1 && orientation != 0)
@@ -544,17 +534,17 @@ namespace Imaging.Tiff
 						state.Rotation = 0;
 					}
 					break;
-				case 277:
+				case IfdEntry.SamplesPerPixel:
 					state.SamplesPerPixel = value;
 					break;
-				case 278:
+				case IfdEntry.RowsPerStrip:
 					state.RowsPerStrip = value;
 					break;
-				case 279:
+				case IfdEntry.StripByteCounts:
 					state.StripByteCounts = entries[i].Count == 1 ? value : entries[i].ValueOffset;
 					state.StripByteCountsType = entries[i].FieldType;
 					break;
-				case 282:
+				case IfdEntry.XResolution:
 					state.XResolution = value;
 					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
@@ -563,7 +553,7 @@ namespace Imaging.Tiff
 						state.XResolution /= value;
 					}
 					break;
-				case 283:
+				case IfdEntry.YResolution:
 					state.YResolution = value;
 					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
@@ -572,28 +562,28 @@ namespace Imaging.Tiff
 						state.YResolution /= value;
 					}
 					break;
-				case 284:
+				case IfdEntry.PlanarConfiguration:
 					if (state.SamplesPerPixel == 3 || state.SamplesPerPixel == 4)
 					{
 						state.PlanarConfiguration = value;
 					}
 					break;
-				case 290:
+				case IfdEntry.GrayResponseUnit:
 					state.GrayResponseUnit = value;
 					break;
-				case 291:
+				case IfdEntry.GrayResponseCurve:
 					state.GrayResponseCurveOffset = entries[i].ValueOffset;
 					break;
-				case 292:
+				case IfdEntry.T4Options:
 					if ((value & 1) != 0 && state.Compression == 3)
 					{
 						state.Compression = 45;
 					}
 					break;
-				case 296:
+				case IfdEntry.ResolutionUnit:
 					units = value;
 					break;
-				case 306:
+				case IfdEntry.DateTime:
 					stream.Seek(entries[i].ValueOffset + state.BaseOffset);
 					if (dateTimeBuffer == null)
 					{
@@ -601,7 +591,7 @@ namespace Imaging.Tiff
 					}
 					stream.Read(dateTimeBuffer, 0, 40);
 					break;
-				case 315:
+				case IfdEntry.Artist:
 					stream.Seek(entries[i].ValueOffset + state.BaseOffset);
 					if (artistBuffer == null)
 					{
@@ -609,13 +599,13 @@ namespace Imaging.Tiff
 					}
 					stream.Read(artistBuffer, 0, 200);
 					break;
-				case 317:
+				case IfdEntry.Predictor:
 					state.Predictor = value;
 					break;
-				case 320:
+				case IfdEntry.ColorMap:
 					state.ColorMapOffset = entries[i].ValueOffset;
 					break;
-				case 322:
+				case IfdEntry.TileWidth:
 					if (entries[i].Count != 1)
 					{
 						entries[i].Count = 1;
@@ -627,26 +617,26 @@ namespace Imaging.Tiff
 					}
 					state.Width = value;
 					break;
-				case 324:
+				case IfdEntry.TileOffsets:
 					state.StripOffsetsEntry = entries[i];
 					state.StripOffsetsValue = value;
 					break;
 				case 347:
 					state.JpegTables = entries[i].ValueOffset;
 					break;
-				case 513:
+				case IfdEntry.JpegInterchangeFormat:
 					state.JpegInterchangeFormat = value;
 					break;
-				case 519:
+				case IfdEntry.JpegQTables:
 					state.JpegQTables = entries[i].ValueOffset;
 					break;
-				case 520:
+				case IfdEntry.JpegDCTables:
 					state.JpegDCTables = entries[i].ValueOffset;
 					break;
-				case 521:
+				case IfdEntry.JpegACTables:
 					state.JpegACTables = entries[i].ValueOffset;
 					break;
-				case 530:
+				case IfdEntry.YCbCrSubSampling:
 					state.YCbCrSubSampling = value;
 					break;
 				}
@@ -674,14 +664,14 @@ namespace Imaging.Tiff
 		{
 			switch (entry.FieldType)
 			{
-			case ByteType:
+			case IfdEntry.TypeByte:
 				if (entry.Count <= 4)
 				{
 					return entry.ValueOffset >> 24 & 255;
 				}
 				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				return stream.ReadByte() & 255;
-			case AsciiType:
+			case IfdEntry.TypeAscii:
 			{
 				if (entry.Count <= 4)
 				{
@@ -692,7 +682,7 @@ namespace Imaging.Tiff
 				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
-			case ShortType:
+			case IfdEntry.TypeShort:
 			{
 				if (entry.Count == 2)
 				{
@@ -708,7 +698,7 @@ namespace Imaging.Tiff
 				value = ToHostInt16(value, state.ByteOrder);
 				return value & 65535;
 			}
-			case LongType:
+			case IfdEntry.TypeLong:
 			{
 				if (entry.Count == 1)
 				{
@@ -719,7 +709,7 @@ namespace Imaging.Tiff
 				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
-			case RationalType:
+			case IfdEntry.TypeRational:
 			{
 				stream.Seek(entry.ValueOffset + state.BaseOffset);
 				int value = stream.ReadInt32();
@@ -793,17 +783,17 @@ namespace Imaging.Tiff
 			{
 				strip = state.PageStrip;
 			}
-			if (state.StripOffsetsEntry.Count == 1 && state.StripOffsetsEntry.FieldType == LongType)
+			if (state.StripOffsetsEntry.Count == 1 && state.StripOffsetsEntry.FieldType == IfdEntry.TypeLong)
 			{
 				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.StripOffsetsEntry.Count <= 4 && state.StripOffsetsEntry.FieldType == ByteType)
+			if (state.StripOffsetsEntry.Count <= 4 && state.StripOffsetsEntry.FieldType == IfdEntry.TypeByte)
 			{
 				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.StripOffsetsEntry.Count <= 2 && state.StripOffsetsEntry.FieldType == ShortType)
+			if (state.StripOffsetsEntry.Count <= 2 && state.StripOffsetsEntry.FieldType == IfdEntry.TypeShort)
 			{
 				int offset;
 				if (strip == 0)
@@ -831,7 +821,7 @@ namespace Imaging.Tiff
 				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 				for (int i = 0; i < state.StripOffsetsEntry.Count; i++)
 				{
-					if (state.StripOffsetsEntry.FieldType == ShortType)
+					if (state.StripOffsetsEntry.FieldType == IfdEntry.TypeShort)
 					{
 						state.StripOffsets[i] = ToHostInt16(stream.ReadInt16(), state.ByteOrder) & 65535;
 					}
@@ -1342,7 +1332,7 @@ namespace Imaging.Tiff
 			int stripCount = (state.Height + state.RowsPerStrip - 1) / state.RowsPerStrip;
 			int[] sizes = new int[stripCount * 4 + 1000];
 			stream.Seek(state.StripByteCounts + state.BaseOffset);
-			if (state.StripByteCountsType == ShortType)
+			if (state.StripByteCountsType == IfdEntry.TypeShort)
 			{
 				for (int i = 0; i < stripCount; i++)
 				{
@@ -2186,9 +2176,9 @@ namespace Imaging.Tiff
 				entries = null;
 				return -31;
 			}
-			if (entries[index].FieldType != AsciiType && entries[index].Count <= 4)
+			if (entries[index].FieldType != IfdEntry.TypeAscii && entries[index].Count <= 4)
 			{
-				if (entries[index].FieldType == RationalType && entries[index].Count == 1)
+				if (entries[index].FieldType == IfdEntry.TypeRational && entries[index].Count == 1)
 				{
 					stream.Seek(entries[index].ValueOffset);
 					stream.Read(buffer, 0, 8);
