@@ -20,7 +20,7 @@ namespace Imaging
 		internal static int DecodeG3(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			// G3 1-D: no option bit set (UNKNOWN, -1, cannot be written as the tag's value).
-			return DecodeStrip(state.Compression == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
+			return DecodeStrip(state.Compression == IfdEntry.CompressionCcittRle ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
 		}
 
 		internal static int DecodeG3TwoDimensional(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)

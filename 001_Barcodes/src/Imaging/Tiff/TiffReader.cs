@@ -135,7 +135,7 @@ namespace Imaging.Tiff
 			}
 			if (state.Compression != 7 || state.RowsPerStrip >= state.Height)
 			{
-				if (state.Compression == 7 || (state.Compression == 6 && state.JpegDCTables == 0) || (state.JpegInterchangeFormat != 0 && state.Compression != 4 && state.Compression != 5))
+				if (state.Compression == 7 || (state.Compression == IfdEntry.CompressionOJpeg && state.JpegDCTables == 0) || (state.JpegInterchangeFormat != 0 && state.Compression != IfdEntry.CompressionCcittFax4 && state.Compression != IfdEntry.CompressionLzw))
 				{
 					stream.Seek(state.JpegInterchangeFormat + state.BaseOffset);
 					if (state.RowsPerStrip != state.Height)
@@ -196,7 +196,7 @@ namespace Imaging.Tiff
 					image.ColorTable[i] = new PaletteEntry();
 				}
 			}
-			if (state.ColorMapOffset != 0 && state.Photometric == 3)
+			if (state.ColorMapOffset != 0 && state.Photometric == IfdEntry.PhotometricPalette)
 			{
 				ReadColorMap(state.ColorMapOffset, image, stream, state);
 			}
@@ -243,35 +243,35 @@ namespace Imaging.Tiff
 				}
 				return result;
 			}
-			if (state.Compression == 1)
+			if (state.Compression == IfdEntry.CompressionNone)
 			{
 				result = ReadUncompressed(state, stream, frame);
 			}
-			else if (state.Compression == 32773)
+			else if (state.Compression == IfdEntry.CompressionPackBits)
 			{
 				result = ReadPackBits(state, stream, frame);
 			}
-			else if (state.Compression == 2)
+			else if (state.Compression == IfdEntry.CompressionCcittRle)
 			{
 				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.Compression == 3)
+			else if (state.Compression == IfdEntry.CompressionCcittFax3)
 			{
 				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.Compression == 4)
+			else if (state.Compression == IfdEntry.CompressionCcittFax4)
 			{
 				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.Compression == 45)
+			else if (state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
 				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.Compression == 5)
+			else if (state.Compression == IfdEntry.CompressionLzw)
 			{
 				result = ReadLzwStrips(state, stream, frame);
 			}
-			else if (state.Compression == 6 || state.Compression == 7)
+			else if (state.Compression == IfdEntry.CompressionOJpeg || state.Compression == 7)
 			{
 				result = ReadJpegStrips(state, stream, frame, header.ByteOrder);
 			}
@@ -435,8 +435,8 @@ namespace Imaging.Tiff
 			state.StripByteCountsType = 0;
 			state.SamplesPerPixel = 1;
 			state.BitsPerSample = 1;
-			state.Compression = 1;
-			state.Photometric = 0;
+			state.Compression = IfdEntry.CompressionNone;
+			state.Photometric = IfdEntry.PhotometricWhiteIsZero;
 			state.ColorMapOffset = 0;
 			state.XResolution = 0;
 			state.YResolution = 0;
@@ -452,13 +452,13 @@ namespace Imaging.Tiff
 			orientation = 0;
 			state.JpegDCTables = 0;
 			state.JpegTables = 0;
-			if (state.Compression != 3 && state.Compression != 4 && state.Compression != 2 && state.Compression != 45)
+			if (state.Compression != IfdEntry.CompressionCcittFax3 && state.Compression != IfdEntry.CompressionCcittFax4 && state.Compression != IfdEntry.CompressionCcittRle && state.Compression != IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
-				state.Photometric = 0;
+				state.Photometric = IfdEntry.PhotometricWhiteIsZero;
 			}
 			else
 			{
-				state.Photometric = 1;
+				state.Photometric = IfdEntry.PhotometricBlackIsZero;
 			}
 			for (int i = 0; i < count; i++)
 			{
@@ -575,9 +575,9 @@ namespace Imaging.Tiff
 					state.GrayResponseCurveOffset = entries[i].ValueOffset;
 					break;
 				case IfdEntry.T4Options:
-					if ((value & 1) != 0 && state.Compression == 3)
+					if ((value & 1) != 0 && state.Compression == IfdEntry.CompressionCcittFax3)
 					{
-						state.Compression = 45;
+						state.Compression = IfdEntry.CompressionCcittFax3TwoDimensional;
 					}
 					break;
 				case IfdEntry.ResolutionUnit:
@@ -641,7 +641,7 @@ namespace Imaging.Tiff
 					break;
 				}
 			}
-			if (state.Compression == 3 || state.Compression == 4 || state.Compression == 2 || state.Compression == 45)
+			if (state.Compression == IfdEntry.CompressionCcittFax3 || state.Compression == IfdEntry.CompressionCcittFax4 || state.Compression == IfdEntry.CompressionCcittRle || state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
 				state.Photometric ^= 1;
 			}
@@ -731,7 +731,7 @@ namespace Imaging.Tiff
 				}
 				state.Height = 1045;
 			}
-			if (state.BitsPerSample == 0 && (state.Compression == 2 || state.Compression == 3 || state.Compression == 4 || state.Compression == 45))
+			if (state.BitsPerSample == 0 && (state.Compression == IfdEntry.CompressionCcittRle || state.Compression == IfdEntry.CompressionCcittFax3 || state.Compression == IfdEntry.CompressionCcittFax4 || state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional))
 			{
 				state.BitsPerSample = 1;
 			}
@@ -1214,11 +1214,11 @@ namespace Imaging.Tiff
 			int result = 0;
 			while (y < height)
 			{
-				if (compression == 4)
+				if (compression == IfdEntry.CompressionCcittFax4)
 				{
 					result = StripCodec.DecodeG4(buffer, rows, y, state, stream, frame);
 				}
-				else if (compression == 45)
+				else if (compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 				{
 					result = StripCodec.DecodeG3TwoDimensional(buffer, rows, y, state, stream, frame);
 				}
@@ -1367,7 +1367,7 @@ namespace Imaging.Tiff
 			}
 			while (y < height)
 			{
-				if (state.Photometric == 2)
+				if (state.Photometric == IfdEntry.PhotometricRgb)
 				{
 					state.JpegTables = -state.JpegTables;
 				}
@@ -1412,7 +1412,7 @@ namespace Imaging.Tiff
 
 		internal static int PostProcessRow(byte[] row, int rowIndex, int width, GifFrame frame, TiffPageState state)
 		{
-			if (state.Compression == 2 || state.Compression == 3 || state.Compression == 4 || state.Compression == 45)
+			if (state.Compression == IfdEntry.CompressionCcittRle || state.Compression == IfdEntry.CompressionCcittFax3 || state.Compression == IfdEntry.CompressionCcittFax4 || state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
 				return frame.WriteRow(row, rowIndex, width);
 			}
@@ -1426,7 +1426,7 @@ namespace Imaging.Tiff
 				Array.Copy(row, 0, state.Planes, width * state.PlaneRows++, width);
 				return 0;
 			}
-			if (state.Photometric == 0)
+			if (state.Photometric == IfdEntry.PhotometricWhiteIsZero)
 			{
 				int byteCount = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
 				if (state.BitsPerSample == 1)
@@ -1468,7 +1468,7 @@ namespace Imaging.Tiff
 			if (state.SamplesPerPixel >= 3)
 			{
 				int byteCount = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
-				if (state.Photometric == 5)
+				if (state.Photometric == IfdEntry.PhotometricSeparated)
 				{
 					width = AlignedRowSize(state.Width, 24);
 					int target = 0;
@@ -1501,7 +1501,7 @@ namespace Imaging.Tiff
 						source += state.SamplesPerPixel;
 					}
 				}
-				else if (state.Photometric == 6)
+				else if (state.Photometric == IfdEntry.PhotometricYCbCr)
 				{
 					width = AlignedRowSize(state.Width, 24);
 					byte[] output = new byte[width + 100];
@@ -1577,7 +1577,7 @@ namespace Imaging.Tiff
 					output = null;
 					return result;
 				}
-				else if (state.Photometric == 8)
+				else if (state.Photometric == IfdEntry.PhotometricCieLab)
 				{
 					width = AlignedRowSize(state.Width, 24);
 					for (int i = 0; i < byteCount; i += 3)
