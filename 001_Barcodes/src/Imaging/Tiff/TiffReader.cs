@@ -1285,7 +1285,7 @@ namespace Imaging.Tiff
 			int strip = 0;
 			int rowInPlane = 0;
 			SeekToStrip(stream, 0, state);
-			int status = LzwDecoder.InitTable(state);
+			int status = LzwStripDecoder.InitTable(state);
 			if (status < 0)
 			{
 				return status;
@@ -1301,7 +1301,7 @@ namespace Imaging.Tiff
 			}
 			while (y < height)
 			{
-				LzwDecoder.Decode(stream, buffer, y, rowBytes, rows, count, frame, state);
+				LzwStripDecoder.Decode(stream, buffer, y, rowBytes, rows, count, frame, state);
 				y += count;
 				rowInPlane += count;
 				if (rowInPlane == state.Height)

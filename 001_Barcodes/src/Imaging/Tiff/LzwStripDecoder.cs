@@ -4,7 +4,7 @@ using GifEncoding;
 
 namespace Imaging.Tiff
 {
-    internal class LzwDecoder
+    internal class LzwStripDecoder
     {
         private static int maxCodeBits = 12;
 
@@ -12,7 +12,7 @@ namespace Imaging.Tiff
 
         private static int clearCode = 256;
 
-        internal LzwDecoder()
+        internal LzwStripDecoder()
         {
         }
 
