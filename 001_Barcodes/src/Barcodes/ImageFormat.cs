@@ -17,23 +17,23 @@ namespace Barcodes
 		{
 			switch (format)
 			{
-			case -1:
+			case Invalid:
 				return "Invalid";
-			case 1:
+			case Bmp:
 				return "BMP";
-			case 2:
+			case Gif:
 				return "GIF";
-			case 3:
+			case Jpeg:
 				return "JPEG";
-			case 4:
+			case Png:
 				return "PNG";
-			case 5:
+			case Tiff:
 				return "TIFF";
-			case 6:
+			case Jp2:
 				return "JP2";
-			case 7:
+			case Dicom:
 				return "DICOM";
-			case 8:
+			case Pdf:
 				return "PDF";
 			default:
 				return "Undefined";
@@ -45,53 +45,53 @@ namespace Barcodes
 			int result;
 			if (fileName.EndsWith(".bmp"))
 			{
-				result = 1;
+				result = Bmp;
 			}
 			else
 			{
 				if (fileName.EndsWith(".gif"))
 				{
-					result = 2;
+					result = Gif;
 				}
 				else
 				{
 					if (fileName.EndsWith(".jpg") || fileName.EndsWith(".jpeg"))
 					{
-						result = 3;
+						result = Jpeg;
 					}
 					else
 					{
 						if (fileName.EndsWith(".png"))
 						{
-							result = 4;
+							result = Png;
 						}
 						else
 						{
 							if (fileName.EndsWith(".tif") || fileName.EndsWith(".tiff"))
 							{
-								result = 5;
+								result = Tiff;
 							}
 							else
 							{
 								if (fileName.EndsWith(".dcm"))
 								{
-									result = 7;
+									result = Dicom;
 								}
 								else
 								{
 									if (fileName.EndsWith(".jp2"))
 									{
-										result = 6;
+										result = Jp2;
 									}
 									else
 									{
 										if (fileName.EndsWith(".pdf"))
 										{
-											result = 8;
+											result = Pdf;
 										}
 										else
 										{
-											result = -1;
+											result = Invalid;
 										}
 									}
 								}
@@ -111,7 +111,7 @@ namespace Barcodes
 		private int errorCode;
 		internal ImageFormatException()
 		{
-			this.errorCode = 12;
+			this.errorCode = CodecErrors.UnknownError;
 		}
 		internal ImageFormatException(int errorCode)
 		{
