@@ -242,11 +242,11 @@ namespace Imaging.Tiff
 			{
 				entryCount -= 1;
 			}
-			if (compression == 3)
+			if (compression == IfdEntry.CompressionCcittFax3)
 			{
 				entryCount += 1;
 			}
-			if (compression == 6)
+			if (compression == IfdEntry.CompressionOJpeg)
 			{
 				entryCount += 2;
 			}
@@ -287,7 +287,7 @@ namespace Imaging.Tiff
 			if (header.BitsPerPixel < 24)
 			{
 				entry.Count = 1;
-				if (header.BitsPerPixel == 4 && compression == 6 && !usePalette)
+				if (header.BitsPerPixel == 4 && compression == IfdEntry.CompressionOJpeg && !usePalette)
 				{
 					entry.ValueOffset = 8;
 				}
@@ -332,35 +332,35 @@ namespace Imaging.Tiff
 			{
 				if (compression == 7)
 				{
-					entry.ValueOffset = 6;
+					entry.ValueOffset = IfdEntry.PhotometricYCbCr;
 				}
 				else
 				{
-					entry.ValueOffset = 2;
+					entry.ValueOffset = IfdEntry.PhotometricRgb;
 				}
 			}
 			else if (header.BitsPerPixel == 32)
 			{
 				if (header.ColorMode == 0u)
 				{
-					entry.ValueOffset = 5;
+					entry.ValueOffset = IfdEntry.PhotometricSeparated;
 				}
 				else
 				{
-					entry.ValueOffset = 2;
+					entry.ValueOffset = IfdEntry.PhotometricRgb;
 				}
 			}
 			else if (usePalette)
 			{
-				entry.ValueOffset = 3;
+				entry.ValueOffset = IfdEntry.PhotometricPalette;
 			}
-			else if (compression == 3 || compression == 4 || compression == 2 || compression == 4000)
+			else if (compression == IfdEntry.CompressionCcittFax3 || compression == IfdEntry.CompressionCcittFax4 || compression == IfdEntry.CompressionCcittRle || compression == 4000)
 			{
-				entry.ValueOffset = 0;
+				entry.ValueOffset = IfdEntry.PhotometricWhiteIsZero;
 			}
 			else
 			{
-				entry.ValueOffset = 1;
+				entry.ValueOffset = IfdEntry.PhotometricBlackIsZero;
 			}
 			stream.WriteInt16(entry.Tag, false);
 			stream.WriteInt16(entry.FieldType, false);
@@ -369,7 +369,7 @@ namespace Imaging.Tiff
 			entry.Tag = IfdEntry.FillOrder;
 			entry.FieldType = IfdEntry.TypeShort;
 			entry.Count = 1;
-			if (compression == 3 || compression == 4)
+			if (compression == IfdEntry.CompressionCcittFax3 || compression == IfdEntry.CompressionCcittFax4)
 			{
 				entry.ValueOffset = 2;
 			}
@@ -470,7 +470,7 @@ namespace Imaging.Tiff
 			stream.WriteInt16(entry.FieldType, false);
 			stream.WriteInt32(entry.Count, false);
 			stream.WriteInt32(entry.ValueOffset, false);
-			if (compression == 3)
+			if (compression == IfdEntry.CompressionCcittFax3)
 			{
 				entry.Tag = IfdEntry.T4Options;
 				entry.FieldType = IfdEntry.TypeLong;
@@ -542,7 +542,7 @@ namespace Imaging.Tiff
 				stream.WriteInt32(entry.Count, false);
 				stream.WriteInt32(entry.ValueOffset, false);
 			}
-			if (compression == 6)
+			if (compression == IfdEntry.CompressionOJpeg)
 			{
 				entry.Tag = IfdEntry.JpegInterchangeFormat;
 				entry.FieldType = IfdEntry.TypeLong;
@@ -665,7 +665,7 @@ namespace Imaging.Tiff
 			}
 			else
 			{
-				if (compression == 3 && header.XResolution == 0u && header.YResolution == 0u)
+				if (compression == IfdEntry.CompressionCcittFax3 && header.XResolution == 0u && header.YResolution == 0u)
 				{
 					int value = 200;
 					value = ByteSwap.Swap32(value);
