@@ -186,7 +186,7 @@ namespace Imaging.Tiff
         }
 
         /// <summary>
-        /// Reads the next code MSB first from a 300000-byte buffer; int_0 counts bits left, and
+        /// Reads the next code MSB first from a 300000-byte buffer; the reader counts the bits left, and
         /// refills keep the last one or two unread bytes at the front.
         /// </summary>
         private static int ReadCode(ByteStream input, byte[] buffer, BitReader reader)
