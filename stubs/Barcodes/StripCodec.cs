@@ -4,26 +4,26 @@ using System;
 using System.IO;
 using BitMiracle.LibTiff.Classic;
 using TiffCompression = BitMiracle.LibTiff.Classic.Compression;
+using LibTiff = BitMiracle.LibTiff.Classic.Tiff;
 using Gif;
 using Imaging.Tiff;
-using LzwModel;
 
-namespace A
+namespace Imaging
 {
 	internal class StripCodec
 	{
-		internal static int smethod_0(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		internal static int DecodeG4(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			return DecodeStrip(TiffCompression.CCITTFAX4, Group3Opt.UNKNOWN, rows, y, state, stream, frame);
 		}
 
-		internal static int smethod_1(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		internal static int DecodeG3(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			// G3 1-D: no option bit set (UNKNOWN, -1, cannot be written as the tag's value).
-			return DecodeStrip(state.int_10 == 2 ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
+			return DecodeStrip(state.Compression == IfdEntry.CompressionCcittRle ? TiffCompression.CCITTRLE : TiffCompression.CCITTFAX3, 0, rows, y, state, stream, frame);
 		}
 
-		internal static int smethod_7(byte[] buffer, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		internal static int DecodeG3TwoDimensional(byte[] buffer, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			return DecodeStrip(TiffCompression.CCITTFAX3, Group3Opt.ENCODING2D, rows, y, state, stream, frame);
 		}
@@ -31,41 +31,41 @@ namespace A
 		/// <summary>
 		/// Reverses the bit order of a byte.
 		/// </summary>
-		internal static byte smethod_6(byte value)
+		internal static byte ReverseBits(byte value)
 		{
 			return (byte)TiffEncoder.ReverseBits(value);
 		}
 
-		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, DecodeState state, ByteStream stream, GifFrame frame)
+		private static int DecodeStrip(TiffCompression compression, Group3Opt options, int rows, int y, TiffPageState state, ByteStream stream, GifFrame frame)
 		{
-			int strip = y / Math.Max(state.int_4, 1);
-			int shortType = state.int_7 == 3 ? 1 : 0;
+			int strip = y / Math.Max(state.RowsPerStrip, 1);
+			int shortType = state.StripByteCountsType == IfdEntry.TypeShort ? 1 : 0;
 			int count;
-			if (state.b_0.ItemCount <= 1 + shortType)
+			if (state.StripOffsetsEntry.Count <= 1 + shortType)
 			{
-				count = shortType == 0 || state.b_0.ItemCount == 1 ? state.int_6 : state.int_6 >> (strip == 0 ? 16 : 0) & 65535;
+				count = shortType == 0 || state.StripOffsetsEntry.Count == 1 ? state.StripByteCounts : state.StripByteCounts >> (strip == 0 ? 16 : 0) & 65535;
 			}
 			else
 			{
 				int position = stream.GetPosition();
-				stream.method_0(state.int_6 + state.int_1 + (strip << 2 - shortType));
-				count = shortType == 0 ? TiffReader.ToHostInt32(stream.J(), state.short_0) : TiffReader.ToHostInt16(stream.method_6(), state.short_0) & 65535;
-				stream.method_0(position);
+				stream.Seek(state.StripByteCounts + state.BaseOffset + (strip << 2 - shortType));
+				count = shortType == 0 ? TiffReader.ToHostInt32(stream.ReadInt32(), state.ByteOrder) : TiffReader.ToHostInt16(stream.ReadInt16(), state.ByteOrder) & 65535;
+				stream.Seek(position);
 			}
 			byte[] data = new byte[count];
-			count = stream.method_11(data, 0, count);
-			int rowBytes = (state.int_3 + 7) / 8;
+			count = stream.Read(data, 0, count);
+			int rowBytes = (state.Width + 7) / 8;
 			byte[] decoded = new byte[rowBytes * rows];
-			int photometric = state.a ^ 1;
+			int photometric = state.Photometric ^ 1;
 			using (MemoryStream memory = new MemoryStream())
 			{
-				Tiff writer = Tiff.ClientOpen("strip", "w", memory, new TiffStream());
-				writer.SetField(TiffTag.IMAGEWIDTH, state.int_3);
+				LibTiff writer = LibTiff.ClientOpen("strip", "w", memory, new TiffStream());
+				writer.SetField(TiffTag.IMAGEWIDTH, state.Width);
 				writer.SetField(TiffTag.IMAGELENGTH, rows);
 				writer.SetField(TiffTag.ROWSPERSTRIP, rows);
 				writer.SetField(TiffTag.BITSPERSAMPLE, 1);
 				writer.SetField(TiffTag.PHOTOMETRIC, photometric);
-				writer.SetField(TiffTag.FILLORDER, state.c == 2 ? FillOrder.LSB2MSB : FillOrder.MSB2LSB);
+				writer.SetField(TiffTag.FILLORDER, state.FillOrder == 2 ? FillOrder.LSB2MSB : FillOrder.MSB2LSB);
 				writer.SetField(TiffTag.COMPRESSION, compression);
 				if (compression == TiffCompression.CCITTFAX3)
 				{
@@ -74,7 +74,7 @@ namespace A
 				writer.WriteRawStrip(0, data, count);
 				writer.WriteDirectory();
 				memory.Position = 0;
-				Tiff reader = Tiff.ClientOpen("strip", "r", memory, new TiffStream());
+				LibTiff reader = LibTiff.ClientOpen("strip", "r", memory, new TiffStream());
 				if (reader == null || reader.ReadEncodedStrip(0, decoded, 0, decoded.Length) < 0)
 				{
 					return -12;

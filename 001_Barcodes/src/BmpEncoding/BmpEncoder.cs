@@ -1,4 +1,4 @@
-using A;
+using Imaging;
 using Gif;
 namespace BmpEncoding
 {
@@ -15,31 +15,31 @@ namespace BmpEncoding
 			BmpFileHeader fileHeader = new BmpFileHeader();
 			// 16973 is 0x424D, so written big-endian it puts the two signature bytes 'B','M'
 			// first.
-			fileHeader.ushort_0 = 16973;
-			fileHeader.ushort_1 = 0;
-			fileHeader.ushort_2 = 0;
+			fileHeader.Type = 16973;
+			fileHeader.Reserved1 = 0;
+			fileHeader.Reserved2 = 0;
 			// The pixel data starts after the 14 + 40 = 54 header bytes plus the palette, so this
 			// offset must track the palette size.
-			fileHeader.uint_1 = (uint)(54L + frame.GetColorTableSize());
+			fileHeader.DataOffset = (uint)(54L + frame.GetColorTableSize());
 			// The file size is the pixel-data offset plus padded row size times row count. For
 			// example, with a 1078 offset, 100-byte rows and 50 rows it is 6078.
-			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.Height));
-			output.method_13(fileHeader.ushort_0);
-			output.method_18(fileHeader.uint_0, false);
-			output.method_14(fileHeader.ushort_1, false);
-			output.method_14(fileHeader.ushort_2, false);
-			output.method_18(fileHeader.uint_1, false);
-			output.method_18(header.Size, false);
-			output.method_18(header.Width, false);
-			output.method_18(header.Height, false);
-			output.method_14(header.Planes, false);
-			output.method_14(header.BitsPerPixel, false);
-			output.method_18(header.Compression, false);
-			output.method_18(header.ImageSize, false);
-			output.method_18(header.XResolution, false);
-			output.method_18(header.YResolution, false);
-			output.method_18(header.ColorsUsed, false);
-			output.method_18(header.ColorsImportant, false);
+			fileHeader.FileSize = (uint)((long)((ulong)fileHeader.DataOffset) + (long)((ulong)rowSize * (ulong)header.Height));
+			output.WriteUInt16(fileHeader.Type);
+			output.WriteUInt32(fileHeader.FileSize, false);
+			output.WriteUInt16(fileHeader.Reserved1, false);
+			output.WriteUInt16(fileHeader.Reserved2, false);
+			output.WriteUInt32(fileHeader.DataOffset, false);
+			output.WriteUInt32(header.Size, false);
+			output.WriteUInt32(header.Width, false);
+			output.WriteUInt32(header.Height, false);
+			output.WriteUInt16(header.Planes, false);
+			output.WriteUInt16(header.BitsPerPixel, false);
+			output.WriteUInt32(header.Compression, false);
+			output.WriteUInt32(header.ImageSize, false);
+			output.WriteUInt32(header.XResolution, false);
+			output.WriteUInt32(header.YResolution, false);
+			output.WriteUInt32(header.ColorsUsed, false);
+			output.WriteUInt32(header.ColorsImportant, false);
 			PaletteEntry[] palette = frame.GetColorTable();
 			if (palette != null && palette.Length > 0)
 			{
@@ -53,7 +53,7 @@ namespace BmpEncoding
 					paletteBytes[index++] = palette[i].Red;
 					paletteBytes[index++] = palette[i].Reserved;
 				}
-				output.method_21(paletteBytes, 0, paletteBytes.Length);
+				output.Write(paletteBytes, 0, paletteBytes.Length);
 			}
 			byte[] rowData = new byte[rowSize];
 			// BMP stores rows bottom-up, so pass j reads source row Height - 1 - j. For example,
@@ -61,7 +61,7 @@ namespace BmpEncoding
 			for (int j = 0; j < (int)header.Height; j++)
 			{
 				frame.ReadRow(rowData, (int)(header.Height - j - 1L), rowData.Length);
-				output.method_21(rowData, 0, rowData.Length);
+				output.Write(rowData, 0, rowData.Length);
 			}
 			return 0;
 		}
@@ -70,33 +70,33 @@ namespace BmpEncoding
 		/// Builds the same BMP layout as WriteBmp in a buffer sized to the computed file size. This
 		/// must stay byte-for-byte in step with WriteBmp.
 		/// </summary>
-		internal static Class50 BuildBmpBuffer(GifFrame frame)
+		internal static MemoryByteStream BuildBmpBuffer(GifFrame frame)
 		{
 			Gif.GifHeader header = frame.GetHeader();
 			int rowSize = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			BmpFileHeader fileHeader = new BmpFileHeader();
-			fileHeader.ushort_0 = 16973;
-			fileHeader.ushort_1 = 0;
-			fileHeader.ushort_2 = 0;
-			fileHeader.uint_1 = (uint)(54L + frame.GetColorTableSize());
-			fileHeader.uint_0 = (uint)((long)((ulong)fileHeader.uint_1) + (long)((ulong)rowSize * (ulong)header.Height));
-			Class50 buffer = new Class50((int)fileHeader.uint_0);
-			buffer.method_4(fileHeader.ushort_0);
-			buffer.method_9(fileHeader.uint_0, false);
-			buffer.method_5(fileHeader.ushort_1, false);
-			buffer.method_5(fileHeader.ushort_2, false);
-			buffer.method_9(fileHeader.uint_1, false);
-			buffer.method_9(header.Size, false);
-			buffer.method_9(header.Width, false);
-			buffer.method_9(header.Height, false);
-			buffer.method_5(header.Planes, false);
-			buffer.method_5(header.BitsPerPixel, false);
-			buffer.method_9(header.Compression, false);
-			buffer.method_9(header.ImageSize, false);
-			buffer.method_9(header.XResolution, false);
-			buffer.method_9(header.YResolution, false);
-			buffer.method_9(header.ColorsUsed, false);
-			buffer.method_9(header.ColorsImportant, false);
+			fileHeader.Type = 16973;
+			fileHeader.Reserved1 = 0;
+			fileHeader.Reserved2 = 0;
+			fileHeader.DataOffset = (uint)(54L + frame.GetColorTableSize());
+			fileHeader.FileSize = (uint)((long)((ulong)fileHeader.DataOffset) + (long)((ulong)rowSize * (ulong)header.Height));
+			MemoryByteStream buffer = new MemoryByteStream((int)fileHeader.FileSize);
+			buffer.WriteUInt16(fileHeader.Type);
+			buffer.WriteUInt32(fileHeader.FileSize, false);
+			buffer.WriteUInt16(fileHeader.Reserved1, false);
+			buffer.WriteUInt16(fileHeader.Reserved2, false);
+			buffer.WriteUInt32(fileHeader.DataOffset, false);
+			buffer.WriteUInt32(header.Size, false);
+			buffer.WriteUInt32(header.Width, false);
+			buffer.WriteUInt32(header.Height, false);
+			buffer.WriteUInt16(header.Planes, false);
+			buffer.WriteUInt16(header.BitsPerPixel, false);
+			buffer.WriteUInt32(header.Compression, false);
+			buffer.WriteUInt32(header.ImageSize, false);
+			buffer.WriteUInt32(header.XResolution, false);
+			buffer.WriteUInt32(header.YResolution, false);
+			buffer.WriteUInt32(header.ColorsUsed, false);
+			buffer.WriteUInt32(header.ColorsImportant, false);
 			PaletteEntry[] palette = frame.GetColorTable();
 			if (palette != null && palette.Length > 0)
 			{
@@ -109,13 +109,13 @@ namespace BmpEncoding
 					paletteBytes[index++] = palette[i].Red;
 					paletteBytes[index++] = palette[i].Reserved;
 				}
-				buffer.method_12(paletteBytes, 0, paletteBytes.Length);
+				buffer.Write(paletteBytes, 0, paletteBytes.Length);
 			}
 			byte[] rowData = new byte[rowSize];
 			for (int j = 0; j < (int)header.Height; j++)
 			{
 				frame.ReadRow(rowData, (int)(header.Height - j - 1L), rowData.Length);
-				buffer.method_12(rowData, 0, rowData.Length);
+				buffer.Write(rowData, 0, rowData.Length);
 			}
 			return buffer;
 		}

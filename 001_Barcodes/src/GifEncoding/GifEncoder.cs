@@ -1,5 +1,5 @@
 using System;
-using A;
+using Imaging;
 using Gif;
 
 namespace GifEncoding
@@ -41,12 +41,12 @@ namespace GifEncoding
 			}
 			screen.BackgroundIndex = 0;
 			screen.AspectRatio = 0;
-			output.method_21(screen.Signature, 0, 6);
-			output.method_16(screen.ScreenWidth, false);
-			output.method_16(screen.ScreenHeight, false);
-			output.method_12(screen.Flags);
-			output.method_12(screen.BackgroundIndex);
-			output.method_12(screen.AspectRatio);
+			output.Write(screen.Signature, 0, 6);
+			output.WriteInt16(screen.ScreenWidth, false);
+			output.WriteInt16(screen.ScreenHeight, false);
+			output.WriteByte(screen.Flags);
+			output.WriteByte(screen.BackgroundIndex);
+			output.WriteByte(screen.AspectRatio);
 			PaletteEntry[] palette = frame.GetColorTable();
 			byte[] colorTable = new byte[768];
 			int colorCount;
@@ -73,11 +73,11 @@ namespace GifEncoding
 					colorTable[index++] = palette[i].Blue;
 				}
 			}
-			output.method_21(colorTable, 0, colorCount * 3);
+			output.Write(colorTable, 0, colorCount * 3);
 			if ((header.ColorsUsed & 4096u) != 0u)
 			{
-				output.method_12(33);
-				output.method_12(249);
+				output.WriteByte(33);
+				output.WriteByte(249);
 				GifGraphicControl control = new GifGraphicControl();
 				control.Flags = 0;
 				control.TransparentIndex = 0;
@@ -86,13 +86,13 @@ namespace GifEncoding
 				control.Delay = 0;
 				// The low byte of ColorsUsed is written as the transparent colour index.
 				control.TransparentIndex = (byte)(header.ColorsUsed & 255u);
-				output.method_12(control.BlockSize);
-				output.method_12(control.Flags);
-				output.method_15(control.Delay);
-				output.method_12(control.TransparentIndex);
-				output.method_12(0);
+				output.WriteByte(control.BlockSize);
+				output.WriteByte(control.Flags);
+				output.WriteInt16(control.Delay);
+				output.WriteByte(control.TransparentIndex);
+				output.WriteByte(0);
 			}
-			output.method_12(44);
+			output.WriteByte(44);
 			GifImageDescriptor descriptor = new GifImageDescriptor();
 			descriptor.Left = 0;
 			descriptor.Top = 0;
@@ -108,11 +108,11 @@ namespace GifEncoding
 				// minimum code size. The high byte holds the depth.
 				descriptor.Flags = (short)(header.BitsPerPixel - 1 | header.BitsPerPixel << 8);
 			}
-			output.method_16(descriptor.Left, false);
-			output.method_16(descriptor.Top, false);
-			output.method_16(descriptor.Width, false);
-			output.method_16(descriptor.Height, false);
-			output.method_16(descriptor.Flags, false);
+			output.WriteInt16(descriptor.Left, false);
+			output.WriteInt16(descriptor.Top, false);
+			output.WriteInt16(descriptor.Width, false);
+			output.WriteInt16(descriptor.Height, false);
+			output.WriteInt16(descriptor.Flags, false);
 			int result = GifEncoder.WriteImageData(frame, output, (int)header.Width, (int)header.Height, descriptor.Flags);
 			if (result < 0)
 			{
@@ -133,9 +133,9 @@ namespace GifEncoding
 			for (int i = 0; i < 4096; i++)
 			{
 				table[i] = new CodeEntry();
-				table[i].short_0 = -1;
-				table[i].short_1 = -1;
-				table[i].byte_0 = byte.MaxValue;
+				table[i].FirstChild = -1;
+				table[i].NextSibling = -1;
+				table[i].Suffix = byte.MaxValue;
 			}
 			byte[] reverseBits = new byte[256];
 			for (int j = 0; j != 256; j++)
@@ -311,9 +311,9 @@ namespace GifEncoding
 							index = 0;
 							while (index < 4096)
 							{
-								table[index].short_0 = -1;
-								table[index].short_1 = -1;
-								table[index].byte_0 = byte.MaxValue;
+								table[index].FirstChild = -1;
+								table[index].NextSibling = -1;
+								table[index].Suffix = byte.MaxValue;
 								index++;
 							}
 						}
@@ -352,10 +352,10 @@ namespace GifEncoding
 				block[l] = reverseBits[block[l] & 255];
 			}
 			byte length = (byte)index;
-			output.method_12(length);
-			output.method_21(block, 0, index);
-			output.method_12(0);
-			output.method_12(59);
+			output.WriteByte(length);
+			output.Write(block, 0, index);
+			output.WriteByte(0);
+			output.WriteByte(59);
 			return 0;
 		}
 
@@ -374,8 +374,8 @@ namespace GifEncoding
 					buffer[i] = reverseBits[buffer[i] & 255];
 				}
 				byte length = (byte)count;
-				output.method_12(length);
-				output.method_21(buffer, 0, count);
+				output.WriteByte(length);
+				output.Write(buffer, 0, count);
 				for (int j = 0; j < count; j++)
 				{
 					buffer[j] = 0;
@@ -455,15 +455,15 @@ namespace GifEncoding
 		{
 			if (parent == -1)
 			{
-				table[prefix].short_0 = nextCode;
+				table[prefix].FirstChild = nextCode;
 			}
 			else
 			{
-				table[-parent].short_1 = nextCode;
+				table[-parent].NextSibling = nextCode;
 			}
 			if (nextCode < 4096)
 			{
-				table[nextCode].byte_0 = (byte)pixel;
+				table[nextCode].Suffix = (byte)pixel;
 			}
 			nextCode += 1;
 			return nextCode;
@@ -475,15 +475,15 @@ namespace GifEncoding
 		/// </summary>
 		private static short FindCode(short prefix, short pixel, CodeEntry[] table)
 		{
-			short code = table[prefix].short_0;
+			short code = table[prefix].FirstChild;
 			if (code < 0)
 			{
 				return -1;
 			}
-			while (table[code].byte_0 != (byte)pixel)
+			while (table[code].Suffix != (byte)pixel)
 			{
 				short previous = code;
-				code = table[code].short_1;
+				code = table[code].NextSibling;
 				if (code < 0)
 				{
 					return (short)-previous;

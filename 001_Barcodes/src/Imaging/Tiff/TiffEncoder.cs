@@ -2,7 +2,7 @@ namespace Imaging.Tiff
 {
 	internal class TiffEncoder
 	{
-		internal static int WriteImage(global::Gif.GifFrame frame, A.ByteStream stream)
+		internal static int WriteImage(global::Gif.GifFrame frame, ByteStream stream)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			WriterState state = TiffEncoder.CreateWriterState();
@@ -12,7 +12,7 @@ namespace Imaging.Tiff
 			tiffHeader.Magic = stream.ReadInt16();
 			tiffHeader.IfdOffset = stream.ReadInt32();
 			int headerLength;
-			if (stream.ResultState > 0)
+			if (stream.BytesRead > 0)
 			{
 				headerLength = 8;
 			}
@@ -20,9 +20,9 @@ namespace Imaging.Tiff
 			{
 				headerLength = 0;
 			}
-			tiffHeader.IfdOffset = Barcodes.ByteSwap.Swap32(tiffHeader.IfdOffset);
+			tiffHeader.IfdOffset = ByteSwap.Swap32(tiffHeader.IfdOffset);
 			int ifdOffset;
-			if (tiffHeader.ByteOrder == 18761)
+			if (tiffHeader.ByteOrder == TiffHeader.LittleEndianMarker)
 			{
 				stream.Seek(tiffHeader.IfdOffset);
 				ifdOffset = TiffEncoder.WriteIfd(stream, tiffHeader.IfdOffset, tiffHeader.ByteOrder);
@@ -38,11 +38,11 @@ namespace Imaging.Tiff
 					stream.SeekRelative(-headerLength);
 				}
 				ifdOffset = 0;
-				tiffHeader.ByteOrder = 18761;
+				tiffHeader.ByteOrder = TiffHeader.LittleEndianMarker;
 				tiffHeader.Magic = 42;
-				tiffHeader.IfdOffset = 8;
-				tiffHeader.Magic = Barcodes.ByteSwap.Swap16(tiffHeader.Magic);
-				tiffHeader.IfdOffset = Barcodes.ByteSwap.Swap32(tiffHeader.IfdOffset);
+				tiffHeader.IfdOffset = TiffHeader.FirstIfdOffset;
+				tiffHeader.Magic = ByteSwap.Swap16(tiffHeader.Magic);
+				tiffHeader.IfdOffset = ByteSwap.Swap32(tiffHeader.IfdOffset);
 				stream.WriteInt16(tiffHeader.ByteOrder);
 				stream.WriteInt16(tiffHeader.Magic);
 				headerLength = stream.WriteInt32(tiffHeader.IfdOffset);
@@ -81,7 +81,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int WriteIfd(A.ByteStream stream, int offset, short byteOrder)
+		internal static int WriteIfd(ByteStream stream, int offset, short byteOrder)
 		{
 			int stripEnd = 0;
 			int dataEnd = 0;
@@ -106,10 +106,10 @@ namespace Imaging.Tiff
 					break;
 				}
 			}
-			NativeCodes[] entries = new NativeCodes[entryCount + 20];
+			IfdEntry[] entries = new IfdEntry[entryCount + 20];
 			for (int i = 0; i < entryCount + 20; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 			}
 			stream.SeekRelative(-(12 * entryCount + 4));
 			TiffReader.ReadEntries(stream, entries, entryCount);
@@ -117,51 +117,51 @@ namespace Imaging.Tiff
 			dataEnd = 0;
 			for (int j = 0; j < entryCount; j++)
 			{
-				switch (entries[j].SecondaryState)
+				switch (entries[j].FieldType)
 				{
-				case 1:
-					if (entries[j].ItemCount > 4 && entries[j].Offset > dataEnd)
+				case IfdEntry.TypeByte:
+					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount;
+						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
-				case 2:
-					if (entries[j].ItemCount > 4 && entries[j].Offset > dataEnd)
+				case IfdEntry.TypeAscii:
+					if (entries[j].Count > 4 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount;
+						dataEnd = entries[j].ValueOffset + entries[j].Count;
 					}
 					break;
-				case 3:
-					if (entries[j].ItemCount > 2 && entries[j].Offset > dataEnd)
+				case IfdEntry.TypeShort:
+					if (entries[j].Count > 2 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount * 2;
+						dataEnd = entries[j].ValueOffset + entries[j].Count * 2;
 					}
 					break;
-				case 4:
-					if (entries[j].ItemCount > 1 && entries[j].Offset > dataEnd)
+				case IfdEntry.TypeLong:
+					if (entries[j].Count > 1 && entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount * 4;
+						dataEnd = entries[j].ValueOffset + entries[j].Count * 4;
 					}
 					break;
-				case 5:
-					if (entries[j].Offset > dataEnd)
+				case IfdEntry.TypeRational:
+					if (entries[j].ValueOffset > dataEnd)
 					{
-						dataEnd = entries[j].Offset + entries[j].ItemCount * 8;
+						dataEnd = entries[j].ValueOffset + entries[j].Count * 8;
 					}
 					break;
 				}
-				if (entries[j].PrimaryState == 273)
+				if (entries[j].Tag == IfdEntry.StripOffsets)
 				{
-					if (entries[j].ItemCount == 1)
+					if (entries[j].Count == 1)
 					{
-						dataEnd = entries[j].Offset;
+						dataEnd = entries[j].ValueOffset;
 					}
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].SecondaryState == 3)
+						if (entries[j].FieldType == IfdEntry.TypeShort)
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 2);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							int lastStrip = TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
 							if (lastStrip > dataEnd)
 							{
@@ -170,7 +170,7 @@ namespace Imaging.Tiff
 						}
 						else
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 4);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 4);
 							int lastStrip = TiffReader.ToHostInt32(stream.ReadInt32(), byteOrder);
 							if (lastStrip > dataEnd)
 							{
@@ -181,32 +181,32 @@ namespace Imaging.Tiff
 					}
 					stripEnd = dataEnd;
 				}
-				if (entries[j].PrimaryState == 279 && dataEnd == stripEnd)
+				if (entries[j].Tag == IfdEntry.StripByteCounts && dataEnd == stripEnd)
 				{
-					if (entries[j].ItemCount == 1)
+					if (entries[j].Count == 1)
 					{
-						dataEnd += entries[j].Offset;
+						dataEnd += entries[j].ValueOffset;
 					}
 					else
 					{
 						int position = stream.SeekRelative(0L);
-						if (entries[j].SecondaryState == 3)
+						if (entries[j].FieldType == IfdEntry.TypeShort)
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 2);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 2);
 							dataEnd += TiffReader.ToHostInt16(stream.ReadInt16(), byteOrder) & 65535;
 						}
 						else
 						{
-							stream.Seek(entries[j].Offset + (entries[j].ItemCount - 1) * 4);
+							stream.Seek(entries[j].ValueOffset + (entries[j].Count - 1) * 4);
 							dataEnd += TiffReader.ToHostInt32(stream.ReadInt32(), byteOrder);
 						}
 						stream.Seek(position);
 					}
 				}
 			}
-			dataEnd = Barcodes.ByteSwap.Swap32(dataEnd);
+			dataEnd = ByteSwap.Swap32(dataEnd);
 			stream.WriteInt32(dataEnd);
-			dataEnd = Barcodes.ByteSwap.Swap32(dataEnd);
+			dataEnd = ByteSwap.Swap32(dataEnd);
 			stream.Seek(dataEnd);
 			return dataEnd;
 		}
@@ -219,7 +219,7 @@ namespace Imaging.Tiff
 			};
 		}
 
-		internal static int WriteTags(A.ByteStream stream, global::Gif.GifFrame frame, int compression, int dataOffset, WriterState state)
+		internal static int WriteTags(ByteStream stream, global::Gif.GifFrame frame, int compression, int dataOffset, WriterState state)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			int paletteSize = 0;
@@ -242,324 +242,324 @@ namespace Imaging.Tiff
 			{
 				entryCount -= 1;
 			}
-			if (compression == 3)
+			if (compression == IfdEntry.CompressionCcittFax3)
 			{
 				entryCount += 1;
 			}
-			if (compression == 6)
+			if (compression == IfdEntry.CompressionOJpeg)
 			{
 				entryCount += 2;
 			}
-			entryCount = Barcodes.ByteSwap.Swap16(entryCount);
+			entryCount = ByteSwap.Swap16(entryCount);
 			short written = (short)stream.WriteInt16(entryCount);
-			entryCount = Barcodes.ByteSwap.Swap16(entryCount);
+			entryCount = ByteSwap.Swap16(entryCount);
 			if (written != 2)
 			{
 				return -9;
 			}
-			NativeCodes entry = new NativeCodes();
-			entry.PrimaryState = 254;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = 0;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 256;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = (int)header.Width;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 257;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = (int)header.Height;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 258;
-			entry.SecondaryState = 3;
+			IfdEntry entry = new IfdEntry();
+			entry.Tag = IfdEntry.NewSubfileType;
+			entry.FieldType = IfdEntry.TypeLong;
+			entry.Count = 1;
+			entry.ValueOffset = 0;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.ImageWidth;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
+			entry.ValueOffset = (int)header.Width;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.ImageLength;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
+			entry.ValueOffset = (int)header.Height;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.BitsPerSample;
+			entry.FieldType = IfdEntry.TypeShort;
 			if (header.BitsPerPixel < 24)
 			{
-				entry.ItemCount = 1;
-				if (header.BitsPerPixel == 4 && compression == 6 && !usePalette)
+				entry.Count = 1;
+				if (header.BitsPerPixel == 4 && compression == IfdEntry.CompressionOJpeg && !usePalette)
 				{
-					entry.Offset = 8;
+					entry.ValueOffset = 8;
 				}
 				else
 				{
-					entry.Offset = header.BitsPerPixel;
+					entry.ValueOffset = header.BitsPerPixel;
 				}
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.ItemCount = 3;
-				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
+				entry.Count = 3;
+				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.ItemCount = 4;
-				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
+				entry.Count = 4;
+				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 259;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.Compression;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
 			if (compression == 4000)
 			{
-				entry.Offset = 4;
+				entry.ValueOffset = 4;
 			}
 			else
 			{
-				entry.Offset = compression;
+				entry.ValueOffset = compression;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 262;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.PhotometricInterpretation;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
 			if (header.BitsPerPixel == 24)
 			{
 				if (compression == 7)
 				{
-					entry.Offset = 6;
+					entry.ValueOffset = IfdEntry.PhotometricYCbCr;
 				}
 				else
 				{
-					entry.Offset = 2;
+					entry.ValueOffset = IfdEntry.PhotometricRgb;
 				}
 			}
 			else if (header.BitsPerPixel == 32)
 			{
 				if (header.Compression == 0u)
 				{
-					entry.Offset = 5;
+					entry.ValueOffset = IfdEntry.PhotometricSeparated;
 				}
 				else
 				{
-					entry.Offset = 2;
+					entry.ValueOffset = IfdEntry.PhotometricRgb;
 				}
 			}
 			else if (usePalette)
 			{
-				entry.Offset = 3;
+				entry.ValueOffset = IfdEntry.PhotometricPalette;
 			}
-			else if (compression == 3 || compression == 4 || compression == 2 || compression == 4000)
+			else if (compression == IfdEntry.CompressionCcittFax3 || compression == IfdEntry.CompressionCcittFax4 || compression == IfdEntry.CompressionCcittRle || compression == 4000)
 			{
-				entry.Offset = 0;
+				entry.ValueOffset = IfdEntry.PhotometricWhiteIsZero;
 			}
 			else
 			{
-				entry.Offset = 1;
+				entry.ValueOffset = IfdEntry.PhotometricBlackIsZero;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 266;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			if (compression == 3 || compression == 4)
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.FillOrder;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
+			if (compression == IfdEntry.CompressionCcittFax3 || compression == IfdEntry.CompressionCcittFax4)
 			{
-				entry.Offset = 2;
+				entry.ValueOffset = 2;
 			}
 			else
 			{
-				entry.Offset = 1;
+				entry.ValueOffset = 1;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 273;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = 12 * entryCount + 22 + dataOffset + 240 + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.StripOffsets;
+			entry.FieldType = IfdEntry.TypeLong;
+			entry.Count = 1;
+			entry.ValueOffset = 12 * entryCount + 22 + dataOffset + 240 + TiffEncoder.ExtraOffset;
 			if (usePalette)
 			{
 				paletteSize = 1 << header.BitsPerPixel;
-				entry.Offset += paletteSize * 6;
+				entry.ValueOffset += paletteSize * 6;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset += 6;
+				entry.ValueOffset += 6;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset += 8;
+				entry.ValueOffset += 8;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 274;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = TiffEncoder.Orientation;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 277;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.Orientation;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
+			entry.ValueOffset = TiffEncoder.Orientation;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.SamplesPerPixel;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
 			if (header.BitsPerPixel < 24)
 			{
-				entry.Offset = 1;
+				entry.ValueOffset = 1;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset = 3;
+				entry.ValueOffset = 3;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset = 4;
+				entry.ValueOffset = 4;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 278;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = (int)header.Height;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 279;
-			entry.SecondaryState = 4;
-			entry.ItemCount = 1;
-			entry.Offset = (int)(rowBytes * (long)header.Height);
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.RowsPerStrip;
+			entry.FieldType = IfdEntry.TypeLong;
+			entry.Count = 1;
+			entry.ValueOffset = (int)header.Height;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.StripByteCounts;
+			entry.FieldType = IfdEntry.TypeLong;
+			entry.Count = 1;
+			entry.ValueOffset = (int)(rowBytes * (long)header.Height);
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
 			state.StripByteCountsPosition = stream.GetPosition() - 4;
-			entry.PrimaryState = 282;
-			entry.SecondaryState = 5;
-			entry.ItemCount = 1;
-			entry.Offset = 12 * entryCount + 6 + dataOffset + TiffEncoder.ExtraOffset;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 283;
-			entry.SecondaryState = 5;
-			entry.ItemCount = 1;
-			entry.Offset = 12 * entryCount + 14 + dataOffset + TiffEncoder.ExtraOffset;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 284;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = 1;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			if (compression == 3)
+			entry.Tag = IfdEntry.XResolution;
+			entry.FieldType = IfdEntry.TypeRational;
+			entry.Count = 1;
+			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.YResolution;
+			entry.FieldType = IfdEntry.TypeRational;
+			entry.Count = 1;
+			entry.ValueOffset = 12 * entryCount + 14 + dataOffset + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.PlanarConfiguration;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
+			entry.ValueOffset = 1;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			if (compression == IfdEntry.CompressionCcittFax3)
 			{
-				entry.PrimaryState = 292;
-				entry.SecondaryState = 4;
-				entry.ItemCount = 1;
-				entry.Offset = 4;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
+				entry.Tag = IfdEntry.T4Options;
+				entry.FieldType = IfdEntry.TypeLong;
+				entry.Count = 1;
+				entry.ValueOffset = 4;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
 			}
-			entry.PrimaryState = 296;
-			entry.SecondaryState = 3;
-			entry.ItemCount = 1;
-			entry.Offset = 2;
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 306;
-			entry.SecondaryState = 2;
-			entry.ItemCount = 20;
-			entry.Offset = 12 * entryCount + 6 + dataOffset + 16 + TiffEncoder.ExtraOffset;
+			entry.Tag = IfdEntry.ResolutionUnit;
+			entry.FieldType = IfdEntry.TypeShort;
+			entry.Count = 1;
+			entry.ValueOffset = 2;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.DateTime;
+			entry.FieldType = IfdEntry.TypeAscii;
+			entry.Count = 20;
+			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
 			{
 				paletteSize = 1 << header.BitsPerPixel;
-				entry.Offset += paletteSize * 6;
+				entry.ValueOffset += paletteSize * 6;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset += 6;
+				entry.ValueOffset += 6;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset += 8;
+				entry.ValueOffset += 8;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
-			entry.PrimaryState = 315;
-			entry.SecondaryState = 2;
-			entry.ItemCount = 200;
-			entry.Offset = 12 * entryCount + 6 + dataOffset + 40 + 16 + TiffEncoder.ExtraOffset;
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
+			entry.Tag = IfdEntry.Artist;
+			entry.FieldType = IfdEntry.TypeAscii;
+			entry.Count = 200;
+			entry.ValueOffset = 12 * entryCount + 6 + dataOffset + 40 + 16 + TiffEncoder.ExtraOffset;
 			if (usePalette)
 			{
 				paletteSize = 1 << header.BitsPerPixel;
-				entry.Offset += paletteSize * 6;
+				entry.ValueOffset += paletteSize * 6;
 			}
 			else if (header.BitsPerPixel == 24)
 			{
-				entry.Offset += 6;
+				entry.ValueOffset += 6;
 			}
 			else if (header.BitsPerPixel == 32)
 			{
-				entry.Offset += 8;
+				entry.ValueOffset += 8;
 			}
-			stream.WriteShort(entry.PrimaryState, false);
-			stream.WriteShort(entry.SecondaryState, false);
-			stream.WriteInt(entry.ItemCount, false);
-			stream.WriteInt(entry.Offset, false);
+			stream.WriteInt16(entry.Tag, false);
+			stream.WriteInt16(entry.FieldType, false);
+			stream.WriteInt32(entry.Count, false);
+			stream.WriteInt32(entry.ValueOffset, false);
 			if (usePalette)
 			{
-				entry.PrimaryState = 320;
-				entry.SecondaryState = 3;
-				entry.ItemCount = (1 << header.BitsPerPixel) * 3;
-				entry.Offset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
+				entry.Tag = IfdEntry.ColorMap;
+				entry.FieldType = IfdEntry.TypeShort;
+				entry.Count = (1 << header.BitsPerPixel) * 3;
+				entry.ValueOffset = 12 * entryCount + 22 + dataOffset + TiffEncoder.ExtraOffset;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
 			}
-			if (compression == 6)
+			if (compression == IfdEntry.CompressionOJpeg)
 			{
-				entry.PrimaryState = 513;
-				entry.SecondaryState = 4;
-				entry.ItemCount = 1;
-				entry.Offset = 12 * entryCount + 12 + dataOffset + 240 + 16;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
-				entry.PrimaryState = 514;
-				entry.SecondaryState = 4;
-				entry.ItemCount = 1;
-				entry.Offset = 0;
-				stream.WriteShort(entry.PrimaryState, false);
-				stream.WriteShort(entry.SecondaryState, false);
-				stream.WriteInt(entry.ItemCount, false);
-				stream.WriteInt(entry.Offset, false);
+				entry.Tag = IfdEntry.JpegInterchangeFormat;
+				entry.FieldType = IfdEntry.TypeLong;
+				entry.Count = 1;
+				entry.ValueOffset = 12 * entryCount + 12 + dataOffset + 240 + 16;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
+				entry.Tag = IfdEntry.JpegInterchangeFormatLength;
+				entry.FieldType = IfdEntry.TypeLong;
+				entry.Count = 1;
+				entry.ValueOffset = 0;
+				stream.WriteInt16(entry.Tag, false);
+				stream.WriteInt16(entry.FieldType, false);
+				stream.WriteInt32(entry.Count, false);
+				stream.WriteInt32(entry.ValueOffset, false);
 				state.JpegLengthPosition = stream.GetPosition() - 4;
 			}
 			if (TiffEncoder.ExtraTags != null)
@@ -568,23 +568,23 @@ namespace Imaging.Tiff
 				int extraOffset = 0;
 				for (int i = 0; i < TiffEncoder.TagCount - 19; i++)
 				{
-					entry.PrimaryState = (short)extraTag.Tag;
+					entry.Tag = (short)extraTag.Tag;
 					if (extraTag.Length <= 4)
 					{
-						entry.SecondaryState = 4;
-						entry.Offset = extraTag.Value;
-						entry.ItemCount = 1;
+						entry.FieldType = IfdEntry.TypeLong;
+						entry.ValueOffset = extraTag.Value;
+						entry.Count = 1;
 					}
 					else
 					{
-						entry.SecondaryState = 2;
-						entry.ItemCount = extraTag.Length;
-						entry.Offset = 12 * entryCount + 6 + dataOffset + extraOffset;
+						entry.FieldType = IfdEntry.TypeAscii;
+						entry.Count = extraTag.Length;
+						entry.ValueOffset = 12 * entryCount + 6 + dataOffset + extraOffset;
 					}
-					stream.WriteShort(entry.PrimaryState, false);
-					stream.WriteShort(entry.SecondaryState, false);
-					stream.WriteInt(entry.ItemCount, false);
-					stream.WriteInt(entry.Offset, false);
+					stream.WriteInt16(entry.Tag, false);
+					stream.WriteInt16(entry.FieldType, false);
+					stream.WriteInt32(entry.Count, false);
+					stream.WriteInt32(entry.ValueOffset, false);
 					if (extraTag.Length > 4)
 					{
 						extraOffset += extraTag.Length;
@@ -593,7 +593,7 @@ namespace Imaging.Tiff
 				}
 			}
 			int nextIfd = 0;
-			nextIfd = Barcodes.ByteSwap.Swap32(0);
+			nextIfd = ByteSwap.Swap32(0);
 			stream.WriteInt32(nextIfd);
 			if (TiffEncoder.ExtraTags != null)
 			{
@@ -614,31 +614,31 @@ namespace Imaging.Tiff
 				if (header.XResolution != 0u && header.YResolution != 0u)
 				{
 					resolution = (int)header.XResolution;
-					resolution = Barcodes.ByteSwap.Swap32(resolution);
+					resolution = ByteSwap.Swap32(resolution);
 					stream.WriteInt32(resolution);
 					resolution = 1;
-					resolution = Barcodes.ByteSwap.Swap32(1);
+					resolution = ByteSwap.Swap32(1);
 					stream.WriteInt32(resolution);
 					resolution = (int)header.YResolution;
-					resolution = Barcodes.ByteSwap.Swap32(resolution);
+					resolution = ByteSwap.Swap32(resolution);
 					stream.WriteInt32(resolution);
 					resolution = 1;
-					resolution = Barcodes.ByteSwap.Swap32(1);
+					resolution = ByteSwap.Swap32(1);
 					stream.WriteInt32(resolution);
 				}
 				else
 				{
 					defaultResolution = 640;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 					defaultResolution = 9;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 					defaultResolution = 480;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 					defaultResolution = 7;
-					defaultResolution = Barcodes.ByteSwap.Swap32(defaultResolution);
+					defaultResolution = ByteSwap.Swap32(defaultResolution);
 					stream.WriteInt32(defaultResolution);
 				}
 				short[] palette = new short[paletteSize * 6];
@@ -647,15 +647,15 @@ namespace Imaging.Tiff
 				{
 					short value = colors[k].Blue;
 					value = (short)(value << 8);
-					value = Barcodes.ByteSwap.Swap16(value);
+					value = ByteSwap.Swap16(value);
 					palette[k + (paletteSize << 1)] = value;
 					value = colors[k].Green;
 					value = (short)(value << 8);
-					value = Barcodes.ByteSwap.Swap16(value);
+					value = ByteSwap.Swap16(value);
 					palette[k + paletteSize] = value;
 					value = colors[k].Red;
 					value = (short)(value << 8);
-					value = Barcodes.ByteSwap.Swap16(value);
+					value = ByteSwap.Swap16(value);
 					palette[k] = value;
 				}
 				for (int l = 0; l != paletteSize * 3; l++)
@@ -665,19 +665,19 @@ namespace Imaging.Tiff
 			}
 			else
 			{
-				if (compression == 3 && header.XResolution == 0u && header.YResolution == 0u)
+				if (compression == IfdEntry.CompressionCcittFax3 && header.XResolution == 0u && header.YResolution == 0u)
 				{
 					int value = 200;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 200;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					int count = stream.WriteInt32(value);
 					if (count != 4)
 					{
@@ -687,16 +687,16 @@ namespace Imaging.Tiff
 				else if (header.XResolution != 0u && header.YResolution != 0u)
 				{
 					int value = (int)header.XResolution;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = (int)header.YResolution;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 1;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					int count = stream.WriteInt32(value);
 					if (count != 4)
 					{
@@ -706,16 +706,16 @@ namespace Imaging.Tiff
 				else
 				{
 					int value = 640;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 9;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 480;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					stream.WriteInt32(value);
 					value = 7;
-					value = Barcodes.ByteSwap.Swap32(value);
+					value = ByteSwap.Swap32(value);
 					int count = stream.WriteInt32(value);
 					if (count != 4)
 					{
@@ -725,7 +725,7 @@ namespace Imaging.Tiff
 				if (header.BitsPerPixel == 24)
 				{
 					short bits = 8;
-					bits = Barcodes.ByteSwap.Swap16(bits);
+					bits = ByteSwap.Swap16(bits);
 					stream.WriteInt16(bits);
 					stream.WriteInt16(bits);
 					short count = (short)stream.WriteInt16(bits);
@@ -737,7 +737,7 @@ namespace Imaging.Tiff
 				else if (header.BitsPerPixel == 32)
 				{
 					short bits = 8;
-					bits = Barcodes.ByteSwap.Swap16(bits);
+					bits = ByteSwap.Swap16(bits);
 					stream.WriteInt16(bits);
 					stream.WriteInt16(bits);
 					stream.WriteInt16(bits);
@@ -811,7 +811,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int CompressData(A.ByteStream stream, global::Gif.GifFrame frame, int reverseBits, int mode)
+		internal static int CompressData(ByteStream stream, global::Gif.GifFrame frame, int reverseBits, int mode)
 		{
 			global::Gif.GifHeader header = frame.GetHeader();
 			int previousCount = 0;
@@ -1035,14 +1035,14 @@ namespace Imaging.Tiff
 		{
 			if (color != 0)
 			{
-				state.CodeLength = (state.Tables.PrefixTable[run][1] & 65535);
-				return state.Tables.PrefixTable[run][0] & 65535;
+				state.CodeLength = (state.Tables.BlackCodes[run][1] & 65535);
+				return state.Tables.BlackCodes[run][0] & 65535;
 			}
-			state.CodeLength = (state.Tables.SuffixTable[run][1] & 65535);
-			return state.Tables.SuffixTable[run][0] & 65535;
+			state.CodeLength = (state.Tables.WhiteCodes[run][1] & 65535);
+			return state.Tables.WhiteCodes[run][0] & 65535;
 		}
 
-		private static int FlushBits(A.ByteStream stream, int mode, int isLast, CompressionState state, int isFirst)
+		private static int FlushBits(ByteStream stream, int mode, int isLast, CompressionState state, int isFirst)
 		{
 			if (mode != 4)
 			{
@@ -1142,27 +1142,27 @@ namespace Imaging.Tiff
 				state.Tables = TiffEncoder.CachedTables;
 			}
 			state.Tables = new CodeTables();
-			state.Tables.PrefixTable = new short[2561][];
-			state.Tables.SuffixTable = new short[2561][];
+			state.Tables.BlackCodes = new short[2561][];
+			state.Tables.WhiteCodes = new short[2561][];
 			for (int i = 0; i < 2561; i++)
 			{
-				state.Tables.PrefixTable[i] = new short[2];
-				state.Tables.SuffixTable[i] = new short[2];
+				state.Tables.BlackCodes[i] = new short[2];
+				state.Tables.WhiteCodes[i] = new short[2];
 			}
 			for (int run = 0; run < 64; run++)
 			{
-				state.Tables.PrefixTable[run][0] = TiffEncoder.PrefixRunCodes[run * 2];
-				state.Tables.PrefixTable[run][1] = TiffEncoder.PrefixRunCodes[run * 2 + 1];
-				state.Tables.SuffixTable[run][0] = TiffEncoder.SuffixRunCodes[run * 2];
-				state.Tables.SuffixTable[run][1] = TiffEncoder.SuffixRunCodes[run * 2 + 1];
+				state.Tables.BlackCodes[run][0] = TiffEncoder.BlackTerminatingCodes[run * 2];
+				state.Tables.BlackCodes[run][1] = TiffEncoder.BlackTerminatingCodes[run * 2 + 1];
+				state.Tables.WhiteCodes[run][0] = TiffEncoder.WhiteTerminatingCodes[run * 2];
+				state.Tables.WhiteCodes[run][1] = TiffEncoder.WhiteTerminatingCodes[run * 2 + 1];
 			}
 			for (int j = 0; j < 40; j++)
 			{
 				int run = (j + 1) * 64;
-				state.Tables.PrefixTable[run][0] = TiffEncoder.PrefixMakeupCodes[j * 2];
-				state.Tables.PrefixTable[run][1] = TiffEncoder.PrefixMakeupCodes[j * 2 + 1];
-				state.Tables.SuffixTable[run][0] = TiffEncoder.SuffixMakeupCodes[j * 2];
-				state.Tables.SuffixTable[run][1] = TiffEncoder.SuffixMakeupCodes[j * 2 + 1];
+				state.Tables.BlackCodes[run][0] = TiffEncoder.BlackMakeupCodes[j * 2];
+				state.Tables.BlackCodes[run][1] = TiffEncoder.BlackMakeupCodes[j * 2 + 1];
+				state.Tables.WhiteCodes[run][0] = TiffEncoder.WhiteMakeupCodes[j * 2];
+				state.Tables.WhiteCodes[run][1] = TiffEncoder.WhiteMakeupCodes[j * 2 + 1];
 			}
 			TiffEncoder.CachedTables = state.Tables;
 		}
@@ -1186,7 +1186,7 @@ namespace Imaging.Tiff
 		}
 
 		// Code/length pairs for runs 0..63.
-		private static readonly short[] PrefixRunCodes = new short[]
+		private static readonly short[] BlackTerminatingCodes = new short[]
 		{
 			55, 10, 2, 3, 3, 2, 2, 2, 3, 3, 3, 4, 2, 4, 3, 5,
 			5, 6, 4, 6, 4, 7, 5, 7, 7, 7, 4, 8, 7, 8, 24, 9,
@@ -1199,7 +1199,7 @@ namespace Imaging.Tiff
 		};
 
 		// Code/length pairs for runs 64, 128, ..., 2560.
-		private static readonly short[] PrefixMakeupCodes = new short[]
+		private static readonly short[] BlackMakeupCodes = new short[]
 		{
 			15, 10, 200, 12, 201, 12, 91, 12, 51, 12, 52, 12, 53, 12, 108, 13,
 			109, 13, 74, 13, 75, 13, 76, 13, 77, 13, 114, 13, 115, 13, 116, 13,
@@ -1209,7 +1209,7 @@ namespace Imaging.Tiff
 		};
 
 		// Code/length pairs for runs 0..63.
-		private static readonly short[] SuffixRunCodes = new short[]
+		private static readonly short[] WhiteTerminatingCodes = new short[]
 		{
 			53, 8, 7, 6, 7, 4, 8, 4, 11, 4, 12, 4, 14, 4, 15, 4,
 			19, 5, 20, 5, 7, 5, 8, 5, 8, 6, 3, 6, 52, 6, 53, 6,
@@ -1222,7 +1222,7 @@ namespace Imaging.Tiff
 		};
 
 		// Code/length pairs for runs 64, 128, ..., 2560.
-		private static readonly short[] SuffixMakeupCodes = new short[]
+		private static readonly short[] WhiteMakeupCodes = new short[]
 		{
 			27, 5, 18, 5, 23, 6, 55, 7, 54, 8, 55, 8, 100, 8, 101, 8,
 			104, 8, 103, 8, 204, 9, 205, 9, 210, 9, 211, 9, 212, 9, 213, 9,

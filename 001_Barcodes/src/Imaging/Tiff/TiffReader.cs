@@ -1,28 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using A;
 using Coding;
 using Gif;
-using LzwModel;
 
 namespace Imaging.Tiff
 {
 	internal class TiffReader
 	{
-		internal const int ByteType = 1;
-
-		internal const int AsciiType = 2;
-
-		internal const int ShortType = 3;
-
-		internal const int LongType = 4;
-
-		internal const int RationalType = 5;
-
 		internal static int ReadImages(List<GifFrame> frames, ByteStream stream)
 		{
-			int count = ReadDirectory(stream);
+			int count = CountPages(stream);
 			int result = count < 0 ? count : 0;
 			for (int i = 0; i < count; i++)
 			{
@@ -41,31 +29,31 @@ namespace Imaging.Tiff
 			return DecodeImage(frame, stream, 0);
 		}
 
-		internal static int ReadDirectory(ByteStream stream)
+		internal static int CountPages(ByteStream stream)
 		{
-			DecodeState state = new DecodeState();
-			state.int_0 = null;
-			state.int_1 = 0;
-			stream.method_0(0L);
+			TiffPageState state = new TiffPageState();
+			state.StripOffsets = null;
+			state.BaseOffset = 0;
+			stream.Seek(0L);
 			TiffHeader header = new TiffHeader();
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.method_10(header.IsBigEndian());
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32(header.IsBigEndian());
 			if (!header.IsValidByteOrder())
 			{
 				return -7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_7(header.IsBigEndian());
+			stream.Seek(header.IfdOffset + state.BaseOffset);
+			short entryCount = stream.ReadInt16(header.IsBigEndian());
 			if (entryCount > 500)
 			{
 				return -7;
 			}
-			state.short_0 = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[500];
+			state.ByteOrder = header.ByteOrder;
+			IfdEntry[] entries = new IfdEntry[500];
 			for (int i = 0; i < 500; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 			}
 			int pageCount = 0;
 			int nextOffset;
@@ -74,10 +62,10 @@ namespace Imaging.Tiff
 			{
 				ReadEntries(stream, entries, entryCount);
 				FixEntryByteOrder(entries, header.ByteOrder, entryCount);
-				nextOffset = stream.method_10(header.IsBigEndian());
+				nextOffset = stream.ReadInt32(header.IsBigEndian());
 				ParseEntries(entries, state, header.ByteOrder, entryCount, stream);
-				stream.method_0(nextOffset + state.int_1);
-				entryCount = stream.method_7(header.IsBigEndian());
+				stream.Seek(nextOffset + state.BaseOffset);
+				entryCount = stream.ReadInt16(header.IsBigEndian());
 				if (entryCount > 500)
 				{
 					nextOffset = 0;
@@ -91,29 +79,29 @@ namespace Imaging.Tiff
 
 		internal static int DecodeImage(GifFrame frame, ByteStream stream, int pageIndex)
 		{
-			DecodeState state = new DecodeState();
-			state.int_0 = null;
-			state.int_1 = 0;
-			stream.method_0(0L);
+			TiffPageState state = new TiffPageState();
+			state.StripOffsets = null;
+			state.BaseOffset = 0;
+			stream.Seek(0L);
 			TiffHeader header = new TiffHeader();
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.method_10(header.IsBigEndian());
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32(header.IsBigEndian());
 			if (!header.IsValidByteOrder())
 			{
 				return 7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_7(header.IsBigEndian());
+			stream.Seek(header.IfdOffset + state.BaseOffset);
+			short entryCount = stream.ReadInt16(header.IsBigEndian());
 			if (entryCount > 500)
 			{
 				return 7;
 			}
-			state.short_0 = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[500];
+			state.ByteOrder = header.ByteOrder;
+			IfdEntry[] entries = new IfdEntry[500];
 			for (int i = 0; i < 500; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 			}
 			int pageCount = 0;
 			int nextOffset;
@@ -121,10 +109,10 @@ namespace Imaging.Tiff
 			{
 				ReadEntries(stream, entries, entryCount);
 				FixEntryByteOrder(entries, header.ByteOrder, entryCount);
-				nextOffset = stream.method_10(header.IsBigEndian());
+				nextOffset = stream.ReadInt32(header.IsBigEndian());
 				ParseEntries(entries, state, header.ByteOrder, entryCount, stream);
-				stream.method_0(nextOffset + state.int_1);
-				entryCount = stream.method_7(header.IsBigEndian());
+				stream.Seek(nextOffset + state.BaseOffset);
+				entryCount = stream.ReadInt16(header.IsBigEndian());
 				if (entryCount > 500)
 				{
 					nextOffset = 0;
@@ -133,65 +121,65 @@ namespace Imaging.Tiff
 			}
 			while (nextOffset != 0 && pageCount <= pageIndex);
 			entries = null;
-			if (state.H != 0)
+			if (state.PageStrip != 0)
 			{
-				state.H = pageIndex;
+				state.PageStrip = pageIndex;
 			}
 			else if (pageIndex != 0 && pageCount - 1 != pageIndex)
 			{
-				if (state.int_0 != null)
+				if (state.StripOffsets != null)
 				{
-					state.int_0 = null;
+					state.StripOffsets = null;
 				}
 				return 12;
 			}
-			if (state.int_10 != 7 || state.int_4 >= state.int_2)
+			if (state.Compression != 7 || state.RowsPerStrip >= state.Height)
 			{
-				if (state.int_10 == 7 || (state.int_10 == 6 && state.F == 0) || (state.E != 0 && state.int_10 != 4 && state.int_10 != 5))
+				if (state.Compression == 7 || (state.Compression == IfdEntry.CompressionOJpeg && state.JpegDCTables == 0) || (state.JpegInterchangeFormat != 0 && state.Compression != IfdEntry.CompressionCcittFax4 && state.Compression != IfdEntry.CompressionLzw))
 				{
-					stream.method_0(state.E + state.int_1);
-					if (state.int_4 != state.int_2)
+					stream.Seek(state.JpegInterchangeFormat + state.BaseOffset);
+					if (state.RowsPerStrip != state.Height)
 					{
-						SupplementalCodec.smethod_0(state.int_4);
+						SupplementalCodec.Reset(state.RowsPerStrip);
 					}
-					if (state.K != 0)
+					if (state.JpegTables != 0)
 					{
-						SupplementalCodec.smethod_1(state.K, stream);
+						SupplementalCodec.ReadTables(state.JpegTables, stream);
 					}
 					int jpegResult;
-					if (stream.method_6() == -40)
+					if (stream.ReadInt16() == -40)
 					{
-						jpegResult = SupplementalCodec.smethod_2(frame, stream, state.E + state.int_1);
+						jpegResult = SupplementalCodec.Decode(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
 					}
 					else
 					{
 						SeekToStrip(stream, 0, state);
-						if (stream.method_6() == -40)
+						if (stream.ReadInt16() == -40)
 						{
-							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.b_0.Offset + state.int_1);
+							jpegResult = SupplementalCodec.Decode(frame, stream, state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
 						}
 						else
 						{
-							jpegResult = SupplementalCodec.smethod_2(frame, stream, state.E + state.int_1);
+							jpegResult = SupplementalCodec.Decode(frame, stream, state.JpegInterchangeFormat + state.BaseOffset);
 						}
 					}
-					if (state.int_0 != null)
+					if (state.StripOffsets != null)
 					{
-						state.int_0 = null;
+						state.StripOffsets = null;
 					}
-					SupplementalCodec.smethod_0(0);
-					frame.GetHeader().XResolution = (uint)state.b;
-					frame.GetHeader().YResolution = (uint)state.B;
+					SupplementalCodec.Reset(0);
+					frame.GetHeader().XResolution = (uint)state.XResolution;
+					frame.GetHeader().YResolution = (uint)state.YResolution;
 					if (jpegResult >= 0)
 					{
-						return state.i;
+						return state.Rotation;
 					}
 				}
 			}
 			GifImage image = new GifImage();
 			if (image == null)
 			{
-				state.int_0 = null;
+				state.StripOffsets = null;
 				return 12;
 			}
 			image.Header = new GifHeader();
@@ -208,11 +196,11 @@ namespace Imaging.Tiff
 					image.ColorTable[i] = new PaletteEntry();
 				}
 			}
-			if (state.A != 0 && state.a == 3)
+			if (state.ColorMapOffset != 0 && state.Photometric == IfdEntry.PhotometricPalette)
 			{
-				ReadColorMap(state.A, image, stream, state);
+				ReadColorMap(state.ColorMapOffset, image, stream, state);
 			}
-			else if (state.int_8 == 4 && state.int_9 == 1)
+			else if (state.SamplesPerPixel == 4 && state.BitsPerSample == 1)
 			{
 				RowMath.SetCmykPalette(image);
 			}
@@ -220,7 +208,7 @@ namespace Imaging.Tiff
 			{
 				RowMath.SetDefaultPalette(image);
 			}
-			if (state.int_9 == 2 && image.Header.BitsPerPixel == 4)
+			if (state.BitsPerSample == 2 && image.Header.BitsPerPixel == 4)
 			{
 				image.ColorTable[12].Blue = 255;
 				image.ColorTable[12].Green = 255;
@@ -229,69 +217,69 @@ namespace Imaging.Tiff
 			int result = frame.CopyFrom(image);
 			if (result < 0)
 			{
-				state.int_0 = null;
+				state.StripOffsets = null;
 				image = null;
 				return result;
 			}
-			if (state.int_10 == 32010 || state.int_10 == 32008)
+			if (state.Compression == 32010 || state.Compression == 32008)
 			{
 				result = -7;
 				SeekToStrip(stream, 0, state);
-				if (state.int_9 == 1)
+				if (state.BitsPerSample == 1)
 				{
-					result = ScanlinePacker.PackScanlines(frame, stream, state.int_3, state.int_2, 8, state.int_6, 1);
+					result = ScanlinePacker.PackScanlines(frame, stream, state.Width, state.Height, 8, state.StripByteCounts, 1);
 				}
 				else
 				{
-					result = ScanlinePacker.PackScanlines(frame, stream, state.int_3, state.int_2, 10, state.int_6, 4);
+					result = ScanlinePacker.PackScanlines(frame, stream, state.Width, state.Height, 10, state.StripByteCounts, 4);
 				}
-				if (state.int_0 != null)
+				if (state.StripOffsets != null)
 				{
-					state.int_0 = null;
+					state.StripOffsets = null;
 				}
 				if (result >= 0)
 				{
-					return state.i;
+					return state.Rotation;
 				}
 				return result;
 			}
-			if (state.int_10 == 1)
+			if (state.Compression == IfdEntry.CompressionNone)
 			{
 				result = ReadUncompressed(state, stream, frame);
 			}
-			else if (state.int_10 == 32773)
+			else if (state.Compression == IfdEntry.CompressionPackBits)
 			{
 				result = ReadPackBits(state, stream, frame);
 			}
-			else if (state.int_10 == 2)
+			else if (state.Compression == IfdEntry.CompressionCcittRle)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 3)
+			else if (state.Compression == IfdEntry.CompressionCcittFax3)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 4)
+			else if (state.Compression == IfdEntry.CompressionCcittFax4)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 45)
+			else if (state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
-				result = ReadFaxStrips(state, stream, state.int_10, frame);
+				result = ReadFaxStrips(state, stream, state.Compression, frame);
 			}
-			else if (state.int_10 == 5)
+			else if (state.Compression == IfdEntry.CompressionLzw)
 			{
 				result = ReadLzwStrips(state, stream, frame);
 			}
-			else if (state.int_10 == 6 || state.int_10 == 7)
+			else if (state.Compression == IfdEntry.CompressionOJpeg || state.Compression == 7)
 			{
 				result = ReadJpegStrips(state, stream, frame, header.ByteOrder);
 			}
-			else if (state.int_10 == 34661 || state.int_10 == 9 || state.int_10 == 32780)
+			else if (state.Compression == 34661 || state.Compression == 9 || state.Compression == 32780)
 			{
 				result = ReadStreamCoded(state, stream, frame);
 			}
-			else if (state.int_10 == 32777)
+			else if (state.Compression == 32777)
 			{
 				SeekToStrip(stream, 0, state);
 				return result;
@@ -302,33 +290,33 @@ namespace Imaging.Tiff
 			}
 			if (result < 0)
 			{
-				state.int_0 = null;
+				state.StripOffsets = null;
 				image = null;
 				return result;
 			}
-			if (state.C == 2)
+			if (state.PlanarConfiguration == 2)
 			{
-				int planeSize = AlignedRowSize(state.int_3, state.int_9);
-				int mergedSize = AlignedRowSize(state.int_3, 24);
+				int planeSize = AlignedRowSize(state.Width, state.BitsPerSample);
+				int mergedSize = AlignedRowSize(state.Width, 24);
 				byte[] third = new byte[planeSize + 10];
 				byte[] second = new byte[planeSize + 10];
 				byte[] first = new byte[planeSize + 10];
 				byte[] fourth = new byte[planeSize + 10];
 				byte[] merged = new byte[mergedSize + 100];
-				for (int y = 0; y < state.int_2; y++)
+				for (int y = 0; y < state.Height; y++)
 				{
 					try
 					{
 						// Planes 0 to 3; a three-plane page gives its last plane as the fourth, which MergePlanes then leaves.
 						Array.Copy(state.Planes, planeSize * y, third, 0, planeSize);
-						Array.Copy(state.Planes, planeSize * (state.int_2 + y), second, 0, planeSize);
-						Array.Copy(state.Planes, planeSize * (state.int_2 * 2 + y), first, 0, planeSize);
-						Array.Copy(state.Planes, planeSize * (state.int_2 * (state.int_8 - 1) + y), fourth, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.Height + y), second, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.Height * 2 + y), first, 0, planeSize);
+						Array.Copy(state.Planes, planeSize * (state.Height * (state.SamplesPerPixel - 1) + y), fourth, 0, planeSize);
 						MergePlanes(state, merged, first, second, third, fourth);
 						result = frame.WriteRow(merged, y, mergedSize);
 						if (result < 0)
 						{
-							state.int_0 = null;
+							state.StripOffsets = null;
 							third = null;
 							second = null;
 							first = null;
@@ -348,20 +336,20 @@ namespace Imaging.Tiff
 				fourth = null;
 				merged = null;
 			}
-			state.int_0 = null;
+			state.StripOffsets = null;
 			image = null;
-			state.int_0 = null;
-			state.byte_0 = null;
+			state.StripOffsets = null;
+			state.NibbleInversion = null;
 			if (result < 0)
 			{
 				return result;
 			}
-			return state.i;
+			return state.Rotation;
 		}
 
 		internal static int ToHostInt32(int value, short byteOrder)
 		{
-			if (byteOrder == 19789)
+			if (byteOrder == TiffHeader.BigEndianMarker)
 			{
 				return value;
 			}
@@ -374,360 +362,358 @@ namespace Imaging.Tiff
 
 		internal static short ToHostInt16(short value, short byteOrder)
 		{
-			if (byteOrder == 19789)
+			if (byteOrder == TiffHeader.BigEndianMarker)
 			{
 				return value;
 			}
 			return (short)(value >> 8 & 255 | value << 8);
 		}
 
-		internal static void FixEntryByteOrder(NativeCodes[] entries, short byteOrder, short count)
+		internal static void FixEntryByteOrder(IfdEntry[] entries, short byteOrder, short count)
 		{
 			short[] pair = new short[2];
-			if (byteOrder == 18761)
+			if (byteOrder == TiffHeader.LittleEndianMarker)
 			{
 				for (int i = 0; i < count; i++)
 				{
-					entries[i].PrimaryState = Barcodes.ByteSwap.smethod_6(entries[i].PrimaryState);
-					entries[i].SecondaryState = Barcodes.ByteSwap.smethod_6(entries[i].SecondaryState);
-					entries[i].ItemCount = Barcodes.ByteSwap.smethod_9(entries[i].ItemCount);
-					switch (entries[i].SecondaryState)
+					entries[i].Tag = ByteSwap.Swap16(entries[i].Tag);
+					entries[i].FieldType = ByteSwap.Swap16(entries[i].FieldType);
+					entries[i].Count = ByteSwap.Swap32(entries[i].Count);
+					switch (entries[i].FieldType)
 					{
-					case 1:
-						if (entries[i].ItemCount <= 4)
+					case IfdEntry.TypeByte:
+						if (entries[i].Count <= 4)
 						{
-							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
-							pair[1] = (short)(entries[i].Offset & 65535);
-							Barcodes.ByteSwap.smethod_7(pair);
-							entries[i].Offset = pair[0] & 65535;
-							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
+							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
+							pair[1] = (short)(entries[i].ValueOffset & 65535);
+							ByteSwap.Swap16(pair);
+							entries[i].ValueOffset = pair[0] & 65535;
+							entries[i].ValueOffset = entries[i].ValueOffset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
-					case 2:
-						entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+					case IfdEntry.TypeAscii:
+						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
-					case 3:
-						if (entries[i].ItemCount <= 2)
+					case IfdEntry.TypeShort:
+						if (entries[i].Count <= 2)
 						{
-							pair[0] = (short)(entries[i].Offset >> 16 & 65535);
-							pair[1] = (short)(entries[i].Offset & 65535);
-							Barcodes.ByteSwap.smethod_7(pair);
-							entries[i].Offset = pair[0] & 65535;
-							entries[i].Offset = entries[i].Offset << 16 & -65536 | pair[1] & 65535;
+							pair[0] = (short)(entries[i].ValueOffset >> 16 & 65535);
+							pair[1] = (short)(entries[i].ValueOffset & 65535);
+							ByteSwap.Swap16(pair);
+							entries[i].ValueOffset = pair[0] & 65535;
+							entries[i].ValueOffset = entries[i].ValueOffset << 16 & -65536 | pair[1] & 65535;
 						}
 						else
 						{
-							entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+							entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						}
 						break;
-					case 4:
-					case 5:
-						entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+					case IfdEntry.TypeLong:
+					case IfdEntry.TypeRational:
+						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
 					default:
-						entries[i].Offset = Barcodes.ByteSwap.smethod_9(entries[i].Offset);
+						entries[i].ValueOffset = ByteSwap.Swap32(entries[i].ValueOffset);
 						break;
 					}
 				}
 			}
 		}
 
-		private static int ParseEntries(NativeCodes[] entries, DecodeState state, short byteOrder, int count, ByteStream stream)
+		private static int ParseEntries(IfdEntry[] entries, TiffPageState state, short byteOrder, int count, ByteStream stream)
 		{
 			int units = 0;
-			state.int_2 = 0;
-			state.int_3 = 0;
-			state.int_4 = -2;
-			state.int_5 = 0;
-			state.int_6 = 0;
-			state.int_7 = 0;
-			state.int_8 = 1;
-			state.int_9 = 1;
-			state.int_10 = 1;
-			state.a = 0;
-			state.A = 0;
-			state.b = 0;
-			state.B = 0;
-			state.c = 1;
-			state.C = 1;
-			state.d = 1;
-			state.D = 0;
-			state.e = 0;
-			state.E = 0;
-			state.G = 0;
-			state.H = 0;
-			state.i = 0;
-			state.I = 0;
-			state.j = 0;
+			state.Height = 0;
+			state.Width = 0;
+			state.RowsPerStrip = -2;
+			state.StripOffsetsValue = 0;
+			state.StripByteCounts = 0;
+			state.StripByteCountsType = 0;
+			state.SamplesPerPixel = 1;
+			state.BitsPerSample = 1;
+			state.Compression = IfdEntry.CompressionNone;
+			state.Photometric = IfdEntry.PhotometricWhiteIsZero;
+			state.ColorMapOffset = 0;
+			state.XResolution = 0;
+			state.YResolution = 0;
+			state.FillOrder = 1;
+			state.PlanarConfiguration = 1;
+			state.Predictor = 1;
+			state.GrayResponseCurveOffset = 0;
+			state.GrayResponseUnit = 0;
+			state.JpegInterchangeFormat = 0;
+			state.YCbCrSubSampling = 0;
+			state.PageStrip = 0;
+			state.Rotation = 0;
 			orientation = 0;
-			state.F = 0;
-			state.K = 0;
-			if (state.int_10 != 3 && state.int_10 != 4 && state.int_10 != 2 && state.int_10 != 45)
+			state.JpegDCTables = 0;
+			state.JpegTables = 0;
+			if (state.Compression != IfdEntry.CompressionCcittFax3 && state.Compression != IfdEntry.CompressionCcittFax4 && state.Compression != IfdEntry.CompressionCcittRle && state.Compression != IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
-				state.a = 0;
+				state.Photometric = IfdEntry.PhotometricWhiteIsZero;
 			}
 			else
 			{
-				state.a = 1;
+				state.Photometric = IfdEntry.PhotometricBlackIsZero;
 			}
 			for (int i = 0; i < count; i++)
 			{
 				int value = GetEntryValue(entries[i], byteOrder, stream, state);
-				if (entries[i].PrimaryState == 0 && entries[i].ItemCount == 0)
+				if (entries[i].Tag == 0 && entries[i].Count == 0)
 				{
 					break;
 				}
-				switch (entries[i].PrimaryState)
+				switch (entries[i].Tag)
 				{
-				case 256:
-					if (entries[i].ItemCount != 1)
+				case IfdEntry.ImageWidth:
+					if (entries[i].Count != 1)
 					{
-						entries[i].ItemCount = 1;
+						entries[i].Count = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
-					state.int_3 = value;
+					state.Width = value;
 					break;
-				case 257:
-				case 323:
-					if (entries[i].ItemCount != 1)
+				case IfdEntry.ImageLength:
+				case IfdEntry.TileLength:
+					if (entries[i].Count != 1)
 					{
-						entries[i].ItemCount = 1;
+						entries[i].Count = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
-					state.int_2 = value;
+					state.Height = value;
 					break;
-				case 258:
-					state.int_9 = value & 65535;
+				case IfdEntry.BitsPerSample:
+					state.BitsPerSample = value & 65535;
 					break;
-				case 259:
-					state.int_10 = value;
+				case IfdEntry.Compression:
+					state.Compression = value;
 					break;
-				case 262:
-					state.byte_0 = new byte[256];
-					state.a = value;
+				case IfdEntry.PhotometricInterpretation:
+					state.NibbleInversion = new byte[256];
+					state.Photometric = value;
 					for (int j = 0; j != 256; j++)
 					{
-						state.byte_0[j] = (byte)(15 - (j & 15) | 240 - (j & 240));
+						state.NibbleInversion[j] = (byte)(15 - (j & 15) | 240 - (j & 240));
 					}
 					break;
-				case 266:
-					state.c = value;
+				case IfdEntry.FillOrder:
+					state.FillOrder = value;
 					break;
-				case 273:
-					state.b_0 = entries[i];
-					state.int_5 = value;
+				case IfdEntry.StripOffsets:
+					state.StripOffsetsEntry = entries[i];
+					state.StripOffsetsValue = value;
 					break;
-				case 274:
-					state.i = value;
+				case IfdEntry.Orientation:
+					state.Rotation = value;
 					orientation = value;
 					if (orientation != 1 && orientation != 0)
 					{
 						if (orientation == 6)
 						{
-							state.i = 90;
+							state.Rotation = 90;
 						}
 						else if (orientation == 3)
 						{
-							state.i = 180;
+							state.Rotation = 180;
 						}
 						else if (orientation == 8)
 						{
-							state.i = 270;
+							state.Rotation = 270;
 						}
 						else
 						{
-							state.i = orientation;
+							state.Rotation = orientation;
 						}
 					}
 					else
 					{
-						state.i = 0;
+						state.Rotation = 0;
 					}
 					break;
-				case 277:
-					state.int_8 = value;
+				case IfdEntry.SamplesPerPixel:
+					state.SamplesPerPixel = value;
 					break;
-				case 278:
-					state.int_4 = value;
+				case IfdEntry.RowsPerStrip:
+					state.RowsPerStrip = value;
 					break;
-				case 279:
-					state.int_6 = entries[i].ItemCount == 1 ? value : entries[i].Offset;
-					state.int_7 = entries[i].SecondaryState;
+				case IfdEntry.StripByteCounts:
+					state.StripByteCounts = entries[i].Count == 1 ? value : entries[i].ValueOffset;
+					state.StripByteCountsType = entries[i].FieldType;
 					break;
-				case 282:
-					state.b = value;
-					value = stream.J();
+				case IfdEntry.XResolution:
+					state.XResolution = value;
+					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
 					if (value != 0)
 					{
-						state.b /= value;
+						state.XResolution /= value;
 					}
 					break;
-				case 283:
-					state.B = value;
-					value = stream.J();
+				case IfdEntry.YResolution:
+					state.YResolution = value;
+					value = stream.ReadInt32();
 					value = ToHostInt32(value, byteOrder);
 					if (value != 0)
 					{
-						state.B /= value;
+						state.YResolution /= value;
 					}
 					break;
-				case 284:
-					if (state.int_8 == 3 || state.int_8 == 4)
+				case IfdEntry.PlanarConfiguration:
+					if (state.SamplesPerPixel == 3 || state.SamplesPerPixel == 4)
 					{
-						state.C = value;
+						state.PlanarConfiguration = value;
 					}
 					break;
-				case 290:
-					state.e = value;
+				case IfdEntry.GrayResponseUnit:
+					state.GrayResponseUnit = value;
 					break;
-				case 291:
-					state.D = entries[i].Offset;
+				case IfdEntry.GrayResponseCurve:
+					state.GrayResponseCurveOffset = entries[i].ValueOffset;
 					break;
-				case 292:
-					if ((value & 1) != 0 && state.int_10 == 3)
+				case IfdEntry.T4Options:
+					if ((value & 1) != 0 && state.Compression == IfdEntry.CompressionCcittFax3)
 					{
-						state.int_10 = 45;
+						state.Compression = IfdEntry.CompressionCcittFax3TwoDimensional;
 					}
 					break;
-				case 296:
+				case IfdEntry.ResolutionUnit:
 					units = value;
 					break;
-				case 306:
-					stream.method_0(entries[i].Offset + state.int_1);
+				case IfdEntry.DateTime:
+					stream.Seek(entries[i].ValueOffset + state.BaseOffset);
 					if (dateTimeBuffer == null)
 					{
 						dateTimeBuffer = new byte[40];
 					}
-					stream.method_11(dateTimeBuffer, 0, 40);
+					stream.Read(dateTimeBuffer, 0, 40);
 					break;
-				case 315:
-					stream.method_0(entries[i].Offset + state.int_1);
+				case IfdEntry.Artist:
+					stream.Seek(entries[i].ValueOffset + state.BaseOffset);
 					if (artistBuffer == null)
 					{
 						artistBuffer = new byte[200];
 					}
-					stream.method_11(artistBuffer, 0, 200);
+					stream.Read(artistBuffer, 0, 200);
 					break;
-				case 317:
-					state.d = value;
+				case IfdEntry.Predictor:
+					state.Predictor = value;
 					break;
-				case 320:
-					state.A = entries[i].Offset;
+				case IfdEntry.ColorMap:
+					state.ColorMapOffset = entries[i].ValueOffset;
 					break;
-				case 322:
-					if (entries[i].ItemCount != 1)
+				case IfdEntry.TileWidth:
+					if (entries[i].Count != 1)
 					{
-						entries[i].ItemCount = 1;
+						entries[i].Count = 1;
 						value = GetEntryValue(entries[i], byteOrder, stream, state);
 					}
-					if (value != state.int_3)
+					if (value != state.Width)
 					{
-						state.H = 1;
+						state.PageStrip = 1;
 					}
-					state.int_3 = value;
+					state.Width = value;
 					break;
-				case 324:
-					state.b_0 = entries[i];
-					state.int_5 = value;
+				case IfdEntry.TileOffsets:
+					state.StripOffsetsEntry = entries[i];
+					state.StripOffsetsValue = value;
 					break;
 				case 347:
-					state.K = entries[i].Offset;
+					state.JpegTables = entries[i].ValueOffset;
 					break;
-				case 513:
-					state.E = value;
+				case IfdEntry.JpegInterchangeFormat:
+					state.JpegInterchangeFormat = value;
 					break;
-				case 519:
-					state.f = entries[i].Offset;
+				case IfdEntry.JpegQTables:
+					state.JpegQTables = entries[i].ValueOffset;
 					break;
-				case 520:
-					state.F = entries[i].Offset;
+				case IfdEntry.JpegDCTables:
+					state.JpegDCTables = entries[i].ValueOffset;
 					break;
-				case 521:
-					state.g = entries[i].Offset;
+				case IfdEntry.JpegACTables:
+					state.JpegACTables = entries[i].ValueOffset;
 					break;
-				case 530:
-					state.G = value;
+				case IfdEntry.YCbCrSubSampling:
+					state.YCbCrSubSampling = value;
 					break;
 				}
 			}
-			if (state.int_10 == 3 || state.int_10 == 4 || state.int_10 == 2 || state.int_10 == 45)
+			if (state.Compression == IfdEntry.CompressionCcittFax3 || state.Compression == IfdEntry.CompressionCcittFax4 || state.Compression == IfdEntry.CompressionCcittRle || state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
-				state.a ^= 1;
+				state.Photometric ^= 1;
 			}
 			if (units == 3)
 			{
-				state.b = (int)(state.b * 2.567);
-				state.B = (int)(state.B * 2.567);
+				state.XResolution = (int)(state.XResolution * 2.567);
+				state.YResolution = (int)(state.YResolution * 2.567);
 			}
-			if (state.b_0.ItemCount == 1 || state.int_4 < 0)
+			if (state.StripOffsetsEntry.Count == 1 || state.RowsPerStrip < 0)
 			{
-				if (state.int_4 < state.int_2)
+				if (state.RowsPerStrip < state.Height)
 				{
-					state.int_4 = state.int_2;
+					state.RowsPerStrip = state.Height;
 				}
 			}
 			return 0;
 		}
 
-		private static int GetEntryValue(NativeCodes entry, short byteOrder, ByteStream stream, DecodeState state)
+		private static int GetEntryValue(IfdEntry entry, short byteOrder, ByteStream stream, TiffPageState state)
 		{
-			switch (entry.SecondaryState)
+			switch (entry.FieldType)
 			{
-			case 1:
-				if (entry.ItemCount <= 4)
+			case IfdEntry.TypeByte:
+				if (entry.Count <= 4)
 				{
-					return entry.Offset >> 24 & 255;
+					return entry.ValueOffset >> 24 & 255;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				return stream.method_3() & 255;
-			case 2:
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
+				return stream.ReadByte() & 255;
+			case IfdEntry.TypeAscii:
 			{
-				if (entry.ItemCount <= 4)
+				if (entry.Count <= 4)
 				{
-					return entry.Offset;
+					return entry.ValueOffset;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				int value = stream.J();
-				value = ToHostInt32(value, state.short_0);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
+				int value = stream.ReadInt32();
+				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
-			case 3:
+			case IfdEntry.TypeShort:
 			{
-				if (entry.ItemCount == 2)
+				if (entry.Count == 2)
 				{
-					return entry.Offset >> 16 & 65535;
+					return entry.ValueOffset >> 16 & 65535;
 				}
-				if (entry.ItemCount <= 1)
+				if (entry.Count <= 1)
 				{
-					short high = (short)(entry.Offset >> 16 & 65535);
+					short high = (short)(entry.ValueOffset >> 16 & 65535);
 					return high & 65535;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				short value = stream.method_6();
-				value = ToHostInt16(value, state.short_0);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
+				short value = stream.ReadInt16();
+				value = ToHostInt16(value, state.ByteOrder);
 				return value & 65535;
 			}
-			case 4:
+			case IfdEntry.TypeLong:
 			{
-				if (entry.ItemCount == 1)
+				if (entry.Count == 1)
 				{
-					return entry.Offset;
+					return entry.ValueOffset;
 				}
-				stream.method_0(entry.Offset + state.int_1);
-				int value = stream.J();
-				value = ToHostInt32(value, state.short_0);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
+				int value = stream.ReadInt32();
+				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
-			case 5:
+			case IfdEntry.TypeRational:
 			{
-				stream.method_0(entry.Offset + state.int_1);
-				int value = stream.J();
-				value = ToHostInt32(value, state.short_0);
+				stream.Seek(entry.ValueOffset + state.BaseOffset);
+				int value = stream.ReadInt32();
+				value = ToHostInt32(value, state.ByteOrder);
 				return value;
 			}
 			default:
@@ -735,35 +721,35 @@ namespace Imaging.Tiff
 			}
 		}
 
-		private static void FillHeader(DecodeState state, GifHeader header)
+		private static void FillHeader(TiffPageState state, GifHeader header)
 		{
-			if (state.int_2 == 0 && state.int_3 == 1728)
+			if (state.Height == 0 && state.Width == 1728)
 			{
-				if (state.int_4 == 0)
+				if (state.RowsPerStrip == 0)
 				{
-					state.int_4 = 1045;
+					state.RowsPerStrip = 1045;
 				}
-				state.int_2 = 1045;
+				state.Height = 1045;
 			}
-			if (state.int_9 == 0 && (state.int_10 == 2 || state.int_10 == 3 || state.int_10 == 4 || state.int_10 == 45))
+			if (state.BitsPerSample == 0 && (state.Compression == IfdEntry.CompressionCcittRle || state.Compression == IfdEntry.CompressionCcittFax3 || state.Compression == IfdEntry.CompressionCcittFax4 || state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional))
 			{
-				state.int_9 = 1;
+				state.BitsPerSample = 1;
 			}
 			header.Size = 40u;
-			header.Width = (uint)state.int_3;
-			header.Height = (uint)state.int_2;
+			header.Width = (uint)state.Width;
+			header.Height = (uint)state.Height;
 			header.Planes = 1;
 			header.Compression = 0u;
-			if (state.int_8 == 0)
+			if (state.SamplesPerPixel == 0)
 			{
-				state.int_8 = 1;
+				state.SamplesPerPixel = 1;
 			}
-			header.BitsPerPixel = (ushort)(state.int_9 * state.int_8);
-			if (state.int_8 == 2)
+			header.BitsPerPixel = (ushort)(state.BitsPerSample * state.SamplesPerPixel);
+			if (state.SamplesPerPixel == 2)
 			{
-				header.BitsPerPixel = (ushort)state.int_9;
+				header.BitsPerPixel = (ushort)state.BitsPerSample;
 			}
-			if (header.BitsPerPixel == 32 || state.int_8 == 3 || header.BitsPerPixel == 64 || state.int_8 == 4)
+			if (header.BitsPerPixel == 32 || state.SamplesPerPixel == 3 || header.BitsPerPixel == 64 || state.SamplesPerPixel == 4)
 			{
 				header.BitsPerPixel = 24;
 			}
@@ -771,114 +757,114 @@ namespace Imaging.Tiff
 			{
 				header.BitsPerPixel = 4;
 			}
-			else if (header.BitsPerPixel == 12 && state.int_8 == 1)
+			else if (header.BitsPerPixel == 12 && state.SamplesPerPixel == 1)
 			{
 				header.BitsPerPixel = 8;
 			}
-			else if (header.BitsPerPixel == 16 && state.int_8 == 1)
+			else if (header.BitsPerPixel == 16 && state.SamplesPerPixel == 1)
 			{
 				header.BitsPerPixel = 8;
 			}
-			else if (state.int_8 >= 5)
+			else if (state.SamplesPerPixel >= 5)
 			{
 				header.BitsPerPixel = 24;
 			}
 			header.ImageSize = (uint)(RowMath.GetStride((int)header.Width, (short)header.BitsPerPixel) * (long)(ulong)header.Height);
-			header.XResolution = (uint)state.b;
-			header.YResolution = (uint)state.B;
+			header.XResolution = (uint)state.XResolution;
+			header.YResolution = (uint)state.YResolution;
 			header.ColorsUsed = 0u;
 			header.ColorsImportant = 0u;
-			state.h = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
+			state.RowStride = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 		}
 
-		private static int SeekToStrip(ByteStream stream, int strip, DecodeState state)
+		private static int SeekToStrip(ByteStream stream, int strip, TiffPageState state)
 		{
-			if (state.H != 0)
+			if (state.PageStrip != 0)
 			{
-				strip = state.H;
+				strip = state.PageStrip;
 			}
-			if (state.b_0.ItemCount == 1 && state.b_0.SecondaryState == 4)
+			if (state.StripOffsetsEntry.Count == 1 && state.StripOffsetsEntry.FieldType == IfdEntry.TypeLong)
 			{
-				stream.method_0(state.b_0.Offset + state.int_1);
-				return state.b_0.Offset;
+				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
+				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.b_0.ItemCount <= 4 && state.b_0.SecondaryState == 1)
+			if (state.StripOffsetsEntry.Count <= 4 && state.StripOffsetsEntry.FieldType == IfdEntry.TypeByte)
 			{
-				stream.method_0(state.b_0.Offset + state.int_1);
-				return state.b_0.Offset;
+				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
+				return state.StripOffsetsEntry.ValueOffset;
 			}
-			if (state.b_0.ItemCount <= 2 && state.b_0.SecondaryState == 3)
+			if (state.StripOffsetsEntry.Count <= 2 && state.StripOffsetsEntry.FieldType == IfdEntry.TypeShort)
 			{
 				int offset;
 				if (strip == 0)
 				{
-					offset = state.b_0.Offset >> 16 & 65535;
+					offset = state.StripOffsetsEntry.ValueOffset >> 16 & 65535;
 				}
 				else
 				{
-					offset = state.b_0.Offset & 65535;
+					offset = state.StripOffsetsEntry.ValueOffset & 65535;
 				}
-				stream.method_0(offset + state.int_1);
+				stream.Seek(offset + state.BaseOffset);
 				return offset;
 			}
-			if (state.int_0 == null)
+			if (state.StripOffsets == null)
 			{
-				if (state.b_0.ItemCount < 0 || state.b_0.ItemCount > int.MaxValue - 200)
+				if (state.StripOffsetsEntry.Count < 0 || state.StripOffsetsEntry.Count > int.MaxValue - 200)
 				{
 					return -1;
 				}
-				state.int_0 = new int[state.b_0.ItemCount + 200];
-				if (state.int_0 == null)
+				state.StripOffsets = new int[state.StripOffsetsEntry.Count + 200];
+				if (state.StripOffsets == null)
 				{
 					return -1;
 				}
-				stream.method_0(state.b_0.Offset + state.int_1);
-				for (int i = 0; i < state.b_0.ItemCount; i++)
+				stream.Seek(state.StripOffsetsEntry.ValueOffset + state.BaseOffset);
+				for (int i = 0; i < state.StripOffsetsEntry.Count; i++)
 				{
-					if (state.b_0.SecondaryState == 3)
+					if (state.StripOffsetsEntry.FieldType == IfdEntry.TypeShort)
 					{
-						state.int_0[i] = ToHostInt16(stream.method_6(), state.short_0) & 65535;
+						state.StripOffsets[i] = ToHostInt16(stream.ReadInt16(), state.ByteOrder) & 65535;
 					}
 					else
 					{
-						state.int_0[i] = ToHostInt32(stream.J(), state.short_0);
+						state.StripOffsets[i] = ToHostInt32(stream.ReadInt32(), state.ByteOrder);
 					}
 				}
 			}
-			if (strip < 0 || strip >= state.int_0.Length)
+			if (strip < 0 || strip >= state.StripOffsets.Length)
 			{
 				return -1;
 			}
-			int stripOffset = state.int_0[strip];
-			stream.method_0(stripOffset + state.int_1);
+			int stripOffset = state.StripOffsets[strip];
+			stream.Seek(stripOffset + state.BaseOffset);
 			return stripOffset;
 		}
 
-		private static int ReadUncompressed(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadUncompressed(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int readSize = 0;
 			int rowsPerRead = 0;
 			int rowBytes;
 			int planes;
-			if (state.C == 2)
+			if (state.PlanarConfiguration == 2)
 			{
-				rowBytes = (state.int_3 * state.int_9 + 7) / 8;
-				planes = state.int_8;
+				rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
+				planes = state.SamplesPerPixel;
 			}
 			else
 			{
-				if (state.G == 0)
+				if (state.YCbCrSubSampling == 0)
 				{
-					rowBytes = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
+					rowBytes = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
 				}
 				else
 				{
-					rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+					rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 					rowBytes *= 2;
 				}
 				planes = 1;
 			}
-			int height = state.int_2;
+			int height = state.Height;
 			int bufferSize;
 			if (rowBytes > 300000)
 			{
@@ -898,15 +884,15 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			if (state.int_4 >= height)
+			if (state.RowsPerStrip >= height)
 			{
 				readSize = bufferSize / rowBytes * rowBytes;
 				rowsPerRead = bufferSize / rowBytes;
 			}
-			else if (state.int_4 * rowBytes < bufferSize)
+			else if (state.RowsPerStrip * rowBytes < bufferSize)
 			{
-				readSize = state.int_4 * rowBytes;
-				rowsPerRead = state.int_4;
+				readSize = state.RowsPerStrip * rowBytes;
+				rowsPerRead = state.RowsPerStrip;
 			}
 			else
 			{
@@ -916,11 +902,11 @@ namespace Imaging.Tiff
 			int strip = -1;
 			while (planes-- != 0)
 			{
-				if (state.int_4 != height || strip == -1 || state.C == 2)
+				if (state.RowsPerStrip != height || strip == -1 || state.PlanarConfiguration == 2)
 				{
 					strip++;
 					SeekToStrip(stream, strip, state);
-					if (stream.method_11(buffer, 0, readSize) == 0)
+					if (stream.Read(buffer, 0, readSize) == 0)
 					{
 						return 12;
 					}
@@ -932,19 +918,19 @@ namespace Imaging.Tiff
 				{
 					for (int j = 0; j < rowsPerRead; j++)
 					{
-						if (y >= height || rowsInStrip >= state.int_4)
+						if (y >= height || rowsInStrip >= state.RowsPerStrip)
 						{
 							break;
 						}
-						if (state.c == 2)
+						if (state.FillOrder == 2)
 						{
-							for (int k = 0; k < state.h; k++)
+							for (int k = 0; k < state.RowStride; k++)
 							{
-								buffer[offset + k] = StripCodec.smethod_6(buffer[offset + k]);
+								buffer[offset + k] = StripCodec.ReverseBits(buffer[offset + k]);
 							}
 						}
 						Array.Copy(buffer, offset, row, 0, rowBytes);
-						int result = PostProcessRow(row, y, state.h, frame, state);
+						int result = PostProcessRow(row, y, state.RowStride, frame, state);
 						if (result < 0)
 						{
 							buffer = null;
@@ -954,20 +940,20 @@ namespace Imaging.Tiff
 						y++;
 						rowsInStrip++;
 					}
-					if (rowsInStrip >= state.int_4)
+					if (rowsInStrip >= state.RowsPerStrip)
 					{
 						if (y != height)
 						{
 							strip++;
 							SeekToStrip(stream, strip, state);
-							stream.method_11(buffer, 0, readSize);
+							stream.Read(buffer, 0, readSize);
 						}
 						rowsInStrip = 0;
 						offset = 0;
 					}
 					else
 					{
-						if (stream.method_11(buffer, 0, readSize) == 0 && y < height)
+						if (stream.Read(buffer, 0, readSize) == 0 && y < height)
 						{
 							return -12;
 						}
@@ -979,14 +965,14 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int ReadStreamCoded(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadStreamCoded(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int[] consumed = new int[1];
 			DecoderState decoder = new DecoderState();
 			int maxWidth = int.MaxValue;
 			int maxHeight = int.MaxValue;
 			byte prefixLength = 0;
-			int rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+			int rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 			int bufferSize;
 			if (rowBytes > 300000)
 			{
@@ -1001,10 +987,10 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			stream.method_0(0L);
+			stream.Seek(0L);
 			int[] tagValue = new int[1];
 			int found = ReadTagValue(stream, 34750, tagValue, buffer, 20, 0);
-			stream.method_0(0L);
+			stream.Seek(0L);
 			if (found < 0)
 			{
 				found = ReadTagValue(stream, 33431, tagValue, buffer, 20, 0);
@@ -1017,25 +1003,25 @@ namespace Imaging.Tiff
 			{
 				prefixLength = 20;
 			}
-			state.int_6 += prefixLength;
+			state.StripByteCounts += prefixLength;
 			SeekToStrip(stream, 0, state);
 			int total = 0;
-			global::LzwDecoder.smethod_24(decoder);
-			global::LzwDecoder.smethod_25(decoder, maxWidth, maxHeight);
+			JbigCoder.InitDecoder(decoder);
+			JbigCoder.SetMaxSize(decoder, maxWidth, maxHeight);
 			int status = 2;
 			for (;;)
 			{
-				int read = stream.method_11(buffer, prefixLength, bufferSize - prefixLength);
+				int read = stream.Read(buffer, prefixLength, bufferSize - prefixLength);
 				if (read <= 0)
 				{
 					return -12;
 				}
 				read += prefixLength;
 				prefixLength = 0;
-				if (read + total > state.int_6)
+				if (read + total > state.StripByteCounts)
 				{
-					read = state.int_6 - total;
-					total = state.int_6;
+					read = state.StripByteCounts - total;
+					total = state.StripByteCounts;
 				}
 				else
 				{
@@ -1044,20 +1030,20 @@ namespace Imaging.Tiff
 				consumed[0] = 0;
 				while (read > 0 && (status == 2 || status == 0))
 				{
-					status = global::LzwDecoder.smethod_28(decoder, buffer, read, consumed);
+					status = JbigCoder.DecodeChunk(decoder, buffer, read, consumed);
 					read -= consumed[0];
 				}
-				if ((status != 2 && status != 0) || total >= state.int_6)
+				if ((status != 2 && status != 0) || total >= state.StripByteCounts)
 				{
 					break;
 				}
 			}
-			byte[] decoded = global::LzwDecoder.smethod_29(decoder, 0);
-			for (int y = 0; y < state.int_2; y++)
+			byte[] decoded = JbigCoder.GetImage(decoder, 0);
+			for (int y = 0; y < state.Height; y++)
 			{
-				if (state.int_9 == 2)
+				if (state.BitsPerSample == 2)
 				{
-					if (y < state.int_2 - 1)
+					if (y < state.Height - 1)
 					{
 						Array.Copy(decoded, rowBytes / 2 * y, buffer, 0, rowBytes);
 					}
@@ -1073,12 +1059,12 @@ namespace Imaging.Tiff
 					return result;
 				}
 			}
-			global::LzwDecoder.smethod_30(decoder);
+			JbigCoder.FreeDecoder(decoder);
 			buffer = null;
 			return 0;
 		}
 
-		private static int ReadPackBits(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadPackBits(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			int readSize = 0;
 			byte[] buffer = new byte[300200];
@@ -1091,19 +1077,19 @@ namespace Imaging.Tiff
 			{
 				return -1;
 			}
-			int height = state.int_2;
-			int rowBytes = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-			if (state.C == 2)
+			int height = state.Height;
+			int rowBytes = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+			if (state.PlanarConfiguration == 2)
 			{
-				if (state.int_8 == 3)
+				if (state.SamplesPerPixel == 3)
 				{
 					height *= 3;
 				}
-				if (state.int_8 == 4)
+				if (state.SamplesPerPixel == 4)
 				{
 					height *= 4;
 				}
-				rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+				rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 			}
 			readSize = 300000;
 			int y = 0;
@@ -1111,7 +1097,7 @@ namespace Imaging.Tiff
 			int offset = 0;
 			int rowsInStrip = 0;
 			SeekToStrip(stream, 0, state);
-			int read = stream.method_11(buffer, 0, 300000);
+			int read = stream.Read(buffer, 0, 300000);
 			if (read == 0)
 			{
 				return -12;
@@ -1126,9 +1112,9 @@ namespace Imaging.Tiff
 						return -12;
 					}
 					int code = buffer[offset++] & 255;
-					if (state.c == 2)
+					if (state.FillOrder == 2)
 					{
-						code = StripCodec.smethod_6((byte)code) & 255;
+						code = StripCodec.ReverseBits((byte)code) & 255;
 					}
 					if ((code & 128) == 0)
 					{
@@ -1137,11 +1123,11 @@ namespace Imaging.Tiff
 						{
 							return -12;
 						}
-						if (state.c == 2)
+						if (state.FillOrder == 2)
 						{
 							for (int k = 0; k < code; k++)
 							{
-								row[column + k] = StripCodec.smethod_6(buffer[offset + k]);
+								row[column + k] = StripCodec.ReverseBits(buffer[offset + k]);
 							}
 						}
 						else
@@ -1180,11 +1166,11 @@ namespace Imaging.Tiff
 				}
 				y++;
 				rowsInStrip++;
-				if (rowsInStrip >= state.int_4)
+				if (rowsInStrip >= state.RowsPerStrip)
 				{
 					strip++;
 					SeekToStrip(stream, strip, state);
-					stream.method_11(buffer, 0, readSize);
+					stream.Read(buffer, 0, readSize);
 					rowsInStrip = 0;
 					offset = 0;
 				}
@@ -1196,7 +1182,7 @@ namespace Imaging.Tiff
 						return -12;
 					}
 					Array.Copy(buffer, offset, buffer, 0, remaining);
-					stream.method_11(buffer, remaining, readSize - remaining);
+					stream.Read(buffer, remaining, readSize - remaining);
 					offset = 0;
 				}
 			}
@@ -1205,21 +1191,21 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int ReadFaxStrips(DecodeState state, ByteStream stream, int compression, GifFrame frame)
+		private static int ReadFaxStrips(TiffPageState state, ByteStream stream, int compression, GifFrame frame)
 		{
 			byte[] buffer = new byte[300300];
 			if (buffer == null)
 			{
 				return -1;
 			}
-			int height = state.int_2;
+			int height = state.Height;
 			int y = 0;
 			int strip = 0;
 			SeekToStrip(stream, 0, state);
 			int rows;
-			if (state.int_4 < state.int_2 && state.int_4 != -2)
+			if (state.RowsPerStrip < state.Height && state.RowsPerStrip != -2)
 			{
-				rows = state.int_4;
+				rows = state.RowsPerStrip;
 			}
 			else
 			{
@@ -1228,17 +1214,17 @@ namespace Imaging.Tiff
 			int result = 0;
 			while (y < height)
 			{
-				if (compression == 4)
+				if (compression == IfdEntry.CompressionCcittFax4)
 				{
-					result = StripCodec.smethod_0(buffer, rows, y, state, stream, frame);
+					result = StripCodec.DecodeG4(buffer, rows, y, state, stream, frame);
 				}
-				else if (compression == 45)
+				else if (compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 				{
-					result = StripCodec.smethod_7(buffer, rows, y, state, stream, frame);
+					result = StripCodec.DecodeG3TwoDimensional(buffer, rows, y, state, stream, frame);
 				}
 				else
 				{
-					result = StripCodec.smethod_1(buffer, rows, y, state, stream, frame);
+					result = StripCodec.DecodeG3(buffer, rows, y, state, stream, frame);
 				}
 				if (result < 0)
 				{
@@ -1250,7 +1236,7 @@ namespace Imaging.Tiff
 				SeekToStrip(stream, strip, state);
 				if (height - y > rows)
 				{
-					rows = state.int_4;
+					rows = state.RowsPerStrip;
 				}
 				else
 				{
@@ -1261,29 +1247,29 @@ namespace Imaging.Tiff
 			return result;
 		}
 
-		private static int ReadLzwStrips(DecodeState state, ByteStream stream, GifFrame frame)
+		private static int ReadLzwStrips(TiffPageState state, ByteStream stream, GifFrame frame)
 		{
 			byte[] buffer = new byte[301000];
 			if (buffer == null)
 			{
 				return -1;
 			}
-			int height = state.int_2;
-			int rowBytes = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-			if (state.C == 2)
+			int height = state.Height;
+			int rowBytes = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+			if (state.PlanarConfiguration == 2)
 			{
-				if (state.int_8 == 3)
+				if (state.SamplesPerPixel == 3)
 				{
 					height *= 3;
 				}
-				if (state.int_8 == 4)
+				if (state.SamplesPerPixel == 4)
 				{
 					height *= 4;
 				}
-				rowBytes = (state.int_3 * state.int_9 + 7) / 8;
+				rowBytes = (state.Width * state.BitsPerSample + 7) / 8;
 			}
 			byte[] rows;
-			if (state.int_9 == 1)
+			if (state.BitsPerSample == 1)
 			{
 				rows = new byte[rowBytes * 10];
 			}
@@ -1299,26 +1285,26 @@ namespace Imaging.Tiff
 			int strip = 0;
 			int rowInPlane = 0;
 			SeekToStrip(stream, 0, state);
-			int status = LzwDecoder2.InitTable(state);
+			int status = LzwStripDecoder.InitTable(state);
 			if (status < 0)
 			{
 				return status;
 			}
 			int count;
-			if (state.int_4 >= state.int_2)
+			if (state.RowsPerStrip >= state.Height)
 			{
-				count = state.int_2;
+				count = state.Height;
 			}
 			else
 			{
-				count = state.int_4;
+				count = state.RowsPerStrip;
 			}
 			while (y < height)
 			{
-				LzwDecoder2.Decode(stream, buffer, y, rowBytes, rows, count, frame, state);
+				LzwStripDecoder.Decode(stream, buffer, y, rowBytes, rows, count, frame, state);
 				y += count;
 				rowInPlane += count;
-				if (rowInPlane == state.int_2)
+				if (rowInPlane == state.Height)
 				{
 					rowInPlane = 0;
 				}
@@ -1327,13 +1313,13 @@ namespace Imaging.Tiff
 				{
 					SeekToStrip(stream, strip, state);
 				}
-				if (state.int_2 - rowInPlane > count)
+				if (state.Height - rowInPlane > count)
 				{
-					count = state.int_4;
+					count = state.RowsPerStrip;
 				}
 				else
 				{
-					count = state.int_2 - rowInPlane;
+					count = state.Height - rowInPlane;
 				}
 			}
 			rows = null;
@@ -1341,61 +1327,61 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static int ReadJpegStrips(DecodeState state, ByteStream stream, GifFrame frame, int byteOrder)
+		private static int ReadJpegStrips(TiffPageState state, ByteStream stream, GifFrame frame, int byteOrder)
 		{
-			int stripCount = (state.int_2 + state.int_4 - 1) / state.int_4;
+			int stripCount = (state.Height + state.RowsPerStrip - 1) / state.RowsPerStrip;
 			int[] sizes = new int[stripCount * 4 + 1000];
-			stream.method_0(state.int_6 + state.int_1);
-			if (state.int_7 == 3)
+			stream.Seek(state.StripByteCounts + state.BaseOffset);
+			if (state.StripByteCountsType == IfdEntry.TypeShort)
 			{
 				for (int i = 0; i < stripCount; i++)
 				{
-					sizes[i] = ToHostInt16(stream.method_6(), (short)byteOrder) & 65535;
+					sizes[i] = ToHostInt16(stream.ReadInt16(), (short)byteOrder) & 65535;
 				}
 			}
 			else
 			{
 				for (int i = 0; i < stripCount; i++)
 				{
-					sizes[i] = ToHostInt32(stream.J(), (short)byteOrder);
+					sizes[i] = ToHostInt32(stream.ReadInt32(), (short)byteOrder);
 				}
 			}
 			// Each strip is a JPEG stream of its own: it is decoded as 24-bit rows into stripFrame
 			// and its rows are copied into the page from row y, one byte of three for gray pages.
 			GifFrame stripFrame = new GifFrame();
-			int height = state.int_2;
-			int stride = RowMath.GetStride(state.int_3, state.int_9 * state.int_8);
-			byte[] decoded = new byte[RowMath.GetStride(state.int_3, 24)];
+			int height = state.Height;
+			int stride = RowMath.GetStride(state.Width, state.BitsPerSample * state.SamplesPerPixel);
+			byte[] decoded = new byte[RowMath.GetStride(state.Width, 24)];
 			byte[] row = new byte[stride];
 			int y = 0;
 			int strip = 0;
 			SeekToStrip(stream, 0, state);
 			int rows;
-			if (state.int_4 >= state.int_2)
+			if (state.RowsPerStrip >= state.Height)
 			{
 				rows = height;
 			}
 			else
 			{
-				rows = state.int_4;
+				rows = state.RowsPerStrip;
 			}
 			while (y < height)
 			{
-				if (state.a == 2)
+				if (state.Photometric == IfdEntry.PhotometricRgb)
 				{
-					state.K = -state.K;
+					state.JpegTables = -state.JpegTables;
 				}
-				if (state.K != 0)
+				if (state.JpegTables != 0)
 				{
-					SupplementalCodec.smethod_1(state.K, stream);
+					SupplementalCodec.ReadTables(state.JpegTables, stream);
 				}
 				if (sizes[strip] < 0 || sizes[strip] > int.MaxValue - 1000)
 				{
 					return -12;
 				}
 				byte[] data = new byte[sizes[strip] + 1000];
-				stream.method_11(data, 0, sizes[strip]);
-				int result = SupplementalCodec.smethod_2(stripFrame, new ByteStream(new MemoryStream(data, 0, sizes[strip])), 0);
+				stream.Read(data, 0, sizes[strip]);
+				int result = SupplementalCodec.Decode(stripFrame, new ByteStream(new MemoryStream(data, 0, sizes[strip])), 0);
 				if (result < 0)
 				{
 					return result;
@@ -1403,9 +1389,9 @@ namespace Imaging.Tiff
 				for (int r = 0; r < rows; r++)
 				{
 					stripFrame.ReadRow(decoded, r, decoded.Length);
-					for (int x = 0; x < state.int_3 * state.int_8; x++)
+					for (int x = 0; x < state.Width * state.SamplesPerPixel; x++)
 					{
-						row[x] = decoded[x * 3 / state.int_8];
+						row[x] = decoded[x * 3 / state.SamplesPerPixel];
 					}
 					frame.WriteRow(row, y + r, stride);
 				}
@@ -1414,7 +1400,7 @@ namespace Imaging.Tiff
 				SeekToStrip(stream, strip, state);
 				if (height - y > rows)
 				{
-					rows = state.int_4;
+					rows = state.RowsPerStrip;
 				}
 				else
 				{
@@ -1424,47 +1410,47 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int PostProcessRow(byte[] row, int rowIndex, int width, GifFrame frame, DecodeState state)
+		internal static int PostProcessRow(byte[] row, int rowIndex, int width, GifFrame frame, TiffPageState state)
 		{
-			if (state.int_10 == 2 || state.int_10 == 3 || state.int_10 == 4 || state.int_10 == 45)
+			if (state.Compression == IfdEntry.CompressionCcittRle || state.Compression == IfdEntry.CompressionCcittFax3 || state.Compression == IfdEntry.CompressionCcittFax4 || state.Compression == IfdEntry.CompressionCcittFax3TwoDimensional)
 			{
 				return frame.WriteRow(row, rowIndex, width);
 			}
-			width = AlignedRowSize(state.int_3, state.int_9);
-			if (state.C == 2)
+			width = AlignedRowSize(state.Width, state.BitsPerSample);
+			if (state.PlanarConfiguration == 2)
 			{
 				if (state.Planes == null)
 				{
-					state.Planes = new byte[width * state.int_2 * state.int_8];
+					state.Planes = new byte[width * state.Height * state.SamplesPerPixel];
 				}
 				Array.Copy(row, 0, state.Planes, width * state.PlaneRows++, width);
 				return 0;
 			}
-			if (state.a == 0)
+			if (state.Photometric == IfdEntry.PhotometricWhiteIsZero)
 			{
-				int byteCount = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-				if (state.int_9 == 1)
+				int byteCount = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+				if (state.BitsPerSample == 1)
 				{
 					for (int i = 0; i != byteCount; i++)
 					{
 						row[i] ^= 255;
 					}
 				}
-				else if (state.int_9 == 4)
+				else if (state.BitsPerSample == 4)
 				{
 					for (int i = 0; i != byteCount; i++)
 					{
-						row[i] = state.byte_0[row[i]];
+						row[i] = state.NibbleInversion[row[i]];
 					}
 				}
-				else if (state.int_9 * state.int_8 == 8)
+				else if (state.BitsPerSample * state.SamplesPerPixel == 8)
 				{
 					for (int i = 0; i != byteCount; i++)
 					{
 						row[i] = (byte)(255 - row[i]);
 					}
 				}
-				else if (state.int_9 * state.int_8 == 24)
+				else if (state.BitsPerSample * state.SamplesPerPixel == 24)
 				{
 					for (int i = 0; i < byteCount; i++)
 					{
@@ -1472,19 +1458,19 @@ namespace Imaging.Tiff
 					}
 				}
 			}
-			if (state.d == 2)
+			if (state.Predictor == 2)
 			{
-				for (int i = state.int_8; i < state.int_8 * state.int_3; i++)
+				for (int i = state.SamplesPerPixel; i < state.SamplesPerPixel * state.Width; i++)
 				{
-					row[i] = (byte)(row[i] + row[i - state.int_8]);
+					row[i] = (byte)(row[i] + row[i - state.SamplesPerPixel]);
 				}
 			}
-			if (state.int_8 >= 3)
+			if (state.SamplesPerPixel >= 3)
 			{
-				int byteCount = (state.int_3 * state.int_9 * state.int_8 + 7) / 8;
-				if (state.a == 5)
+				int byteCount = (state.Width * state.BitsPerSample * state.SamplesPerPixel + 7) / 8;
+				if (state.Photometric == IfdEntry.PhotometricSeparated)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					int target = 0;
 					int source = 0;
 					while (source < byteCount)
@@ -1493,7 +1479,7 @@ namespace Imaging.Tiff
 						int magenta;
 						int yellow;
 						int black;
-						if (state.int_9 == 8)
+						if (state.BitsPerSample == 8)
 						{
 							cyan = row[source] & 255;
 							magenta = row[source + 1] & 255;
@@ -1506,21 +1492,21 @@ namespace Imaging.Tiff
 							magenta = row[source + 2] & 255;
 							yellow = row[source + 4] & 255;
 							black = row[source + 6] & 255;
-							source += state.int_8;
+							source += state.SamplesPerPixel;
 						}
 						row[target] = yellow + black < 255 ? (byte)(255 - (yellow + black)) : (byte)0;
 						row[target + 1] = magenta + black < 255 ? (byte)(255 - (magenta + black)) : (byte)0;
 						row[target + 2] = cyan + black < 255 ? (byte)(255 - (cyan + black)) : (byte)0;
 						target += 3;
-						source += state.int_8;
+						source += state.SamplesPerPixel;
 					}
 				}
-				else if (state.a == 6)
+				else if (state.Photometric == IfdEntry.PhotometricYCbCr)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					byte[] output = new byte[width + 100];
 					int target = 0;
-					for (int source = 0; source < state.int_3 * 2; source += 4)
+					for (int source = 0; source < state.Width * 2; source += 4)
 					{
 						byte luma0 = row[source];
 						byte luma1 = row[source + 1];
@@ -1591,17 +1577,17 @@ namespace Imaging.Tiff
 					output = null;
 					return result;
 				}
-				else if (state.a == 8)
+				else if (state.Photometric == IfdEntry.PhotometricCieLab)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					for (int i = 0; i < byteCount; i += 3)
 					{
 						LabToBgr(row, i);
 					}
 				}
-				else if (state.int_9 == 8)
+				else if (state.BitsPerSample == 8)
 				{
-					if (state.int_8 == 3)
+					if (state.SamplesPerPixel == 3)
 					{
 						for (int i = 0; i < byteCount; i += 3)
 						{
@@ -1610,7 +1596,7 @@ namespace Imaging.Tiff
 							row[i] = swap;
 						}
 					}
-					else if (state.int_8 == 5)
+					else if (state.SamplesPerPixel == 5)
 					{
 						int target = 0;
 						for (int i = 0; i < byteCount; i += 5)
@@ -1624,7 +1610,7 @@ namespace Imaging.Tiff
 							target += 3;
 						}
 					}
-					else if (state.int_8 == 4)
+					else if (state.SamplesPerPixel == 4)
 					{
 						int target = 0;
 						for (int i = 0; i < byteCount; i += 4)
@@ -1638,11 +1624,11 @@ namespace Imaging.Tiff
 						}
 					}
 				}
-				else if (state.int_9 == 4)
+				else if (state.BitsPerSample == 4)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					byte[] output = new byte[width + 100];
-					if (state.int_8 == 4)
+					if (state.SamplesPerPixel == 4)
 					{
 						int target = 0;
 						int source = 0;
@@ -1675,9 +1661,9 @@ namespace Imaging.Tiff
 					output = null;
 					return result;
 				}
-				else if (state.int_9 == 1)
+				else if (state.BitsPerSample == 1)
 				{
-					width = AlignedRowSize(state.int_3, 24);
+					width = AlignedRowSize(state.Width, 24);
 					byte[] output = new byte[width + 100];
 					int target = 0;
 					int source = 0;
@@ -1724,23 +1710,23 @@ namespace Imaging.Tiff
 					return result;
 				}
 			}
-			if (state.int_9 == 16 || state.int_9 == 12)
+			if (state.BitsPerSample == 16 || state.BitsPerSample == 12)
 			{
-				width = AlignedRowSize(state.int_3, 24);
+				width = AlignedRowSize(state.Width, 24);
 				byte[] output = new byte[width + 100];
-				if (state.int_8 == 1)
+				if (state.SamplesPerPixel == 1)
 				{
-					int source = state.short_0 == 18761 ? 1 : 0;
-					for (int x = 0; x < state.int_3; x++)
+					int source = state.ByteOrder == TiffHeader.LittleEndianMarker ? 1 : 0;
+					for (int x = 0; x < state.Width; x++)
 					{
 						output[x] = row[source];
 						source += 2;
 					}
 				}
-				else if (state.short_0 == 18761)
+				else if (state.ByteOrder == TiffHeader.LittleEndianMarker)
 				{
 					int source = 0;
-					for (int target = 0; target < state.int_3 * 3; target += 3)
+					for (int target = 0; target < state.Width * 3; target += 3)
 					{
 						output[target + 2] = row[source + 1];
 						output[target + 1] = row[source + 3];
@@ -1751,7 +1737,7 @@ namespace Imaging.Tiff
 				else
 				{
 					int source = 0;
-					for (int target = 0; target < state.int_3 * 3; target += 3)
+					for (int target = 0; target < state.Width * 3; target += 3)
 					{
 						output[target + 2] = row[source];
 						output[target + 1] = row[source + 2];
@@ -1759,51 +1745,51 @@ namespace Imaging.Tiff
 						source += 6;
 					}
 				}
-				return frame.WriteRow(output, rowIndex, state.h);
+				return frame.WriteRow(output, rowIndex, state.RowStride);
 			}
-			if (state.int_8 == 2 && state.C == 1 && state.int_9 != 2)
+			if (state.SamplesPerPixel == 2 && state.PlanarConfiguration == 1 && state.BitsPerSample != 2)
 			{
-				for (int i = 0; i < state.int_3 * 2; i += 2)
+				for (int i = 0; i < state.Width * 2; i += 2)
 				{
 					row[i >> 1] = row[i];
 				}
 			}
 			else
 			{
-				if (state.int_9 == 2 && state.int_8 == 1 && state.int_10 == 34661)
+				if (state.BitsPerSample == 2 && state.SamplesPerPixel == 1 && state.Compression == 34661)
 				{
-					width = (state.int_3 * 4 + 7) / 8;
+					width = (state.Width * 4 + 7) / 8;
 					byte[] output = new byte[width + 100];
 					int target = 0;
-					for (int i = 0; i < state.int_3 / 8; i++)
+					for (int i = 0; i < state.Width / 8; i++)
 					{
 						output[target] = (byte)(row[i] & 128);
-						output[target] |= (byte)(row[i + state.int_3 / 8] >> 1 & 64);
+						output[target] |= (byte)(row[i + state.Width / 8] >> 1 & 64);
 						output[target] |= (byte)(row[i] >> 3 & 8);
-						output[target] |= (byte)(row[i + state.int_3 / 8] >> 4 & 4);
+						output[target] |= (byte)(row[i + state.Width / 8] >> 4 & 4);
 						output[target + 1] = (byte)(row[i] << 2 & 128);
-						output[target + 1] |= (byte)(row[i + state.int_3 / 8] << 1 & 64);
+						output[target + 1] |= (byte)(row[i + state.Width / 8] << 1 & 64);
 						output[target + 1] |= (byte)(row[i] >> 1 & 8);
-						output[target + 1] |= (byte)(row[i + state.int_3 / 8] >> 1 & 4);
+						output[target + 1] |= (byte)(row[i + state.Width / 8] >> 1 & 4);
 						output[target + 2] = (byte)(row[i] << 4 & 128);
-						output[target + 2] |= (byte)(row[i + state.int_3 / 8] << 3 & 64);
+						output[target + 2] |= (byte)(row[i + state.Width / 8] << 3 & 64);
 						output[target + 2] |= (byte)(row[i] << 1 & 8);
-						output[target + 2] |= (byte)(row[i + state.int_3 / 8] & 4);
+						output[target + 2] |= (byte)(row[i + state.Width / 8] & 4);
 						output[target + 3] = (byte)(row[i] << 6 & 128);
-						output[target + 3] |= (byte)(row[i + state.int_3 / 8] << 5 & 64);
+						output[target + 3] |= (byte)(row[i + state.Width / 8] << 5 & 64);
 						output[target + 3] |= (byte)(row[i] << 3 & 8);
-						output[target + 3] |= (byte)(row[i + state.int_3 / 8] << 2 & 4);
+						output[target + 3] |= (byte)(row[i + state.Width / 8] << 2 & 4);
 						target += 4;
 					}
-					int result = frame.WriteRow(output, rowIndex, state.h);
+					int result = frame.WriteRow(output, rowIndex, state.RowStride);
 					output = null;
 					return result;
 				}
-				if (state.int_9 == 2 && state.int_8 <= 2)
+				if (state.BitsPerSample == 2 && state.SamplesPerPixel <= 2)
 				{
 					byte[] output = new byte[width + 100];
 					int target = 0;
-					for (int i = 0; i < state.int_3 / 4; i++)
+					for (int i = 0; i < state.Width / 4; i++)
 					{
 						output[target] = (byte)(row[i] & 192);
 						output[target] |= (byte)(row[i] >> 2 & 12);
@@ -1811,23 +1797,23 @@ namespace Imaging.Tiff
 						output[target + 1] |= (byte)(row[i] << 2 & 12);
 						target += 2;
 					}
-					int result = frame.WriteRow(output, rowIndex, state.h);
+					int result = frame.WriteRow(output, rowIndex, state.RowStride);
 					output = null;
 					return result;
 				}
 			}
-			return frame.WriteRow(row, rowIndex, state.h);
+			return frame.WriteRow(row, rowIndex, state.RowStride);
 		}
 
-		private static int ReadColorMap(int colorMapOffset, GifImage image, ByteStream stream, DecodeState state)
+		private static int ReadColorMap(int colorMapOffset, GifImage image, ByteStream stream, TiffPageState state)
 		{
-			if (state.D != 0)
+			if (state.GrayResponseCurveOffset != 0)
 			{
-				stream.method_0(state.D + state.int_1);
+				stream.Seek(state.GrayResponseCurveOffset + state.BaseOffset);
 			}
 			else
 			{
-				stream.method_0(colorMapOffset + state.int_1);
+				stream.Seek(colorMapOffset + state.BaseOffset);
 			}
 			int count = 1 << image.Header.BitsPerPixel;
 			short[] values = new short[count * 3];
@@ -1837,20 +1823,20 @@ namespace Imaging.Tiff
 			}
 			for (int i = 0; i < count * 3; i++)
 			{
-				values[i] = stream.method_6();
+				values[i] = stream.ReadInt16();
 			}
-			if (state.short_0 == 18761)
+			if (state.ByteOrder == TiffHeader.LittleEndianMarker)
 			{
 				for (int i = 0; i < count * 3; i++)
 				{
 					short value = values[i];
-					values[i] = ToHostInt16(value, state.short_0);
+					values[i] = ToHostInt16(value, state.ByteOrder);
 				}
 			}
-			if (state.D != 0)
+			if (state.GrayResponseCurveOffset != 0)
 			{
 				int divisor = 2;
-				for (int k = 0; k < state.e; k++)
+				for (int k = 0; k < state.GrayResponseUnit; k++)
 				{
 					divisor = (short)(divisor * 10);
 				}
@@ -1912,21 +1898,21 @@ namespace Imaging.Tiff
 			return width;
 		}
 
-		internal static int ReadImageSize(ByteStream stream)
+		internal static int CountDirectories(ByteStream stream)
 		{
 			TiffHeader header = new TiffHeader();
-			DecodeState state = new DecodeState();
-			state.int_1 = (int)stream.method_0(0L);
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.J();
+			TiffPageState state = new TiffPageState();
+			state.BaseOffset = (int)stream.Seek(0L);
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32();
 			header.IfdOffset = ToHostInt32(header.IfdOffset, header.ByteOrder);
-			if (header.ByteOrder != 19789 && header.ByteOrder != 18761)
+			if (header.ByteOrder != TiffHeader.BigEndianMarker && header.ByteOrder != TiffHeader.LittleEndianMarker)
 			{
 				return -7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_6();
+			stream.Seek(header.IfdOffset + state.BaseOffset);
+			short entryCount = stream.ReadInt16();
 			entryCount = ToHostInt16(entryCount, header.ByteOrder);
 			if (entryCount > 550)
 			{
@@ -1937,15 +1923,15 @@ namespace Imaging.Tiff
 			{
 				capacity = 500;
 			}
-			state.short_0 = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[capacity];
+			state.ByteOrder = header.ByteOrder;
+			IfdEntry[] entries = new IfdEntry[capacity];
 			if (entries == null)
 			{
 				return -1;
 			}
 			for (int i = 0; i < capacity; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 				if (entries[i] == null)
 				{
 					return -1;
@@ -1956,22 +1942,22 @@ namespace Imaging.Tiff
 			for (;;)
 			{
 				ReadEntries(stream, entries, entryCount);
-				int nextOffset = stream.J();
+				int nextOffset = stream.ReadInt32();
 				nextOffset = ToHostInt32(nextOffset, header.ByteOrder);
 				if (previousOffset == nextOffset)
 				{
 					return pageCount + 1;
 				}
 				previousOffset = nextOffset;
-				stream.method_0(nextOffset + state.int_1);
-				entryCount = stream.method_6();
+				stream.Seek(nextOffset + state.BaseOffset);
+				entryCount = stream.ReadInt16();
 				entryCount = ToHostInt16(entryCount, header.ByteOrder);
 				if (entryCount < 5 || entryCount > 300)
 				{
 					nextOffset = 0;
 				}
 				pageCount++;
-				if (nextOffset == 0 || state.H != 0)
+				if (nextOffset == 0 || state.PageStrip != 0)
 				{
 					break;
 				}
@@ -1980,23 +1966,23 @@ namespace Imaging.Tiff
 			return pageCount;
 		}
 
-		private static int MergePlanes(DecodeState state, byte[] output, byte[] first, byte[] second, byte[] third, byte[] fourth)
+		private static int MergePlanes(TiffPageState state, byte[] output, byte[] first, byte[] second, byte[] third, byte[] fourth)
 		{
-			if (state.int_9 == 8)
+			if (state.BitsPerSample == 8)
 			{
 				int target = 0;
-				for (int i = 0; i < state.int_3; i++)
+				for (int i = 0; i < state.Width; i++)
 				{
 					output[target++] = first[i];
 					output[target++] = second[i];
 					output[target++] = third[i];
 				}
 			}
-			else if (state.int_9 == 1 && state.int_8 != 4)
+			else if (state.BitsPerSample == 1 && state.SamplesPerPixel != 4)
 			{
 				int source = 0;
 				int mask = 128;
-				for (int j = 0; j < state.int_3 * 3; j += 3)
+				for (int j = 0; j < state.Width * 3; j += 3)
 				{
 					if ((mask & first[source]) != 0)
 					{
@@ -2030,11 +2016,11 @@ namespace Imaging.Tiff
 					}
 				}
 			}
-			else if (state.int_9 == 1 && state.int_8 == 4)
+			else if (state.BitsPerSample == 1 && state.SamplesPerPixel == 4)
 			{
 				int source = 0;
 				int mask = 128;
-				for (int k = 0; k < state.int_3 + 1 >> 1; k++)
+				for (int k = 0; k < state.Width + 1 >> 1; k++)
 				{
 					if ((mask & first[source]) != 0)
 					{
@@ -2131,24 +2117,24 @@ namespace Imaging.Tiff
 		private static int ReadTagValue(ByteStream stream, int tag, int[] values, byte[] buffer, int maxLength, int pageIndex)
 		{
 			TiffHeader header = new TiffHeader();
-			DecodeState state = new DecodeState();
-			state.int_1 = (int)stream.method_1(0L);
-			header.ByteOrder = stream.method_6();
-			header.Magic = stream.method_6();
-			header.IfdOffset = stream.J();
+			TiffPageState state = new TiffPageState();
+			state.BaseOffset = (int)stream.SeekRelative(0L);
+			header.ByteOrder = stream.ReadInt16();
+			header.Magic = stream.ReadInt16();
+			header.IfdOffset = stream.ReadInt32();
 			header.IfdOffset = ToHostInt32(header.IfdOffset, header.ByteOrder);
-			if (header.ByteOrder != 19789 && header.ByteOrder != 18761)
+			if (header.ByteOrder != TiffHeader.BigEndianMarker && header.ByteOrder != TiffHeader.LittleEndianMarker)
 			{
 				return -7;
 			}
-			stream.method_0(header.IfdOffset + state.int_1);
-			short entryCount = stream.method_6();
+			stream.Seek(header.IfdOffset + state.BaseOffset);
+			short entryCount = stream.ReadInt16();
 			entryCount = ToHostInt16(entryCount, header.ByteOrder);
-			state.short_0 = header.ByteOrder;
-			NativeCodes[] entries = new NativeCodes[entryCount + 20];
+			state.ByteOrder = header.ByteOrder;
+			IfdEntry[] entries = new IfdEntry[entryCount + 20];
 			for (int i = 0; i < entryCount + 20; i++)
 			{
-				entries[i] = new NativeCodes();
+				entries[i] = new IfdEntry();
 				if (entries[i] == null)
 				{
 					return -1;
@@ -2158,13 +2144,13 @@ namespace Imaging.Tiff
 			int skipped = 0;
 			while (skipped < pageIndex && nextOffset != 0)
 			{
-				stream.method_1(12 * entryCount);
-				nextOffset = stream.J();
+				stream.SeekRelative(12 * entryCount);
+				nextOffset = stream.ReadInt32();
 				nextOffset = ToHostInt32(nextOffset, header.ByteOrder);
 				if (nextOffset != 0)
 				{
-					stream.method_0(nextOffset);
-					entryCount = stream.method_6();
+					stream.Seek(nextOffset);
+					entryCount = stream.ReadInt16();
 					entryCount = ToHostInt16(entryCount, header.ByteOrder);
 					skipped++;
 				}
@@ -2180,7 +2166,7 @@ namespace Imaging.Tiff
 			for (index = 0; index < entryCount; index++)
 			{
 				value = GetEntryValue(entries[index], header.ByteOrder, stream, state);
-				if (entries[index].PrimaryState == (short)tag)
+				if (entries[index].Tag == (short)tag)
 				{
 					break;
 				}
@@ -2190,12 +2176,12 @@ namespace Imaging.Tiff
 				entries = null;
 				return -31;
 			}
-			if (entries[index].SecondaryState != 2 && entries[index].ItemCount <= 4)
+			if (entries[index].FieldType != IfdEntry.TypeAscii && entries[index].Count <= 4)
 			{
-				if (entries[index].SecondaryState == 5 && entries[index].ItemCount == 1)
+				if (entries[index].FieldType == IfdEntry.TypeRational && entries[index].Count == 1)
 				{
-					stream.method_0(entries[index].Offset);
-					stream.method_11(buffer, 0, 8);
+					stream.Seek(entries[index].ValueOffset);
+					stream.Read(buffer, 0, 8);
 				}
 				else
 				{
@@ -2204,19 +2190,19 @@ namespace Imaging.Tiff
 			}
 			else
 			{
-				stream.method_0(entries[index].Offset);
+				stream.Seek(entries[index].ValueOffset);
 				int length;
-				if (entries[index].ItemCount > maxLength)
+				if (entries[index].Count > maxLength)
 				{
 					length = maxLength;
 				}
 				else
 				{
-					length = entries[index].ItemCount;
+					length = entries[index].Count;
 				}
-				stream.method_11(buffer, 0, length);
+				stream.Read(buffer, 0, length);
 			}
-			int itemCount = entries[index].ItemCount;
+			int itemCount = entries[index].Count;
 			entries = null;
 			if (itemCount != 1)
 			{
@@ -2225,7 +2211,7 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		internal static int ReadEntries(ByteStream stream, NativeCodes[] entries, int count)
+		internal static int ReadEntries(ByteStream stream, IfdEntry[] entries, int count)
 		{
 			for (int i = 0; i < count; i++)
 			{
@@ -2234,12 +2220,12 @@ namespace Imaging.Tiff
 			return 0;
 		}
 
-		private static void ReadEntry(ByteStream stream, NativeCodes entry)
+		private static void ReadEntry(ByteStream stream, IfdEntry entry)
 		{
-			entry.PrimaryState = stream.method_6();
-			entry.SecondaryState = stream.method_6();
-			entry.ItemCount = stream.J();
-			entry.Offset = stream.J();
+			entry.Tag = stream.ReadInt16();
+			entry.FieldType = stream.ReadInt16();
+			entry.Count = stream.ReadInt32();
+			entry.ValueOffset = stream.ReadInt32();
 		}
 
 		private static byte[] artistBuffer = null;

@@ -1,11 +1,10 @@
 using System;
 using Gif;
 using GifEncoding;
-using LzwModel;
 
 namespace Imaging.Tiff
 {
-    internal class LzwDecoder2
+    internal class LzwStripDecoder
     {
         private static int maxCodeBits = 12;
 
@@ -13,7 +12,7 @@ namespace Imaging.Tiff
 
         private static int clearCode = 256;
 
-        internal LzwDecoder2()
+        internal LzwStripDecoder()
         {
         }
 
@@ -21,8 +20,8 @@ namespace Imaging.Tiff
         /// Decodes a variable-width LZW stream into rows starting at row; returns 1 when rowCount
         /// rows are done, -3 on bad data, or a negative row-processing result.
         /// </summary>
-        internal static int Decode(A.ByteStream input, byte[] readBuffer, int row, int rowLength,
-            byte[] output, int rowCount, GifFrame frame, DecodeState state)
+        internal static int Decode(ByteStream input, byte[] readBuffer, int row, int rowLength,
+            byte[] output, int rowCount, GifFrame frame, TiffPageState state)
         {
             byte lastByte = 0;
             BitReader reader = new BitReader();
@@ -47,14 +46,14 @@ namespace Imaging.Tiff
             bool firstBlock = true;
             while (true)
             {
-                DictEntry[] table = state.class17_0;
+                DictEntry[] table = state.LzwTable;
                 if (code == 256)
                 {
                     for (next = 0; next < 256; next++)
                     {
-                        table[next].byte_0 = (byte)next;
-                        table[next].int_1 = 1;
-                        table[next].int_0 = -1;
+                        table[next].Suffix = (byte)next;
+                        table[next].Length = 1;
+                        table[next].Prefix = -1;
                     }
                     reader.CodeSize = 9;
                     reader.CodeMask = (1 << reader.CodeSize) - 1;
@@ -77,44 +76,44 @@ namespace Imaging.Tiff
                         return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
                     }
                     // Every new entry is one byte longer than the previous string.
-                    table[next].int_1 = table[previous].int_1 + 1;
+                    table[next].Length = table[previous].Length + 1;
                     if (code < next)
                     {
                         int entry = code;
-                        if (length + table[code].int_1 > output.Length)
+                        if (length + table[code].Length > output.Length)
                         {
                             return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
                         }
-                        length += table[code].int_1;
+                        length += table[code].Length;
                         int position = length - 1;
                         while (entry >= 0)
                         {
-                            output[position] = table[entry].byte_0;
+                            output[position] = table[entry].Suffix;
                             lastByte = output[position];
                             position--;
-                            entry = table[entry].int_0;
+                            entry = table[entry].Prefix;
                         }
-                        table[next].byte_0 = lastByte;
-                        table[next].int_0 = previous;
+                        table[next].Suffix = lastByte;
+                        table[next].Prefix = previous;
                     }
                     else if (code == next)
                     {
                         int entry = previous;
-                        if (length + table[next].int_1 > output.Length)
+                        if (length + table[next].Length > output.Length)
                         {
                             return FillRemainingRows(output, row, firstRow, rowCount, frame, state);
                         }
-                        length += table[next].int_1;
+                        length += table[next].Length;
                         int position = length - 2;
                         while (entry >= 0)
                         {
-                            output[position] = table[entry].byte_0;
+                            output[position] = table[entry].Suffix;
                             lastByte = output[position];
                             position--;
-                            entry = table[entry].int_0;
+                            entry = table[entry].Prefix;
                         }
-                        table[next].byte_0 = lastByte;
-                        table[next].int_0 = previous;
+                        table[next].Suffix = lastByte;
+                        table[next].Prefix = previous;
                         output[length - 1] = lastByte;
                     }
                     else
@@ -177,7 +176,7 @@ namespace Imaging.Tiff
             }
         }
 
-        private static int FillRemainingRows(byte[] output, int row, int firstRow, int rowCount, GifFrame frame, DecodeState state)
+        private static int FillRemainingRows(byte[] output, int row, int firstRow, int rowCount, GifFrame frame, TiffPageState state)
         {
             while (row - firstRow < rowCount)
             {
@@ -187,16 +186,16 @@ namespace Imaging.Tiff
         }
 
         /// <summary>
-        /// Reads the next code MSB first from a 300000-byte buffer; int_0 counts bits left, and
+        /// Reads the next code MSB first from a 300000-byte buffer; the reader counts the bits left, and
         /// refills keep the last one or two unread bytes at the front.
         /// </summary>
-        private static int ReadCode(A.ByteStream input, byte[] buffer, BitReader reader)
+        private static int ReadCode(ByteStream input, byte[] buffer, BitReader reader)
         {
             if (reader.BitsAvailable < (reader.CodeSize & 65535))
             {
                 if (reader.BitsAvailable == 0)
                 {
-                    int read = input.method_11(buffer, 0, 300000);
+                    int read = input.Read(buffer, 0, 300000);
                     if (read == 0)
                     {
                         return -12;
@@ -209,7 +208,7 @@ namespace Imaging.Tiff
                 {
                     buffer[0] = buffer[299998];
                     buffer[1] = buffer[299999];
-                    int read = input.method_11(buffer, 2, 299998);
+                    int read = input.Read(buffer, 2, 299998);
                     if (read == 0)
                     {
                         return -12;
@@ -221,7 +220,7 @@ namespace Imaging.Tiff
                 else
                 {
                     buffer[0] = buffer[299999];
-                    int read = input.method_11(buffer, 1, 299999);
+                    int read = input.Read(buffer, 1, 299999);
                     if (read == 0)
                     {
                         return -12;
@@ -252,12 +251,12 @@ namespace Imaging.Tiff
             return code;
         }
 
-        internal static int InitTable(DecodeState state)
+        internal static int InitTable(TiffPageState state)
         {
-            state.class17_0 = new DictEntry[4097];
+            state.LzwTable = new DictEntry[4097];
             for (int i = 0; i < 4097; i++)
             {
-                state.class17_0[i] = new DictEntry();
+                state.LzwTable[i] = new DictEntry();
             }
             return 0;
         }

@@ -1,20 +1,18 @@
-using A;
-using Barcodes;
 using Gif;
 using System;
 namespace Imaging.Tiff
 {
-	internal class LzwDecoder
+	internal class LzwEncoder
 	{
 		private static int ClearCode = 256;
 		private static int EndCode = 257;
 		private static int MinCodeSize = 8;
 		private static int FlushThreshold = 1000;
-		internal static int Decompress(ByteStream stream, int offset, int column, int rowCount, int firstRow, GifFrame frame, CodeEntry[] table)
+		internal static int Compress(ByteStream stream, int offset, int column, int rowCount, int firstRow, GifFrame frame, CodeEntry[] table)
 		{
 			GifHeader header = frame.GetHeader();
 			GifEncoding.BitReader writer = new GifEncoding.BitReader();
-			LzwDecoder.ResetTable(table);
+			LzwEncoder.ResetTable(table);
 			int stride = RowMath.GetStride((int)header.Width, header.BitsPerPixel);
 			int index = column;
 			int rowBytes = 0;
@@ -91,7 +89,7 @@ namespace Imaging.Tiff
 				}
 			}
 			Array.Copy(line, offset, row, 0, rowBytes);
-			result = LzwDecoder.WriteCode(output, 256, writer, stream);
+			result = LzwEncoder.WriteCode(output, 256, writer, stream);
 			if (result < 0)
 			{
 				return -9;
@@ -131,15 +129,15 @@ namespace Imaging.Tiff
 					Array.Copy(line, offset, row, 0, rowBytes);
 					position = 0;
 				}
-				short found = LzwDecoder.FindEntry(current, next, table);
+				short found = LzwEncoder.FindEntry(current, next, table);
 				if (found < 0)
 				{
-					result = LzwDecoder.WriteCode(output, current, writer, stream);
+					result = LzwEncoder.WriteCode(output, current, writer, stream);
 					if (result < 0)
 					{
 						return -9;
 					}
-					nextCode = LzwDecoder.AddEntry(found, current, next, (short)nextCode, table);
+					nextCode = LzwEncoder.AddEntry(found, current, next, (short)nextCode, table);
 					if (nextCode >= limit)
 					{
 						if (writer.CodeSize != 12)
@@ -148,14 +146,14 @@ namespace Imaging.Tiff
 						}
 						else
 						{
-							result = LzwDecoder.WriteCode(output, 256, writer, stream);
+							result = LzwEncoder.WriteCode(output, 256, writer, stream);
 							if (result < 0)
 							{
 								return -9;
 							}
 							writer.CodeSize = 9;
 							nextCode = 258;
-							LzwDecoder.ResetTable(table);
+							LzwEncoder.ResetTable(table);
 						}
 						limit = 1 << writer.CodeSize;
 						if (limit == 4096)
@@ -170,7 +168,7 @@ namespace Imaging.Tiff
 					current = found;
 				}
 			}
-			result = LzwDecoder.WriteCode(output, current, writer, stream);
+			result = LzwEncoder.WriteCode(output, current, writer, stream);
 			if (result < 0)
 			{
 				return -9;
@@ -179,7 +177,7 @@ namespace Imaging.Tiff
 			{
 				writer.CodeSize++;
 			}
-			result = LzwDecoder.WriteCode(output, 257, writer, stream);
+			result = LzwEncoder.WriteCode(output, 257, writer, stream);
 			if (result < 0)
 			{
 				return -9;
