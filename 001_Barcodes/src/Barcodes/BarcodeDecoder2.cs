@@ -14,7 +14,7 @@ namespace Barcodes
         {
             width = imageWidth;
             height = imageHeight;
-            int_0 = 21;
+            CurrentIndex = 21;
         }
 
         internal override bool CanAdvance()
@@ -64,7 +64,7 @@ namespace Barcodes
                     int match = MatchRatios(runs, start, 5, 7);
                     if (match == 1)
                     {
-                        method_5(x, y, runs, start, 5, angle, match, angle == 90, threshold);
+                        FindOrAddBlock(x, y, runs, start, 5, angle, match, angle == 90, threshold);
                         if (sum < result)
                         {
                             result = sum;
@@ -93,13 +93,13 @@ namespace Barcodes
             {
                 int length = tracer.BuildRuns(0, i, runs, threshold, 90, buffer);
                 ScanRow(0, i, length, runs, 90, threshold);
-                method_6(i, true);
+                RemoveStaleCandidates(i, true);
                 // Stops early once more than 100000 line candidates have built up, leaving the
                 // column pass and pairing undone.
-                if (method_1().Count > 100000)
+                if (GetPrimaryBlocks().Count > 100000)
                 {
-                    arrayList_1.Clear();
-                    arrayList_0.Clear();
+                    SecondaryBlocks.Clear();
+                    PrimaryBlocks.Clear();
                     return;
                 }
             }
@@ -116,13 +116,13 @@ namespace Barcodes
                     {
                         int length2 = tracer.BuildRuns(0, j, runs, threshold, 90, buffer);
                         ScanRow(0, j, length2, runs, 90, threshold);
-                        method_6(j, true);
+                        RemoveStaleCandidates(j, true);
                     }
                 }
             }
             global::System.Collections.ArrayList[] rowLines = new global::System.Collections.ArrayList[height];
             global::System.Collections.ArrayList kept = new global::System.Collections.ArrayList();
-            foreach (object item in arrayList_0)
+            foreach (object item in PrimaryBlocks)
             {
                 LineCandidate line = (LineCandidate)item;
                 global::System.Collections.ArrayList segments = line.GetSegments();
@@ -150,15 +150,15 @@ namespace Barcodes
                     line.ClearAll();
                 }
             }
-            arrayList_0 = kept;
+            PrimaryBlocks = kept;
             for (int l = 0; l < width; l++)
             {
                 int length3 = tracer.BuildRuns(l, 0, runs, threshold, 180, buffer);
                 ScanRow(l, 0, length3, runs, 180, threshold);
-                method_6(l, false);
+                RemoveStaleCandidates(l, false);
             }
             kept = new global::System.Collections.ArrayList();
-            foreach (object item in method_2())
+            foreach (object item in GetSecondaryBlocks())
             {
                 LineCandidate column = (LineCandidate)item;
                 global::System.Collections.ArrayList columnSegments = column.GetSegments();
@@ -211,9 +211,9 @@ namespace Barcodes
                     column.ClearAll();
                 }
             }
-            arrayList_1 = kept;
+            SecondaryBlocks = kept;
             global::System.Collections.ArrayList pairs = new global::System.Collections.ArrayList();
-            foreach (object item in arrayList_1)
+            foreach (object item in SecondaryBlocks)
             {
                 LineCandidate parent = (LineCandidate)item;
                 global::System.Collections.ArrayList children = parent.GetChildren();
@@ -226,8 +226,8 @@ namespace Barcodes
             // A region needs three pairs, so fewer than three ends the scan.
             if (pairCount < 3)
             {
-                arrayList_1.Clear();
-                arrayList_0.Clear();
+                SecondaryBlocks.Clear();
+                PrimaryBlocks.Clear();
                 return;
             }
             for (int first = 0; first < pairCount; first++)
@@ -295,8 +295,8 @@ namespace Barcodes
                 }
             }
             // Clears both candidate lists so a later scan starts empty.
-            arrayList_1.Clear();
-            arrayList_0.Clear();
+            SecondaryBlocks.Clear();
+            PrimaryBlocks.Clear();
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Barcodes
 
 		internal Closer()
 		{
-			this.int_0 = 12;
+			this.CurrentIndex = 12;
 		}
 
 		internal override bool CanAdvance()
@@ -59,8 +59,8 @@ namespace Barcodes
 					int code = this.MatchPatch(runs, i);
 					if (code >= 0)
 					{
-						this.method_5(x, y, runs, i, 7, angle, code, true, group);
-						this.method_5(x, y, runs, i, 7, angle, code, false, group);
+						this.FindOrAddBlock(x, y, runs, i, 7, angle, code, true, group);
+						this.FindOrAddBlock(x, y, runs, i, 7, angle, code, false, group);
 						if (width / 7 < best)
 						{
 							best = width / 7;
@@ -78,7 +78,7 @@ namespace Barcodes
 			{
 				this.values.Clear();
 				this.values.Add(code);
-				this.method_12(this.values, first, second);
+				this.FindOrAddPath(this.values, first, second);
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace Barcodes
 
             potentials = new ArrayList();
 
-            int_0 = 7; // seven elements (bars and spaces) per character
+            CurrentIndex = 7; // seven elements (bars and spaces) per character
             #endregion
         }
 
@@ -110,7 +110,7 @@ namespace Barcodes
                     int value = MatchCharacter(widths, pos, sum, 16, 19);
                     if (value != -1)
                     {
-                        method_5(row, column, widths, pos, 7, lineNumber, value, true, direction);
+                        FindOrAddBlock(row, column, widths, pos, 7, lineNumber, value, true, direction);
                         if (sum < best) best = sum;
                     }
                 }
@@ -119,7 +119,7 @@ namespace Barcodes
                     int value = MatchCharacter(widths, pos, sum, 16, 19);
                     if (value != -1)
                     {
-                        method_5(row, column, widths, pos, 7, lineNumber, value, false, direction);
+                        FindOrAddBlock(row, column, widths, pos, 7, lineNumber, value, false, direction);
                         if (sum < best) best = sum;
                     }
                 }
@@ -168,7 +168,7 @@ namespace Barcodes
                 if (value >= 16 && value <= 19)
                 {
                     potentials.Add(value);
-                    method_12(potentials, first, second);
+                    FindOrAddPath(potentials, first, second);
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace Barcodes
 		internal CodabarRowDecoder2(Tracer tracer)
 		{
 			this.tracer = tracer;
-			this.int_0 = 15;
+			this.CurrentIndex = 15;
 		}
 
 		/// <summary>
@@ -69,7 +69,7 @@ namespace Barcodes
 					int match = this.CheckCharacterWidths(runs, start);
 					if (match > 0)
 					{
-						this.method_5(row, column, runs, start, 8, context, match, true, direction);
+						this.FindOrAddBlock(row, column, runs, start, 8, context, match, true, direction);
 						if (windowWidth / 8 < result)
 						{
 							result = windowWidth / 8;
@@ -81,7 +81,7 @@ namespace Barcodes
 					int reverseMatch = this.CheckCharacterWidths(runs, start);
 					if (reverseMatch > 0)
 					{
-						this.method_5(row, column, runs, start, 9, context, reverseMatch, false, direction);
+						this.FindOrAddBlock(row, column, runs, start, 9, context, reverseMatch, false, direction);
 					}
 				}
 				// Moving two runs keeps the window starting on the same colour. The width is
@@ -322,8 +322,8 @@ namespace Barcodes
 			{
 				return;
 			}
-			System.Collections.ArrayList candidates = this.method_3();
-			candidates.Add(new Candidate(text, first, second, this.method_0()));
+			System.Collections.ArrayList candidates = this.GetPaths();
+			candidates.Add(new Candidate(text, first, second, this.GetCurrentIndex()));
 		}
 
 		/// <summary>

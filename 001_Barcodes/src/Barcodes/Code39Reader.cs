@@ -72,7 +72,7 @@ namespace Barcodes
 			this.values = new ArrayList();
 			this.useChecksum = checkSumFlag;
 			this.extendedMode = code39Ex;
-			this.int_0 = 1;
+			this.CurrentIndex = 1;
 		}
 
 		private void BuildPatternTable()
@@ -132,7 +132,7 @@ namespace Barcodes
 					int startCode = this.MatchCharacter(runs, i, true);
 					if (startCode != -1)
 					{
-						this.method_5(x, y, runs, i, 9, line, startCode, true, flags);
+						this.FindOrAddBlock(x, y, runs, i, 9, line, startCode, true, flags);
 						if (width < best)
 						{
 							best = width;
@@ -146,7 +146,7 @@ namespace Barcodes
 						int endCode = this.MatchCharacter(runs, i, true);
 						if (endCode != -1)
 						{
-							this.method_5(x, y, runs, i, 9, line, endCode, false, flags);
+							this.FindOrAddBlock(x, y, runs, i, 9, line, endCode, false, flags);
 							if (width < best)
 							{
 								best = width;
@@ -211,7 +211,7 @@ namespace Barcodes
 			{
 				return;
 			}
-			this.method_12(this.values, start, end);
+			this.FindOrAddPath(this.values, start, end);
 		}
 
 		protected int MatchCharacter(int[] runs, int offset, bool lenient)

@@ -23,7 +23,7 @@ namespace Barcodes
 				this.buildPatternIndex();
 				symbols = new ArrayList();
 				useChecksum = checkSumFlag;
-				minBarCount = 8;
+				CurrentIndex = 8;
 			}
 		private void buildPatternIndex()
 			{
@@ -75,7 +75,7 @@ namespace Barcodes
 					int symbol = this.matchSymbol(runs, start, 6, 9, StartSymbol, StartSymbol);
 					if (symbol == StartSymbol)
 					{
-						this.addResultPoint(line, offset, runs, start, 6, scanIndex, symbol, true, direction);
+						this.FindOrAddBlock(line, offset, runs, start, 6, scanIndex, symbol, true, direction);
 						if (total < result)
 						{
 							result = total;
@@ -87,7 +87,7 @@ namespace Barcodes
 					int symbol = this.matchSymbol(runs, start, 7, 10, StopSymbol, StopSymbol);
 					if (symbol == StopSymbol)
 					{
-						this.addResultPoint(line, offset, runs, start, 7, scanIndex, symbol, false, direction);
+						this.FindOrAddBlock(line, offset, runs, start, 7, scanIndex, symbol, false, direction);
 						if (total < result)
 						{
 							result = total;
@@ -128,7 +128,7 @@ namespace Barcodes
 						symbols.Add(symbol);
 						if (position == barCount - 7)
 							{
-								this.decodeSymbols(symbols, first, last);
+								this.FindOrAddPath(symbols, first, last);
 							}
 					}
 			}

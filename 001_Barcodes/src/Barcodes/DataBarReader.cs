@@ -54,7 +54,7 @@ namespace Barcodes
 		{
 			this.BuildPatternTable();
 			this.values = new ArrayList();
-			this.int_0 = 5;
+			this.CurrentIndex = 5;
 		}
 
 		private void BuildPatternTable()
@@ -122,7 +122,7 @@ namespace Barcodes
 					int startCode = this.method_14(runs, i, 7, 10, 10, 19, false);
 					if (startCode >= 0)
 					{
-						this.method_5(x, y, runs, i, 7, line, startCode, true, flags);
+						this.FindOrAddBlock(x, y, runs, i, 7, line, startCode, true, flags);
 						// The narrowest matching window width is returned; 32767 means nothing
 						// matched.
 						if (width < best)
@@ -138,7 +138,7 @@ namespace Barcodes
 						int endCode = this.method_14(runs, i, 7, 10, 20, 29, false);
 						if (endCode >= 0)
 						{
-							this.method_5(x, y, runs, i, 7, line, endCode, false, flags);
+							this.FindOrAddBlock(x, y, runs, i, 7, line, endCode, false, flags);
 							if (width < best)
 							{
 								best = width;
@@ -195,7 +195,7 @@ namespace Barcodes
 				if (code >= 20 && index == 8)
 				{
 					this.values.Add(code - 20);
-					this.method_12(this.values, start, end);
+					this.FindOrAddPath(this.values, start, end);
 				}
 			}
 		}

@@ -15,7 +15,7 @@ namespace Barcodes
 			this.BuildTables();
 			this.collectedRows = null;
 			this.digits = new ArrayList();
-			this.int_0 = 4;
+			this.CurrentIndex = 4;
 		}
 
 		private void BuildTables()
@@ -98,7 +98,7 @@ namespace Barcodes
 					int digit = this.method_14(runs, start, 7, 10, 20, 39, false);
 					if (digit >= 0)
 					{
-						this.method_5(x, y, runs, start, 7, rotation, digit, true, group);
+						this.FindOrAddBlock(x, y, runs, start, 7, rotation, digit, true, group);
 						if (width < minWidth)
 						{
 							minWidth = width;
@@ -110,7 +110,7 @@ namespace Barcodes
 					int digit = this.method_14(runs, start, 7, 10, 40, 49, false);
 					if (digit >= 0)
 					{
-						this.method_5(x, y, runs, start, 7, rotation, digit, false, group);
+						this.FindOrAddBlock(x, y, runs, start, 7, rotation, digit, false, group);
 						if (width < minWidth)
 						{
 							minWidth = width;
@@ -269,7 +269,7 @@ namespace Barcodes
 								this.digits[l] = this.digits[l - 1];
 							}
 							this.digits[0] = this.parityTable[text];
-							Candidate result = this.method_12(this.digits, first, last);
+							Candidate result = this.FindOrAddPath(this.digits, first, last);
 							result.A(rowCount);
 							return true;
 						}

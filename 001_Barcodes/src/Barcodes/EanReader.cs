@@ -10,7 +10,7 @@ namespace Barcodes
 		{
 			this.BuildPatternTable();
 			this.digits = new System.Collections.ArrayList();
-			this.int_0 = 2;
+			this.CurrentIndex = 2;
 		}
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace Barcodes
 					int leading = method_14(pattern, start, 7, 10, 10, 19, false);
 					if (leading >= 0)
 					{
-						method_5(rowIndex, xStart, pattern, start, 7, lastTrannNo, leading, true, scanId);
+						FindOrAddBlock(rowIndex, xStart, pattern, start, 7, lastTrannNo, leading, true, scanId);
 						if (width < result)
 						{
 							result = width;
@@ -96,7 +96,7 @@ namespace Barcodes
 					int trailing = method_14(pattern, start, 7, 10, 20, 29, false);
 					if (trailing >= 0)
 					{
-						method_5(rowIndex, xStart, pattern, start, 7, lastTrannNo, trailing, false, scanId);
+						FindOrAddBlock(rowIndex, xStart, pattern, start, 7, lastTrannNo, trailing, false, scanId);
 						if (width < result)
 						{
 							result = width;
@@ -149,7 +149,7 @@ namespace Barcodes
 				if (value >= 20)
 				{
 					this.digits.Add(value - 20);
-					method_12(this.digits, first, second);
+					FindOrAddPath(this.digits, first, second);
 				}
 			}
 		}

@@ -30,7 +30,7 @@ namespace Barcodes
 
 		internal Filler(Tracer tracer) : base(tracer, 'N')
 		{
-			this.int_0 = 17;
+			this.CurrentIndex = 17;
 		}
 
 		/// <summary>

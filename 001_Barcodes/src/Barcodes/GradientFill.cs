@@ -30,11 +30,11 @@ namespace Barcodes
 				bool stop = i >= 11 && runs[i - 1] < width / 3 && this.MatchCharacter(runs, i - 10, true) != -1;
 				if (start)
 				{
-					this.method_5(x, y, runs, i, 9, angle, StartStopCode, true, group);
+					this.FindOrAddBlock(x, y, runs, i, 9, angle, StartStopCode, true, group);
 				}
 				if (stop)
 				{
-					this.method_5(x, y, runs, i, 9, angle, StartStopCode, false, group);
+					this.FindOrAddBlock(x, y, runs, i, 9, angle, StartStopCode, false, group);
 				}
 				if ((start || stop) && width < best)
 				{

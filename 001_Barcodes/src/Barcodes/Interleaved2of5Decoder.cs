@@ -39,7 +39,7 @@ namespace Barcodes
 			this.BuildPatternTable();
 			this.tracer = tracer;
 			this.digits = new ArrayList();
-			this.int_0 = 14;
+			this.CurrentIndex = 14;
 		}
 		private void BuildPatternTable()
 		{
@@ -95,7 +95,7 @@ namespace Barcodes
 					int match = this.CheckPattern(runs, start);
 					if (match > 0)
 					{
-						this.method_5(row, column, runs, start, 8, lineIndex, match, true, step);
+						this.FindOrAddBlock(row, column, runs, start, 8, lineIndex, match, true, step);
 						if (width / 8 < minModule)
 						{
 							minModule = width / 8;
@@ -109,7 +109,7 @@ namespace Barcodes
 					int match = this.CheckPattern(runs, start);
 					if (match > 0)
 					{
-						this.method_5(row, column, runs, start, 9, lineIndex, match, false, step);
+						this.FindOrAddBlock(row, column, runs, start, 9, lineIndex, match, false, step);
 						if (width / 9 < minModule)
 						{
 							minModule = width / 9;
@@ -297,7 +297,7 @@ namespace Barcodes
 			{
 				return false;
 			}
-			this.method_12(this.digits, startLine, endLine);
+			this.FindOrAddPath(this.digits, startLine, endLine);
 			return true;
 		}
 		private void ExpandBounds(BarElement first, BarElement last, int angle)

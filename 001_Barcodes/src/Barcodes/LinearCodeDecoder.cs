@@ -37,7 +37,7 @@ namespace Barcodes
 			widths = new int[14];
 			digits = new ArrayList();
 			useCheckSum = checkSumFlag;
-			int_0 = 6;
+			CurrentIndex = 6;
 		}
 
 		internal override int ComputeIndex(int runCount)
@@ -101,7 +101,7 @@ namespace Barcodes
 								startDigit = (startDigit - 256) / 16;
 								if (startDigit < 10)
 								{
-									method_5(lineIndex, lineOffset, runs, pos, 14, direction, startDigit, true, tag);
+									FindOrAddBlock(lineIndex, lineOffset, runs, pos, 14, direction, startDigit, true, tag);
 									if (windowSum < best)
 									{
 										best = windowSum;
@@ -124,7 +124,7 @@ namespace Barcodes
 							endDigit = (endDigit - 512) % 16;
 							if (endDigit < 10)
 							{
-								method_5(lineIndex, lineOffset, runs, pos, 13, direction, endDigit, false, tag);
+								FindOrAddBlock(lineIndex, lineOffset, runs, pos, 13, direction, endDigit, false, tag);
 								if (windowSum < best)
 								{
 									best = windowSum;
@@ -206,7 +206,7 @@ namespace Barcodes
 							spaceDigit = 65535;
 						}
 						digits.Add(spaceDigit);
-						method_12(digits, first, second);
+						FindOrAddPath(digits, first, second);
 					}
 				}
 			}

@@ -19,7 +19,7 @@ namespace Barcodes
 			{
 				this.tracer = tracer;
 				this.mode = mode;
-				minBarCount = 16;
+				CurrentIndex = 16;
 			}
 		internal override int ComputeIndex(int barCount)
 			{
@@ -67,7 +67,7 @@ namespace Barcodes
 						int match = this.matchPattern(runs, start);
 						if (match > 0)
 						{
-							this.addResultPoint(line, offset, runs, start, 8, scanIndex, match, true, direction);
+							this.FindOrAddBlock(line, offset, runs, start, 8, scanIndex, match, true, direction);
 							if (total / 8 < result)
 							{
 								// The stored value is the per-run average (total / 8).
@@ -82,7 +82,7 @@ namespace Barcodes
 						int match = this.matchPattern(runs, start);
 						if (match > 0)
 						{
-							this.addResultPoint(line, offset, runs, start, 9, scanIndex, match, false, direction);
+							this.FindOrAddBlock(line, offset, runs, start, 9, scanIndex, match, false, direction);
 						}
 					}
 					// The window slides by two runs (one bar and one gap) so that it always starts
@@ -407,8 +407,8 @@ namespace Barcodes
 								text = this.decode(values);
 								if (text != null)
 								{
-									ArrayList ret = this.getResults();
-									ret.Add(new Candidate(text, first, last, this.getBarcodeType()));
+									ArrayList ret = this.GetPaths();
+									ret.Add(new Candidate(text, first, last, this.GetCurrentIndex()));
 								}
 							}
 						}

@@ -70,7 +70,7 @@ namespace Barcodes
 				this.cellWidth = 10;
 				this.cellHeight = 10;
 			}
-			this.int_0 = 20;
+			this.CurrentIndex = 20;
 		}
 
 		internal void DetectPattern(Tracer tracer, int threshold, ArrayList results, GrayHistogram histogram)

@@ -9,7 +9,7 @@ namespace Barcodes
 		internal RowTraceDecoder(Tracer tracer) : base(tracer)
 		{
 			this.tallBars = true;
-			this.int_0 = 13;
+			this.CurrentIndex = 13;
 		}
 
 		internal override int ComputeIndex(int count)

@@ -162,8 +162,8 @@ namespace Barcodes {
                 foreach (object obj in ((IEnumerable)decoders))
                 {
                     BarcodeDecoder decoder = (BarcodeDecoder)obj;
-                    decoder.Clear();
-                    decoder.Release();
+                    decoder.ClearPaths();
+                    decoder.CloseBlocks();
                 }
             }
             // Duplicate removal runs only in fine scan mode. Two results are merged when they have
@@ -236,13 +236,13 @@ namespace Barcodes {
             foreach (object obj in ((IEnumerable)decoders))
             {
                 BarcodeDecoder decoder = (BarcodeDecoder)obj;
-                decoder.Clear();
+                decoder.ClearPaths();
                 // Pass 2 does no new scanning. It drops stored lines and cross lines that touch a
                 // region already decoded, then regroups what is left.
                 if (pass == 2)
                 {
                     ArrayList remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetLines()))
+                    foreach (object item in ((IEnumerable)decoder.GetPrimaryBlocks()))
                     {
                         LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
@@ -250,9 +250,9 @@ namespace Barcodes {
                             remaining.Add(line);
                         }
                     }
-                    decoder.lines = remaining;
+                    decoder.PrimaryBlocks = remaining;
                     remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetCrossLines()))
+                    foreach (object item in ((IEnumerable)decoder.GetSecondaryBlocks()))
                     {
                         LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
@@ -260,17 +260,17 @@ namespace Barcodes {
                             remaining.Add(line);
                         }
                     }
-                    decoder.crossLines = remaining;
+                    decoder.SecondaryBlocks = remaining;
                 }
-                decoder.BeginLines();
+                decoder.RemoveDeadBlocks();
                 // Stitcher gets the tracer and run buffer before grouping, and decodes a line pair
                 // with its own DecodeRow instead of ScanBetween.
                 if (decoder is Stitcher)
                 {
                     ((Stitcher)decoder).Prepare(this, runs);
                 }
-                decoder.GroupLines(pass);
-                foreach (object item in ((IEnumerable)decoder.GetLines()))
+                decoder.ConnectBlocks(pass);
+                foreach (object item in ((IEnumerable)decoder.GetPrimaryBlocks()))
                 {
                     LineCandidate line = (LineCandidate)item;
                     if (!line.IsProcessed)
@@ -300,9 +300,9 @@ namespace Barcodes {
                         }
                     }
                 }
-                decoder.EndLines();
-                decoder.BuildCandidates();
-                foreach (object item in ((IEnumerable)decoder.GetCandidates()))
+                decoder.FinalizeBlocks();
+                decoder.ResolvePaths();
+                foreach (object item in ((IEnumerable)decoder.GetPaths()))
                 {
                     Candidate candidate = (Candidate)item;
                     // Both edge lines of every candidate are extended before Complete, so the
@@ -311,8 +311,8 @@ namespace Barcodes {
                     candidate.GetSecondLine().ExtendLine(this, runs);
                     candidate.Complete();
                 }
-                decoder.FilterCandidates();
-                foreach (object item in ((IEnumerable)decoder.GetCandidates()))
+                decoder.RemoveRedundantPaths();
+                foreach (object item in ((IEnumerable)decoder.GetPaths()))
                 {
                     Candidate candidate = (Candidate)item;
                     if (candidate != null)
@@ -445,8 +445,8 @@ namespace Barcodes {
                     }
                     // Each decoder is told the row is finished twice, once with each flag value,
                     // after it has seen every run variant of this line.
-                    decoder.EndRow(line, true);
-                    decoder.EndRow(line, false);
+                    decoder.RemoveStaleCandidates(line, true);
+                    decoder.RemoveStaleCandidates(line, false);
                 }
                 // The smallest value any decoder returned for this line sets the next step: one
                 // eighth of it, at least 1. Example: a result of 40 gives a step of 5; a result of

@@ -24,10 +24,10 @@ namespace Barcodes
 				patternTable[evenPatterns[j]] = j + 10;
 			}
 			supplementalLength = supplementalCodeLen;
-			bool_1 = true;
+			SkipLeadingRun = true;
 			// The 2-digit form uses 13 runs and the 5-digit form 31. Those are the counts
 			// ComputeIndex accepts.
-			int_0 = (supplementalCodeLen == 2) ? 11 : 12;
+			CurrentIndex = (supplementalCodeLen == 2) ? 11 : 12;
 		}
 
 		internal override int ComputeIndex(int elementCount)
@@ -261,7 +261,7 @@ namespace Barcodes
 											{
 												offsetY = -offsetY;
 											}
-											method_5(startX + offsetX, startY + offsetY, runs, start + 1, 7, degrees, number, true, height);
+											FindOrAddBlock(startX + offsetX, startY + offsetY, runs, start + 1, 7, degrees, number, true, height);
 										}
 									}
 								}
@@ -270,8 +270,8 @@ namespace Barcodes
 					}
 				}
 			}
-			method_7();
-			if (method_1().Count == 0)
+			RemoveDeadBlocks();
+			if (GetPrimaryBlocks().Count == 0)
 			{
 				return;
 			}
@@ -279,25 +279,25 @@ namespace Barcodes
 			int index = 0;
 			// Keeps only the line with the most segments, i.e. the most scan lines that agreed
 			// with it.
-			for (int k = 0; k < method_1().Count; k++)
+			for (int k = 0; k < GetPrimaryBlocks().Count; k++)
 			{
-				int count = ((LineCandidate)method_1()[k]).GetSegments().Count;
+				int count = ((LineCandidate)GetPrimaryBlocks()[k]).GetSegments().Count;
 				if (count > bestCount)
 				{
 					bestCount = count;
 					index = k;
 				}
 			}
-			LineCandidate line = (LineCandidate)method_1()[index];
-			method_1().Clear();
-			method_1().Add(line);
+			LineCandidate line = (LineCandidate)GetPrimaryBlocks()[index];
+			GetPrimaryBlocks().Clear();
+			GetPrimaryBlocks().Add(line);
 			line.FreezeSize();
 			line.ExtendLine(tracer, runs);
 			LineCandidate endLine = new LineCandidate(supplementalLength, line);
 			// Left-pads the value with zeros so leading zeros are kept; for example, 5 becomes
 			// "05".
 			string text = Transform("" + line.GetIndex());
-			Candidate result = new Candidate(text, line, endLine, int_0);
+			Candidate result = new Candidate(text, line, endLine, CurrentIndex);
 			result.method_7(text);
 			result.A(bestCount);
 			result.cz();
