@@ -255,9 +255,9 @@ namespace Barcodes
 				try
 				{
 					// An exception leaves that path's value unchanged and does not stop the loop.
-					if (!candidate.method_10(this))
+					if (!candidate.ConvertText(this))
 					{
-						candidate.A(0);
+						candidate.SetVotes(0);
 					}
 				}
 				catch (Exception)
@@ -267,32 +267,32 @@ namespace Barcodes
 			for (int i = 0; i < this.paths.Count; i++)
 			{
 				Candidate candidate2 = (Candidate)this.paths[i];
-				int num = candidate2.D();
+				int num = candidate2.GetVotes();
 				if (num != 0)
 				{
-					LineCandidate v = candidate2.method_3();
-					LineCandidate v2 = candidate2.method_4();
+					LineCandidate v = candidate2.GetFirstLine();
+					LineCandidate v2 = candidate2.GetSecondLine();
 					for (int k = 0; k < this.paths.Count; k++)
 					{
 						Candidate candidate3 = (Candidate)this.paths[k];
 						if (candidate2 != candidate3)
 						{
-							int num2 = candidate3.D();
+							int num2 = candidate3.GetVotes();
 							if (num2 != 0)
 							{
-								LineCandidate v3 = candidate3.method_3();
-								LineCandidate v4 = candidate3.method_4();
+								LineCandidate v3 = candidate3.GetFirstLine();
+								LineCandidate v4 = candidate3.GetSecondLine();
 								if (v3 == v && v4 == v2)
 								{
-									// Paths over the same line pair: the lower D() is zeroed; on a
+									// Paths over the same line pair: the lower vote count is zeroed; on a
 									// tie the other one is.
 									if (num < num2)
 									{
-										candidate2.A(0);
+										candidate2.SetVotes(0);
 									}
 									else
 									{
-										candidate3.A(0);
+										candidate3.SetVotes(0);
 									}
 								}
 							}
@@ -304,12 +304,12 @@ namespace Barcodes
 			foreach (object obj2 in this.paths)
 			{
 				Candidate candidate4 = (Candidate)obj2;
-				if (candidate4.D() != 0)
+				if (candidate4.GetVotes() != 0)
 				{
 					arrayList.Add(candidate4);
 				}
 			}
-			// Only paths whose D() is non-zero remain.
+			// Only paths whose vote count is non-zero remain.
 			this.paths = arrayList;
 		}
 
@@ -327,9 +327,9 @@ namespace Barcodes
 			for (int i = this.paths.Count - 1; i >= 0; i--)
 			{
 				candidate = (Candidate)this.paths[i];
-				if (candidate.method_3() == first && candidate.method_4() == second && candidate.method_9(text))
+				if (candidate.GetFirstLine() == first && candidate.GetSecondLine() == second && candidate.CanAbsorb(text))
 				{
-					candidate.method_8(text);
+					candidate.Absorb(text);
 					flag = false;
 					break;
 				}
@@ -344,7 +344,7 @@ namespace Barcodes
 
 		/// <summary>
 		/// Entries are set to null instead of removed, so indexes stay valid. The list may hold
-		/// nulls afterwards. On equal D() the earlier path goes.
+		/// nulls afterwards. On equal vote counts the earlier path goes.
 		/// </summary>
 		internal void RemoveRedundantPaths()
 		{
@@ -356,9 +356,9 @@ namespace Barcodes
 					for (int k = i + 1; k < this.paths.Count; k++)
 					{
 						Candidate candidate2 = (Candidate)this.paths[k];
-						if (candidate2 != null && candidate.method_0().method_1(candidate2.method_0()) && candidate.method_11(candidate2))
+						if (candidate2 != null && candidate.GetBounds().method_1(candidate2.GetBounds()) && candidate.HasSameText(candidate2))
 						{
-							if (candidate.D() > candidate2.D())
+							if (candidate.GetVotes() > candidate2.GetVotes())
 							{
 								this.paths[k] = null;
 							}

@@ -267,7 +267,7 @@ namespace Barcodes
                         {
                             TripleSolver solver = new TripleSolver(tracer, threshold, pair1, pair2, pair3);
                             Candidate candidate = solver.method_0();
-                            BarElement area = candidate.method_0();
+                            BarElement area = candidate.GetBounds();
                             bool isNew = true;
                             pair1.b();
                             pair2.b();
@@ -276,7 +276,7 @@ namespace Barcodes
                             // dropped, so overlapping finds are kept once.
                             foreach (object existing in results)
                             {
-                                BarElement existingArea = ((Candidate)existing).method_0();
+                                BarElement existingArea = ((Candidate)existing).GetBounds();
                                 if (existingArea.method_1(area))
                                 {
                                     isNew = false;

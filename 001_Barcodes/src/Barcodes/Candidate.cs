@@ -2,7 +2,7 @@ namespace Barcodes
 {
 	/// <summary>
 	/// One symbol found: its text, the two edge lines (1-D) or the outline (2-D), an optional
-	/// add-on and a vote count. 1-D text holds the raw symbol values until method_10 converts it.
+	/// add-on and a vote count. 1-D text holds the raw symbol values until ConvertText converts it.
 	/// </summary>
 	internal class Candidate
 	{
@@ -42,55 +42,55 @@ namespace Barcodes
 			this.votes = 1;
 		}
 
-		internal BarElement method_0()
+		internal BarElement GetBounds()
 		{
 			if (this.bounds == null)
 			{
-				this.cz();
+				this.Complete();
 			}
 			return this.bounds;
 		}
 
-		internal PolygonRegion method_1()
+		internal PolygonRegion GetRegion()
 		{
 			if (this.region == null)
 			{
-				this.cz();
+				this.Complete();
 			}
 			return this.region;
 		}
 
-		internal Candidate method_2()
+		internal Candidate GetSupplement()
 		{
 			return this.supplement;
 		}
 
-		internal bool a()
+		internal bool HasSupplement()
 		{
 			return this.supplement != null;
 		}
 
-		internal LineCandidate method_3()
+		internal LineCandidate GetFirstLine()
 		{
 			return this.first;
 		}
 
-		internal LineCandidate method_4()
+		internal LineCandidate GetSecondLine()
 		{
 			return this.second;
 		}
 
-		internal void method_5(Candidate value)
+		internal void SetSupplement(Candidate value)
 		{
 			this.supplement = value;
 		}
 
-		internal string method_6()
+		internal string GetText()
 		{
 			return this.text;
 		}
 
-		internal void method_7(string value)
+		internal void SetText(string value)
 		{
 			this.text = value;
 		}
@@ -98,7 +98,7 @@ namespace Barcodes
 		/// <summary>
 		/// Fills the values this row could not read from another reading of the same row pair.
 		/// </summary>
-		internal void method_8(string other)
+		internal void Absorb(string other)
 		{
 			char[] chars = this.text.ToCharArray();
 			for (int i = 0; i < chars.Length; i++)
@@ -116,7 +116,7 @@ namespace Barcodes
 		/// True when the other reading has the same length and differs only where one of them is
 		/// unread.
 		/// </summary>
-		internal bool method_9(string other)
+		internal bool CanAbsorb(string other)
 		{
 			if (other.Length != this.text.Length)
 			{
@@ -136,7 +136,7 @@ namespace Barcodes
 		/// Turns the raw values into the final text with the decoder's Transform; false when a
 		/// value stays unread or the decoder rejects them.
 		/// </summary>
-		internal bool method_10(BarcodeDecoder decoder)
+		internal bool ConvertText(BarcodeDecoder decoder)
 		{
 			if (this.text.IndexOf(Unread) >= 0)
 			{
@@ -151,22 +151,22 @@ namespace Barcodes
 			return true;
 		}
 
-		internal bool method_11(Candidate other)
+		internal bool HasSameText(Candidate other)
 		{
 			return this.text == other.text;
 		}
 
-		internal void A(int value)
+		internal void SetVotes(int value)
 		{
 			this.votes = value;
 		}
 
-		internal int D()
+		internal int GetVotes()
 		{
 			return this.votes;
 		}
 
-		internal int d()
+		internal int GetAngle()
 		{
 			return this.first.GetAngle();
 		}
@@ -174,7 +174,7 @@ namespace Barcodes
 		/// <summary>
 		/// Builds the outline from the edge lines: first start, second start, second end, first end.
 		/// </summary>
-		internal void cz()
+		internal void Complete()
 		{
 			Point2D p0 = this.first.GetStartPoint();
 			Point2D p1 = this.second.GetStartPoint();
@@ -183,18 +183,6 @@ namespace Barcodes
 			this.region = new PolygonRegion(new int[] { (int)p0.X, (int)p1.X, (int)p2.X, (int)p3.X }, new int[] { (int)p0.Y, (int)p1.Y, (int)p2.Y, (int)p3.Y }, 4);
 			this.bounds = this.first.GetBounds().Union(this.second.GetBounds());
 		}
-
-		internal BarElement GetBounds() => this.method_0();
-
-		internal PolygonRegion GetRegion() => this.method_1();
-
-		internal string GetText() => this.method_6();
-
-		internal LineCandidate GetFirstLine() => this.method_3();
-
-		internal LineCandidate GetSecondLine() => this.method_4();
-
-		internal void Complete() => this.cz();
 
 		/// <summary>
 		/// UPC-A, UPC-E, EAN-13 and EAN-8 may carry a 2- or 5-digit add-on.

@@ -270,7 +270,7 @@ namespace Barcodes
 							}
 							this.digits[0] = this.parityTable[text];
 							Candidate result = this.FindOrAddPath(this.digits, first, last);
-							result.A(rowCount);
+							result.SetVotes(rowCount);
 							return true;
 						}
 					}

@@ -175,7 +175,7 @@ namespace Barcodes
 				{
 					this.symbols.Add((int)value);
 				}
-				this.FindOrAddPath(this.symbols, first, second).A((int)this.rowVotes[best]);
+				this.FindOrAddPath(this.symbols, first, second).SetVotes((int)this.rowVotes[best]);
 			}
 			else
 			{
@@ -184,7 +184,7 @@ namespace Barcodes
 					int[] sums = (int[])item;
 					if ((int)this.rowCounts[sums] > 1 && this.DecodeSymbols(sums, sums.Length))
 					{
-						this.FindOrAddPath(this.symbols, first, second).A((int)this.rowCounts[sums]);
+						this.FindOrAddPath(this.symbols, first, second).SetVotes((int)this.rowCounts[sums]);
 					}
 				}
 			}

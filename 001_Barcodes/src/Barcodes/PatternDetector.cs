@@ -249,12 +249,12 @@ namespace Barcodes
 						if (decoder != null)
 						{
 							Candidate candidate = new Candidate(decoder.DecodedText, region, decoder.Rotation, 5, threshold);
-							BarElement candidateBox = candidate.method_0();
+							BarElement candidateBox = candidate.GetBounds();
 							bool isNew = true;
 							foreach (object obj3 in results)
 							{
 								Candidate existing = (Candidate)obj3;
-								BarElement existingBox = existing.method_0();
+								BarElement existingBox = existing.GetBounds();
 								if (existingBox.method_1(candidateBox))
 								{
 									isNew = false;

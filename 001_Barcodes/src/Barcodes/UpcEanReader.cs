@@ -74,13 +74,13 @@ namespace Barcodes
 		internal void DecodeBarcode(Candidate candidate, Tracer tracer, int[] runs)
 		{
 			char[] parity = new char[supplementalLength];
-			int degrees = candidate.d();
-			Point2D topLeft = candidate.method_4().GetStartPoint();
-			Point2D bottomLeft = candidate.method_4().GetEndPoint();
-			double moduleSize = candidate.method_4().GetSlope();
-			double topLeftStartX = candidate.method_4().GetIntercept();
-			int topLeftStopX = candidate.method_4().GetSize();
-			BarElement charColor = candidate.method_0();
+			int degrees = candidate.GetAngle();
+			Point2D topLeft = candidate.GetSecondLine().GetStartPoint();
+			Point2D bottomLeft = candidate.GetSecondLine().GetEndPoint();
+			double moduleSize = candidate.GetSecondLine().GetSlope();
+			double topLeftStartX = candidate.GetSecondLine().GetIntercept();
+			int topLeftStopX = candidate.GetSecondLine().GetSize();
+			BarElement charColor = candidate.GetBounds();
 			int extent = Math.Max(charColor.int_2, charColor.int_3);
 			// The slope m gives a unit direction of (1, m) / sqrt(m*m + 1). For m = 0 this gives
 			// cosine 1 and sine 0.
@@ -90,7 +90,7 @@ namespace Barcodes
 			int stepX = (int)(extent * cosine * cosine);
 			int stepY = (int)(extent * cosine * sine);
 			topLeftStopX = (int)(topLeftStopX * cosine);
-			int height = candidate.method_4().GetGroup();
+			int height = candidate.GetSecondLine().GetGroup();
 			bool vertical = degrees == 90 || degrees == 270;
 			switch (degrees)
 			{
@@ -298,14 +298,14 @@ namespace Barcodes
 			// "05".
 			string text = Transform("" + line.GetIndex());
 			Candidate result = new Candidate(text, line, endLine, CurrentIndex);
-			result.method_7(text);
-			result.A(bestCount);
-			result.cz();
+			result.SetText(text);
+			result.SetVotes(bestCount);
+			result.Complete();
 			// Replaces the attached add-on only if none exists or the new one scores at least as
 			// high.
-			if (candidate.method_2() == null || candidate.method_2().D() <= result.D())
+			if (candidate.GetSupplement() == null || candidate.GetSupplement().GetVotes() <= result.GetVotes())
 			{
-				candidate.method_5(result);
+				candidate.SetSupplement(result);
 			}
 		}
 

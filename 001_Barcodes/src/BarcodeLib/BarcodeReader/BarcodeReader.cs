@@ -671,18 +671,18 @@ namespace BarcodeLib.BarcodeReader
                 {
                     results[i] = new BarcodeResult();
                     results[i].SetFormat(barcodeType);
-                    results[i].SetText(candidates[i].method_6());
+                    results[i].SetText(candidates[i].GetText());
                     // When a() is true, the text is this candidate's text followed by the text of
                     // the object returned by method_2().
-                    if (!candidates[i].a())
+                    if (!candidates[i].HasSupplement())
                     {
-                        results[i].SetText(candidates[i].method_6());
+                        results[i].SetText(candidates[i].GetText());
                     }
                     else
                     {
-                        results[i].SetText(candidates[i].method_6() + candidates[i].method_2().method_6());
+                        results[i].SetText(candidates[i].GetText() + candidates[i].GetSupplement().GetText());
                     }
-                    results[i].SetCorners(candidates[i].method_1(), candidates[i].method_0());
+                    results[i].SetCorners(candidates[i].GetRegion(), candidates[i].GetBounds());
                 }
                 return results;
             }

@@ -214,20 +214,20 @@ namespace Drawing.Shapes
                     // The whole requested bit mask is stored, not the single type that was
                     // decoded.
                     results[i].SetFormat(barcodeType);
-                    results[i].SetText(candidates[i].method_6());
+                    results[i].SetText(candidates[i].GetText());
                     // When a() is true, the text is joined with the text of the candidate from
                     // method_2(). Otherwise only this candidate's own text is used. Either way
                     // this replaces the text set just above.
-                    if (!candidates[i].a())
+                    if (!candidates[i].HasSupplement())
                     {
-                        results[i].SetText(candidates[i].method_6());
+                        results[i].SetText(candidates[i].GetText());
                     }
                     else
                     {
-                        results[i].SetText(candidates[i].method_6() + candidates[i].method_2().method_6());
+                        results[i].SetText(candidates[i].GetText() + candidates[i].GetSupplement().GetText());
                     }
                     // Corner positions come from the same candidate whose text was stored.
-                    results[i].SetCorners(candidates[i].method_1(), candidates[i].method_0());
+                    results[i].SetCorners(candidates[i].GetRegion(), candidates[i].GetBounds());
                 }
             }
             return results;
