@@ -67,16 +67,16 @@ namespace Barcode
             ScanLine first = new ScanLine(xs[0], ys[0], xs[3], ys[3]);
             ScanLine second = new ScanLine(xs[1], ys[1], xs[2], ys[2]);
             BarElement bounds = new BarElement(element.int_0 - 1, element.int_1 - 1, element.int_2 + 2, element.int_3 + 2);
-            first.method_4(bounds);
-            second.method_4(bounds);
-            xs[0] = (int)(first.method_8() + 0.5);
-            xs[1] = (int)(second.method_8() + 0.5);
-            xs[2] = (int)(second.method_13() + 0.5);
-            xs[3] = (int)(first.method_13() + 0.5);
-            ys[0] = (int)(first.method_10() + 0.5);
-            ys[1] = (int)(second.method_10() + 0.5);
-            ys[2] = (int)(second.method_15() + 0.5);
-            ys[3] = (int)(first.method_15() + 0.5);
+            first.ClipTo(bounds);
+            second.ClipTo(bounds);
+            xs[0] = (int)(first.GetStartX() + 0.5);
+            xs[1] = (int)(second.GetStartX() + 0.5);
+            xs[2] = (int)(second.GetEndX() + 0.5);
+            xs[3] = (int)(first.GetEndX() + 0.5);
+            ys[0] = (int)(first.GetStartY() + 0.5);
+            ys[1] = (int)(second.GetStartY() + 0.5);
+            ys[2] = (int)(second.GetEndY() + 0.5);
+            ys[3] = (int)(first.GetEndY() + 0.5);
             // The cross product sign picks the corner order, so stored corners keep the same
             // turning direction and a mirrored quad is reversed.
             if ((xs[1] - xs[0]) * (ys[2] - ys[0]) - (xs[2] - xs[0]) * (ys[1] - ys[0]) >= 0)

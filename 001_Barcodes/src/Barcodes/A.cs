@@ -17,8 +17,8 @@ namespace Barcodes
 		/// </summary>
 		internal bool method_0(A other)
 		{
-			double dx = line.method_13() - line.method_8(), dy = line.method_15() - line.method_10();
-			double ox = other.line.method_13() - other.line.method_8(), oy = other.line.method_15() - other.line.method_10();
+			double dx = line.GetEndX() - line.GetStartX(), dy = line.GetEndY() - line.GetStartY();
+			double ox = other.line.GetEndX() - other.line.GetStartX(), oy = other.line.GetEndY() - other.line.GetStartY();
 			return dx * ox + dy * oy > 0d;
 		}
 
@@ -27,10 +27,10 @@ namespace Barcodes
 		/// </summary>
 		internal void method_3(ScanLine target, int dx, int dy)
 		{
-			target.method_9(line.method_8() + dx);
-			target.method_11(line.method_10() + dy);
-			target.method_14(line.method_13() + dx);
-			target.method_16(line.method_15() + dy);
+			target.SetStartX(line.GetStartX() + dx);
+			target.SetStartY(line.GetStartY() + dy);
+			target.SetEndX(line.GetEndX() + dx);
+			target.SetEndY(line.GetEndY() + dy);
 		}
 	}
 }

@@ -147,7 +147,7 @@ namespace Barcodes
             }
             // Only the line endpoints are shifted; segments stays null here, so GetSize, CanAccept
             // and Fit must not be called on this candidate.
-            line = new ScanLine(source.line.method_8() + offsetX, source.line.method_10() + offsetY, source.line.method_13() + offsetX, source.line.method_15() + offsetY);
+            line = new ScanLine(source.line.GetStartX() + offsetX, source.line.GetStartY() + offsetY, source.line.GetEndX() + offsetX, source.line.GetEndY() + offsetY);
             fitted = false;
         }
 
@@ -441,14 +441,14 @@ namespace Barcodes
                 return true;
             }
             double tolerance = fixedSize / 4d;
-            if (Math.Abs(line.method_7().X - other.line.method_7().X) < tolerance && Math.Abs(line.method_7().Y - other.line.method_7().Y) < tolerance && Math.Abs(line.method_12().X - other.line.method_12().X) < tolerance && Math.Abs(line.method_12().Y - other.line.method_12().Y) < tolerance)
+            if (Math.Abs(line.GetStart().X - other.line.GetStart().X) < tolerance && Math.Abs(line.GetStart().Y - other.line.GetStart().Y) < tolerance && Math.Abs(line.GetEnd().X - other.line.GetEnd().X) < tolerance && Math.Abs(line.GetEnd().Y - other.line.GetEnd().Y) < tolerance)
             {
                 return true;
             }
-            double toOtherStart = line.method_1(other.line.method_7());
-            double toOtherEnd = line.method_1(other.line.method_12());
-            double fromOtherToStart = other.line.method_1(line.method_7());
-            double fromOtherToEnd = other.line.method_1(line.method_12());
+            double toOtherStart = line.DistanceTo(other.line.GetStart());
+            double toOtherEnd = line.DistanceTo(other.line.GetEnd());
+            double fromOtherToStart = other.line.DistanceTo(line.GetStart());
+            double fromOtherToEnd = other.line.DistanceTo(line.GetEnd());
             return Math.Min(Math.Min(toOtherStart, toOtherEnd), Math.Min(fromOtherToStart, fromOtherToEnd)) < tolerance;
         }
 
@@ -638,8 +638,8 @@ namespace Barcodes
                 // current line to build averages for later probes.
                 double[] averages = new double[elementCount - 3];
                 int moduleLength = (int)(reach * cosine);
-                int start = (int)(vertical ? line.method_7().Y : line.method_7().X);
-                int end = (int)(vertical ? line.method_12().Y : line.method_12().X);
+                int start = (int)(vertical ? line.GetStart().Y : line.GetStart().X);
+                int end = (int)(vertical ? line.GetEnd().Y : line.GetEnd().X);
 
                 for (int position = start; position <= end; position++)
                 {
@@ -693,13 +693,13 @@ namespace Barcodes
                 {
                     if (vertical)
                     {
-                        line.method_9(slope * edge + intercept);
-                        line.method_11(edge);
+                        line.SetStartX(slope * edge + intercept);
+                        line.SetStartY(edge);
                     }
                     else
                     {
-                        line.method_9(edge);
-                        line.method_11(slope * edge + intercept);
+                        line.SetStartX(edge);
+                        line.SetStartY(slope * edge + intercept);
                     }
                 }
 
@@ -735,13 +735,13 @@ namespace Barcodes
                 {
                     if (vertical)
                     {
-                        line.method_14(slope * edge + intercept);
-                        line.method_16(edge);
+                        line.SetEndX(slope * edge + intercept);
+                        line.SetEndY(edge);
                     }
                     else
                     {
-                        line.method_16(slope * edge + intercept);
-                        line.method_14(edge);
+                        line.SetEndY(slope * edge + intercept);
+                        line.SetEndX(edge);
                     }
                 }
             }
@@ -822,12 +822,12 @@ namespace Barcodes
 
         internal Point2D GetStartPoint()
         {
-            return line.method_7();
+            return line.GetStart();
         }
 
         internal Point2D GetEndPoint()
         {
-            return line.method_12();
+            return line.GetEnd();
         }
 
         internal double GetSlope()
@@ -977,7 +977,7 @@ namespace Barcodes
 
         internal BarElement GetBounds()
         {
-            return line.method_0();
+            return line.GetBounds();
         }
 
         internal ArrayList GetChildren()

@@ -20,7 +20,7 @@ namespace Barcodes
 		/// <summary>
 		/// A new box on every call; callers widen it in place.
 		/// </summary>
-		internal BarElement method_0()
+		internal BarElement GetBounds()
 		{
 			int left = (int)Math.Min(start.X, end.X);
 			int top = (int)Math.Min(start.Y, end.Y);
@@ -30,7 +30,7 @@ namespace Barcodes
 		/// <summary>
 		/// Distance from the point to the line through start and end.
 		/// </summary>
-		internal double method_1(Point2D point)
+		internal double DistanceTo(Point2D point)
 		{
 			double dx = end.X - start.X;
 			double dy = end.Y - start.Y;
@@ -45,7 +45,7 @@ namespace Barcodes
 		/// <summary>
 		/// Moves both ends onto the edges of the box along the line, keeping their order.
 		/// </summary>
-		internal void method_4(BarElement box)
+		internal void ClipTo(BarElement box)
 		{
 			double dx = end.X - start.X;
 			double dy = end.Y - start.Y;
@@ -73,24 +73,24 @@ namespace Barcodes
 			return low <= high;
 		}
 
-		internal Point2D method_7() { return start; }
+		internal Point2D GetStart() { return start; }
 
-		internal double method_8() { return start.X; }
+		internal double GetStartX() { return start.X; }
 
-		internal void method_9(double x) { start.X = x; }
+		internal void SetStartX(double x) { start.X = x; }
 
-		internal double method_10() { return start.Y; }
+		internal double GetStartY() { return start.Y; }
 
-		internal void method_11(double y) { start.Y = y; }
+		internal void SetStartY(double y) { start.Y = y; }
 
-		internal Point2D method_12() { return end; }
+		internal Point2D GetEnd() { return end; }
 
-		internal double method_13() { return end.X; }
+		internal double GetEndX() { return end.X; }
 
-		internal void method_14(double x) { end.X = x; }
+		internal void SetEndX(double x) { end.X = x; }
 
-		internal double method_15() { return end.Y; }
+		internal double GetEndY() { return end.Y; }
 
-		internal void method_16(double y) { end.Y = y; }
+		internal void SetEndY(double y) { end.Y = y; }
 	}
 }
