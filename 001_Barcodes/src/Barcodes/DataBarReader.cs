@@ -2,7 +2,7 @@ namespace Barcodes
 {
 	using System.Collections;
 
-	internal class DataBarReader : D
+	internal class DataBarReader : DigitReader
 	{
 		private const int SeparatorPattern = 11111;
 
@@ -59,20 +59,20 @@ namespace Barcodes
 
 		private void BuildPatternTable()
 		{
-			this.hashtable_0 = new System.Collections.Hashtable();
+			this.patterns = new System.Collections.Hashtable();
 			for (int i = 0; i < 10; i++)
 			{
-				this.hashtable_0[this.digitPatterns[i]] = i;
+				this.patterns[this.digitPatterns[i]] = i;
 			}
 			for (int j = 0; j < 10; j++)
 			{
-				this.hashtable_0[this.startPatterns[j]] = j + 10;
+				this.patterns[this.startPatterns[j]] = j + 10;
 			}
 			for (int k = 0; k < 10; k++)
 			{
-				this.hashtable_0[this.endPatterns[k]] = k + 20;
+				this.patterns[this.endPatterns[k]] = k + 20;
 			}
-			this.hashtable_0[SeparatorPattern] = 30;
+			this.patterns[SeparatorPattern] = 30;
 		}
 
 		internal override int ComputeIndex(int length)
@@ -119,7 +119,7 @@ namespace Barcodes
 				// tests the mirror case for an end pattern.
 				if ((i == 1 || threshold < runs[i - 1] * ratio) && runs[i + 7] < threshold)
 				{
-					int startCode = this.method_14(runs, i, 7, 10, 10, 19, false);
+					int startCode = this.MatchPattern(runs, i, 7, 10, 10, 19, false);
 					if (startCode >= 0)
 					{
 						this.FindOrAddBlock(x, y, runs, i, 7, line, startCode, true, flags);
@@ -135,7 +135,7 @@ namespace Barcodes
 				{
 					if (runs[i - 1] < threshold && (i == runCount - 8 || threshold < runs[i + 7] * ratio))
 					{
-						int endCode = this.method_14(runs, i, 7, 10, 20, 29, false);
+						int endCode = this.MatchPattern(runs, i, 7, 10, 20, 29, false);
 						if (endCode >= 0)
 						{
 							this.FindOrAddBlock(x, y, runs, i, 7, line, endCode, false, flags);
@@ -154,7 +154,7 @@ namespace Barcodes
 		{
 			// A row must open with a start pattern (codes 10-19), whose digit becomes the first
 			// value.
-			int code = this.method_14(runs, 0, 7, 10, 10, 19, false);
+			int code = this.MatchPattern(runs, 0, 7, 10, 10, 19, false);
 			if (code >= 10 && code < 20)
 			{
 				this.values.Clear();
@@ -167,7 +167,7 @@ namespace Barcodes
 				{
 					if (index == 4)
 					{
-						code = this.method_14(runs, position, 5, 5, 30, 30, false);
+						code = this.MatchPattern(runs, position, 5, 5, 30, 30, false);
 						if (code != 30)
 						{
 							break;
@@ -176,7 +176,7 @@ namespace Barcodes
 						index = 5;
 						continue;
 					}
-					code = this.method_14(runs, position, 4, 7, 0, 9, false);
+					code = this.MatchPattern(runs, position, 4, 7, 0, 9, false);
 					if (code < 0 || code >= 10)
 					{
 						// A bad digit after the separator drops the row. One before it only stops
@@ -191,7 +191,7 @@ namespace Barcodes
 					position += 4;
 					index++;
 				}
-				code = this.method_14(runs, position, 7, 10, 20, 29, false);
+				code = this.MatchPattern(runs, position, 7, 10, 20, 29, false);
 				if (code >= 20 && index == 8)
 				{
 					this.values.Add(code - 20);

@@ -8,7 +8,7 @@ namespace Barcodes
 	/// for the start guard plus first digit, 40-49 for the last digit plus end guard, and 50 for
 	/// the center guard.
 	/// </summary>
-	internal class Ean13Reader : D
+	internal class Ean13Reader : DigitReader
 	{
 		public Ean13Reader()
 		{
@@ -20,29 +20,28 @@ namespace Barcodes
 
 		private void BuildTables()
 		{
-			this.hashtable_0 = null;
-			this.hashtable_0 = new Hashtable();
+			this.patterns = new Hashtable();
 			for (int i = 0; i < 10; i++)
 			{
-				this.hashtable_0[this.oddPatterns[i]] = i;
+				this.patterns[this.oddPatterns[i]] = i;
 			}
 			for (int j = 0; j < 10; j++)
 			{
-				this.hashtable_0[this.evenPatterns[j]] = j + 10;
+				this.patterns[this.evenPatterns[j]] = j + 10;
 			}
 			for (int k = 0; k < 10; k++)
 			{
-				this.hashtable_0[this.startOddPatterns[k]] = k + 20;
+				this.patterns[this.startOddPatterns[k]] = k + 20;
 			}
 			for (int l = 0; l < 10; l++)
 			{
-				this.hashtable_0[this.startEvenPatterns[l]] = l + 30;
+				this.patterns[this.startEvenPatterns[l]] = l + 30;
 			}
 			for (int m = 0; m < 10; m++)
 			{
-				this.hashtable_0[this.endPatterns[m]] = m + 40;
+				this.patterns[this.endPatterns[m]] = m + 40;
 			}
-			this.hashtable_0[CenterGuardPattern] = 50;
+			this.patterns[CenterGuardPattern] = 50;
 			this.parityTable = new Hashtable();
 			for (int n = 0; n < 10; n++)
 			{
@@ -95,7 +94,7 @@ namespace Barcodes
 				// narrow run after it. An end match is the mirror image.
 				if ((start == 1 || threshold < runs[start - 1] * factor) && runs[start + 7] < threshold)
 				{
-					int digit = this.method_14(runs, start, 7, 10, 20, 39, false);
+					int digit = this.MatchPattern(runs, start, 7, 10, 20, 39, false);
 					if (digit >= 0)
 					{
 						this.FindOrAddBlock(x, y, runs, start, 7, rotation, digit, true, group);
@@ -107,7 +106,7 @@ namespace Barcodes
 				}
 				else if (runs[start - 1] < threshold && (start == count - 8 || threshold < runs[start + 7] * factor))
 				{
-					int digit = this.method_14(runs, start, 7, 10, 40, 49, false);
+					int digit = this.MatchPattern(runs, start, 7, 10, 40, 49, false);
 					if (digit >= 0)
 					{
 						this.FindOrAddBlock(x, y, runs, start, 7, rotation, digit, false, group);
@@ -178,7 +177,7 @@ namespace Barcodes
 		/// </summary>
 		private bool DecodeAccumulated(int[] row, LineCandidate first, LineCandidate last, int rowCount)
 		{
-			int value = this.method_14(row, 0, 7, 10, 20, 39, false);
+			int value = this.MatchPattern(row, 0, 7, 10, 20, 39, false);
 			if (value >= 20 && value < 40)
 			{
 				this.digits.Clear();
@@ -210,7 +209,7 @@ namespace Barcodes
 				{
 					if (position < 6)
 					{
-						value = this.method_14(row, offset, 4, 7, 0, 19, false);
+						value = this.MatchPattern(row, offset, 4, 7, 0, 19, false);
 						if (value < 0 || value >= 20)
 						{
 							return false;
@@ -221,7 +220,7 @@ namespace Barcodes
 					}
 					else if (position == 6)
 					{
-						value = this.method_14(row, offset, 5, 5, 50, 50, false);
+						value = this.MatchPattern(row, offset, 5, 5, 50, 50, false);
 						if (value != 50)
 						{
 							return false;
@@ -231,7 +230,7 @@ namespace Barcodes
 					}
 					else
 					{
-						value = this.method_14(row, offset, 4, 7, 0, 9, false);
+						value = this.MatchPattern(row, offset, 4, 7, 0, 9, false);
 						if (value < 0 || value >= 10)
 						{
 							return false;
@@ -241,7 +240,7 @@ namespace Barcodes
 						position++;
 					}
 				}
-				value = this.method_14(row, offset, 7, 10, 40, 49, false);
+				value = this.MatchPattern(row, offset, 7, 10, 40, 49, false);
 				if (value >= 40)
 				{
 					this.digits.Add(value - 40);

@@ -4,7 +4,7 @@ namespace Barcodes
 	/// Reads product barcodes. Digits are kept as raw values 0–9 until Transform turns them
 	/// into text.
 	/// </summary>
-	internal class EanReader : D
+	internal class EanReader : DigitReader
 	{
 		public EanReader()
 		{
@@ -20,20 +20,20 @@ namespace Barcodes
 		/// </summary>
 		private void BuildPatternTable()
 		{
-			this.hashtable_0 = new System.Collections.Hashtable();
+			this.patterns = new System.Collections.Hashtable();
 			for (int i = 0; i < 10; i++)
 			{
-				this.hashtable_0[this.digitPatterns[i]] = i;
+				this.patterns[this.digitPatterns[i]] = i;
 			}
 			for (int j = 0; j < 10; j++)
 			{
-				this.hashtable_0[this.leadingGuardPatterns[j]] = j + 10;
+				this.patterns[this.leadingGuardPatterns[j]] = j + 10;
 			}
 			for (int k = 0; k < 10; k++)
 			{
-				this.hashtable_0[this.trailingGuardPatterns[k]] = k + 20;
+				this.patterns[this.trailingGuardPatterns[k]] = k + 20;
 			}
-			this.hashtable_0[CenterGuardPattern] = 30;
+			this.patterns[CenterGuardPattern] = 30;
 		}
 
 		internal override int ComputeIndex(int next)
@@ -81,7 +81,7 @@ namespace Barcodes
 				int limit = width * 7 / 10;
 				if ((start == 1 || limit < pattern[start - 1] * factor) && pattern[start + 7] < limit)
 				{
-					int leading = method_14(pattern, start, 7, 10, 10, 19, false);
+					int leading = MatchPattern(pattern, start, 7, 10, 10, 19, false);
 					if (leading >= 0)
 					{
 						FindOrAddBlock(rowIndex, xStart, pattern, start, 7, lastTrannNo, leading, true, scanId);
@@ -93,7 +93,7 @@ namespace Barcodes
 				}
 				else if (pattern[start - 1] < limit && (start == xEnd - 8 || limit < pattern[start + 7] * factor))
 				{
-					int trailing = method_14(pattern, start, 7, 10, 20, 29, false);
+					int trailing = MatchPattern(pattern, start, 7, 10, 20, 29, false);
 					if (trailing >= 0)
 					{
 						FindOrAddBlock(rowIndex, xStart, pattern, start, 7, lastTrannNo, trailing, false, scanId);
@@ -119,7 +119,7 @@ namespace Barcodes
 		/// </summary>
 		internal override void DecodeRow(int rowIndex, int[] widths, LineCandidate first, LineCandidate second)
 		{
-			int value = method_14(widths, 0, 7, 10, 10, 19, false);
+			int value = MatchPattern(widths, 0, 7, 10, 10, 19, false);
 			if (value >= 10 && value < 20)
 			{
 				this.digits.Clear();
@@ -129,7 +129,7 @@ namespace Barcodes
 				{
 					if (digit == 6)
 					{
-						value = method_14(widths, position, 5, 5, 30, 30, false);
+						value = MatchPattern(widths, position, 5, 5, 30, 30, false);
 						if (value != 30)
 						{
 							return;
@@ -137,7 +137,7 @@ namespace Barcodes
 						position += 5;
 						continue;
 					}
-					value = method_14(widths, position, 4, 7, 0, 9, false);
+					value = MatchPattern(widths, position, 4, 7, 0, 9, false);
 					if (value < 0 || value >= 10)
 					{
 						return;
@@ -145,7 +145,7 @@ namespace Barcodes
 					this.digits.Add(value);
 					position += 4;
 				}
-				value = method_14(widths, position, 7, 10, 20, 29, false);
+				value = MatchPattern(widths, position, 7, 10, 20, 29, false);
 				if (value >= 20)
 				{
 					this.digits.Add(value - 20);

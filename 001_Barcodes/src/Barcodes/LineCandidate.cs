@@ -58,7 +58,7 @@ namespace Barcodes
 
         private int scoreCount;
 
-        private A neighbour;
+        private NeighbourLine neighbour;
 
         private ArrayList children;
 
@@ -357,7 +357,7 @@ namespace Barcodes
             }
             if (GetNeighbour() != null && other.GetNeighbour() != null)
             {
-                if (!GetNeighbour().method_0(other.GetNeighbour()))
+                if (!GetNeighbour().RunsSameWay(other.GetNeighbour()))
                 {
                     return false;
                 }
@@ -621,7 +621,7 @@ namespace Barcodes
                     }
                     break;
             }
-            A linked = GetNeighbour();
+            NeighbourLine linked = GetNeighbour();
             if (linked != null)
             {
                 if (!inverted)
@@ -629,7 +629,7 @@ namespace Barcodes
                     offsetX *= 2;
                     offsetY *= 2;
                 }
-                linked.method_3(line, -offsetX, -offsetY);
+                linked.ApplyExtent(line, -offsetX, -offsetY);
             }
             else
             {
@@ -994,12 +994,12 @@ namespace Barcodes
             children.Add(child);
         }
 
-        internal A GetNeighbour()
+        internal NeighbourLine GetNeighbour()
         {
             return neighbour;
         }
 
-        internal void SetNeighbour(A value)
+        internal void SetNeighbour(NeighbourLine value)
         {
             neighbour = value;
         }

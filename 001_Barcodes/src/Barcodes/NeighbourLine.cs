@@ -3,11 +3,11 @@ namespace Barcodes
 	/// <summary>
 	/// The line a LineCandidate is linked to; it gives the candidate its extent.
 	/// </summary>
-	internal class A
+	internal class NeighbourLine
 	{
 		private ScanLine line;
 
-		public A(ScanLine line)
+		public NeighbourLine(ScanLine line)
 		{
 			this.line = line;
 		}
@@ -15,7 +15,7 @@ namespace Barcodes
 		/// <summary>
 		/// Two links agree when their lines run the same way.
 		/// </summary>
-		internal bool method_0(A other)
+		internal bool RunsSameWay(NeighbourLine other)
 		{
 			double dx = line.GetEndX() - line.GetStartX(), dy = line.GetEndY() - line.GetStartY();
 			double ox = other.line.GetEndX() - other.line.GetStartX(), oy = other.line.GetEndY() - other.line.GetStartY();
@@ -25,7 +25,7 @@ namespace Barcodes
 		/// <summary>
 		/// Gives the line the linked extent, shifted by (dx, dy).
 		/// </summary>
-		internal void method_3(ScanLine target, int dx, int dy)
+		internal void ApplyExtent(ScanLine target, int dx, int dy)
 		{
 			target.SetStartX(line.GetStartX() + dx);
 			target.SetStartY(line.GetStartY() + dy);

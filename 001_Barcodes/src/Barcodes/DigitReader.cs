@@ -3,19 +3,19 @@ using System.Collections;
 namespace Barcodes
 {
 	/// <summary>
-	/// Base of the digit readers: matches a group of runs against hashtable_0, whose keys are the
+	/// Base of the digit readers: matches a group of runs against the patterns table, whose keys are the
 	/// module widths of each pattern written as decimal digits.
 	/// </summary>
-	internal abstract class D : BarcodeDecoder
+	internal abstract class DigitReader : BarcodeDecoder
 	{
-		internal Hashtable hashtable_0;
+		internal Hashtable patterns;
 
 		/// <summary>
 		/// Scales count runs to modules, rounding with the error carried on; then retries with the
 		/// worst-rounded run rounded the other way, then both from the right. Returns the code if it
 		/// lies in [minCode, maxCode], else -1.
 		/// </summary>
-		internal int method_14(int[] runs, int start, int count, int modules, int minCode, int maxCode, bool flag)
+		internal int MatchPattern(int[] runs, int start, int count, int modules, int minCode, int maxCode, bool flag)
 		{
 			int total = 0;
 			for (int i = 0; i < count; i++)
@@ -79,9 +79,9 @@ namespace Barcodes
 			{
 				key = key * 10 + widths[k];
 			}
-			if (this.hashtable_0.Contains(key))
+			if (this.patterns.Contains(key))
 			{
-				int code = (int)this.hashtable_0[key];
+				int code = (int)this.patterns[key];
 				if (code >= minCode && code <= maxCode)
 				{
 					return code;
