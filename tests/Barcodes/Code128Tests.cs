@@ -120,7 +120,7 @@ namespace Tests.Barcodes
 			{
 				while (!Volatile.Read(ref done))
 				{
-					BarcodeDecoder decoder = type == BarcodeReader.CODABAR ? new CodabarRowDecoder() : (BarcodeDecoder)new LinearCodeDecoder(false);
+					BarcodeDecoder decoder = type == BarcodeReader.CODABAR ? new CodabarRowDecoder() : (BarcodeDecoder)new Interleaved2of5Reader(false);
 				}
 			});
 			other.Start();
@@ -148,7 +148,7 @@ namespace Tests.Barcodes
 			{
 				runs[i] = i % 12 == 0 ? 100 : i < 12 ? 4 : 2;
 			}
-			Assert.Equal(16 / 9, new Interleaved2of5Decoder(null).ScanRow(0, 0, 25, runs, 90, 128));
+			Assert.Equal(16 / 9, new PlanetDecoder(null).ScanRow(0, 0, 25, runs, 90, 128));
 		}
 
 		[Fact]

@@ -204,7 +204,7 @@ namespace Barcodes
 					}
 				}
 			}
-			if (this is Stitcher)
+			if (this is Pdf417Reader)
 			{
 				// Gives every unlinked primary line itself as a child, so none is left without
 				// one.

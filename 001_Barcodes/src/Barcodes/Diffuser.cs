@@ -210,12 +210,12 @@ namespace Barcodes
 		/// </summary>
 		private int MatchDigit(int[] runs, int offset, bool leading)
 		{
-			return leading ? Outliner.MatchPattern(runs, offset, 7, this.leadingPatterns, 0, 19, 6.0, 0.8) : Outliner.MatchPattern(runs, offset, 10, this.trailingPatterns, 0, 19, 6.0, 0.8);
+			return leading ? Code128Reader.MatchPattern(runs, offset, 7, this.leadingPatterns, 0, 19, 6.0, 0.8) : Code128Reader.MatchPattern(runs, offset, 10, this.trailingPatterns, 0, 19, 6.0, 0.8);
 		}
 
 		private int MatchWidths(int[] runs, int offset)
 		{
-			return Outliner.MatchPattern(runs, offset, 4, this.digitPatterns, 0, 19, 6.0, 0.8);
+			return Code128Reader.MatchPattern(runs, offset, 4, this.digitPatterns, 0, 19, 6.0, 0.8);
 		}
 
 		/// <summary>

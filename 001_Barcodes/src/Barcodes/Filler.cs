@@ -8,7 +8,7 @@ namespace Barcodes
 	/// Post bars, carry ten 13-bit characters whose codewords give the 20-digit tracking code, the
 	/// 0, 5, 9 or 11-digit routing code and an 11-bit CRC.
 	/// </summary>
-	internal class Filler : PatternDecoder
+	internal class Filler : AustraliaPostDecoder
 	{
 		/// <summary>
 		/// The 1287 five-of-13 characters followed by the 78 two-of-13 ones, indexed by codeword.

@@ -37,7 +37,7 @@ namespace Barcodes {
             ArrayList decoders = new ArrayList();
             if (options.EnableOutliner)
             {
-                decoders.Add(new Outliner());
+                decoders.Add(new Code128Reader());
             }
             if (options.EnableCode39)
             {
@@ -63,7 +63,7 @@ namespace Barcodes {
             }
             if (options.EnableSmoother)
             {
-                decoders.Add(new EanReader());
+                decoders.Add(new UpcAReader());
             }
             if (options.EnableDiffuser)
             {
@@ -75,11 +75,11 @@ namespace Barcodes {
             }
             if (options.EnableDataBar)
             {
-                decoders.Add(new DataBarReader());
+                decoders.Add(new Ean8Reader());
             }
             if (options.EnableLinearCode)
             {
-                decoders.Add(new LinearCodeDecoder(options.VerifyChecksum));
+                decoders.Add(new Interleaved2of5Reader(options.VerifyChecksum));
             }
             if (options.EnableCodabar)
             {
@@ -87,7 +87,7 @@ namespace Barcodes {
             }
             if (options.EnableStitcher)
             {
-                decoders.Add(new Stitcher());
+                decoders.Add(new Pdf417Reader());
             }
             if (options.EnableCode93)
             {
@@ -95,23 +95,23 @@ namespace Barcodes {
             }
             if (options.EnableCloser)
             {
-                decoders.Add(new Closer());
+                decoders.Add(new PatchCodeReader());
             }
             if (options.EnableRowTrace)
             {
-                decoders.Add(new RowTraceDecoder(this));
+                decoders.Add(new PostnetDecoder(this));
             }
             if (options.EnableInterleaved2of5)
             {
-                decoders.Add(new Interleaved2of5Decoder(this));
+                decoders.Add(new PlanetDecoder(this));
             }
             if (options.EnableCodabar2)
             {
-                decoders.Add(new CodabarRowDecoder2(this));
+                decoders.Add(new Rm4sccDecoder(this));
             }
             if (options.EnablePatternDecoder)
             {
-                decoders.Add(new PatternDecoder(this, 'N'));
+                decoders.Add(new AustraliaPostDecoder(this, 'N'));
             }
             if (options.EnableFiller)
             {
@@ -263,11 +263,11 @@ namespace Barcodes {
                     decoder.SecondaryBlocks = remaining;
                 }
                 decoder.RemoveDeadBlocks();
-                // Stitcher gets the tracer and run buffer before grouping, and decodes a line pair
+                // Pdf417Reader gets the tracer and run buffer before grouping, and decodes a line pair
                 // with its own DecodeRow instead of ScanBetween.
-                if (decoder is Stitcher)
+                if (decoder is Pdf417Reader)
                 {
-                    ((Stitcher)decoder).Prepare(this, runs);
+                    ((Pdf417Reader)decoder).Prepare(this, runs);
                 }
                 decoder.ConnectBlocks(pass);
                 foreach (object item in ((IEnumerable)decoder.GetPrimaryBlocks()))
@@ -283,9 +283,9 @@ namespace Barcodes {
                                 LineCandidate child = (LineCandidate)childItem;
                                 if (!child.IsProcessed)
                                 {
-                                    if (decoder is Stitcher)
+                                    if (decoder is Pdf417Reader)
                                     {
-                                        ((Stitcher)decoder).DecodeRow(0, runs, line, child);
+                                        ((Pdf417Reader)decoder).DecodeRow(0, runs, line, child);
                                     }
                                     else
                                     {
@@ -348,12 +348,12 @@ namespace Barcodes {
                     {
                         if (options.EnableSupplement2)
                         {
-                            UpcEanReader reader = new UpcEanReader(2);
+                            UpcEanSupplementReader reader = new UpcEanSupplementReader(2);
                             reader.DecodeBarcode(candidate, this, runs);
                         }
                         if (options.EnableSupplement5)
                         {
-                            UpcEanReader reader2 = new UpcEanReader(5);
+                            UpcEanSupplementReader reader2 = new UpcEanSupplementReader(5);
                             reader2.DecodeBarcode(candidate, this, runs);
                         }
                     }
@@ -698,7 +698,7 @@ namespace Barcodes {
             }
             // These two decoders get a closing call with count -1 and no runs after the last
             // position of each pair.
-            if (decoder is Outliner || decoder is Ean13Reader)
+            if (decoder is Code128Reader || decoder is Ean13Reader)
             {
                 decoder.DecodeRow(-1, null, first, second);
             }

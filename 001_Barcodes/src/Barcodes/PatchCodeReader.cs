@@ -6,7 +6,7 @@ namespace Barcodes
 	/// Decodes Patch codes, the page separators: four bars, two wide and two narrow, with quiet
 	/// zones around them. The bar order gives Patch 1, 2, 3, 4, 6 or T.
 	/// </summary>
-	internal class Closer : BarcodeDecoder
+	internal class PatchCodeReader : BarcodeDecoder
 	{
 		/// <summary>
 		/// Bar widths, 1 narrow and 2 wide, in the order of the names "12346T".
@@ -15,7 +15,7 @@ namespace Barcodes
 
 		private ArrayList values = new ArrayList();
 
-		internal Closer()
+		internal PatchCodeReader()
 		{
 			this.CurrentIndex = 12;
 		}

@@ -2,7 +2,7 @@ namespace Barcodes
 {
 	using System.Collections;
 
-	internal class DataBarReader : DigitReader
+	internal class Ean8Reader : DigitReader
 	{
 		private const int SeparatorPattern = 11111;
 
@@ -50,7 +50,7 @@ namespace Barcodes
 			3112111
 		};
 
-		public DataBarReader()
+		public Ean8Reader()
 		{
 			this.BuildPatternTable();
 			this.values = new ArrayList();

@@ -6,7 +6,7 @@ namespace Barcodes
 	/// Decodes four-state postal bars: each bar gets a value 0..3 from whether its upper and lower
 	/// halves reach past a reference level, then triples of values form 6-bit symbols.
 	/// </summary>
-	internal class PatternDecoder : BarcodeDecoder
+	internal class AustraliaPostDecoder : BarcodeDecoder
 	{
 		private Tracer tracer;
 		private char mode;
@@ -15,7 +15,7 @@ namespace Barcodes
 		/// used when mode is 'C'.
 		/// </summary>
 		private char[] characterTable = new char[] { 'A', 'B', 'C', ' ', 'D', 'E', 'F', '#', 'G', 'H', 'I', 'a', 'b', 'c', 'd', 'e', 'J', 'K', 'L', 'f', 'M', 'N', 'O', 'g', 'P', 'Q', 'R', 'h', 'i', 'j', 'k', 'l', 'S', 'T', 'U', 'm', 'V', 'W', 'X', 'n', 'Y', 'Z', '0', 'o', 'p', 'q', 'r', 's', '1', '2', '3', 't', '4', '5', '6', 'u', '7', '8', '9', 'v', 'w', 'x', 'y', 'z' };
-		internal PatternDecoder(Tracer tracer, char mode)
+		internal AustraliaPostDecoder(Tracer tracer, char mode)
 			{
 				this.tracer = tracer;
 				this.mode = mode;

@@ -4,9 +4,9 @@ namespace Barcodes
 	/// Decodes POSTNET: the PLANET decoder with tall and short bars swapped, so each digit is read
 	/// from its two tall bars. 5, 9 or 11 digits and the check digit give 32, 52 or 62 bars.
 	/// </summary>
-	internal class RowTraceDecoder : Interleaved2of5Decoder
+	internal class PostnetDecoder : PlanetDecoder
 	{
-		internal RowTraceDecoder(Tracer tracer) : base(tracer)
+		internal PostnetDecoder(Tracer tracer) : base(tracer)
 		{
 			this.tallBars = true;
 			this.CurrentIndex = 13;

@@ -11,7 +11,7 @@ namespace Barcodes
 	/// and codewords of each trace and lets the traces vote per cell. The cells are corrected over
 	/// GF(929) and handed on as values, which Transform turns into text.
 	/// </summary>
-	internal class Stitcher : BarcodeDecoder
+	internal class Pdf417Reader : BarcodeDecoder
 	{
 		private const int StartPattern = 81111113;
 
@@ -101,7 +101,7 @@ namespace Barcodes
 		/// </summary>
 		private int[][] indicatorVotes;
 
-		static Stitcher()
+		static Pdf417Reader()
 		{
 			powers = new int[929];
 			powers[0] = 1;
@@ -112,7 +112,7 @@ namespace Barcodes
 			BuildPatternIndex();
 		}
 
-		public Stitcher()
+		public Pdf417Reader()
 		{
 			this.CurrentIndex = 10;
 		}

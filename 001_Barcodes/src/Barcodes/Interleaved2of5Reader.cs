@@ -8,7 +8,7 @@ namespace Barcodes
 	/// Reads the bar/space digit pairs of this linear code from run-length arrays. The buffers are
 	/// fields reused by every call, so one instance must not decode on two threads at once.
 	/// </summary>
-	internal class LinearCodeDecoder : BarcodeDecoder
+	internal class Interleaved2of5Reader : BarcodeDecoder
 	{
 		/// <summary>
 		/// Each entry is five elements with exactly two wide ('1') ones. The index of an entry is
@@ -23,7 +23,7 @@ namespace Barcodes
 		private char[] spaceDigits;
 		private int[] widths;
 
-		public LinearCodeDecoder(bool checkSumFlag)
+		public Interleaved2of5Reader(bool checkSumFlag)
 		{
 			patternTable = null;
 			patternTable = new Hashtable();

@@ -4,9 +4,9 @@ namespace Barcodes
 	/// Reads product barcodes. Digits are kept as raw values 0–9 until Transform turns them
 	/// into text.
 	/// </summary>
-	internal class EanReader : DigitReader
+	internal class UpcAReader : DigitReader
 	{
-		public EanReader()
+		public UpcAReader()
 		{
 			this.BuildPatternTable();
 			this.digits = new System.Collections.ArrayList();

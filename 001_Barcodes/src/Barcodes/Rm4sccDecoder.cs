@@ -2,11 +2,11 @@ using System;
 
 namespace Barcodes
 {
-	internal class CodabarRowDecoder2 : BarcodeDecoder
+	internal class Rm4sccDecoder : BarcodeDecoder
 	{
 		private Tracer tracer;
 
-		internal CodabarRowDecoder2(Tracer tracer)
+		internal Rm4sccDecoder(Tracer tracer)
 		{
 			this.tracer = tracer;
 			this.CurrentIndex = 15;

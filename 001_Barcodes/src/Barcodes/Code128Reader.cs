@@ -8,7 +8,7 @@ namespace Barcodes
 	/// thirteen. Values 103-105 start code sets A, B and C, 106 is the stop. Rows traced between a
 	/// start and a stop line are gathered and decided on when the pair is closed.
 	/// </summary>
-	internal class Outliner : BarcodeDecoder
+	internal class Code128Reader : BarcodeDecoder
 	{
 		private const int StartA = 103;
 
@@ -44,7 +44,7 @@ namespace Barcodes
 
 		private Hashtable rowVotes;
 
-		public Outliner()
+		public Code128Reader()
 		{
 			this.symbols = new ArrayList();
 			this.collectedRows = new ArrayList();

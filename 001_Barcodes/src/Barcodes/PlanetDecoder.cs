@@ -3,11 +3,10 @@ using System.Collections;
 namespace Barcodes
 {
 	/// <summary>
-	/// Decodes interleaved two-of-five symbols: finds start and stop patterns in run lengths,
-	/// samples a dark-pixel profile between them, and decodes five-element groups with a mod-10
-	/// digit sum check.
+	/// Decodes PLANET symbols: finds start and stop patterns in run lengths, samples a dark-pixel
+	/// profile between them, and decodes five-bar groups with a mod-10 digit sum check.
 	/// </summary>
-	internal class Interleaved2of5Decoder : BarcodeDecoder
+	internal class PlanetDecoder : BarcodeDecoder
 	{
 		private Hashtable patternTable;
 		private Tracer tracer;
@@ -34,7 +33,7 @@ namespace Barcodes
 			12212,
 			12122
 		};
-		internal Interleaved2of5Decoder(Tracer tracer) : base()
+		internal PlanetDecoder(Tracer tracer) : base()
 		{
 			this.BuildPatternTable();
 			this.tracer = tracer;

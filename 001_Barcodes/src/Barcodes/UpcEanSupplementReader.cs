@@ -7,9 +7,9 @@ namespace Barcodes
 	/// Reads the 2- or 5-digit add-on that follows a retail barcode. The constructor's argument
 	/// picks which kind.
 	/// </summary>
-	internal class UpcEanReader : BarcodeDecoder
+	internal class UpcEanSupplementReader : BarcodeDecoder
 	{
-		public UpcEanReader(int supplementalCodeLen)
+		public UpcEanSupplementReader(int supplementalCodeLen)
 		{
 			patternTable = null;
 			patternTable = new Hashtable();
