@@ -11,13 +11,13 @@ namespace Barcodes
 	{
 		internal abstract bool CanAdvance();
 
-		internal abstract int ScanRow(int x, int y, int angle, int[] runs, int start, int count);
+		internal abstract int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group);
 
-		internal abstract void DecodeRow(int index, int[] runs, LineCandidate first, LineCandidate second);
+		internal abstract void DecodeRow(int count, int[] runs, LineCandidate first, LineCandidate second);
 
 		internal abstract string Transform(string text);
 
-		internal abstract int ComputeIndex(int index);
+		internal abstract int ComputeIndex(int count);
 
 		internal abstract double GetPrimaryScore();
 
@@ -66,20 +66,20 @@ namespace Barcodes
 		/// </summary>
 		protected LineCandidate FindOrAddBlock(int x, int y, int[] runs, int start, int count, int angle, int index, bool primary, int group)
 		{
-			int num = 0;
+			int length = 0;
 			int i;
 			for (i = 0; i < count; i++)
 			{
-				num += runs[start + i];
+				length += runs[start + i];
 			}
-			int num2 = 0;
+			int offset = 0;
 			// When set, the segment starts at the scan origin instead of after the preceding runs,
 			// and the CanAccept check is skipped.
 			if (!this.SkipLeadingRun)
 			{
 				for (i = 0; i < start; i++)
 				{
-					num2 += runs[i];
+					offset += runs[i];
 				}
 			}
 			// The segment runs from the scan origin in the scan direction. For angle 270 with
@@ -88,45 +88,45 @@ namespace Barcodes
 			BarElement location = null;
 			if (angle == 90)
 			{
-				location = new BarElement(x + num2, y, num, 1);
+				location = new BarElement(x + offset, y, length, 1);
 			}
 			else if (angle == 180)
 			{
-				location = new BarElement(x, y + num2, 1, num);
+				location = new BarElement(x, y + offset, 1, length);
 			}
 			else if (angle == 270)
 			{
-				location = new BarElement(x - num2 - num + 1, y, num, 1);
+				location = new BarElement(x - offset - length + 1, y, length, 1);
 			}
 			else
 			{
-				location = new BarElement(x, y - num2 - num + 1, 1, num);
+				location = new BarElement(x, y - offset - length + 1, 1, length);
 			}
-			ArrayList arrayList = primary ? this.PrimaryBlocks : this.SecondaryBlocks;
-			ArrayList arrayList2 = primary ? this.activePrimaryBlocks : this.activeSecondaryBlocks;
-			LineCandidate v = null;
-			bool flag = false;
+			ArrayList blocks = primary ? this.PrimaryBlocks : this.SecondaryBlocks;
+			ArrayList activeBlocks = primary ? this.activePrimaryBlocks : this.activeSecondaryBlocks;
+			LineCandidate block = null;
+			bool merged = false;
 			// Newest first, so the most recently started matching line wins.
-			for (i = arrayList2.Count - 1; i >= 0; i--)
+			for (i = activeBlocks.Count - 1; i >= 0; i--)
 			{
-				v = (LineCandidate)arrayList2[i];
+				block = (LineCandidate)activeBlocks[i];
 				// Size must lie strictly between two thirds and three halves of the length, with
 				// integer division. For length 30 that is 21 to 44.
-				if (v.GetAngle() == angle && v.GetIndex() == index && v.GetGroup() == group && v.GetSize() > num * 2 / 3 && v.GetSize() < num * 3 / 2 && (this.SkipLeadingRun || v.CanAccept(location, this is BarcodeDecoder2)))
+				if (block.GetAngle() == angle && block.GetIndex() == index && block.GetGroup() == group && block.GetSize() > length * 2 / 3 && block.GetSize() < length * 3 / 2 && (this.SkipLeadingRun || block.CanAccept(location, this is BarcodeDecoder2)))
 				{
-					v.AddSegment(location);
-					flag = true;
+					block.AddSegment(location);
+					merged = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!merged)
 			{
-				double num3 = primary ? this.GetPrimaryScore() : this.GetSecondaryScore();
-				v = new LineCandidate(angle, index, location, primary, num3, count, group);
-				arrayList.Add(v);
-				arrayList2.Add(v);
+				double gapRatio = primary ? this.GetPrimaryScore() : this.GetSecondaryScore();
+				block = new LineCandidate(angle, index, location, primary, gapRatio, count, group);
+				blocks.Add(block);
+				activeBlocks.Add(block);
 			}
-			return v;
+			return block;
 		}
 
 		/// <summary>
@@ -134,14 +134,14 @@ namespace Barcodes
 		/// </summary>
 		internal void RemoveStaleCandidates(int position, bool primary)
 		{
-			ArrayList arrayList = primary ? this.activePrimaryBlocks : this.activeSecondaryBlocks;
-			for (int i = 0; i < arrayList.Count; i++)
+			ArrayList activeBlocks = primary ? this.activePrimaryBlocks : this.activeSecondaryBlocks;
+			for (int i = 0; i < activeBlocks.Count; i++)
 			{
-				LineCandidate v = (LineCandidate)arrayList[i];
-				if (v != null && !v.IsAligned(position))
+				LineCandidate block = (LineCandidate)activeBlocks[i];
+				if (block != null && !block.IsAligned(position))
 				{
 					// Step back so the element shifted into this slot is not skipped.
-					arrayList.RemoveAt(i--);
+					activeBlocks.RemoveAt(i--);
 				}
 			}
 		}
@@ -152,26 +152,26 @@ namespace Barcodes
 		/// </summary>
 		internal void RemoveDeadBlocks()
 		{
-			ArrayList arrayList = new ArrayList();
+			ArrayList kept = new ArrayList();
 			for (int i = 0; i < this.PrimaryBlocks.Count; i++)
 			{
-				LineCandidate v = (LineCandidate)this.PrimaryBlocks[i];
-				if (v.Fit())
+				LineCandidate block = (LineCandidate)this.PrimaryBlocks[i];
+				if (block.Fit())
 				{
-					arrayList.Add(v);
+					kept.Add(block);
 				}
 			}
-			this.PrimaryBlocks = arrayList;
-			arrayList = new ArrayList();
+			this.PrimaryBlocks = kept;
+			kept = new ArrayList();
 			for (int i = 0; i < this.SecondaryBlocks.Count; i++)
 			{
-				LineCandidate v2 = (LineCandidate)this.SecondaryBlocks[i];
-				if (v2.Fit())
+				LineCandidate block = (LineCandidate)this.SecondaryBlocks[i];
+				if (block.Fit())
 				{
-					arrayList.Add(v2);
+					kept.Add(block);
 				}
 			}
-			this.SecondaryBlocks = arrayList;
+			this.SecondaryBlocks = kept;
 		}
 
 		internal void ConnectBlocks(int mode)
@@ -179,28 +179,26 @@ namespace Barcodes
 			// Only modes 1 and 2 start from empty links; other modes add to existing ones.
 			if (mode == 1 || mode == 2)
 			{
-				foreach (object obj in this.PrimaryBlocks)
+				foreach (LineCandidate block in this.PrimaryBlocks)
 				{
-					LineCandidate v = (LineCandidate)obj;
-					v.ClearChildren();
+					block.ClearChildren();
 				}
-				foreach (object obj2 in this.SecondaryBlocks)
+				foreach (LineCandidate block in this.SecondaryBlocks)
 				{
-					LineCandidate v2 = (LineCandidate)obj2;
-					v2.ClearChildren();
+					block.ClearChildren();
 				}
 			}
 			for (int i = 0; i < this.PrimaryBlocks.Count; i++)
 			{
-				LineCandidate v3 = (LineCandidate)this.PrimaryBlocks[i];
+				LineCandidate primaryBlock = (LineCandidate)this.PrimaryBlocks[i];
 				for (int j = 0; j < this.SecondaryBlocks.Count; j++)
 				{
-					LineCandidate v4 = (LineCandidate)this.SecondaryBlocks[j];
-					if (v3.CanMerge(v4, mode, this.CurrentIndex))
+					LineCandidate secondaryBlock = (LineCandidate)this.SecondaryBlocks[j];
+					if (primaryBlock.CanMerge(secondaryBlock, mode, this.CurrentIndex))
 					{
 						// Links are kept in both directions.
-						v3.AddChild(v4);
-						v4.AddChild(v3);
+						primaryBlock.AddChild(secondaryBlock);
+						secondaryBlock.AddChild(primaryBlock);
 					}
 				}
 			}
@@ -210,10 +208,10 @@ namespace Barcodes
 				// one.
 				for (int k = 0; k < this.PrimaryBlocks.Count; k++)
 				{
-					LineCandidate v5 = (LineCandidate)this.PrimaryBlocks[k];
-					if (v5.GetChildren() == null)
+					LineCandidate block = (LineCandidate)this.PrimaryBlocks[k];
+					if (block.GetChildren() == null)
 					{
-						v5.AddChild(v5);
+						block.AddChild(block);
 					}
 				}
 			}
@@ -221,43 +219,38 @@ namespace Barcodes
 
 		internal void FinalizeBlocks()
 		{
-			foreach (object obj in this.PrimaryBlocks)
+			foreach (LineCandidate block in this.PrimaryBlocks)
 			{
-				LineCandidate v = (LineCandidate)obj;
-				v.FreezeSize();
+				block.FreezeSize();
 			}
-			foreach (object obj2 in this.SecondaryBlocks)
+			foreach (LineCandidate block in this.SecondaryBlocks)
 			{
-				LineCandidate v2 = (LineCandidate)obj2;
-				v2.FreezeSize();
+				block.FreezeSize();
 			}
 		}
 
 		internal void CloseBlocks()
 		{
-			foreach (object obj in this.PrimaryBlocks)
+			foreach (LineCandidate block in this.PrimaryBlocks)
 			{
-				LineCandidate v = (LineCandidate)obj;
-				v.ClearAll();
+				block.ClearAll();
 			}
-			foreach (object obj2 in this.SecondaryBlocks)
+			foreach (LineCandidate block in this.SecondaryBlocks)
 			{
-				LineCandidate v2 = (LineCandidate)obj2;
-				v2.ClearAll();
+				block.ClearAll();
 			}
 		}
 
 		internal void ResolvePaths()
 		{
-			foreach (object obj in this.paths)
+			foreach (Candidate path in this.paths)
 			{
-				Candidate candidate = (Candidate)obj;
 				try
 				{
 					// An exception leaves that path's value unchanged and does not stop the loop.
-					if (!candidate.ConvertText(this))
+					if (!path.ConvertText(this))
 					{
-						candidate.SetVotes(0);
+						path.SetVotes(0);
 					}
 				}
 				catch (Exception)
@@ -266,33 +259,33 @@ namespace Barcodes
 			}
 			for (int i = 0; i < this.paths.Count; i++)
 			{
-				Candidate candidate2 = (Candidate)this.paths[i];
-				int num = candidate2.GetVotes();
-				if (num != 0)
+				Candidate path = (Candidate)this.paths[i];
+				int votes = path.GetVotes();
+				if (votes != 0)
 				{
-					LineCandidate v = candidate2.GetFirstLine();
-					LineCandidate v2 = candidate2.GetSecondLine();
+					LineCandidate first = path.GetFirstLine();
+					LineCandidate second = path.GetSecondLine();
 					for (int k = 0; k < this.paths.Count; k++)
 					{
-						Candidate candidate3 = (Candidate)this.paths[k];
-						if (candidate2 != candidate3)
+						Candidate other = (Candidate)this.paths[k];
+						if (path != other)
 						{
-							int num2 = candidate3.GetVotes();
-							if (num2 != 0)
+							int otherVotes = other.GetVotes();
+							if (otherVotes != 0)
 							{
-								LineCandidate v3 = candidate3.GetFirstLine();
-								LineCandidate v4 = candidate3.GetSecondLine();
-								if (v3 == v && v4 == v2)
+								LineCandidate otherFirst = other.GetFirstLine();
+								LineCandidate otherSecond = other.GetSecondLine();
+								if (otherFirst == first && otherSecond == second)
 								{
 									// Paths over the same line pair: the lower vote count is zeroed; on a
 									// tie the other one is.
-									if (num < num2)
+									if (votes < otherVotes)
 									{
-										candidate2.SetVotes(0);
+										path.SetVotes(0);
 									}
 									else
 									{
-										candidate3.SetVotes(0);
+										other.SetVotes(0);
 									}
 								}
 							}
@@ -300,17 +293,16 @@ namespace Barcodes
 					}
 				}
 			}
-			ArrayList arrayList = new ArrayList();
-			foreach (object obj2 in this.paths)
+			ArrayList kept = new ArrayList();
+			foreach (Candidate path in this.paths)
 			{
-				Candidate candidate4 = (Candidate)obj2;
-				if (candidate4.GetVotes() != 0)
+				if (path.GetVotes() != 0)
 				{
-					arrayList.Add(candidate4);
+					kept.Add(path);
 				}
 			}
 			// Only paths whose vote count is non-zero remain.
-			this.paths = arrayList;
+			this.paths = kept;
 		}
 
 		internal Candidate FindOrAddPath(ArrayList symbols, LineCandidate first, LineCandidate second)
@@ -321,25 +313,25 @@ namespace Barcodes
 			{
 				text += Convert.ToChar(obj);
 			}
-			Candidate candidate = null;
-			bool flag = true;
+			Candidate path = null;
+			bool isNew = true;
 			// Newest first; the first path on the same pair that accepts the text absorbs it.
 			for (int i = this.paths.Count - 1; i >= 0; i--)
 			{
-				candidate = (Candidate)this.paths[i];
-				if (candidate.GetFirstLine() == first && candidate.GetSecondLine() == second && candidate.CanAbsorb(text))
+				path = (Candidate)this.paths[i];
+				if (path.GetFirstLine() == first && path.GetSecondLine() == second && path.CanAbsorb(text))
 				{
-					candidate.Absorb(text);
-					flag = false;
+					path.Absorb(text);
+					isNew = false;
 					break;
 				}
 			}
-			if (flag)
+			if (isNew)
 			{
-				candidate = new Candidate(text, first, second, this.CurrentIndex);
-				this.paths.Add(candidate);
+				path = new Candidate(text, first, second, this.CurrentIndex);
+				this.paths.Add(path);
 			}
-			return candidate;
+			return path;
 		}
 
 		/// <summary>
@@ -350,15 +342,15 @@ namespace Barcodes
 		{
 			for (int i = 0; i < this.paths.Count; i++)
 			{
-				Candidate candidate = (Candidate)this.paths[i];
-				if (candidate != null)
+				Candidate path = (Candidate)this.paths[i];
+				if (path != null)
 				{
 					for (int k = i + 1; k < this.paths.Count; k++)
 					{
-						Candidate candidate2 = (Candidate)this.paths[k];
-						if (candidate2 != null && candidate.GetBounds().method_1(candidate2.GetBounds()) && candidate.HasSameText(candidate2))
+						Candidate other = (Candidate)this.paths[k];
+						if (other != null && path.GetBounds().method_1(other.GetBounds()) && path.HasSameText(other))
 						{
-							if (candidate.GetVotes() > candidate2.GetVotes())
+							if (path.GetVotes() > other.GetVotes())
 							{
 								this.paths[k] = null;
 							}
