@@ -43,7 +43,7 @@ namespace Barcodes
 			{
 				return 0.0;
 			}
-		internal override int ScanRow(int line, int offset, int count, int[] runs, int scanIndex, int direction)
+		internal override int ScanRow(int x, int y, int count, int[] runs, int angle, int group)
 			{
 				// A zero first run shifts the window by two so that it starts on the same run
 				// parity as a non-zero first run.
@@ -67,7 +67,7 @@ namespace Barcodes
 						int match = this.matchPattern(runs, start);
 						if (match > 0)
 						{
-							this.FindOrAddBlock(line, offset, runs, start, 8, scanIndex, match, true, direction);
+							this.FindOrAddBlock(x, y, runs, start, 8, angle, match, true, group);
 							if (total / 8 < result)
 							{
 								// The stored value is the per-run average (total / 8).
@@ -82,7 +82,7 @@ namespace Barcodes
 						int match = this.matchPattern(runs, start);
 						if (match > 0)
 						{
-							this.FindOrAddBlock(line, offset, runs, start, 9, scanIndex, match, false, direction);
+							this.FindOrAddBlock(x, y, runs, start, 9, angle, match, false, group);
 						}
 					}
 					// The window slides by two runs (one bar and one gap) so that it always starts

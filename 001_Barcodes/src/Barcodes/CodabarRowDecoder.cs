@@ -69,12 +69,12 @@ namespace Barcodes
             #endregion
         }
 
-        internal override int ComputeIndex(int startingPoint)
+        internal override int ComputeIndex(int count)
         {
             // Only values of the form 8n+7 that are at least 23 map to a code index; 23 gives 1,
             // 31 gives 2. Anything else returns -1.
-            if (startingPoint >= 23 && startingPoint % 8 == 7)
-                return (startingPoint / 8) - 1;
+            if (count >= 23 && count % 8 == 7)
+                return (count / 8) - 1;
             else
                 return -1;
         }
@@ -89,7 +89,7 @@ namespace Barcodes
         /// Scans a row of widths for start/stop characters bordered by a quiet zone and reports each match.
         /// </summary>
         /// <returns>The smallest character width that was matched, or 32767 if none</returns>
-        internal override int ScanRow(int row, int column, int length, int[] widths, int lineNumber, int direction)
+        internal override int ScanRow(int x, int y, int length, int[] widths, int angle, int group)
         {
             // A leading zero width is skipped along with the first space so the scan begins on a
             // bar.
@@ -110,7 +110,7 @@ namespace Barcodes
                     int value = MatchCharacter(widths, pos, sum, 16, 19);
                     if (value != -1)
                     {
-                        FindOrAddBlock(row, column, widths, pos, 7, lineNumber, value, true, direction);
+                        FindOrAddBlock(x, y, widths, pos, 7, angle, value, true, group);
                         if (sum < best) best = sum;
                     }
                 }
@@ -119,7 +119,7 @@ namespace Barcodes
                     int value = MatchCharacter(widths, pos, sum, 16, 19);
                     if (value != -1)
                     {
-                        FindOrAddBlock(row, column, widths, pos, 7, lineNumber, value, false, direction);
+                        FindOrAddBlock(x, y, widths, pos, 7, angle, value, false, group);
                         if (sum < best) best = sum;
                     }
                 }

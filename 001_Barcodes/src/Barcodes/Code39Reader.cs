@@ -110,7 +110,7 @@ namespace Barcodes
 			return 0.0;
 		}
 
-		internal override int ScanRow(int x, int y, int runCount, int[] runs, int line, int flags)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			int i = (runs[0] == 0) ? 3 : 1;
 			int width = runs[i];
@@ -132,7 +132,7 @@ namespace Barcodes
 					int startCode = this.MatchCharacter(runs, i, true);
 					if (startCode != -1)
 					{
-						this.FindOrAddBlock(x, y, runs, i, 9, line, startCode, true, flags);
+						this.FindOrAddBlock(x, y, runs, i, 9, angle, startCode, true, group);
 						if (width < best)
 						{
 							best = width;
@@ -146,7 +146,7 @@ namespace Barcodes
 						int endCode = this.MatchCharacter(runs, i, true);
 						if (endCode != -1)
 						{
-							this.FindOrAddBlock(x, y, runs, i, 9, line, endCode, false, flags);
+							this.FindOrAddBlock(x, y, runs, i, 9, angle, endCode, false, group);
 							if (width < best)
 							{
 								best = width;

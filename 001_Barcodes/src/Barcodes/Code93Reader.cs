@@ -56,7 +56,7 @@ namespace Barcodes
 			{
 				return 0.0;
 			}
-		internal override int ScanRow(int line, int offset, int count, int[] runs, int scanIndex, int direction)
+		internal override int ScanRow(int x, int y, int count, int[] runs, int angle, int group)
 		{
 			int start = ((runs[0] != 0)?(1):(3));
 			int total = runs[start];
@@ -75,7 +75,7 @@ namespace Barcodes
 					int symbol = this.matchSymbol(runs, start, 6, 9, StartSymbol, StartSymbol);
 					if (symbol == StartSymbol)
 					{
-						this.FindOrAddBlock(line, offset, runs, start, 6, scanIndex, symbol, true, direction);
+						this.FindOrAddBlock(x, y, runs, start, 6, angle, symbol, true, group);
 						if (total < result)
 						{
 							result = total;
@@ -87,7 +87,7 @@ namespace Barcodes
 					int symbol = this.matchSymbol(runs, start, 7, 10, StopSymbol, StopSymbol);
 					if (symbol == StopSymbol)
 					{
-						this.FindOrAddBlock(line, offset, runs, start, 7, scanIndex, symbol, false, direction);
+						this.FindOrAddBlock(x, y, runs, start, 7, angle, symbol, false, group);
 						if (total < result)
 						{
 							result = total;

@@ -99,7 +99,7 @@ namespace Barcodes
 			return 6.7;
 		}
 
-		internal override int ScanRow(int x, int y, int runCount, int[] runs, int line, int flags)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			int i = (runs[0] == 0) ? 3 : 1;
 			int width = runs[i];
@@ -122,7 +122,7 @@ namespace Barcodes
 					int startCode = this.MatchPattern(runs, i, 7, 10, 10, 19, false);
 					if (startCode >= 0)
 					{
-						this.FindOrAddBlock(x, y, runs, i, 7, line, startCode, true, flags);
+						this.FindOrAddBlock(x, y, runs, i, 7, angle, startCode, true, group);
 						// The narrowest matching window width is returned; 32767 means nothing
 						// matched.
 						if (width < best)
@@ -138,7 +138,7 @@ namespace Barcodes
 						int endCode = this.MatchPattern(runs, i, 7, 10, 20, 29, false);
 						if (endCode >= 0)
 						{
-							this.FindOrAddBlock(x, y, runs, i, 7, line, endCode, false, flags);
+							this.FindOrAddBlock(x, y, runs, i, 7, angle, endCode, false, group);
 							if (width < best)
 							{
 								best = width;

@@ -66,7 +66,7 @@ namespace Barcodes
 			return 0;
 		}
 
-		internal override int ScanRow(int lineIndex, int lineOffset, int runCount, int[] runs, int direction, int tag)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			// A zero first run means the row starts on a space, so the search begins two runs
 			// later and stays aligned to bars.
@@ -101,7 +101,7 @@ namespace Barcodes
 								startDigit = (startDigit - 256) / 16;
 								if (startDigit < 10)
 								{
-									FindOrAddBlock(lineIndex, lineOffset, runs, pos, 14, direction, startDigit, true, tag);
+									FindOrAddBlock(x, y, runs, pos, 14, angle, startDigit, true, group);
 									if (windowSum < best)
 									{
 										best = windowSum;
@@ -124,7 +124,7 @@ namespace Barcodes
 							endDigit = (endDigit - 512) % 16;
 							if (endDigit < 10)
 							{
-								FindOrAddBlock(lineIndex, lineOffset, runs, pos, 13, direction, endDigit, false, tag);
+								FindOrAddBlock(x, y, runs, pos, 13, angle, endDigit, false, group);
 								if (windowSum < best)
 								{
 									best = windowSum;

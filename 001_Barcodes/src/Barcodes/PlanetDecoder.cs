@@ -69,7 +69,7 @@ namespace Barcodes
 		{
 			return 0.0;
 		}
-		internal override int ScanRow(int row, int column, int runCount, int[] runs, int lineIndex, int step)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			// A leading zero-length run shifts the scan by two so it starts on the same run parity
 			// as a nonzero first run.
@@ -94,7 +94,7 @@ namespace Barcodes
 					int match = this.CheckPattern(runs, start);
 					if (match > 0)
 					{
-						this.FindOrAddBlock(row, column, runs, start, 8, lineIndex, match, true, step);
+						this.FindOrAddBlock(x, y, runs, start, 8, angle, match, true, group);
 						if (width / 8 < minModule)
 						{
 							minModule = width / 8;
@@ -108,7 +108,7 @@ namespace Barcodes
 					int match = this.CheckPattern(runs, start);
 					if (match > 0)
 					{
-						this.FindOrAddBlock(row, column, runs, start, 9, lineIndex, match, false, step);
+						this.FindOrAddBlock(x, y, runs, start, 9, angle, match, false, group);
 						if (width / 9 < minModule)
 						{
 							minModule = width / 9;
@@ -121,7 +121,7 @@ namespace Barcodes
 			}
 			return minModule;
 		}
-		internal override void DecodeRow(int lineIndex, int[] runs, LineCandidate startLine, LineCandidate endLine)
+		internal override void DecodeRow(int runCount, int[] runs, LineCandidate startLine, LineCandidate endLine)
 		{
 			// Midpoint of the two candidates' groups is used as the dark/light cut-off for
 			// sampling.

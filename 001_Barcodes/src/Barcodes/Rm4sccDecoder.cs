@@ -47,7 +47,7 @@ namespace Barcodes
 		/// Slides an 8-run window two runs at a time and reports matches read forwards and
 		/// backwards. Returns the smallest match width divided by 8, or 32767 if nothing matched.
 		/// </summary>
-		internal override int ScanRow(int row, int column, int runCount, int[] runs, int context, int direction)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			// A leading zero run means the row begins on the other colour, so the scan skips ahead
 			// to keep the window aligned.
@@ -69,7 +69,7 @@ namespace Barcodes
 					int match = this.CheckCharacterWidths(runs, start);
 					if (match > 0)
 					{
-						this.FindOrAddBlock(row, column, runs, start, 8, context, match, true, direction);
+						this.FindOrAddBlock(x, y, runs, start, 8, angle, match, true, group);
 						if (windowWidth / 8 < result)
 						{
 							result = windowWidth / 8;
@@ -81,7 +81,7 @@ namespace Barcodes
 					int reverseMatch = this.CheckCharacterWidths(runs, start);
 					if (reverseMatch > 0)
 					{
-						this.FindOrAddBlock(row, column, runs, start, 9, context, reverseMatch, false, direction);
+						this.FindOrAddBlock(x, y, runs, start, 9, angle, reverseMatch, false, group);
 					}
 				}
 				// Moving two runs keeps the window starting on the same colour. The width is
@@ -98,7 +98,7 @@ namespace Barcodes
 		/// into upper and lower halves. The results are bar-height profiles, which are peak-picked
 		/// and decoded as four-state characters.
 		/// </summary>
-		internal override void DecodeRow(int row, int[] runs, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int count, int[] runs, LineCandidate first, LineCandidate second)
 		{
 			int firstThreshold = first.GetGroup();
 			int secondThreshold = second.GetGroup();

@@ -36,9 +36,9 @@ namespace Barcodes
 			this.patterns[CenterGuardPattern] = 30;
 		}
 
-		internal override int ComputeIndex(int next)
+		internal override int ComputeIndex(int count)
 		{
-			if (next == 59)
+			if (count == 59)
 			{
 				return 59;
 			}
@@ -64,39 +64,39 @@ namespace Barcodes
 		/// Slides a 7-width window two elements (one bar, one space) at a time. Returns the
 		/// narrowest matched window width, or 32767 if nothing matched.
 		/// </summary>
-		internal sealed override int ScanRow(int rowIndex, int xStart, int xEnd, int[] pattern, int lastTrannNo, int scanId)
+		internal sealed override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
-			int start = (pattern[0] == 0) ? 3 : 1;
-			int width = pattern[start];
+			int start = (runs[0] == 0) ? 3 : 1;
+			int width = runs[start];
 			for (int i = 1; i < 7; i++)
 			{
-				width += pattern[start + i];
+				width += runs[start + i];
 			}
 			int result = 32767;
 			int factor = 1;
-			while (start + 7 <= xEnd)
+			while (start + 7 <= runCount)
 			{
 				// A guard needs a wider element outside it and a narrower one inside it. For a
 				// 100-pixel window the outer one must exceed 70 and the inner one stay below 70.
 				int limit = width * 7 / 10;
-				if ((start == 1 || limit < pattern[start - 1] * factor) && pattern[start + 7] < limit)
+				if ((start == 1 || limit < runs[start - 1] * factor) && runs[start + 7] < limit)
 				{
-					int leading = MatchPattern(pattern, start, 7, 10, 10, 19, false);
+					int leading = MatchPattern(runs, start, 7, 10, 10, 19, false);
 					if (leading >= 0)
 					{
-						FindOrAddBlock(rowIndex, xStart, pattern, start, 7, lastTrannNo, leading, true, scanId);
+						FindOrAddBlock(x, y, runs, start, 7, angle, leading, true, group);
 						if (width < result)
 						{
 							result = width;
 						}
 					}
 				}
-				else if (pattern[start - 1] < limit && (start == xEnd - 8 || limit < pattern[start + 7] * factor))
+				else if (runs[start - 1] < limit && (start == runCount - 8 || limit < runs[start + 7] * factor))
 				{
-					int trailing = MatchPattern(pattern, start, 7, 10, 20, 29, false);
+					int trailing = MatchPattern(runs, start, 7, 10, 20, 29, false);
 					if (trailing >= 0)
 					{
-						FindOrAddBlock(rowIndex, xStart, pattern, start, 7, lastTrannNo, trailing, false, scanId);
+						FindOrAddBlock(x, y, runs, start, 7, angle, trailing, false, group);
 						if (width < result)
 						{
 							result = width;
@@ -104,10 +104,10 @@ namespace Barcodes
 					}
 				}
 				// Drops the first bar and space and adds the next two, so width stays the sum of
-				// pattern[start..start+6].
-				width -= pattern[start] + pattern[start + 1];
+				// runs[start..start+6].
+				width -= runs[start] + runs[start + 1];
 				start += 2;
-				width += pattern[start + 5] + pattern[start + 6];
+				width += runs[start + 5] + runs[start + 6];
 			}
 			return result;
 		}
@@ -117,7 +117,7 @@ namespace Barcodes
 		/// center guard, five more digits, then 7 widths for last digit and trailing guard: 12
 		/// digits.
 		/// </summary>
-		internal override void DecodeRow(int rowIndex, int[] widths, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int count, int[] widths, LineCandidate first, LineCandidate second)
 		{
 			int value = MatchPattern(widths, 0, 7, 10, 10, 19, false);
 			if (value >= 10 && value < 20)
@@ -164,13 +164,13 @@ namespace Barcodes
 			int sum = 0;
 			for (int i = value.Length - 2; i >= 0; i -= 2)
 			{
-				sum += (int)(value[i] * '\u0003');
+				sum += value[i] * 3;
 			}
 			for (int j = value.Length - 3; j >= 0; j -= 2)
 			{
-				sum += (int)value[j];
+				sum += value[j];
 			}
-			return (sum + (int)value[value.Length - 1]) % 10 == 0;
+			return (sum + value[value.Length - 1]) % 10 == 0;
 		}
 
 		/// <summary>
