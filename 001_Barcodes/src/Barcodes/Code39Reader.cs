@@ -383,7 +383,7 @@ namespace Barcodes
 			// The first and last values are the start and stop characters and give no text.
 			for (int i = 1; i < codes.Length - 1; i++)
 			{
-				int value = (int)codes[i];
+				int value = codes[i];
 				// The mapping runs 0-9 to digits, 10-35 to A-Z, then - . space * $ / + % for
 				// 36-43. Other values add nothing.
 				if (value < 10)
@@ -509,25 +509,25 @@ namespace Barcodes
 						if (current >= 'A' && current <= 'E')
 						{
 							// For example, %A gives 65 - 38 = 27.
-							text += (char)(current - '&');
+							text += (char)(current - 38);
 						}
 						else
 						{
 							if (current >= 'F' && current <= 'J')
 							{
-								text += (char)(current - '\v');
+								text += (char)(current - 11);
 							}
 							else
 							{
 								if (current >= 'K' && current <= 'O')
 								{
-									text += (char)(current + '\u0010');
+									text += (char)(current + 16);
 								}
 								else
 								{
 									if (current >= 'P' && current <= 'T')
 									{
-										text += (char)(current + '+');
+										text += (char)(current + 43);
 									}
 									else
 									{
@@ -566,7 +566,7 @@ namespace Barcodes
 						if (shift == '/')
 						{
 							// For example, /A gives 65 - 32 = 33.
-							text += (char)(current - ' ');
+							text += (char)(current - 32);
 						}
 						else
 						{
@@ -575,7 +575,7 @@ namespace Barcodes
 								return null;
 							}
 							// For example, +A gives 65 + 32 = 97, which is 'a'.
-							text += (char)(current + ' ');
+							text += (char)(current + 32);
 						}
 					}
 				}

@@ -141,14 +141,13 @@ namespace Barcodes
 				// work modulo 47, and index 0 (start) is excluded.
 				for (int i = values.Length - 4; i > 0; i--)
 					{
-						char c = (char)values[i];
-						sum += (int)c * weight;
+						sum += values[i] * weight;
 						if (++weight > 20)
 							{
 								weight = 1;
 							}
 					}
-				if (sum % 47 != (int)values[values.Length - 3])
+				if (sum % 47 != values[values.Length - 3])
 					{
 						return false;
 					}
@@ -156,14 +155,13 @@ namespace Barcodes
 				sum = 0;
 				for (int i = values.Length - 3; i > 0; i--)
 					{
-						char c = (char)values[i];
-						sum += (int)c * weight;
+						sum += values[i] * weight;
 						if (++weight > 15)
 							{
 								weight = 1;
 							}
 					}
-				return sum % 47 == (int)values[values.Length - 2];
+				return sum % 47 == values[values.Length - 2];
 			}
 		private int matchSymbol(int[] runs, int start, int length, int scale, int minSymbol, int maxSymbol)
 		{
@@ -363,7 +361,7 @@ namespace Barcodes
 				int end = values.Length - 3;
 				for (int j = 1; j < end; j++)
 				{
-					int value = (int)values[j];
+					int value = values[j];
 					if (!shifted)
 					{
 						if (value < 10)

@@ -201,7 +201,7 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// Digits are numeric values 0-9, not characters, so % '\n' is % 10. Counting back from the
+		/// Digits are numeric values 0-9, not characters. Counting back from the
 		/// check digit, positions take weights 3,1,3,1. Example 1,2,3,4,5,6,7,0: 3*(7+5+3+1) +
 		/// (6+4+2) = 60, plus 0 gives 60, which is valid.
 		/// </summary>
@@ -210,14 +210,14 @@ namespace Barcodes
 			int sum = 0;
 			for (int i = digits.Length - 2; i >= 0; i -= 2)
 			{
-				sum += (int)(digits[i] % '\n') * 3;
+				sum += digits[i] % 10 * 3;
 			}
 			for (int j = digits.Length - 3; j >= 0; j -= 2)
 			{
-				sum += (int)(digits[j] % '\n');
+				sum += digits[j] % 10;
 			}
 			// The check digit is added unweighted, and the total must be a multiple of 10.
-			return (sum + (int)digits[digits.Length - 1]) % 10 == 0;
+			return (sum + digits[digits.Length - 1]) % 10 == 0;
 		}
 
 		internal override string Transform(string digits)

@@ -186,7 +186,7 @@ namespace Barcodes
 			string text = "";
 			for (int i = 0; i < result.Length; i++)
 			{
-				text += (char)((int)result[i] + 48);
+				text += (char)(result[i] + 48);
 			}
 			return text;
 		}
