@@ -108,7 +108,7 @@ namespace Barcodes
 				BarElement lastBox = last.GetBounds();
 				// Widens the boxes across the bar direction so that both full ascenders and
 				// descenders fall inside the sampled band.
-				this.flipCode(firstBox, lastBox, angle);
+				this.ExpandBounds(firstBox, lastBox, angle);
 				int[] upperCounts;
 				int[] lowerCounts;
 
@@ -419,7 +419,7 @@ namespace Barcodes
 		/// Grows the boxes by twice their size perpendicular to the scan. The position shifts only
 		/// for the angle whose growth has to extend towards lower coordinates.
 		/// </summary>
-		private void flipCode(BarElement firstBox, BarElement lastBox, int angle)
+		private void ExpandBounds(BarElement firstBox, BarElement lastBox, int angle)
 			{
 				if (angle != 90)
 					{

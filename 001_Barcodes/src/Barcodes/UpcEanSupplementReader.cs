@@ -11,7 +11,6 @@ namespace Barcodes
 	{
 		public UpcEanSupplementReader(int supplementalCodeLen)
 		{
-			patternTable = null;
 			patternTable = new Hashtable();
 			for (int i = 0; i < 10; i++)
 			{
@@ -77,19 +76,19 @@ namespace Barcodes
 			int degrees = candidate.GetAngle();
 			Point2D topLeft = candidate.GetSecondLine().GetStartPoint();
 			Point2D bottomLeft = candidate.GetSecondLine().GetEndPoint();
-			double moduleSize = candidate.GetSecondLine().GetSlope();
-			double topLeftStartX = candidate.GetSecondLine().GetIntercept();
-			int topLeftStopX = candidate.GetSecondLine().GetSize();
-			BarElement charColor = candidate.GetBounds();
-			int extent = Math.Max(charColor.int_2, charColor.int_3);
+			double slope = candidate.GetSecondLine().GetSlope();
+			double intercept = candidate.GetSecondLine().GetIntercept();
+			int size = candidate.GetSecondLine().GetSize();
+			BarElement bounds = candidate.GetBounds();
+			int extent = Math.Max(bounds.int_2, bounds.int_3);
 			// The slope m gives a unit direction of (1, m) / sqrt(m*m + 1). For m = 0 this gives
 			// cosine 1 and sine 0.
-			double norm = Math.Sqrt(moduleSize * moduleSize + 1.0);
-			double sine = moduleSize / norm;
+			double norm = Math.Sqrt(slope * slope + 1.0);
+			double sine = slope / norm;
 			double cosine = 1.0 / norm;
 			int stepX = (int)(extent * cosine * cosine);
 			int stepY = (int)(extent * cosine * sine);
-			topLeftStopX = (int)(topLeftStopX * cosine);
+			size = (int)(size * cosine);
 			int height = candidate.GetSecondLine().GetGroup();
 			bool vertical = degrees == 90 || degrees == 270;
 			switch (degrees)
@@ -121,8 +120,8 @@ namespace Barcodes
 			int last = (int)(vertical ? bottomLeft.Y : bottomLeft.X);
 			for (int i = first; i <= last; i++)
 			{
-				int startX = (int)(vertical ? (moduleSize * i + topLeftStartX) : ((double)i));
-				int startY = (int)(vertical ? ((double)i) : (moduleSize * i + topLeftStartX));
+				int startX = (int)(vertical ? (slope * i + intercept) : i);
+				int startY = (int)(vertical ? i : (slope * i + intercept));
 				int runCount = tracer.TraceLine(startX, startY, startX + stepX, startY + stepY, runs, height, height);
 				int patternLength = (supplementalLength == 2) ? 13 : 31;
 				if (runCount >= patternLength + 1)
@@ -134,17 +133,17 @@ namespace Barcodes
 					for (start = 0; start < runCount; start++)
 					{
 						distance += runs[start];
-						if (distance >= topLeftStopX / 2)
+						if (distance >= size / 2)
 						{
 							break;
 						}
 					}
 					// The add-on must start with a wide enough run and end with a wide enough
 					// quiet run, and enough runs must remain for the whole pattern.
-					if (start != runCount && start % 2 != 0 && runs[start] >= topLeftStopX / 3 && start + patternLength + 2 <= runCount && runs[start + patternLength + 1] >= topLeftStopX / 4)
+					if (start != runCount && start % 2 != 0 && runs[start] >= size / 3 && start + patternLength + 2 <= runCount && runs[start + patternLength + 1] >= size / 4)
 					{
 						int element = 1;
-						while (element < patternLength + 1 && runs[start + element] <= topLeftStopX)
+						while (element < patternLength + 1 && runs[start + element] <= size)
 						{
 							element++;
 						}
@@ -245,12 +244,12 @@ namespace Barcodes
 												// Splits the run distance between x and y by the
 												// slope to place the start of the match on the
 												// traced line.
-												offsetX = (int)((double)distance / (1.0 + Math.Abs(moduleSize)));
+												offsetX = (int)(distance / (1.0 + Math.Abs(slope)));
 												offsetY = distance - offsetX;
 											}
 											else
 											{
-												offsetY = (int)((double)distance / (1.0 + Math.Abs(moduleSize)));
+												offsetY = (int)(distance / (1.0 + Math.Abs(slope)));
 												offsetX = distance - offsetY;
 											}
 											if (stepX < 0)
