@@ -403,8 +403,7 @@ namespace Barcodes
 									values[bar] = value;
 									bar++;
 								}
-								string text;
-								text = this.decode(values);
+								string text = this.decode(values);
 								if (text != null)
 								{
 									ArrayList ret = this.GetPaths();

@@ -65,7 +65,7 @@ namespace Barcodes
 
             potentials = new ArrayList();
 
-            CurrentIndex = 7; // seven elements (bars and spaces) per character
+            CurrentIndex = 7; // symbology index of Codabar
             #endregion
         }
 
