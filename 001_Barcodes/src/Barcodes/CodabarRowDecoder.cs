@@ -51,7 +51,6 @@ namespace Barcodes
 
         public CodabarRowDecoder()
         {//initial setup for the CODEBAR reading functions
-            CODEBAR_LOOKUP = null;
             CODEBAR_LOOKUP = new Hashtable();
             for (int i = 0; i < CODEBAR_TABLE.Length; i++) //load up our hashtable
                 CODEBAR_LOOKUP[CODEBAR_TABLE[i]] = i; //key, value   key is a legal CODEBAR code, value is its character index

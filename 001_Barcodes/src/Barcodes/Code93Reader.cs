@@ -27,7 +27,6 @@ namespace Barcodes
 			}
 		private void buildPatternIndex()
 			{
-				patternIndex = null;
 				patternIndex = new Hashtable();
 				for (int i = 0; i < Patterns.Length; i++)
 					{

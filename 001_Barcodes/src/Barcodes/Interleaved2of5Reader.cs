@@ -5,7 +5,7 @@ namespace Barcodes
 	using ArrayList = System.Collections.ArrayList;
 
 	/// <summary>
-	/// Reads the bar/space digit pairs of this linear code from run-length arrays. The buffers are
+	/// Reads the bar/space digit pairs of Interleaved 2 of 5 from run-length arrays. The buffers are
 	/// fields reused by every call, so one instance must not decode on two threads at once.
 	/// </summary>
 	internal class Interleaved2of5Reader : BarcodeDecoder
@@ -25,7 +25,6 @@ namespace Barcodes
 
 		public Interleaved2of5Reader(bool checkSumFlag)
 		{
-			patternTable = null;
 			patternTable = new Hashtable();
 			for (var i = 0; i < patterns.Length; i++)
 			{
