@@ -31,15 +31,15 @@ namespace Barcodes
 					}
 				return -1;
 			}
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 			{
 				return true;
 			}
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 			{
 				return 0.0;
 			}
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 			{
 				return 0.0;
 			}

@@ -9,7 +9,7 @@ namespace Barcodes
 	/// </summary>
 	internal abstract class BarcodeDecoder
 	{
-		internal abstract bool CanAdvance();
+		internal abstract bool UsesChecksum();
 
 		internal abstract int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group);
 
@@ -19,9 +19,9 @@ namespace Barcodes
 
 		internal abstract int ComputeIndex(int count);
 
-		internal abstract double GetPrimaryScore();
+		internal abstract double GetPrimaryGapRatio();
 
-		internal abstract double GetSecondaryScore();
+		internal abstract double GetSecondaryGapRatio();
 
 		public BarcodeDecoder()
 		{
@@ -121,7 +121,7 @@ namespace Barcodes
 			}
 			if (!merged)
 			{
-				double gapRatio = primary ? this.GetPrimaryScore() : this.GetSecondaryScore();
+				double gapRatio = primary ? this.GetPrimaryGapRatio() : this.GetSecondaryGapRatio();
 				block = new LineCandidate(angle, index, location, primary, gapRatio, count, group);
 				blocks.Add(block);
 				activeBlocks.Add(block);

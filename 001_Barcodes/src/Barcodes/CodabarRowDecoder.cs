@@ -78,11 +78,11 @@ namespace Barcodes
                 return -1;
         }
 
-        internal override bool CanAdvance() { return false; }
+        internal override bool UsesChecksum() { return false; }
 
-        internal override double GetPrimaryScore() { return 0d; }
+        internal override double GetPrimaryGapRatio() { return 0d; }
 
-        internal override double GetSecondaryScore() { return 0d; }
+        internal override double GetSecondaryGapRatio() { return 0d; }
 
         /// <summary>
         /// Scans a row of widths for start/stop characters bordered by a quiet zone and reports each match.

@@ -68,7 +68,7 @@ namespace Barcodes
 			return RunCount;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
@@ -76,12 +76,12 @@ namespace Barcodes
 		/// <summary>
 		/// The symbol is 51 modules: 5.1 start windows of 10 modules, 3.9 end windows of 13.
 		/// </summary>
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 5.1;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 3.9;
 		}

@@ -5,17 +5,17 @@ namespace Barcodes
 {
 	internal class PatternDetector : BarcodeDecoder
 	{
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0.0;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0.0;
 		}
