@@ -51,7 +51,6 @@ namespace Barcodes
 
         public CodabarRowDecoder()
         {//initial setup for the CODEBAR reading functions
-            CODEBAR_LOOKUP = null;
             CODEBAR_LOOKUP = new Hashtable();
             for (int i = 0; i < CODEBAR_TABLE.Length; i++) //load up our hashtable
                 CODEBAR_LOOKUP[CODEBAR_TABLE[i]] = i; //key, value   key is a legal CODEBAR code, value is its character index
@@ -65,31 +64,31 @@ namespace Barcodes
 
             potentials = new ArrayList();
 
-            int_0 = 7; // seven elements (bars and spaces) per character
+            CurrentIndex = 7; // symbology index of Codabar
             #endregion
         }
 
-        internal override int ComputeIndex(int startingPoint)
+        internal override int ComputeIndex(int count)
         {
             // Only values of the form 8n+7 that are at least 23 map to a code index; 23 gives 1,
             // 31 gives 2. Anything else returns -1.
-            if (startingPoint >= 23 && startingPoint % 8 == 7)
-                return (startingPoint / 8) - 1;
+            if (count >= 23 && count % 8 == 7)
+                return (count / 8) - 1;
             else
                 return -1;
         }
 
-        internal override bool CanAdvance() { return false; }
+        internal override bool UsesChecksum() { return false; }
 
-        internal override double GetPrimaryScore() { return 0d; }
+        internal override double GetPrimaryGapRatio() { return 0d; }
 
-        internal override double GetSecondaryScore() { return 0d; }
+        internal override double GetSecondaryGapRatio() { return 0d; }
 
         /// <summary>
         /// Scans a row of widths for start/stop characters bordered by a quiet zone and reports each match.
         /// </summary>
         /// <returns>The smallest character width that was matched, or 32767 if none</returns>
-        internal override int ScanRow(int row, int column, int length, int[] widths, int lineNumber, int direction)
+        internal override int ScanRow(int x, int y, int length, int[] widths, int angle, int group)
         {
             // A leading zero width is skipped along with the first space so the scan begins on a
             // bar.
@@ -110,7 +109,7 @@ namespace Barcodes
                     int value = MatchCharacter(widths, pos, sum, 16, 19);
                     if (value != -1)
                     {
-                        method_5(row, column, widths, pos, 7, lineNumber, value, true, direction);
+                        FindOrAddBlock(x, y, widths, pos, 7, angle, value, true, group);
                         if (sum < best) best = sum;
                     }
                 }
@@ -119,7 +118,7 @@ namespace Barcodes
                     int value = MatchCharacter(widths, pos, sum, 16, 19);
                     if (value != -1)
                     {
-                        method_5(row, column, widths, pos, 7, lineNumber, value, false, direction);
+                        FindOrAddBlock(x, y, widths, pos, 7, angle, value, false, group);
                         if (sum < best) best = sum;
                     }
                 }
@@ -168,7 +167,7 @@ namespace Barcodes
                 if (value >= 16 && value <= 19)
                 {
                     potentials.Add(value);
-                    method_12(potentials, first, second);
+                    FindOrAddPath(potentials, first, second);
                 }
             }
         }

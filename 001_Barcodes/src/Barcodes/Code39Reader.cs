@@ -72,7 +72,7 @@ namespace Barcodes
 			this.values = new ArrayList();
 			this.useChecksum = checkSumFlag;
 			this.extendedMode = code39Ex;
-			this.int_0 = 1;
+			this.CurrentIndex = 1;
 		}
 
 		private void BuildPatternTable()
@@ -95,22 +95,22 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return this.useChecksum;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0.0;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0.0;
 		}
 
-		internal override int ScanRow(int x, int y, int runCount, int[] runs, int line, int flags)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			int i = (runs[0] == 0) ? 3 : 1;
 			int width = runs[i];
@@ -132,7 +132,7 @@ namespace Barcodes
 					int startCode = this.MatchCharacter(runs, i, true);
 					if (startCode != -1)
 					{
-						this.method_5(x, y, runs, i, 9, line, startCode, true, flags);
+						this.FindOrAddBlock(x, y, runs, i, 9, angle, startCode, true, group);
 						if (width < best)
 						{
 							best = width;
@@ -146,7 +146,7 @@ namespace Barcodes
 						int endCode = this.MatchCharacter(runs, i, true);
 						if (endCode != -1)
 						{
-							this.method_5(x, y, runs, i, 9, line, endCode, false, flags);
+							this.FindOrAddBlock(x, y, runs, i, 9, angle, endCode, false, group);
 							if (width < best)
 							{
 								best = width;
@@ -211,7 +211,7 @@ namespace Barcodes
 			{
 				return;
 			}
-			this.method_12(this.values, start, end);
+			this.FindOrAddPath(this.values, start, end);
 		}
 
 		protected int MatchCharacter(int[] runs, int offset, bool lenient)
@@ -383,7 +383,7 @@ namespace Barcodes
 			// The first and last values are the start and stop characters and give no text.
 			for (int i = 1; i < codes.Length - 1; i++)
 			{
-				int value = (int)codes[i];
+				int value = codes[i];
 				// The mapping runs 0-9 to digits, 10-35 to A-Z, then - . space * $ / + % for
 				// 36-43. Other values add nothing.
 				if (value < 10)
@@ -509,25 +509,25 @@ namespace Barcodes
 						if (current >= 'A' && current <= 'E')
 						{
 							// For example, %A gives 65 - 38 = 27.
-							text += (char)(current - '&');
+							text += (char)(current - 38);
 						}
 						else
 						{
 							if (current >= 'F' && current <= 'J')
 							{
-								text += (char)(current - '\v');
+								text += (char)(current - 11);
 							}
 							else
 							{
 								if (current >= 'K' && current <= 'O')
 								{
-									text += (char)(current + '\u0010');
+									text += (char)(current + 16);
 								}
 								else
 								{
 									if (current >= 'P' && current <= 'T')
 									{
-										text += (char)(current + '+');
+										text += (char)(current + 43);
 									}
 									else
 									{
@@ -566,7 +566,7 @@ namespace Barcodes
 						if (shift == '/')
 						{
 							// For example, /A gives 65 - 32 = 33.
-							text += (char)(current - ' ');
+							text += (char)(current - 32);
 						}
 						else
 						{
@@ -575,7 +575,7 @@ namespace Barcodes
 								return null;
 							}
 							// For example, +A gives 65 + 32 = 97, which is 'a'.
-							text += (char)(current + ' ');
+							text += (char)(current + 32);
 						}
 					}
 				}

@@ -23,11 +23,10 @@ namespace Barcodes
 				this.buildPatternIndex();
 				symbols = new ArrayList();
 				useChecksum = checkSumFlag;
-				minBarCount = 8;
+				CurrentIndex = 8;
 			}
 		private void buildPatternIndex()
 			{
-				patternIndex = null;
 				patternIndex = new Hashtable();
 				for (int i = 0; i < Patterns.Length; i++)
 					{
@@ -44,19 +43,19 @@ namespace Barcodes
 					}
 				return -1;
 			}
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 			{
 				return useChecksum;
 			}
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 			{
 				return 0.0;
 			}
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 			{
 				return 0.0;
 			}
-		internal override int ScanRow(int line, int offset, int count, int[] runs, int scanIndex, int direction)
+		internal override int ScanRow(int x, int y, int count, int[] runs, int angle, int group)
 		{
 			int start = ((runs[0] != 0)?(1):(3));
 			int total = runs[start];
@@ -75,7 +74,7 @@ namespace Barcodes
 					int symbol = this.matchSymbol(runs, start, 6, 9, StartSymbol, StartSymbol);
 					if (symbol == StartSymbol)
 					{
-						this.addResultPoint(line, offset, runs, start, 6, scanIndex, symbol, true, direction);
+						this.FindOrAddBlock(x, y, runs, start, 6, angle, symbol, true, group);
 						if (total < result)
 						{
 							result = total;
@@ -87,7 +86,7 @@ namespace Barcodes
 					int symbol = this.matchSymbol(runs, start, 7, 10, StopSymbol, StopSymbol);
 					if (symbol == StopSymbol)
 					{
-						this.addResultPoint(line, offset, runs, start, 7, scanIndex, symbol, false, direction);
+						this.FindOrAddBlock(x, y, runs, start, 7, angle, symbol, false, group);
 						if (total < result)
 						{
 							result = total;
@@ -128,7 +127,7 @@ namespace Barcodes
 						symbols.Add(symbol);
 						if (position == barCount - 7)
 							{
-								this.decodeSymbols(symbols, first, last);
+								this.FindOrAddPath(symbols, first, last);
 							}
 					}
 			}
@@ -141,14 +140,13 @@ namespace Barcodes
 				// work modulo 47, and index 0 (start) is excluded.
 				for (int i = values.Length - 4; i > 0; i--)
 					{
-						char c = (char)values[i];
-						sum += (int)c * weight;
+						sum += values[i] * weight;
 						if (++weight > 20)
 							{
 								weight = 1;
 							}
 					}
-				if (sum % 47 != (int)values[values.Length - 3])
+				if (sum % 47 != values[values.Length - 3])
 					{
 						return false;
 					}
@@ -156,14 +154,13 @@ namespace Barcodes
 				sum = 0;
 				for (int i = values.Length - 3; i > 0; i--)
 					{
-						char c = (char)values[i];
-						sum += (int)c * weight;
+						sum += values[i] * weight;
 						if (++weight > 15)
 							{
 								weight = 1;
 							}
 					}
-				return sum % 47 == (int)values[values.Length - 2];
+				return sum % 47 == values[values.Length - 2];
 			}
 		private int matchSymbol(int[] runs, int start, int length, int scale, int minSymbol, int maxSymbol)
 		{
@@ -363,7 +360,7 @@ namespace Barcodes
 				int end = values.Length - 3;
 				for (int j = 1; j < end; j++)
 				{
-					int value = (int)values[j];
+					int value = values[j];
 					if (!shifted)
 					{
 						if (value < 10)

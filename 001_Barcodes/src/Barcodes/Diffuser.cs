@@ -68,7 +68,7 @@ namespace Barcodes
 			return RunCount;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
@@ -76,12 +76,12 @@ namespace Barcodes
 		/// <summary>
 		/// The symbol is 51 modules: 5.1 start windows of 10 modules, 3.9 end windows of 13.
 		/// </summary>
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 5.1;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 3.9;
 		}
@@ -210,12 +210,12 @@ namespace Barcodes
 		/// </summary>
 		private int MatchDigit(int[] runs, int offset, bool leading)
 		{
-			return leading ? Outliner.MatchPattern(runs, offset, 7, this.leadingPatterns, 0, 19, 6.0, 0.8) : Outliner.MatchPattern(runs, offset, 10, this.trailingPatterns, 0, 19, 6.0, 0.8);
+			return leading ? Code128Reader.MatchPattern(runs, offset, 7, this.leadingPatterns, 0, 19, 6.0, 0.8) : Code128Reader.MatchPattern(runs, offset, 10, this.trailingPatterns, 0, 19, 6.0, 0.8);
 		}
 
 		private int MatchWidths(int[] runs, int offset)
 		{
-			return Outliner.MatchPattern(runs, offset, 4, this.digitPatterns, 0, 19, 6.0, 0.8);
+			return Code128Reader.MatchPattern(runs, offset, 4, this.digitPatterns, 0, 19, 6.0, 0.8);
 		}
 
 		/// <summary>

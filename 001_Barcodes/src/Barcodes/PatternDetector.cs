@@ -5,17 +5,17 @@ namespace Barcodes
 {
 	internal class PatternDetector : BarcodeDecoder
 	{
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0.0;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0.0;
 		}
@@ -70,7 +70,7 @@ namespace Barcodes
 				this.cellWidth = 10;
 				this.cellHeight = 10;
 			}
-			this.int_0 = 20;
+			this.CurrentIndex = 20;
 		}
 
 		internal void DetectPattern(Tracer tracer, int threshold, ArrayList results, GrayHistogram histogram)
@@ -249,12 +249,12 @@ namespace Barcodes
 						if (decoder != null)
 						{
 							Candidate candidate = new Candidate(decoder.DecodedText, region, decoder.Rotation, 5, threshold);
-							BarElement candidateBox = candidate.method_0();
+							BarElement candidateBox = candidate.GetBounds();
 							bool isNew = true;
 							foreach (object obj3 in results)
 							{
 								Candidate existing = (Candidate)obj3;
-								BarElement existingBox = existing.method_0();
+								BarElement existingBox = existing.GetBounds();
 								if (existingBox.method_1(candidateBox))
 								{
 									isNew = false;

@@ -37,7 +37,7 @@ namespace Barcodes {
             ArrayList decoders = new ArrayList();
             if (options.EnableOutliner)
             {
-                decoders.Add(new Outliner());
+                decoders.Add(new Code128Reader());
             }
             if (options.EnableCode39)
             {
@@ -63,7 +63,7 @@ namespace Barcodes {
             }
             if (options.EnableSmoother)
             {
-                decoders.Add(new EanReader());
+                decoders.Add(new UpcAReader());
             }
             if (options.EnableDiffuser)
             {
@@ -75,11 +75,11 @@ namespace Barcodes {
             }
             if (options.EnableDataBar)
             {
-                decoders.Add(new DataBarReader());
+                decoders.Add(new Ean8Reader());
             }
             if (options.EnableLinearCode)
             {
-                decoders.Add(new LinearCodeDecoder(options.VerifyChecksum));
+                decoders.Add(new Interleaved2of5Reader(options.VerifyChecksum));
             }
             if (options.EnableCodabar)
             {
@@ -87,7 +87,7 @@ namespace Barcodes {
             }
             if (options.EnableStitcher)
             {
-                decoders.Add(new Stitcher());
+                decoders.Add(new Pdf417Reader());
             }
             if (options.EnableCode93)
             {
@@ -95,23 +95,23 @@ namespace Barcodes {
             }
             if (options.EnableCloser)
             {
-                decoders.Add(new Closer());
+                decoders.Add(new PatchCodeReader());
             }
             if (options.EnableRowTrace)
             {
-                decoders.Add(new RowTraceDecoder(this));
+                decoders.Add(new PostnetDecoder(this));
             }
             if (options.EnableInterleaved2of5)
             {
-                decoders.Add(new Interleaved2of5Decoder(this));
+                decoders.Add(new PlanetDecoder(this));
             }
             if (options.EnableCodabar2)
             {
-                decoders.Add(new CodabarRowDecoder2(this));
+                decoders.Add(new Rm4sccDecoder(this));
             }
             if (options.EnablePatternDecoder)
             {
-                decoders.Add(new PatternDecoder(this, 'N'));
+                decoders.Add(new AustraliaPostDecoder(this, 'N'));
             }
             if (options.EnableFiller)
             {
@@ -162,8 +162,8 @@ namespace Barcodes {
                 foreach (object obj in ((IEnumerable)decoders))
                 {
                     BarcodeDecoder decoder = (BarcodeDecoder)obj;
-                    decoder.Clear();
-                    decoder.Release();
+                    decoder.ClearPaths();
+                    decoder.CloseBlocks();
                 }
             }
             // Duplicate removal runs only in fine scan mode. Two results are merged when they have
@@ -236,13 +236,13 @@ namespace Barcodes {
             foreach (object obj in ((IEnumerable)decoders))
             {
                 BarcodeDecoder decoder = (BarcodeDecoder)obj;
-                decoder.Clear();
+                decoder.ClearPaths();
                 // Pass 2 does no new scanning. It drops stored lines and cross lines that touch a
                 // region already decoded, then regroups what is left.
                 if (pass == 2)
                 {
                     ArrayList remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetLines()))
+                    foreach (object item in ((IEnumerable)decoder.GetPrimaryBlocks()))
                     {
                         LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
@@ -250,9 +250,9 @@ namespace Barcodes {
                             remaining.Add(line);
                         }
                     }
-                    decoder.lines = remaining;
+                    decoder.PrimaryBlocks = remaining;
                     remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetCrossLines()))
+                    foreach (object item in ((IEnumerable)decoder.GetSecondaryBlocks()))
                     {
                         LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
@@ -260,17 +260,17 @@ namespace Barcodes {
                             remaining.Add(line);
                         }
                     }
-                    decoder.crossLines = remaining;
+                    decoder.SecondaryBlocks = remaining;
                 }
-                decoder.BeginLines();
-                // Stitcher gets the tracer and run buffer before grouping, and decodes a line pair
+                decoder.RemoveDeadBlocks();
+                // Pdf417Reader gets the tracer and run buffer before grouping, and decodes a line pair
                 // with its own DecodeRow instead of ScanBetween.
-                if (decoder is Stitcher)
+                if (decoder is Pdf417Reader)
                 {
-                    ((Stitcher)decoder).Prepare(this, runs);
+                    ((Pdf417Reader)decoder).Prepare(this, runs);
                 }
-                decoder.GroupLines(pass);
-                foreach (object item in ((IEnumerable)decoder.GetLines()))
+                decoder.ConnectBlocks(pass);
+                foreach (object item in ((IEnumerable)decoder.GetPrimaryBlocks()))
                 {
                     LineCandidate line = (LineCandidate)item;
                     if (!line.IsProcessed)
@@ -283,9 +283,9 @@ namespace Barcodes {
                                 LineCandidate child = (LineCandidate)childItem;
                                 if (!child.IsProcessed)
                                 {
-                                    if (decoder is Stitcher)
+                                    if (decoder is Pdf417Reader)
                                     {
-                                        ((Stitcher)decoder).DecodeRow(0, runs, line, child);
+                                        ((Pdf417Reader)decoder).DecodeRow(0, runs, line, child);
                                     }
                                     else
                                     {
@@ -300,9 +300,9 @@ namespace Barcodes {
                         }
                     }
                 }
-                decoder.EndLines();
-                decoder.BuildCandidates();
-                foreach (object item in ((IEnumerable)decoder.GetCandidates()))
+                decoder.FinalizeBlocks();
+                decoder.ResolvePaths();
+                foreach (object item in ((IEnumerable)decoder.GetPaths()))
                 {
                     Candidate candidate = (Candidate)item;
                     // Both edge lines of every candidate are extended before Complete, so the
@@ -311,8 +311,8 @@ namespace Barcodes {
                     candidate.GetSecondLine().ExtendLine(this, runs);
                     candidate.Complete();
                 }
-                decoder.FilterCandidates();
-                foreach (object item in ((IEnumerable)decoder.GetCandidates()))
+                decoder.RemoveRedundantPaths();
+                foreach (object item in ((IEnumerable)decoder.GetPaths()))
                 {
                     Candidate candidate = (Candidate)item;
                     if (candidate != null)
@@ -348,12 +348,12 @@ namespace Barcodes {
                     {
                         if (options.EnableSupplement2)
                         {
-                            UpcEanReader reader = new UpcEanReader(2);
+                            UpcEanSupplementReader reader = new UpcEanSupplementReader(2);
                             reader.DecodeBarcode(candidate, this, runs);
                         }
                         if (options.EnableSupplement5)
                         {
-                            UpcEanReader reader2 = new UpcEanReader(5);
+                            UpcEanSupplementReader reader2 = new UpcEanSupplementReader(5);
                             reader2.DecodeBarcode(candidate, this, runs);
                         }
                     }
@@ -445,8 +445,8 @@ namespace Barcodes {
                     }
                     // Each decoder is told the row is finished twice, once with each flag value,
                     // after it has seen every run variant of this line.
-                    decoder.EndRow(line, true);
-                    decoder.EndRow(line, false);
+                    decoder.RemoveStaleCandidates(line, true);
+                    decoder.RemoveStaleCandidates(line, false);
                 }
                 // The smallest value any decoder returned for this line sets the next step: one
                 // eighth of it, at least 1. Example: a result of 40 gives a step of 5; a result of
@@ -698,7 +698,7 @@ namespace Barcodes {
             }
             // These two decoders get a closing call with count -1 and no runs after the last
             // position of each pair.
-            if (decoder is Outliner || decoder is Ean13Reader)
+            if (decoder is Code128Reader || decoder is Ean13Reader)
             {
                 decoder.DecodeRow(-1, null, first, second);
             }

@@ -6,7 +6,7 @@ namespace Barcodes
 	/// Decodes four-state postal bars: each bar gets a value 0..3 from whether its upper and lower
 	/// halves reach past a reference level, then triples of values form 6-bit symbols.
 	/// </summary>
-	internal class PatternDecoder : BarcodeDecoder
+	internal class AustraliaPostDecoder : BarcodeDecoder
 	{
 		private Tracer tracer;
 		private char mode;
@@ -15,11 +15,11 @@ namespace Barcodes
 		/// used when mode is 'C'.
 		/// </summary>
 		private char[] characterTable = new char[] { 'A', 'B', 'C', ' ', 'D', 'E', 'F', '#', 'G', 'H', 'I', 'a', 'b', 'c', 'd', 'e', 'J', 'K', 'L', 'f', 'M', 'N', 'O', 'g', 'P', 'Q', 'R', 'h', 'i', 'j', 'k', 'l', 'S', 'T', 'U', 'm', 'V', 'W', 'X', 'n', 'Y', 'Z', '0', 'o', 'p', 'q', 'r', 's', '1', '2', '3', 't', '4', '5', '6', 'u', '7', '8', '9', 'v', 'w', 'x', 'y', 'z' };
-		internal PatternDecoder(Tracer tracer, char mode)
+		internal AustraliaPostDecoder(Tracer tracer, char mode)
 			{
 				this.tracer = tracer;
 				this.mode = mode;
-				minBarCount = 16;
+				CurrentIndex = 16;
 			}
 		internal override int ComputeIndex(int barCount)
 			{
@@ -31,19 +31,19 @@ namespace Barcodes
 					}
 				return -1;
 			}
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 			{
 				return true;
 			}
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 			{
 				return 0.0;
 			}
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 			{
 				return 0.0;
 			}
-		internal override int ScanRow(int line, int offset, int count, int[] runs, int scanIndex, int direction)
+		internal override int ScanRow(int x, int y, int count, int[] runs, int angle, int group)
 			{
 				// A zero first run shifts the window by two so that it starts on the same run
 				// parity as a non-zero first run.
@@ -67,7 +67,7 @@ namespace Barcodes
 						int match = this.matchPattern(runs, start);
 						if (match > 0)
 						{
-							this.addResultPoint(line, offset, runs, start, 8, scanIndex, match, true, direction);
+							this.FindOrAddBlock(x, y, runs, start, 8, angle, match, true, group);
 							if (total / 8 < result)
 							{
 								// The stored value is the per-run average (total / 8).
@@ -82,7 +82,7 @@ namespace Barcodes
 						int match = this.matchPattern(runs, start);
 						if (match > 0)
 						{
-							this.addResultPoint(line, offset, runs, start, 9, scanIndex, match, false, direction);
+							this.FindOrAddBlock(x, y, runs, start, 9, angle, match, false, group);
 						}
 					}
 					// The window slides by two runs (one bar and one gap) so that it always starts
@@ -108,7 +108,7 @@ namespace Barcodes
 				BarElement lastBox = last.GetBounds();
 				// Widens the boxes across the bar direction so that both full ascenders and
 				// descenders fall inside the sampled band.
-				this.flipCode(firstBox, lastBox, angle);
+				this.ExpandBounds(firstBox, lastBox, angle);
 				int[] upperCounts;
 				int[] lowerCounts;
 
@@ -403,12 +403,11 @@ namespace Barcodes
 									values[bar] = value;
 									bar++;
 								}
-								string text;
-								text = this.decode(values);
+								string text = this.decode(values);
 								if (text != null)
 								{
-									ArrayList ret = this.getResults();
-									ret.Add(new Candidate(text, first, last, this.getBarcodeType()));
+									ArrayList ret = this.GetPaths();
+									ret.Add(new Candidate(text, first, last, this.GetCurrentIndex()));
 								}
 							}
 						}
@@ -419,7 +418,7 @@ namespace Barcodes
 		/// Grows the boxes by twice their size perpendicular to the scan. The position shifts only
 		/// for the angle whose growth has to extend towards lower coordinates.
 		/// </summary>
-		private void flipCode(BarElement firstBox, BarElement lastBox, int angle)
+		private void ExpandBounds(BarElement firstBox, BarElement lastBox, int angle)
 			{
 				if (angle != 90)
 					{

@@ -6,7 +6,7 @@ namespace Barcodes
 	/// Decodes Patch codes, the page separators: four bars, two wide and two narrow, with quiet
 	/// zones around them. The bar order gives Patch 1, 2, 3, 4, 6 or T.
 	/// </summary>
-	internal class Closer : BarcodeDecoder
+	internal class PatchCodeReader : BarcodeDecoder
 	{
 		/// <summary>
 		/// Bar widths, 1 narrow and 2 wide, in the order of the names "12346T".
@@ -15,22 +15,22 @@ namespace Barcodes
 
 		private ArrayList values = new ArrayList();
 
-		internal Closer()
+		internal PatchCodeReader()
 		{
-			this.int_0 = 12;
+			this.CurrentIndex = 12;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return false;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0.0;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0.0;
 		}
@@ -59,8 +59,8 @@ namespace Barcodes
 					int code = this.MatchPatch(runs, i);
 					if (code >= 0)
 					{
-						this.method_5(x, y, runs, i, 7, angle, code, true, group);
-						this.method_5(x, y, runs, i, 7, angle, code, false, group);
+						this.FindOrAddBlock(x, y, runs, i, 7, angle, code, true, group);
+						this.FindOrAddBlock(x, y, runs, i, 7, angle, code, false, group);
 						if (width / 7 < best)
 						{
 							best = width / 7;
@@ -78,7 +78,7 @@ namespace Barcodes
 			{
 				this.values.Clear();
 				this.values.Add(code);
-				this.method_12(this.values, first, second);
+				this.FindOrAddPath(this.values, first, second);
 			}
 		}
 

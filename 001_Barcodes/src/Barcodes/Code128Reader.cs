@@ -8,7 +8,7 @@ namespace Barcodes
 	/// thirteen. Values 103-105 start code sets A, B and C, 106 is the stop. Rows traced between a
 	/// start and a stop line are gathered and decided on when the pair is closed.
 	/// </summary>
-	internal class Outliner : BarcodeDecoder
+	internal class Code128Reader : BarcodeDecoder
 	{
 		private const int StartA = 103;
 
@@ -44,7 +44,7 @@ namespace Barcodes
 
 		private Hashtable rowVotes;
 
-		public Outliner()
+		public Code128Reader()
 		{
 			this.symbols = new ArrayList();
 			this.collectedRows = new ArrayList();
@@ -63,17 +63,17 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0.0;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0.0;
 		}
@@ -175,7 +175,7 @@ namespace Barcodes
 				{
 					this.symbols.Add((int)value);
 				}
-				this.FindOrAddPath(this.symbols, first, second).A((int)this.rowVotes[best]);
+				this.FindOrAddPath(this.symbols, first, second).SetVotes((int)this.rowVotes[best]);
 			}
 			else
 			{
@@ -184,7 +184,7 @@ namespace Barcodes
 					int[] sums = (int[])item;
 					if ((int)this.rowCounts[sums] > 1 && this.DecodeSymbols(sums, sums.Length))
 					{
-						this.FindOrAddPath(this.symbols, first, second).A((int)this.rowCounts[sums]);
+						this.FindOrAddPath(this.symbols, first, second).SetVotes((int)this.rowCounts[sums]);
 					}
 				}
 			}

@@ -4,13 +4,13 @@ namespace Barcodes
 	/// Reads product barcodes. Digits are kept as raw values 0–9 until Transform turns them
 	/// into text.
 	/// </summary>
-	internal class EanReader : D
+	internal class UpcAReader : DigitReader
 	{
-		public EanReader()
+		public UpcAReader()
 		{
 			this.BuildPatternTable();
 			this.digits = new System.Collections.ArrayList();
-			this.int_0 = 2;
+			this.CurrentIndex = 2;
 		}
 
 		/// <summary>
@@ -20,42 +20,42 @@ namespace Barcodes
 		/// </summary>
 		private void BuildPatternTable()
 		{
-			this.hashtable_0 = new System.Collections.Hashtable();
+			this.patterns = new System.Collections.Hashtable();
 			for (int i = 0; i < 10; i++)
 			{
-				this.hashtable_0[this.digitPatterns[i]] = i;
+				this.patterns[this.digitPatterns[i]] = i;
 			}
 			for (int j = 0; j < 10; j++)
 			{
-				this.hashtable_0[this.leadingGuardPatterns[j]] = j + 10;
+				this.patterns[this.leadingGuardPatterns[j]] = j + 10;
 			}
 			for (int k = 0; k < 10; k++)
 			{
-				this.hashtable_0[this.trailingGuardPatterns[k]] = k + 20;
+				this.patterns[this.trailingGuardPatterns[k]] = k + 20;
 			}
-			this.hashtable_0[CenterGuardPattern] = 30;
+			this.patterns[CenterGuardPattern] = 30;
 		}
 
-		internal override int ComputeIndex(int next)
+		internal override int ComputeIndex(int count)
 		{
-			if (next == 59)
+			if (count == 59)
 			{
 				return 59;
 			}
 			return -1;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 9.5;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 9.5;
 		}
@@ -64,39 +64,39 @@ namespace Barcodes
 		/// Slides a 7-width window two elements (one bar, one space) at a time. Returns the
 		/// narrowest matched window width, or 32767 if nothing matched.
 		/// </summary>
-		internal sealed override int ScanRow(int rowIndex, int xStart, int xEnd, int[] pattern, int lastTrannNo, int scanId)
+		internal sealed override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
-			int start = (pattern[0] == 0) ? 3 : 1;
-			int width = pattern[start];
+			int start = (runs[0] == 0) ? 3 : 1;
+			int width = runs[start];
 			for (int i = 1; i < 7; i++)
 			{
-				width += pattern[start + i];
+				width += runs[start + i];
 			}
 			int result = 32767;
 			int factor = 1;
-			while (start + 7 <= xEnd)
+			while (start + 7 <= runCount)
 			{
 				// A guard needs a wider element outside it and a narrower one inside it. For a
 				// 100-pixel window the outer one must exceed 70 and the inner one stay below 70.
 				int limit = width * 7 / 10;
-				if ((start == 1 || limit < pattern[start - 1] * factor) && pattern[start + 7] < limit)
+				if ((start == 1 || limit < runs[start - 1] * factor) && runs[start + 7] < limit)
 				{
-					int leading = method_14(pattern, start, 7, 10, 10, 19, false);
+					int leading = MatchPattern(runs, start, 7, 10, 10, 19, false);
 					if (leading >= 0)
 					{
-						method_5(rowIndex, xStart, pattern, start, 7, lastTrannNo, leading, true, scanId);
+						FindOrAddBlock(x, y, runs, start, 7, angle, leading, true, group);
 						if (width < result)
 						{
 							result = width;
 						}
 					}
 				}
-				else if (pattern[start - 1] < limit && (start == xEnd - 8 || limit < pattern[start + 7] * factor))
+				else if (runs[start - 1] < limit && (start == runCount - 8 || limit < runs[start + 7] * factor))
 				{
-					int trailing = method_14(pattern, start, 7, 10, 20, 29, false);
+					int trailing = MatchPattern(runs, start, 7, 10, 20, 29, false);
 					if (trailing >= 0)
 					{
-						method_5(rowIndex, xStart, pattern, start, 7, lastTrannNo, trailing, false, scanId);
+						FindOrAddBlock(x, y, runs, start, 7, angle, trailing, false, group);
 						if (width < result)
 						{
 							result = width;
@@ -104,10 +104,10 @@ namespace Barcodes
 					}
 				}
 				// Drops the first bar and space and adds the next two, so width stays the sum of
-				// pattern[start..start+6].
-				width -= pattern[start] + pattern[start + 1];
+				// runs[start..start+6].
+				width -= runs[start] + runs[start + 1];
 				start += 2;
-				width += pattern[start + 5] + pattern[start + 6];
+				width += runs[start + 5] + runs[start + 6];
 			}
 			return result;
 		}
@@ -117,9 +117,9 @@ namespace Barcodes
 		/// center guard, five more digits, then 7 widths for last digit and trailing guard: 12
 		/// digits.
 		/// </summary>
-		internal override void DecodeRow(int rowIndex, int[] widths, LineCandidate first, LineCandidate second)
+		internal override void DecodeRow(int count, int[] widths, LineCandidate first, LineCandidate second)
 		{
-			int value = method_14(widths, 0, 7, 10, 10, 19, false);
+			int value = MatchPattern(widths, 0, 7, 10, 10, 19, false);
 			if (value >= 10 && value < 20)
 			{
 				this.digits.Clear();
@@ -129,7 +129,7 @@ namespace Barcodes
 				{
 					if (digit == 6)
 					{
-						value = method_14(widths, position, 5, 5, 30, 30, false);
+						value = MatchPattern(widths, position, 5, 5, 30, 30, false);
 						if (value != 30)
 						{
 							return;
@@ -137,7 +137,7 @@ namespace Barcodes
 						position += 5;
 						continue;
 					}
-					value = method_14(widths, position, 4, 7, 0, 9, false);
+					value = MatchPattern(widths, position, 4, 7, 0, 9, false);
 					if (value < 0 || value >= 10)
 					{
 						return;
@@ -145,11 +145,11 @@ namespace Barcodes
 					this.digits.Add(value);
 					position += 4;
 				}
-				value = method_14(widths, position, 7, 10, 20, 29, false);
+				value = MatchPattern(widths, position, 7, 10, 20, 29, false);
 				if (value >= 20)
 				{
 					this.digits.Add(value - 20);
-					method_12(this.digits, first, second);
+					FindOrAddPath(this.digits, first, second);
 				}
 			}
 		}
@@ -164,13 +164,13 @@ namespace Barcodes
 			int sum = 0;
 			for (int i = value.Length - 2; i >= 0; i -= 2)
 			{
-				sum += (int)(value[i] * '\u0003');
+				sum += value[i] * 3;
 			}
 			for (int j = value.Length - 3; j >= 0; j -= 2)
 			{
-				sum += (int)value[j];
+				sum += value[j];
 			}
-			return (sum + (int)value[value.Length - 1]) % 10 == 0;
+			return (sum + value[value.Length - 1]) % 10 == 0;
 		}
 
 		/// <summary>
@@ -186,7 +186,7 @@ namespace Barcodes
 			string text = "";
 			for (int i = 0; i < result.Length; i++)
 			{
-				text += (char)((int)result[i] + 48);
+				text += (char)(result[i] + 48);
 			}
 			return text;
 		}

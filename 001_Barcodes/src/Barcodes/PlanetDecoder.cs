@@ -3,11 +3,10 @@ using System.Collections;
 namespace Barcodes
 {
 	/// <summary>
-	/// Decodes interleaved two-of-five symbols: finds start and stop patterns in run lengths,
-	/// samples a dark-pixel profile between them, and decodes five-element groups with a mod-10
-	/// digit sum check.
+	/// Decodes PLANET symbols: finds start and stop patterns in run lengths, samples a dark-pixel
+	/// profile between them, and decodes five-bar groups with a mod-10 digit sum check.
 	/// </summary>
-	internal class Interleaved2of5Decoder : BarcodeDecoder
+	internal class PlanetDecoder : BarcodeDecoder
 	{
 		private Hashtable patternTable;
 		private Tracer tracer;
@@ -34,12 +33,12 @@ namespace Barcodes
 			12212,
 			12122
 		};
-		internal Interleaved2of5Decoder(Tracer tracer) : base()
+		internal PlanetDecoder(Tracer tracer) : base()
 		{
 			this.BuildPatternTable();
 			this.tracer = tracer;
 			this.digits = new ArrayList();
-			this.int_0 = 14;
+			this.CurrentIndex = 14;
 		}
 		private void BuildPatternTable()
 		{
@@ -58,19 +57,19 @@ namespace Barcodes
 			}
 			return -1;
 		}
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0.0;
 		}
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0.0;
 		}
-		internal override int ScanRow(int row, int column, int runCount, int[] runs, int lineIndex, int step)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			// A leading zero-length run shifts the scan by two so it starts on the same run parity
 			// as a nonzero first run.
@@ -95,7 +94,7 @@ namespace Barcodes
 					int match = this.CheckPattern(runs, start);
 					if (match > 0)
 					{
-						this.method_5(row, column, runs, start, 8, lineIndex, match, true, step);
+						this.FindOrAddBlock(x, y, runs, start, 8, angle, match, true, group);
 						if (width / 8 < minModule)
 						{
 							minModule = width / 8;
@@ -109,7 +108,7 @@ namespace Barcodes
 					int match = this.CheckPattern(runs, start);
 					if (match > 0)
 					{
-						this.method_5(row, column, runs, start, 9, lineIndex, match, false, step);
+						this.FindOrAddBlock(x, y, runs, start, 9, angle, match, false, group);
 						if (width / 9 < minModule)
 						{
 							minModule = width / 9;
@@ -122,7 +121,7 @@ namespace Barcodes
 			}
 			return minModule;
 		}
-		internal override void DecodeRow(int lineIndex, int[] runs, LineCandidate startLine, LineCandidate endLine)
+		internal override void DecodeRow(int runCount, int[] runs, LineCandidate startLine, LineCandidate endLine)
 		{
 			// Midpoint of the two candidates' groups is used as the dark/light cut-off for
 			// sampling.
@@ -297,7 +296,7 @@ namespace Barcodes
 			{
 				return false;
 			}
-			this.method_12(this.digits, startLine, endLine);
+			this.FindOrAddPath(this.digits, startLine, endLine);
 			return true;
 		}
 		private void ExpandBounds(BarElement first, BarElement last, int angle)

@@ -7,11 +7,10 @@ namespace Barcodes
 	/// Reads the 2- or 5-digit add-on that follows a retail barcode. The constructor's argument
 	/// picks which kind.
 	/// </summary>
-	internal class UpcEanReader : BarcodeDecoder
+	internal class UpcEanSupplementReader : BarcodeDecoder
 	{
-		public UpcEanReader(int supplementalCodeLen)
+		public UpcEanSupplementReader(int supplementalCodeLen)
 		{
-			patternTable = null;
 			patternTable = new Hashtable();
 			for (int i = 0; i < 10; i++)
 			{
@@ -24,10 +23,10 @@ namespace Barcodes
 				patternTable[evenPatterns[j]] = j + 10;
 			}
 			supplementalLength = supplementalCodeLen;
-			bool_1 = true;
+			SkipLeadingRun = true;
 			// The 2-digit form uses 13 runs and the 5-digit form 31. Those are the counts
 			// ComputeIndex accepts.
-			int_0 = (supplementalCodeLen == 2) ? 11 : 12;
+			CurrentIndex = (supplementalCodeLen == 2) ? 11 : 12;
 		}
 
 		internal override int ComputeIndex(int elementCount)
@@ -43,17 +42,17 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return false;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0.0;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0.0;
 		}
@@ -74,23 +73,23 @@ namespace Barcodes
 		internal void DecodeBarcode(Candidate candidate, Tracer tracer, int[] runs)
 		{
 			char[] parity = new char[supplementalLength];
-			int degrees = candidate.d();
-			Point2D topLeft = candidate.method_4().GetStartPoint();
-			Point2D bottomLeft = candidate.method_4().GetEndPoint();
-			double moduleSize = candidate.method_4().GetSlope();
-			double topLeftStartX = candidate.method_4().GetIntercept();
-			int topLeftStopX = candidate.method_4().GetSize();
-			BarElement charColor = candidate.method_0();
-			int extent = Math.Max(charColor.int_2, charColor.int_3);
+			int degrees = candidate.GetAngle();
+			Point2D topLeft = candidate.GetSecondLine().GetStartPoint();
+			Point2D bottomLeft = candidate.GetSecondLine().GetEndPoint();
+			double slope = candidate.GetSecondLine().GetSlope();
+			double intercept = candidate.GetSecondLine().GetIntercept();
+			int size = candidate.GetSecondLine().GetSize();
+			BarElement bounds = candidate.GetBounds();
+			int extent = Math.Max(bounds.int_2, bounds.int_3);
 			// The slope m gives a unit direction of (1, m) / sqrt(m*m + 1). For m = 0 this gives
 			// cosine 1 and sine 0.
-			double norm = Math.Sqrt(moduleSize * moduleSize + 1.0);
-			double sine = moduleSize / norm;
+			double norm = Math.Sqrt(slope * slope + 1.0);
+			double sine = slope / norm;
 			double cosine = 1.0 / norm;
 			int stepX = (int)(extent * cosine * cosine);
 			int stepY = (int)(extent * cosine * sine);
-			topLeftStopX = (int)(topLeftStopX * cosine);
-			int height = candidate.method_4().GetGroup();
+			size = (int)(size * cosine);
+			int height = candidate.GetSecondLine().GetGroup();
 			bool vertical = degrees == 90 || degrees == 270;
 			switch (degrees)
 			{
@@ -121,8 +120,8 @@ namespace Barcodes
 			int last = (int)(vertical ? bottomLeft.Y : bottomLeft.X);
 			for (int i = first; i <= last; i++)
 			{
-				int startX = (int)(vertical ? (moduleSize * i + topLeftStartX) : ((double)i));
-				int startY = (int)(vertical ? ((double)i) : (moduleSize * i + topLeftStartX));
+				int startX = (int)(vertical ? (slope * i + intercept) : i);
+				int startY = (int)(vertical ? i : (slope * i + intercept));
 				int runCount = tracer.TraceLine(startX, startY, startX + stepX, startY + stepY, runs, height, height);
 				int patternLength = (supplementalLength == 2) ? 13 : 31;
 				if (runCount >= patternLength + 1)
@@ -134,17 +133,17 @@ namespace Barcodes
 					for (start = 0; start < runCount; start++)
 					{
 						distance += runs[start];
-						if (distance >= topLeftStopX / 2)
+						if (distance >= size / 2)
 						{
 							break;
 						}
 					}
 					// The add-on must start with a wide enough run and end with a wide enough
 					// quiet run, and enough runs must remain for the whole pattern.
-					if (start != runCount && start % 2 != 0 && runs[start] >= topLeftStopX / 3 && start + patternLength + 2 <= runCount && runs[start + patternLength + 1] >= topLeftStopX / 4)
+					if (start != runCount && start % 2 != 0 && runs[start] >= size / 3 && start + patternLength + 2 <= runCount && runs[start + patternLength + 1] >= size / 4)
 					{
 						int element = 1;
-						while (element < patternLength + 1 && runs[start + element] <= topLeftStopX)
+						while (element < patternLength + 1 && runs[start + element] <= size)
 						{
 							element++;
 						}
@@ -245,12 +244,12 @@ namespace Barcodes
 												// Splits the run distance between x and y by the
 												// slope to place the start of the match on the
 												// traced line.
-												offsetX = (int)((double)distance / (1.0 + Math.Abs(moduleSize)));
+												offsetX = (int)(distance / (1.0 + Math.Abs(slope)));
 												offsetY = distance - offsetX;
 											}
 											else
 											{
-												offsetY = (int)((double)distance / (1.0 + Math.Abs(moduleSize)));
+												offsetY = (int)(distance / (1.0 + Math.Abs(slope)));
 												offsetX = distance - offsetY;
 											}
 											if (stepX < 0)
@@ -261,7 +260,7 @@ namespace Barcodes
 											{
 												offsetY = -offsetY;
 											}
-											method_5(startX + offsetX, startY + offsetY, runs, start + 1, 7, degrees, number, true, height);
+											FindOrAddBlock(startX + offsetX, startY + offsetY, runs, start + 1, 7, degrees, number, true, height);
 										}
 									}
 								}
@@ -270,8 +269,8 @@ namespace Barcodes
 					}
 				}
 			}
-			method_7();
-			if (method_1().Count == 0)
+			RemoveDeadBlocks();
+			if (GetPrimaryBlocks().Count == 0)
 			{
 				return;
 			}
@@ -279,33 +278,33 @@ namespace Barcodes
 			int index = 0;
 			// Keeps only the line with the most segments, i.e. the most scan lines that agreed
 			// with it.
-			for (int k = 0; k < method_1().Count; k++)
+			for (int k = 0; k < GetPrimaryBlocks().Count; k++)
 			{
-				int count = ((LineCandidate)method_1()[k]).GetSegments().Count;
+				int count = ((LineCandidate)GetPrimaryBlocks()[k]).GetSegments().Count;
 				if (count > bestCount)
 				{
 					bestCount = count;
 					index = k;
 				}
 			}
-			LineCandidate line = (LineCandidate)method_1()[index];
-			method_1().Clear();
-			method_1().Add(line);
+			LineCandidate line = (LineCandidate)GetPrimaryBlocks()[index];
+			GetPrimaryBlocks().Clear();
+			GetPrimaryBlocks().Add(line);
 			line.FreezeSize();
 			line.ExtendLine(tracer, runs);
 			LineCandidate endLine = new LineCandidate(supplementalLength, line);
 			// Left-pads the value with zeros so leading zeros are kept; for example, 5 becomes
 			// "05".
 			string text = Transform("" + line.GetIndex());
-			Candidate result = new Candidate(text, line, endLine, int_0);
-			result.method_7(text);
-			result.A(bestCount);
-			result.cz();
+			Candidate result = new Candidate(text, line, endLine, CurrentIndex);
+			result.SetText(text);
+			result.SetVotes(bestCount);
+			result.Complete();
 			// Replaces the attached add-on only if none exists or the new one scores at least as
 			// high.
-			if (candidate.method_2() == null || candidate.method_2().D() <= result.D())
+			if (candidate.GetSupplement() == null || candidate.GetSupplement().GetVotes() <= result.GetVotes())
 			{
-				candidate.method_5(result);
+				candidate.SetSupplement(result);
 			}
 		}
 

@@ -2,7 +2,7 @@ namespace Barcodes
 {
 	using System.Collections;
 
-	internal class DataBarReader : D
+	internal class Ean8Reader : DigitReader
 	{
 		private const int SeparatorPattern = 11111;
 
@@ -50,29 +50,29 @@ namespace Barcodes
 			3112111
 		};
 
-		public DataBarReader()
+		public Ean8Reader()
 		{
 			this.BuildPatternTable();
 			this.values = new ArrayList();
-			this.int_0 = 5;
+			this.CurrentIndex = 5;
 		}
 
 		private void BuildPatternTable()
 		{
-			this.hashtable_0 = new System.Collections.Hashtable();
+			this.patterns = new System.Collections.Hashtable();
 			for (int i = 0; i < 10; i++)
 			{
-				this.hashtable_0[this.digitPatterns[i]] = i;
+				this.patterns[this.digitPatterns[i]] = i;
 			}
 			for (int j = 0; j < 10; j++)
 			{
-				this.hashtable_0[this.startPatterns[j]] = j + 10;
+				this.patterns[this.startPatterns[j]] = j + 10;
 			}
 			for (int k = 0; k < 10; k++)
 			{
-				this.hashtable_0[this.endPatterns[k]] = k + 20;
+				this.patterns[this.endPatterns[k]] = k + 20;
 			}
-			this.hashtable_0[SeparatorPattern] = 30;
+			this.patterns[SeparatorPattern] = 30;
 		}
 
 		internal override int ComputeIndex(int length)
@@ -84,22 +84,22 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return true;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 6.7;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 6.7;
 		}
 
-		internal override int ScanRow(int x, int y, int runCount, int[] runs, int line, int flags)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			int i = (runs[0] == 0) ? 3 : 1;
 			int width = runs[i];
@@ -119,10 +119,10 @@ namespace Barcodes
 				// tests the mirror case for an end pattern.
 				if ((i == 1 || threshold < runs[i - 1] * ratio) && runs[i + 7] < threshold)
 				{
-					int startCode = this.method_14(runs, i, 7, 10, 10, 19, false);
+					int startCode = this.MatchPattern(runs, i, 7, 10, 10, 19, false);
 					if (startCode >= 0)
 					{
-						this.method_5(x, y, runs, i, 7, line, startCode, true, flags);
+						this.FindOrAddBlock(x, y, runs, i, 7, angle, startCode, true, group);
 						// The narrowest matching window width is returned; 32767 means nothing
 						// matched.
 						if (width < best)
@@ -135,10 +135,10 @@ namespace Barcodes
 				{
 					if (runs[i - 1] < threshold && (i == runCount - 8 || threshold < runs[i + 7] * ratio))
 					{
-						int endCode = this.method_14(runs, i, 7, 10, 20, 29, false);
+						int endCode = this.MatchPattern(runs, i, 7, 10, 20, 29, false);
 						if (endCode >= 0)
 						{
-							this.method_5(x, y, runs, i, 7, line, endCode, false, flags);
+							this.FindOrAddBlock(x, y, runs, i, 7, angle, endCode, false, group);
 							if (width < best)
 							{
 								best = width;
@@ -154,7 +154,7 @@ namespace Barcodes
 		{
 			// A row must open with a start pattern (codes 10-19), whose digit becomes the first
 			// value.
-			int code = this.method_14(runs, 0, 7, 10, 10, 19, false);
+			int code = this.MatchPattern(runs, 0, 7, 10, 10, 19, false);
 			if (code >= 10 && code < 20)
 			{
 				this.values.Clear();
@@ -167,7 +167,7 @@ namespace Barcodes
 				{
 					if (index == 4)
 					{
-						code = this.method_14(runs, position, 5, 5, 30, 30, false);
+						code = this.MatchPattern(runs, position, 5, 5, 30, 30, false);
 						if (code != 30)
 						{
 							break;
@@ -176,7 +176,7 @@ namespace Barcodes
 						index = 5;
 						continue;
 					}
-					code = this.method_14(runs, position, 4, 7, 0, 9, false);
+					code = this.MatchPattern(runs, position, 4, 7, 0, 9, false);
 					if (code < 0 || code >= 10)
 					{
 						// A bad digit after the separator drops the row. One before it only stops
@@ -191,17 +191,17 @@ namespace Barcodes
 					position += 4;
 					index++;
 				}
-				code = this.method_14(runs, position, 7, 10, 20, 29, false);
+				code = this.MatchPattern(runs, position, 7, 10, 20, 29, false);
 				if (code >= 20 && index == 8)
 				{
 					this.values.Add(code - 20);
-					this.method_12(this.values, start, end);
+					this.FindOrAddPath(this.values, start, end);
 				}
 			}
 		}
 
 		/// <summary>
-		/// Digits are numeric values 0-9, not characters, so % '\n' is % 10. Counting back from the
+		/// Digits are numeric values 0-9, not characters. Counting back from the
 		/// check digit, positions take weights 3,1,3,1. Example 1,2,3,4,5,6,7,0: 3*(7+5+3+1) +
 		/// (6+4+2) = 60, plus 0 gives 60, which is valid.
 		/// </summary>
@@ -210,14 +210,14 @@ namespace Barcodes
 			int sum = 0;
 			for (int i = digits.Length - 2; i >= 0; i -= 2)
 			{
-				sum += (int)(digits[i] % '\n') * 3;
+				sum += digits[i] % 10 * 3;
 			}
 			for (int j = digits.Length - 3; j >= 0; j -= 2)
 			{
-				sum += (int)(digits[j] % '\n');
+				sum += digits[j] % 10;
 			}
 			// The check digit is added unweighted, and the total must be a multiple of 10.
-			return (sum + (int)digits[digits.Length - 1]) % 10 == 0;
+			return (sum + digits[digits.Length - 1]) % 10 == 0;
 		}
 
 		internal override string Transform(string digits)

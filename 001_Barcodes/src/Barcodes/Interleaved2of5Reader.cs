@@ -5,10 +5,10 @@ namespace Barcodes
 	using ArrayList = System.Collections.ArrayList;
 
 	/// <summary>
-	/// Reads the bar/space digit pairs of this linear code from run-length arrays. The buffers are
+	/// Reads the bar/space digit pairs of Interleaved 2 of 5 from run-length arrays. The buffers are
 	/// fields reused by every call, so one instance must not decode on two threads at once.
 	/// </summary>
-	internal class LinearCodeDecoder : BarcodeDecoder
+	internal class Interleaved2of5Reader : BarcodeDecoder
 	{
 		/// <summary>
 		/// Each entry is five elements with exactly two wide ('1') ones. The index of an entry is
@@ -23,9 +23,8 @@ namespace Barcodes
 		private char[] spaceDigits;
 		private int[] widths;
 
-		public LinearCodeDecoder(bool checkSumFlag)
+		public Interleaved2of5Reader(bool checkSumFlag)
 		{
-			patternTable = null;
 			patternTable = new Hashtable();
 			for (var i = 0; i < patterns.Length; i++)
 			{
@@ -37,7 +36,7 @@ namespace Barcodes
 			widths = new int[14];
 			digits = new ArrayList();
 			useCheckSum = checkSumFlag;
-			int_0 = 6;
+			CurrentIndex = 6;
 		}
 
 		internal override int ComputeIndex(int runCount)
@@ -51,22 +50,22 @@ namespace Barcodes
 			return -1;
 		}
 
-		internal override bool CanAdvance()
+		internal override bool UsesChecksum()
 		{
 			return useCheckSum;
 		}
 
-		internal override double GetPrimaryScore()
+		internal override double GetPrimaryGapRatio()
 		{
 			return 0;
 		}
 
-		internal override double GetSecondaryScore()
+		internal override double GetSecondaryGapRatio()
 		{
 			return 0;
 		}
 
-		internal override int ScanRow(int lineIndex, int lineOffset, int runCount, int[] runs, int direction, int tag)
+		internal override int ScanRow(int x, int y, int runCount, int[] runs, int angle, int group)
 		{
 			// A zero first run means the row starts on a space, so the search begins two runs
 			// later and stays aligned to bars.
@@ -101,7 +100,7 @@ namespace Barcodes
 								startDigit = (startDigit - 256) / 16;
 								if (startDigit < 10)
 								{
-									method_5(lineIndex, lineOffset, runs, pos, 14, direction, startDigit, true, tag);
+									FindOrAddBlock(x, y, runs, pos, 14, angle, startDigit, true, group);
 									if (windowSum < best)
 									{
 										best = windowSum;
@@ -124,7 +123,7 @@ namespace Barcodes
 							endDigit = (endDigit - 512) % 16;
 							if (endDigit < 10)
 							{
-								method_5(lineIndex, lineOffset, runs, pos, 13, direction, endDigit, false, tag);
+								FindOrAddBlock(x, y, runs, pos, 13, angle, endDigit, false, group);
 								if (windowSum < best)
 								{
 									best = windowSum;
@@ -206,7 +205,7 @@ namespace Barcodes
 							spaceDigit = 65535;
 						}
 						digits.Add(spaceDigit);
-						method_12(digits, first, second);
+						FindOrAddPath(digits, first, second);
 					}
 				}
 			}
