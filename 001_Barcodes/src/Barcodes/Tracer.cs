@@ -35,13 +35,13 @@ namespace Barcodes {
             // The order decoders are added in is the order they scan and report in. ScanPass stops
             // at MaxResults, so decoders near the front of the list win when the limit is hit.
             ArrayList decoders = new ArrayList();
-            if (options.EnableOutliner)
+            if (options.EnableCode128)
             {
                 decoders.Add(new Outliner());
             }
             if (options.EnableCode39)
             {
-                if (options.UseGradientFill)
+                if (options.UseCode39IncrementalSearch)
                 {
                     decoders.Add(new GradientFill(options.VerifyChecksum, false));
                 }
@@ -52,7 +52,7 @@ namespace Barcodes {
             }
             if (options.EnableCode39Extended)
             {
-                if (options.UseGradientFill)
+                if (options.UseCode39IncrementalSearch)
                 {
                     decoders.Add(new GradientFill(options.VerifyChecksum, true));
                 }
@@ -61,11 +61,11 @@ namespace Barcodes {
                     decoders.Add(new Code39Reader(options.VerifyChecksum, true));
                 }
             }
-            if (options.EnableSmoother)
+            if (options.EnableUpcA)
             {
                 decoders.Add(new EanReader());
             }
-            if (options.EnableDiffuser)
+            if (options.EnableUpcE)
             {
                 decoders.Add(new Diffuser());
             }
@@ -73,11 +73,11 @@ namespace Barcodes {
             {
                 decoders.Add(new Ean13Reader());
             }
-            if (options.EnableDataBar)
+            if (options.EnableEan8)
             {
                 decoders.Add(new DataBarReader());
             }
-            if (options.EnableLinearCode)
+            if (options.EnableInterleaved25)
             {
                 decoders.Add(new LinearCodeDecoder(options.VerifyChecksum));
             }
@@ -85,7 +85,7 @@ namespace Barcodes {
             {
                 decoders.Add(new CodabarRowDecoder());
             }
-            if (options.EnableStitcher)
+            if (options.EnablePdf417)
             {
                 decoders.Add(new Stitcher());
             }
@@ -93,36 +93,36 @@ namespace Barcodes {
             {
                 decoders.Add(new Code93Reader(options.VerifyChecksum));
             }
-            if (options.EnableCloser)
+            if (options.EnablePatch)
             {
                 decoders.Add(new Closer());
             }
-            if (options.EnableRowTrace)
+            if (options.EnablePostnet)
             {
                 decoders.Add(new RowTraceDecoder(this));
             }
-            if (options.EnableInterleaved2of5)
+            if (options.EnablePlanet)
             {
                 decoders.Add(new Interleaved2of5Decoder(this));
             }
-            if (options.EnableCodabar2)
+            if (options.EnableRm4scc)
             {
                 decoders.Add(new CodabarRowDecoder2(this));
             }
-            if (options.EnablePatternDecoder)
+            if (options.EnableAusPost)
             {
                 decoders.Add(new PatternDecoder(this, 'N'));
             }
-            if (options.EnableFiller)
+            if (options.EnableOneCode)
             {
                 decoders.Add(new Filler(this));
             }
             ArrayList detectors = new ArrayList();
-            if (options.EnablePatternDetector)
+            if (options.EnableDataMatrix)
             {
                 detectors.Add(new PatternDetector(this.width, this.height, options.ScanStep));
             }
-            if (options.EnableGridDecoder)
+            if (options.EnableQrCode)
             {
                 detectors.Add(new BarcodeDecoder2(this.width, this.height));
             }

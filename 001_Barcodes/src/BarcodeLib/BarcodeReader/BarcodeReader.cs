@@ -578,90 +578,89 @@ namespace BarcodeLib.BarcodeReader
             // Bounds go in the order left, right, top, bottom.
             Tracer tracer = new Tracer(bitmap, areaTopLeftX, areaBottomRightX, areaTopLeftY, areaBottomRightY);
             ScanOptions options = new ScanOptions();
-            // Each case sets the flag for the constant of the same value. The flag names do not
-            // follow the constant order, so take the pairing from here when adding a type.
+            // Each case sets the flag for its constant.
             switch (barcodeType)
             {
-                case 0:
-                    options.bool_8 = true;
+                case CODABAR:
+                    options.EnableCodabar = true;
                     break;
 
-                case 1:
-                    options.bool_0 = true;
+                case CODE128:
+                    options.EnableCode128 = true;
                     break;
 
-                case 2:
-                    options.bool_1 = true;
+                case CODE39:
+                    options.EnableCode39 = true;
                     break;
 
-                case 3:
-                    options.bool_2 = true;
+                case CODE39EX:
+                    options.EnableCode39Extended = true;
                     break;
 
-                case 4:
-                    options.bool_7 = true;
+                case INTERLEAVED25:
+                    options.EnableInterleaved25 = true;
                     break;
 
-                case 5:
-                    options.bool_5 = true;
+                case EAN13:
+                    options.EnableEan13 = true;
                     break;
 
-                case 6:
-                    options.bool_6 = true;
+                case EAN8:
+                    options.EnableEan8 = true;
                     break;
 
-                case 7:
-                    options.bool_3 = true;
+                case UPCA:
+                    options.EnableUpcA = true;
                     break;
 
-                case 8:
-                    options.bool_4 = true;
+                case UPCE:
+                    options.EnableUpcE = true;
                     break;
 
-                case 9:
-                    options.e = true;
+                case QRCODE:
+                    options.EnableQrCode = true;
                     break;
 
-                case 10:
-                    options.bool_9 = true;
+                case PDF417:
+                    options.EnablePdf417 = true;
                     break;
 
-                case 11:
-                    options.D = true;
+                case DATAMATRIX:
+                    options.EnableDataMatrix = true;
                     break;
 
                 default:
                     return null;
             }
-            options.int_0 = 90;
-            options.E = true;
-            options.f = true;
-            options.F = false;
+            options.Orientation = 90;
+            options.EnableSupplement2 = true;
+            options.EnableSupplement5 = true;
+            options.VerifyChecksum = false;
 
-            // Only with the one-per-page setting is int_3 set to 1; otherwise the tracer's own
+            // Only with the one-per-page setting is MaxResults set to 1; otherwise the tracer's own
             // value stays.
             if (setting.isMaxOneBarcodePerPage())
             {
-                options.int_3 = 1;
+                options.MaxResults = 1;
             }
 
-            // While nothing is found, the trace is rerun with int_0 at 180, then 270, then 360.
+            // While nothing is found, the trace is rerun with Orientation at 180, then 270, then 360.
             // The first value that yields any candidate ends the retries. Each miss costs a full
             // trace of the region.
             Candidate[] candidates = tracer.Trace(options);
             if (candidates.Length == 0)
             {
-                options.int_0 = 180;
+                options.Orientation = 180;
                 candidates = tracer.Trace(options);
             }
             if (candidates.Length == 0)
             {
-                options.int_0 = 270;
+                options.Orientation = 270;
                 candidates = tracer.Trace(options);
             }
             if (candidates.Length == 0)
             {
-                options.int_0 = 360;
+                options.Orientation = 360;
                 candidates = tracer.Trace(options);
             }
             BarcodeResult[] results = new BarcodeResult[candidates.Length];

@@ -146,39 +146,38 @@ namespace Drawing.Shapes
             tracer.IsFineScan = setting.IsFineScan;
 
             Barcodes.ScanOptions options = new Barcodes.ScanOptions();
-            // Each requested type bit switches on its own scanner flag. EAN13 sets bool_5 and EAN8
-            // sets bool_6. Keep this pairing when adding types.
-            if ((barcodeType & CODE128) > 0) options.bool_0 = true;
-            if ((barcodeType & CODE39) > 0) options.bool_1 = true;
-            if ((barcodeType & CODE39EX) > 0) options.bool_2 = true;
-            if ((barcodeType & UPCA) > 0) options.bool_3 = true;
-            if ((barcodeType & UPCE) > 0) options.bool_4 = true;
-            if ((barcodeType & EAN8) > 0) options.bool_6 = true;
-            if ((barcodeType & EAN13) > 0) options.bool_5 = true;
-            if ((barcodeType & INTERLEAVED25) > 0) options.bool_7 = true;
-            if ((barcodeType & CODABAR) > 0) options.bool_8 = true;
-            if ((barcodeType & PDF417) > 0) options.bool_9 = true;
-            if ((barcodeType & CODE93) > 0) options.a = true;
-            if ((barcodeType & PATCH) > 0) options.A = true;
-            if ((barcodeType & POSTNET) > 0) options.b = true;
-            if ((barcodeType & PLANET) > 0) options.B = true;
-            if ((barcodeType & RM4SCC) > 0) options.c = true;
-            if ((barcodeType & AUPOST) > 0) options.C = true;
-            if ((barcodeType & ONECODE) > 0) options.d = true;
-            if ((barcodeType & DATAMATRIX) > 0) options.D = true;
-            if ((barcodeType & QRCODE) > 0) options.e = true;
+            // Each requested type bit switches on its own scanner flag.
+            if ((barcodeType & CODE128) > 0) options.EnableCode128 = true;
+            if ((barcodeType & CODE39) > 0) options.EnableCode39 = true;
+            if ((barcodeType & CODE39EX) > 0) options.EnableCode39Extended = true;
+            if ((barcodeType & UPCA) > 0) options.EnableUpcA = true;
+            if ((barcodeType & UPCE) > 0) options.EnableUpcE = true;
+            if ((barcodeType & EAN8) > 0) options.EnableEan8 = true;
+            if ((barcodeType & EAN13) > 0) options.EnableEan13 = true;
+            if ((barcodeType & INTERLEAVED25) > 0) options.EnableInterleaved25 = true;
+            if ((barcodeType & CODABAR) > 0) options.EnableCodabar = true;
+            if ((barcodeType & PDF417) > 0) options.EnablePdf417 = true;
+            if ((barcodeType & CODE93) > 0) options.EnableCode93 = true;
+            if ((barcodeType & PATCH) > 0) options.EnablePatch = true;
+            if ((barcodeType & POSTNET) > 0) options.EnablePostnet = true;
+            if ((barcodeType & PLANET) > 0) options.EnablePlanet = true;
+            if ((barcodeType & RM4SCC) > 0) options.EnableRm4scc = true;
+            if ((barcodeType & AUPOST) > 0) options.EnableAusPost = true;
+            if ((barcodeType & ONECODE) > 0) options.EnableOneCode = true;
+            if ((barcodeType & DATAMATRIX) > 0) options.EnableDataMatrix = true;
+            if ((barcodeType & QRCODE) > 0) options.EnableQrCode = true;
             // These flags are set no matter which types were requested.
-            options.E = true;
-            options.f = true;
-            options.F = false;
+            options.EnableSupplement2 = true;
+            options.EnableSupplement5 = true;
+            options.VerifyChecksum = false;
             // This is the first direction tried. The blocks below change it only while nothing has
             // been found.
-            options.int_0 = 90;
-            options.g = setting.Code39IncFindPtp;
+            options.Orientation = 90;
+            options.UseCode39IncrementalSearch = setting.Code39IncFindPtp;
             if (setting.IsMaxOneBarcodePerPage())
             {
                 // This is applied only when the settings ask for at most one barcode per page.
-                options.int_3 = 1;
+                options.MaxResults = 1;
             }
 
             // try the other directions while nothing is found
@@ -188,17 +187,17 @@ namespace Drawing.Shapes
             // nothing.
             if (candidates.Length == 0)
             {
-                options.int_0 = 180;
+                options.Orientation = 180;
                 candidates = tracer.Trace(options);
             }
             if (candidates.Length == 0)
             {
-                options.int_0 = 270;
+                options.Orientation = 270;
                 candidates = tracer.Trace(options);
             }
             if (candidates.Length == 0)
             {
-                options.int_0 = 360;
+                options.Orientation = 360;
                 candidates = tracer.Trace(options);
             }
 
