@@ -66,7 +66,7 @@ namespace Barcode
             // clipped end points back into the corners.
             ScanLine first = new ScanLine(xs[0], ys[0], xs[3], ys[3]);
             ScanLine second = new ScanLine(xs[1], ys[1], xs[2], ys[2]);
-            BarElement bounds = new BarElement(element.int_0 - 1, element.int_1 - 1, element.int_2 + 2, element.int_3 + 2);
+            BarElement bounds = new BarElement(element.X - 1, element.Y - 1, element.Width + 2, element.Height + 2);
             first.method_4(bounds);
             second.method_4(bounds);
             xs[0] = (int)(first.method_8() + 0.5);

@@ -53,7 +53,7 @@ namespace Barcodes
 			double numeratorX = (bottomX - topX) * (leftX * rightY - rightX * leftY) - (rightX - leftX) * (topX * bottomY - bottomX * topY);
 			double numeratorY = (leftY - rightY) * (topX * bottomY - bottomX * topY) - (topY - bottomY) * (leftX * rightY - rightX * leftY);
 			double denominator = (topX - bottomX) * (leftY - rightY) - (topY - bottomY) * (leftX - rightX);
-			return new ImagePoint((int)(numeratorX / denominator + 0.5) - this.box.int_0, (int)(numeratorY / denominator + 0.5) - this.box.int_1);
+			return new ImagePoint((int)(numeratorX / denominator + 0.5) - this.box.X, (int)(numeratorY / denominator + 0.5) - this.box.Y);
 		}
 
 		internal int SampleModule(int column, int row, int rowCount, int columnCount)
@@ -102,8 +102,8 @@ namespace Barcodes
 			{
 				double pointX = startX + (endX - startX) * (double)i / (double)columnCount;
 				double pointY = startY + (endY - startY) * (double)i / (double)columnCount;
-				int x = (int)(pointX + 0.5) - this.box.int_0;
-				int y = (int)(pointY + 0.5) - this.box.int_1;
+				int x = (int)(pointX + 0.5) - this.box.X;
+				int y = (int)(pointY + 0.5) - this.box.Y;
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
 				{
 					bool dark = this.pixels[x][y] == 0;
@@ -126,8 +126,8 @@ namespace Barcodes
 			{
 				double pointX = startX + (endX - startX) * (double)j / (double)rowCount;
 				double pointY = startY + (endY - startY) * (double)j / (double)rowCount;
-				int x = (int)(pointX + 0.5) - this.box.int_0;
-				int y = (int)(pointY + 0.5) - this.box.int_1;
+				int x = (int)(pointX + 0.5) - this.box.X;
+				int y = (int)(pointY + 0.5) - this.box.Y;
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
 				{
 					bool dark = this.pixels[x][y] == 0;
@@ -346,7 +346,7 @@ namespace Barcodes
 				this.rowPoints = new ImagePoint[columnCount];
 				for (int k = 0; k < columnCount; k++)
 				{
-					this.rowPoints[k] = new ImagePoint(path[centers[k + 3]].int_0 + this.box.int_0, path[centers[k + 3]].int_1 + this.box.int_1);
+					this.rowPoints[k] = new ImagePoint(path[centers[k + 3]].int_0 + this.box.X, path[centers[k + 3]].int_1 + this.box.Y);
 				}
 				return;
 			}
@@ -355,7 +355,7 @@ namespace Barcodes
 				this.columnPoints = new ImagePoint[rowCount];
 				for (int m = 0; m < rowCount; m++)
 				{
-					this.columnPoints[m] = new ImagePoint(path[centers[m + 3]].int_0 + this.box.int_0, path[centers[m + 3]].int_1 + this.box.int_1);
+					this.columnPoints[m] = new ImagePoint(path[centers[m + 3]].int_0 + this.box.X, path[centers[m + 3]].int_1 + this.box.Y);
 				}
 			}
 		}

@@ -162,30 +162,6 @@ namespace Barcodes
         }
 
 
-        internal int int_0 { get => X; set => X = value; }
-
-        internal int int_1 { get => Y; set => Y = value; }
-
-        internal int int_2 { get => Width; set => Width = value; }
-
-        internal int int_3 { get => Height; set => Height = value; }
-
-        internal int Left => X;
-
-        internal int Top => Y;
-
-        internal BarElement method_0(BarElement other) => Union(other);
-
-        internal bool method_1(BarElement other) => IntersectsWith(other);
-
-        internal bool Overlaps(BarElement other) => IntersectsWith(other);
-
-        internal BarElement method_2(BarElement other) => Intersect(other);
-
-        internal bool method_4(int x, int y) => Contains(x, y);
-
-        internal bool method_5(BarElement other) => SameAs(other);
-
         internal string Describe()
         {
             return "[x=" + X + ",y=" + Y + ",w=" + Width + ",h=" + Height + "]";

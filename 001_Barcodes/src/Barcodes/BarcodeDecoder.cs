@@ -356,7 +356,7 @@ namespace Barcodes
 					for (int k = i + 1; k < this.paths.Count; k++)
 					{
 						Candidate candidate2 = (Candidate)this.paths[k];
-						if (candidate2 != null && candidate.method_0().method_1(candidate2.method_0()) && candidate.method_11(candidate2))
+						if (candidate2 != null && candidate.method_0().IntersectsWith(candidate2.method_0()) && candidate.method_11(candidate2))
 						{
 							if (candidate.D() > candidate2.D())
 							{

@@ -136,7 +136,7 @@ namespace Barcodes
                     BarElement run = line.GetMergedRun();
                     // Indexes each kept row line under every row its merged run spans, so columns
                     // can find crossing lines by row.
-                    for (int k = run.int_1; k < run.int_1 + run.int_3; k++)
+                    for (int k = run.Y; k < run.Y + run.Height; k++)
                     {
                         if (rowLines[k] == null)
                         {
@@ -168,7 +168,7 @@ namespace Barcodes
                 {
                     global::System.Collections.ArrayList seen = new global::System.Collections.ArrayList();
                     BarElement columnRun = column.GetMergedRun();
-                    for (int m = columnRun.int_1; m < columnRun.int_1 + columnRun.int_3; m++)
+                    for (int m = columnRun.Y; m < columnRun.Y + columnRun.Height; m++)
                     {
                         if (rowLines[m] == null)
                         {
@@ -186,15 +186,15 @@ namespace Barcodes
                             int rowSize = rowLine.GetSize();
                             // Sizes must differ by less than an eighth of their sum (sizes 40 and
                             // 48 differ by 8, limit 11, accepted) and the runs must intersect.
-                            if (System.Math.Abs(rowSize - columnSize) >= (rowSize + columnSize) / 8 || !rowRun.method_1(columnRun))
+                            if (System.Math.Abs(rowSize - columnSize) >= (rowSize + columnSize) / 8 || !rowRun.IntersectsWith(columnRun))
                             {
                                 continue;
                             }
-                            BarElement overlap = rowRun.method_2(columnRun);
+                            BarElement overlap = rowRun.Intersect(columnRun);
                             // Rejects the pair when either run's area is at least six times the
                             // overlap area, so only lines that mostly cover each other are paired.
-                            int areaLimit = overlap.int_2 * overlap.int_3 * 6;
-                            if (columnRun.int_2 * columnRun.int_3 >= areaLimit || rowRun.int_2 * rowRun.int_3 >= areaLimit)
+                            int areaLimit = overlap.Width * overlap.Height * 6;
+                            if (columnRun.Width * columnRun.Height >= areaLimit || rowRun.Width * rowRun.Height >= areaLimit)
                             {
                                 continue;
                             }
@@ -277,7 +277,7 @@ namespace Barcodes
                             foreach (object existing in results)
                             {
                                 BarElement existingArea = ((Candidate)existing).method_0();
-                                if (existingArea.method_1(area))
+                                if (existingArea.IntersectsWith(area))
                                 {
                                     isNew = false;
                                     break;

@@ -113,8 +113,8 @@ namespace Barcodes
 			int[] lowerCounts = null;
 			if (vertical)
 			{
-				int origin = (angle == 90) ? firstBounds.int_0 : (firstBounds.int_0 + firstBounds.int_2);
-				int length = Math.Abs(secondBounds.int_0 + secondBounds.int_2 - firstBounds.int_0) + 2;
+				int origin = (angle == 90) ? firstBounds.X : (firstBounds.X + firstBounds.Width);
+				int length = Math.Abs(secondBounds.X + secondBounds.Width - firstBounds.X) + 2;
 				upperCounts = new int[length + 1];
 				lowerCounts = new int[length + 1];
 				for (int step = 0; step < length; step++)
@@ -125,8 +125,8 @@ namespace Barcodes
 						// blended linearly across the band.
 						threshold = secondThreshold + (firstThreshold - secondThreshold) * (length - step) / length;
 					}
-					int from = secondBounds.int_1 + (firstBounds.int_1 - secondBounds.int_1) * (length - step) / length;
-					int to = secondBounds.int_1 + secondBounds.int_3 + (firstBounds.int_1 + firstBounds.int_3 - secondBounds.int_1 - secondBounds.int_3) * (length - step) / length;
+					int from = secondBounds.Y + (firstBounds.Y - secondBounds.Y) * (length - step) / length;
+					int to = secondBounds.Y + secondBounds.Height + (firstBounds.Y + firstBounds.Height - secondBounds.Y - secondBounds.Height) * (length - step) / length;
 					int y = from;
 					while (y < (from + to) / 2)
 					{
@@ -163,8 +163,8 @@ namespace Barcodes
 			}
 			else
 			{
-				int origin = (angle == 180) ? firstBounds.int_1 : (firstBounds.int_1 + firstBounds.int_3);
-				int length = Math.Abs(secondBounds.int_1 + secondBounds.int_3 - firstBounds.int_1) + 2;
+				int origin = (angle == 180) ? firstBounds.Y : (firstBounds.Y + firstBounds.Height);
+				int length = Math.Abs(secondBounds.Y + secondBounds.Height - firstBounds.Y) + 2;
 				upperCounts = new int[length + 1];
 				lowerCounts = new int[length + 1];
 				for (int step = 0; step < length; step++)
@@ -173,8 +173,8 @@ namespace Barcodes
 					{
 						threshold = secondThreshold + (firstThreshold - secondThreshold) * (length - step) / length;
 					}
-					int from = secondBounds.int_0 + (firstBounds.int_0 - secondBounds.int_0) * (length - step) / length;
-					int to = secondBounds.int_0 + secondBounds.int_2 + (firstBounds.int_0 + firstBounds.int_2 - secondBounds.int_0 - secondBounds.int_2) * (length - step) / length;
+					int from = secondBounds.X + (firstBounds.X - secondBounds.X) * (length - step) / length;
+					int to = secondBounds.X + secondBounds.Width + (firstBounds.X + firstBounds.Width - secondBounds.X - secondBounds.Width) * (length - step) / length;
 					int x = to;
 					while (x > (from + to) / 2)
 					{
@@ -334,40 +334,40 @@ namespace Barcodes
 		{
 			if (angle == 90 || angle == 270)
 			{
-				int firstGrowth = 2 * first.int_3;
-				int secondGrowth = 2 * second.int_3;
+				int firstGrowth = 2 * first.Height;
+				int secondGrowth = 2 * second.Height;
 				if (angle == 90)
 				{
-					first.int_1 -= firstGrowth;
-					second.int_1 -= secondGrowth;
+					first.Y -= firstGrowth;
+					second.Y -= secondGrowth;
 				}
-				first.int_3 += firstGrowth;
-				second.int_3 += secondGrowth;
+				first.Height += firstGrowth;
+				second.Height += secondGrowth;
 				if (angle == 270)
 				{
-					first.int_1 -= firstGrowth;
-					second.int_1 -= secondGrowth;
+					first.Y -= firstGrowth;
+					second.Y -= secondGrowth;
 				}
-				first.int_3 += firstGrowth;
-				second.int_3 += secondGrowth;
+				first.Height += firstGrowth;
+				second.Height += secondGrowth;
 				return;
 			}
-			int firstSpread = 2 * first.int_2;
-			int secondSpread = 2 * second.int_2;
+			int firstSpread = 2 * first.Width;
+			int secondSpread = 2 * second.Width;
 			if (angle == 360)
 			{
-				first.int_0 -= firstSpread;
-				second.int_0 -= secondSpread;
+				first.X -= firstSpread;
+				second.X -= secondSpread;
 			}
-			first.int_2 += firstSpread;
-			second.int_2 += secondSpread;
+			first.Width += firstSpread;
+			second.Width += secondSpread;
 			if (angle == 180)
 			{
-				first.int_0 -= firstSpread;
-				second.int_0 -= secondSpread;
+				first.X -= firstSpread;
+				second.X -= secondSpread;
 			}
-			first.int_2 += firstSpread;
-			second.int_2 += secondSpread;
+			first.Width += firstSpread;
+			second.Width += secondSpread;
 		}
 
 		/// <summary>

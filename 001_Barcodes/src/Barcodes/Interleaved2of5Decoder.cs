@@ -135,15 +135,15 @@ namespace Barcodes
 			int[] profile;
 			if (vertical)
 			{
-				int origin = (angle == 90) ? first.int_0 : (first.int_0 + first.int_2);
-				int length = Math.Abs(last.int_0 + last.int_2 - first.int_0) + 2;
+				int origin = (angle == 90) ? first.X : (first.X + first.Width);
+				int length = Math.Abs(last.X + last.Width - first.X) + 2;
 				profile = new int[length + 1];
 				for (int i = 0; i < length; i++)
 				{
 					// Sampling span is interpolated linearly from the end bounds toward the start
 					// bounds, so a skewed symbol is still covered.
-					int from = last.int_1 + (first.int_1 - last.int_1) * (length - i) / length;
-					int to = last.int_1 + last.int_3 + (first.int_1 + first.int_3 - last.int_1 - last.int_3) * (length - i) / length;
+					int from = last.Y + (first.Y - last.Y) * (length - i) / length;
+					int to = last.Y + last.Height + (first.Y + first.Height - last.Y - last.Height) * (length - i) / length;
 					for (int j = from; j < to; j++)
 					{
 						int x = (angle == 90) ? (origin + i) : (origin - i);
@@ -156,13 +156,13 @@ namespace Barcodes
 			}
 			else
 			{
-				int origin = (angle == 180) ? first.int_1 : (first.int_1 + first.int_3);
-				int length = Math.Abs(last.int_1 + last.int_3 - first.int_1) + 2;
+				int origin = (angle == 180) ? first.Y : (first.Y + first.Height);
+				int length = Math.Abs(last.Y + last.Height - first.Y) + 2;
 				profile = new int[length + 1];
 				for (int j = 0; j < length; j++)
 				{
-					int from = last.int_0 + (first.int_0 - last.int_0) * (length - j) / length;
-					int to = last.int_0 + last.int_2 + (first.int_0 + first.int_2 - last.int_0 - last.int_2) * (length - j) / length;
+					int from = last.X + (first.X - last.X) * (length - j) / length;
+					int to = last.X + last.Width + (first.X + first.Width - last.X - last.Width) * (length - j) / length;
 					for (int k = to; k > from; k--)
 					{
 						int y = (angle == 180) ? (origin + j) : (origin - j);
@@ -308,26 +308,26 @@ namespace Barcodes
 			// origin also moves back.
 			if ((angle == 90 || angle == 270))
 			{
-				firstGrowth = 2 * first.int_3;
-				lastGrowth = 2 * last.int_3;
+				firstGrowth = 2 * first.Height;
+				lastGrowth = 2 * last.Height;
 				if (angle == 90)
 				{
-					first.int_1 -= firstGrowth;
-					last.int_1 -= lastGrowth;
+					first.Y -= firstGrowth;
+					last.Y -= lastGrowth;
 				}
-				first.int_3 += firstGrowth;
-				last.int_3 += lastGrowth;
+				first.Height += firstGrowth;
+				last.Height += lastGrowth;
 				return;
 			}
-			int firstWidthGrowth = 2 * first.int_2;
-			int lastWidthGrowth = 2 * last.int_2;
+			int firstWidthGrowth = 2 * first.Width;
+			int lastWidthGrowth = 2 * last.Width;
 			if (angle == 360)
 			{
-				first.int_0 -= firstWidthGrowth;
-				last.int_0 -= lastWidthGrowth;
+				first.X -= firstWidthGrowth;
+				last.X -= lastWidthGrowth;
 			}
-			first.int_2 += firstWidthGrowth;
-			last.int_2 += lastWidthGrowth;
+			first.Width += firstWidthGrowth;
+			last.Width += lastWidthGrowth;
 		}
 		private int CheckPattern(int[] runs, int start)
 		{

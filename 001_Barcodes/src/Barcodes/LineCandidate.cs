@@ -212,12 +212,12 @@ namespace Barcodes
             int tolerance = GetSize() / (strict ? 6 : 2);
             if (vertical)
             {
-                if (Math.Abs(element.int_1 - last.int_1) > tolerance)
+                if (Math.Abs(element.Y - last.Y) > tolerance)
                 {
                     return false;
                 }
             }
-            else if (Math.Abs(element.int_0 - last.int_0) > tolerance)
+            else if (Math.Abs(element.X - last.X) > tolerance)
             {
                 return false;
             }
@@ -229,36 +229,36 @@ namespace Barcodes
                 {
                     if (vertical)
                     {
-                        return Math.Abs(element.int_0 - last.int_0) < tolerance && Math.Abs(element.int_2 - last.int_2) < tolerance;
+                        return Math.Abs(element.X - last.X) < tolerance && Math.Abs(element.Width - last.Width) < tolerance;
                     }
-                    return Math.Abs(element.int_1 - last.int_1) < tolerance && Math.Abs(element.int_3 - last.int_3) < tolerance;
+                    return Math.Abs(element.Y - last.Y) < tolerance && Math.Abs(element.Height - last.Height) < tolerance;
                 }
                 if (vertical)
                 {
                     // Loose mode only needs the two fragments to overlap across the scan
                     // direction.
-                    return last.int_0 <= element.int_0 + element.int_2 - 1 && !(element.int_0 > last.int_0 + last.int_2 - 1);
+                    return last.X <= element.X + element.Width - 1 && !(element.X > last.X + last.Width - 1);
                 }
 
-                return last.int_1 <= element.int_1 + element.int_3 - 1 && !(element.int_1 > last.int_1 + last.int_3 - 1);
+                return last.Y <= element.Y + element.Height - 1 && !(element.Y > last.Y + last.Height - 1);
             }
             if (vertical)
             {
                 // The expected position uses the edge chosen by AddSegment, so the same edge of
                 // the new fragment is compared.
-                double expectedX = ComputeSlope(vertical) * element.int_1 + ComputeIntercept(vertical);
+                double expectedX = ComputeSlope(vertical) * element.Y + ComputeIntercept(vertical);
                 if (inverted && angle == 90 || !inverted && angle == 270)
                 {
-                    return Math.Abs(element.int_0 - expectedX) < tolerance;
+                    return Math.Abs(element.X - expectedX) < tolerance;
                 }
-                return Math.Abs(element.int_0 + element.int_2 - 1 - expectedX) < tolerance;
+                return Math.Abs(element.X + element.Width - 1 - expectedX) < tolerance;
             }
-            double expectedY = ComputeSlope(vertical) * element.int_0 + ComputeIntercept(vertical);
+            double expectedY = ComputeSlope(vertical) * element.X + ComputeIntercept(vertical);
             if (inverted && angle == 180 || !inverted && angle == 360)
             {
-                return Math.Abs(element.int_1 - expectedY) < tolerance;
+                return Math.Abs(element.Y - expectedY) < tolerance;
             }
-            return Math.Abs(element.int_1 + element.int_3 - 1 - expectedY) < tolerance;
+            return Math.Abs(element.Y + element.Height - 1 - expectedY) < tolerance;
         }
 
         /// <summary>
@@ -459,7 +459,7 @@ namespace Barcodes
                 return false;
             }
             BarElement last = (BarElement)segments[segments.Count - 1];
-            int coordinate = angle == 90 || angle == 270 ? last.int_1 : last.int_0;
+            int coordinate = angle == 90 || angle == 270 ? last.Y : last.X;
             return Math.Abs(coordinate - position) < GetSize();
         }
 
@@ -492,9 +492,9 @@ namespace Barcodes
                 for (int i = 0; i < segments.Count; i++)
                 {
                     BarElement element = (BarElement)segments[i];
-                    int width = vertical ? element.int_2 : element.int_3;
-                    int x = element.int_0;
-                    int y = element.int_1;
+                    int width = vertical ? element.Width : element.Height;
+                    int x = element.X;
+                    int y = element.Y;
 
                     // Picks the same fragment edge as AddSegment so points and sums stay
                     // consistent.
@@ -937,23 +937,23 @@ namespace Barcodes
             if (segments.Count > 0)
             {
                 BarElement last = (BarElement)segments[segments.Count - 1];
-                if (last.int_0 == element.int_0 && last.int_1 == element.int_1)
+                if (last.X == element.X && last.Y == element.Y)
                 {
                     return;
                 }
             }
-            totalWidth = totalWidth + (angle == 90 || angle == 270 ? element.int_2 : element.int_3);
-            int x = element.int_0;
-            int y = element.int_1;
+            totalWidth = totalWidth + (angle == 90 || angle == 270 ? element.Width : element.Height);
+            int x = element.X;
+            int y = element.Y;
             // Accumulates the trailing edge of the fragment for these angle and inversion pairs,
             // the leading edge otherwise.
             if (angle == 90 && !inverted || angle == 270 && inverted)
             {
-                x = x + (element.int_2 - 1);
+                x = x + (element.Width - 1);
             }
             else if (angle == 180 && !inverted || angle == 360 && inverted)
             {
-                y = y + (element.int_3 - 1);
+                y = y + (element.Height - 1);
             }
             Accumulate((double)x, (double)y);
             segments.Add(element);
@@ -969,7 +969,7 @@ namespace Barcodes
                 mergedRun = (BarElement)segments[0];
                 for (int i = 0; i < segments.Count; i++)
                 {
-                    mergedRun = mergedRun.method_0((BarElement)segments[i]);
+                    mergedRun = mergedRun.Union((BarElement)segments[i]);
                 }
             }
             return mergedRun;

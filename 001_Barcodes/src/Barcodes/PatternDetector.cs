@@ -128,7 +128,7 @@ namespace Barcodes
 				{
 					// An empty block means the grown block's contrast fell below 64. That ends the
 					// search entirely rather than skipping to the next peak.
-					if (block.int_2 == 0 && block.int_3 == 0)
+					if (block.Width == 0 && block.Height == 0)
 					{
 						break;
 					}
@@ -136,7 +136,7 @@ namespace Barcodes
 					foreach (object obj in visitedBlocks)
 					{
 						BarElement previous = (BarElement)obj;
-						if (previous.method_5(block))
+						if (previous.SameAs(block))
 						{
 							visited = true;
 							break;
@@ -145,9 +145,9 @@ namespace Barcodes
 					if (!visited)
 					{
 						visitedBlocks.Add(block);
-						BarElement area = new BarElement(block.int_0 * this.cellWidth, block.int_1 * this.cellHeight, block.int_2 * this.cellWidth, block.int_3 * this.cellHeight);
-						area = area.method_2(imageBounds);
-						ImagePoint center = new ImagePoint(area.int_0 + area.int_2 / 2, area.int_1 + area.int_3 / 2);
+						BarElement area = new BarElement(block.X * this.cellWidth, block.Y * this.cellHeight, block.Width * this.cellWidth, block.Height * this.cellHeight);
+						area = area.Intersect(imageBounds);
+						ImagePoint center = new ImagePoint(area.X + area.Width / 2, area.Y + area.Height / 2);
 						int angle = this.EstimateAngle(tracer, threshold, area, center);
 						int[][] projection = this.BuildProjection(tracer, threshold, angle, area, center);
 						MatrixDecoder decoder = null;
@@ -202,8 +202,8 @@ namespace Barcodes
 							{
 								for (int gy = 0; gy < rows; gy++)
 								{
-									cell.int_0 = gx * this.cellWidth;
-									cell.int_1 = gy * this.cellHeight;
+									cell.X = gx * this.cellWidth;
+									cell.Y = gy * this.cellHeight;
 									if (region.IntersectsBox(cell))
 									{
 										contrast[gy][gx] = 0;
@@ -255,7 +255,7 @@ namespace Barcodes
 							{
 								Candidate existing = (Candidate)obj3;
 								BarElement existingBox = existing.method_0();
-								if (existingBox.method_1(candidateBox))
+								if (existingBox.IntersectsWith(candidateBox))
 								{
 									isNew = false;
 									break;
@@ -272,8 +272,8 @@ namespace Barcodes
 								{
 									for (int gy = 0; gy < rows; gy++)
 									{
-										cell.int_0 = gx * this.cellWidth;
-										cell.int_1 = gy * this.cellHeight;
+										cell.X = gx * this.cellWidth;
+										cell.Y = gy * this.cellHeight;
 										if (region.IntersectsBox(cell))
 										{
 											cells[gy][gx] = 0;
@@ -339,7 +339,7 @@ namespace Barcodes
 
 		private bool RegionsOverlap(PointSet first, PointSet second)
 		{
-			if (!first.GetBoundingBox().method_1(second.GetBoundingBox()))
+			if (!first.GetBoundingBox().IntersectsWith(second.GetBoundingBox()))
 			{
 				return false;
 			}
@@ -861,18 +861,18 @@ namespace Barcodes
 				corners = this.RefineCorners(tracer, threshold, corners, longestSide);
 			}
 			BarElement bounds = corners.GetBoundingBox();
-			byte[][] bits = new byte[bounds.int_2][];
+			byte[][] bits = new byte[bounds.Width][];
 			for (int i = 0; i < bits.Length; i++)
 			{
-				bits[i] = new byte[bounds.int_3];
+				bits[i] = new byte[bounds.Height];
 			}
-			for (int i = 0; i < bounds.int_3; i++)
+			for (int i = 0; i < bounds.Height; i++)
 			{
-				for (int j = 0; j < bounds.int_2; j++)
+				for (int j = 0; j < bounds.Width; j++)
 				{
 					// A bit is 0 only for dark pixels inside the outline. Everything outside the
 					// outline reads as 1, so it counts as light.
-					if (tracer.GetPixel(bounds.int_0 + j, bounds.int_1 + i) < threshold && corners.Accepts(bounds.int_0 + j, bounds.int_1 + i))
+					if (tracer.GetPixel(bounds.X + j, bounds.Y + i) < threshold && corners.Accepts(bounds.X + j, bounds.Y + i))
 					{
 						bits[j][i] = 0;
 					}
@@ -887,12 +887,12 @@ namespace Barcodes
 
 		private int[][][] BuildEdgeHistogram(Tracer tracer, int threshold, BarElement area, ImagePoint center)
 		{
-			int left = area.int_0;
-			int top = area.int_1;
-			int width = area.int_2;
-			int height = area.int_3;
-			int right = left + area.int_2;
-			int bottom = top + area.int_3;
+			int left = area.X;
+			int top = area.Y;
+			int width = area.Width;
+			int height = area.Height;
+			int right = left + area.Width;
+			int bottom = top + area.Height;
 			int centerX = center.int_0;
 			int centerY = center.int_1;
 			// The angle histograms use the same radius rule as BuildProjection: half the diagonal
@@ -1012,18 +1012,18 @@ namespace Barcodes
 				side = 0;
 			}
 			BarElement bounds = region.GetBoundingBox();
-			int[] distances = new int[Math.Max(bounds.int_2, bounds.int_3)];
+			int[] distances = new int[Math.Max(bounds.Width, bounds.Height)];
 			double cos = 0.0;
 			double sin = 0.0;
 			if (side != 2 && side != 0)
 			{
-				int startY = (side == 1) ? (bounds.int_1 + bounds.int_3 - 1) : bounds.int_1;
-				int endY = (side == 3) ? (bounds.int_1 + bounds.int_3 - 1) : bounds.int_1;
+				int startY = (side == 1) ? (bounds.Y + bounds.Height - 1) : bounds.Y;
+				int endY = (side == 3) ? (bounds.Y + bounds.Height - 1) : bounds.Y;
 				int stepY = (side == 1) ? -1 : 1;
 				double slope = Math.Atan((double)dy / (double)dx);
 				cos = Math.Cos(slope);
 				sin = Math.Sin(slope);
-				for (int x = bounds.int_0; x < bounds.int_0 + bounds.int_2; x++)
+				for (int x = bounds.X; x < bounds.X + bounds.Width; x++)
 				{
 					int previous = 255;
 					int y = startY;
@@ -1059,13 +1059,13 @@ namespace Barcodes
 			}
 			else
 			{
-				int startX = (side == 0) ? (bounds.int_0 + bounds.int_2 - 1) : bounds.int_0;
-				int endX = (side == 2) ? (bounds.int_0 + bounds.int_2 - 1) : bounds.int_0;
+				int startX = (side == 0) ? (bounds.X + bounds.Width - 1) : bounds.X;
+				int endX = (side == 2) ? (bounds.X + bounds.Width - 1) : bounds.X;
 				int stepX = (side == 0) ? -1 : 1;
 				double slope = Math.Atan((double)dx / (double)dy);
 				cos = Math.Cos(slope);
 				sin = Math.Sin(slope);
-				for (int y = bounds.int_1; y < bounds.int_1 + bounds.int_3; y++)
+				for (int y = bounds.Y; y < bounds.Y + bounds.Height; y++)
 				{
 					int previous = 255;
 					int x = startX;
@@ -1154,10 +1154,10 @@ namespace Barcodes
 				bounds = (BarElement)shape;
 				usePolygon = false;
 			}
-			int left = bounds.int_0;
-			int top = bounds.int_1;
-			int width = bounds.int_2;
-			int height = bounds.int_3;
+			int left = bounds.X;
+			int top = bounds.Y;
+			int width = bounds.Width;
+			int height = bounds.Height;
 			int centerX = center.int_0;
 			int centerY = center.int_1;
 			// The bins run out to half the bounding box diagonal plus one, so a pixel anywhere in

@@ -23,31 +23,31 @@ namespace Barcodes
         internal bool IntersectsBox(BarElement element)
         {
             BarElement bounds = GetBoundingBox();
-            if (!bounds.method_1(element))
+            if (!bounds.IntersectsWith(element))
             {
                 return false;
             }
             // If the intersection with the box equals the bounds, the polygon's bounds lie fully
             // inside the box.
-            if (bounds.method_2(element).Equals(bounds))
+            if (bounds.Intersect(element).Equals(bounds))
             {
                 return true;
             }
-            if (bounds.method_4(element.int_0, element.int_1) && Accepts(element.int_0, element.int_1))
+            if (bounds.Contains(element.X, element.Y) && Accepts(element.X, element.Y))
             {
                 return true;
             }
-            if (bounds.method_4(element.int_0 + element.int_2, element.int_1) && Accepts(element.int_0 + element.int_2, element.int_1))
+            if (bounds.Contains(element.X + element.Width, element.Y) && Accepts(element.X + element.Width, element.Y))
             {
                 return true;
             }
-            if (bounds.method_4(element.int_0, element.int_1 + element.int_3) && Accepts(element.int_0, element.int_1 + element.int_3))
+            if (bounds.Contains(element.X, element.Y + element.Height) && Accepts(element.X, element.Y + element.Height))
             {
                 return true;
             }
-            int right = element.int_0 + element.int_2;
-            int bottom = element.int_1 + element.int_3;
-            return bounds.method_4(right, bottom) && Accepts(right, bottom);
+            int right = element.X + element.Width;
+            int bottom = element.Y + element.Height;
+            return bounds.Contains(right, bottom) && Accepts(right, bottom);
         }
     }
 }

@@ -1084,11 +1084,11 @@ namespace Barcodes {
                     object obj = enumerator.Current;
                     Candidate candidate = (Candidate)obj;
                     BarElement bounds = candidate.GetBounds();
-                    if (x >= bounds.Left && x < bounds.Left + bounds.Width)
+                    if (x >= bounds.X && x < bounds.X + bounds.Width)
                     {
                         PolygonRegion region = candidate.GetRegion();
-                        int top = bounds.Top;
-                        while (top < bounds.Top + bounds.Height - 1 && region.IsInside(x, top))
+                        int top = bounds.Y;
+                        while (top < bounds.Y + bounds.Height - 1 && region.IsInside(x, top))
                         {
                             top++;
                         }
@@ -1096,8 +1096,8 @@ namespace Barcodes {
                         {
                             top = 0;
                         }
-                        int bottom = bounds.Top + bounds.Height - 1;
-                        while (bottom > bounds.Top && region.IsInside(x, bottom))
+                        int bottom = bounds.Y + bounds.Height - 1;
+                        while (bottom > bounds.Y && region.IsInside(x, bottom))
                         {
                             bottom--;
                         }
@@ -1129,11 +1129,11 @@ namespace Barcodes {
                     object obj = enumerator.Current;
                     Candidate candidate = (Candidate)obj;
                     BarElement bounds = candidate.GetBounds();
-                    if (y >= bounds.Top && y < bounds.Top + bounds.Height)
+                    if (y >= bounds.Y && y < bounds.Y + bounds.Height)
                     {
                         PolygonRegion region = candidate.GetRegion();
-                        int left = bounds.Left;
-                        while (left < bounds.Left + bounds.Width - 1 && region.IsInside(left, y))
+                        int left = bounds.X;
+                        while (left < bounds.X + bounds.Width - 1 && region.IsInside(left, y))
                         {
                             left++;
                         }
@@ -1141,8 +1141,8 @@ namespace Barcodes {
                         {
                             left = 0;
                         }
-                        int right = bounds.Left + bounds.Width - 1;
-                        while (right > bounds.Left && region.IsInside(right, y))
+                        int right = bounds.X + bounds.Width - 1;
+                        while (right > bounds.X && region.IsInside(right, y))
                         {
                             right--;
                         }
@@ -1281,7 +1281,7 @@ namespace Barcodes {
         {
             BarElement firstBounds = first.GetBounds();
             BarElement secondBounds = second.GetBounds();
-            return firstBounds.Overlaps(secondBounds);
+            return firstBounds.IntersectsWith(secondBounds);
         }
 
         internal bool IsFineScan

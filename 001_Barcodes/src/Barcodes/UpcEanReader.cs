@@ -81,7 +81,7 @@ namespace Barcodes
 			double topLeftStartX = candidate.method_4().GetIntercept();
 			int topLeftStopX = candidate.method_4().GetSize();
 			BarElement charColor = candidate.method_0();
-			int extent = Math.Max(charColor.int_2, charColor.int_3);
+			int extent = Math.Max(charColor.Width, charColor.Height);
 			// The slope m gives a unit direction of (1, m) / sqrt(m*m + 1). For m = 0 this gives
 			// cosine 1 and sine 0.
 			double norm = Math.Sqrt(moduleSize * moduleSize + 1.0);
