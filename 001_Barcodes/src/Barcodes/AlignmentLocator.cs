@@ -59,8 +59,8 @@ namespace Barcodes
 		internal int SampleModule(int column, int row, int rowCount, int columnCount)
 		{
 			ImagePoint position = this.GetModulePosition(column, row, rowCount, columnCount);
-			int x = position.int_0;
-			int y = position.int_1;
+			int x = position.X;
+			int y = position.Y;
 			// Pixels are indexed [x][y]. A 0 pixel is dark and reads as 1; points outside the
 			// array read as 0.
 			if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
@@ -258,10 +258,10 @@ namespace Barcodes
 				start = this.GetModulePosition(columnCount, -1, rowCount, columnCount);
 				end = this.GetModulePosition(columnCount, rowCount, rowCount, columnCount);
 			}
-			int startX = start.int_0;
-			int startY = start.int_1;
-			int endX = end.int_0;
-			int endY = end.int_1;
+			int startX = start.X;
+			int startY = start.Y;
+			int endX = end.X;
+			int endY = end.Y;
 			int deltaX = Math.Abs(endX - startX);
 			int deltaY = Math.Abs(endY - startY);
 			bool xMajor;
@@ -346,7 +346,7 @@ namespace Barcodes
 				this.rowPoints = new ImagePoint[columnCount];
 				for (int k = 0; k < columnCount; k++)
 				{
-					this.rowPoints[k] = new ImagePoint(path[centers[k + 3]].int_0 + this.box.X, path[centers[k + 3]].int_1 + this.box.Y);
+					this.rowPoints[k] = new ImagePoint(path[centers[k + 3]].X + this.box.X, path[centers[k + 3]].Y + this.box.Y);
 				}
 				return;
 			}
@@ -355,7 +355,7 @@ namespace Barcodes
 				this.columnPoints = new ImagePoint[rowCount];
 				for (int m = 0; m < rowCount; m++)
 				{
-					this.columnPoints[m] = new ImagePoint(path[centers[m + 3]].int_0 + this.box.X, path[centers[m + 3]].int_1 + this.box.Y);
+					this.columnPoints[m] = new ImagePoint(path[centers[m + 3]].X + this.box.X, path[centers[m + 3]].Y + this.box.Y);
 				}
 			}
 		}

@@ -14,9 +14,5 @@ namespace Barcodes
 			X = x;
 			Y = y;
 		}
-
-		internal int int_0 { get => X; set => X = value; }
-
-		internal int int_1 { get => Y; set => Y = value; }
 	}
 }

@@ -115,8 +115,8 @@ namespace Barcodes
 			while (true)
 			{
 				ImagePoint peak = this.FindMaximum(contrast);
-				int column = peak.int_0;
-				int row = peak.int_1;
+				int column = peak.X;
+				int row = peak.Y;
 				// FindMaximum returns (0,0) when every value is zero, so testing that cell for
 				// zero is the stop condition for the whole search.
 				if (contrast[row][column] == 0)
@@ -394,28 +394,28 @@ namespace Barcodes
 			double sin = this.sinTable[angle];
 			double offset = (double)edges[0] * cos - (double)edges[1] * sin;
 			int rounded = (offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset));
-			xs[0] = center.int_0 + rounded;
+			xs[0] = center.X + rounded;
 			offset = (double)edges[0] * sin + (double)edges[1] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[0] = center.int_1 + rounded;
+			ys[0] = center.Y + rounded;
 			offset = -(double)edges[1] * sin - (double)edges[2] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			xs[1] = center.int_0 + rounded;
+			xs[1] = center.X + rounded;
 			offset = (double)edges[1] * cos - (double)edges[2] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[1] = center.int_1 + rounded;
+			ys[1] = center.Y + rounded;
 			offset = -(double)edges[2] * cos + (double)edges[3] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			xs[2] = center.int_0 + rounded;
+			xs[2] = center.X + rounded;
 			offset = -(double)edges[2] * sin - (double)edges[3] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[2] = center.int_1 + rounded;
+			ys[2] = center.Y + rounded;
 			offset = (double)edges[3] * sin + (double)edges[0] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			xs[3] = center.int_0 + rounded;
+			xs[3] = center.X + rounded;
 			offset = -(double)edges[3] * cos + (double)edges[0] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[3] = center.int_1 + rounded;
+			ys[3] = center.Y + rounded;
 			return new PolygonRegion(xs, ys, 4);
 		}
 
@@ -893,8 +893,8 @@ namespace Barcodes
 			int height = area.Height;
 			int right = left + area.Width;
 			int bottom = top + area.Height;
-			int centerX = center.int_0;
-			int centerY = center.int_1;
+			int centerX = center.X;
+			int centerY = center.Y;
 			// The angle histograms use the same radius rule as BuildProjection: half the diagonal
 			// plus one.
 			int maxDistance = ((int)Math.Sqrt((double)(width * width + height * height)) + 1) / 2 + 1;
@@ -1158,8 +1158,8 @@ namespace Barcodes
 			int top = bounds.Y;
 			int width = bounds.Width;
 			int height = bounds.Height;
-			int centerX = center.int_0;
-			int centerY = center.int_1;
+			int centerX = center.X;
+			int centerY = center.Y;
 			// The bins run out to half the bounding box diagonal plus one, so a pixel anywhere in
 			// the box falls inside them when the center sits near the middle. For example, 60 by
 			// 80 gives a diagonal of 100, so 51 bins.

@@ -7,10 +7,6 @@ namespace Barcodes
         {
         }
 
-        internal bool IsInside(int x, int y) => Accepts(x, y);
-
-        internal BarElement GetBounds() => GetBoundingBox();
-
         internal bool ContainsPoint(Point2D point)
         {
             return Accepts((int)point.X, (int)point.Y);

@@ -158,7 +158,7 @@ namespace Barcodes
 			{
 				return new ImagePoint(this.size - 1, this.size - 1);
 			}
-			int num = point.int_0;
+			int num = point.X;
 			// Columns right of 6 are shifted by one, so the column pairs line up around the timing
 			// column.
 			if (num > 6)
@@ -167,7 +167,7 @@ namespace Barcodes
 			}
 			if ((num % 2) != 0)
 			{
-				point.int_0--;
+				point.X--;
 				return point;
 			}
 			// Pairs whose index (num / 2) is odd move upward; the others move down. Example: in
@@ -175,89 +175,89 @@ namespace Barcodes
 			// that pair moves up.
 			if (((num / 2) % 2) == 1)
 			{
-				if (point.int_1 == 0)
+				if (point.Y == 0)
 				{
-					point.int_0--;
+					point.X--;
 				}
 				else
 				{
-					point.int_1--;
-					point.int_0++;
+					point.Y--;
+					point.X++;
 				}
 				// Stepping onto Timing skips past it. Stepping onto Reserved turns into the next
 				// pair to the left. Stepping onto Alignment keeps stepping until past it.
-				switch (this.modules[point.int_1][point.int_0])
+				switch (this.modules[point.Y][point.X])
 				{
 					case 2:
-						point.int_1--;
+						point.Y--;
 						break;
 
 					case 1:
-						point.int_1++;
-						point.int_0 -= 2;
-						if (point.int_0 == 6)
+						point.Y++;
+						point.X -= 2;
+						if (point.X == 6)
 						{
-							point.int_0--;
+							point.X--;
 						}
-						if (point.int_1 == 7)
+						if (point.Y == 7)
 						{
-							point.int_0--;
-							point.int_1 = 0;
+							point.X--;
+							point.Y = 0;
 						}
 						break;
 
 					case 3:
 						do
 						{
-							if ((point.int_0 % 2) != 0)
+							if ((point.X % 2) != 0)
 							{
-								point.int_1--;
-								point.int_0++;
+								point.Y--;
+								point.X++;
 							}
 							else
 							{
-								point.int_0--;
+								point.X--;
 							}
 						}
-						while ((this.modules[point.int_1][point.int_0] == 3) || (this.modules[point.int_1][point.int_0] == 2));
+						while ((this.modules[point.Y][point.X] == 3) || (this.modules[point.Y][point.X] == 2));
 						break;
 				}
 				return point;
 			}
 			// Downward pair: at the bottom row, move to the next pair; otherwise step down and
 			// right.
-			if (point.int_1 == (this.size - 1))
+			if (point.Y == (this.size - 1))
 			{
-				point.int_0--;
+				point.X--;
 			}
 			else
 			{
-				point.int_1++;
-				point.int_0++;
+				point.Y++;
+				point.X++;
 			}
-			switch (this.modules[point.int_1][point.int_0])
+			switch (this.modules[point.Y][point.X])
 			{
 				case 2:
 				{
-					point.int_1++;
+					point.Y++;
 					break;
 				}
 
 				case 1:
 				{
-					if (point.int_0 == 8)
+					if (point.X == 8)
 					{
-						point.int_1 = this.size - 9;
+						point.Y = this.size - 9;
 					}
-					else if (point.int_1 < 7)
+					else if (point.Y < 7)
 					{
-						point.int_0--;
+						point.X--;
 					}
 					else
 					{
-						point.int_1--;
-						point.int_0 -= 2;
-						if (point.int_0 < 0)
+						point.Y--;
+						point.X -= 2;
+						if (point.X < 0)
 						{
 							point = null;
 						}
@@ -270,22 +270,22 @@ namespace Barcodes
 				{
 					do
 					{
-						int column = point.int_0;
+						int column = point.X;
 						if (column < 6)
 						{
 							column++;
 						}
 						if ((column % 2) == 0)
 						{
-							point.int_0--;
+							point.X--;
 						}
 						else
 						{
-							point.int_1++;
-							point.int_0++;
+							point.Y++;
+							point.X++;
 						}
 					}
-					while ((this.modules[point.int_1][point.int_0] == 3) || (this.modules[point.int_1][point.int_0] == 2));
+					while ((this.modules[point.Y][point.X] == 3) || (this.modules[point.Y][point.X] == 2));
 					break;
 				}
 			}

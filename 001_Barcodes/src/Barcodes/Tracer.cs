@@ -1088,7 +1088,7 @@ namespace Barcodes {
                     {
                         PolygonRegion region = candidate.GetRegion();
                         int top = bounds.Y;
-                        while (top < bounds.Y + bounds.Height - 1 && region.IsInside(x, top))
+                        while (top < bounds.Y + bounds.Height - 1 && region.Accepts(x, top))
                         {
                             top++;
                         }
@@ -1097,7 +1097,7 @@ namespace Barcodes {
                             top = 0;
                         }
                         int bottom = bounds.Y + bounds.Height - 1;
-                        while (bottom > bounds.Y && region.IsInside(x, bottom))
+                        while (bottom > bounds.Y && region.Accepts(x, bottom))
                         {
                             bottom--;
                         }
@@ -1133,7 +1133,7 @@ namespace Barcodes {
                     {
                         PolygonRegion region = candidate.GetRegion();
                         int left = bounds.X;
-                        while (left < bounds.X + bounds.Width - 1 && region.IsInside(left, y))
+                        while (left < bounds.X + bounds.Width - 1 && region.Accepts(left, y))
                         {
                             left++;
                         }
@@ -1142,7 +1142,7 @@ namespace Barcodes {
                             left = 0;
                         }
                         int right = bounds.X + bounds.Width - 1;
-                        while (right > bounds.X && region.IsInside(right, y))
+                        while (right > bounds.X && region.Accepts(right, y))
                         {
                             right--;
                         }
@@ -1279,8 +1279,8 @@ namespace Barcodes {
 
         private bool RegionsOverlap(PolygonRegion first, PolygonRegion second)
         {
-            BarElement firstBounds = first.GetBounds();
-            BarElement secondBounds = second.GetBounds();
+            BarElement firstBounds = first.GetBoundingBox();
+            BarElement secondBounds = second.GetBoundingBox();
             return firstBounds.IntersectsWith(secondBounds);
         }
 
