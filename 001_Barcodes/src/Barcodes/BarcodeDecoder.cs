@@ -112,7 +112,7 @@ namespace Barcodes
 				v = (LineCandidate)arrayList2[i];
 				// Size must lie strictly between two thirds and three halves of the length, with
 				// integer division. For length 30 that is 21 to 44.
-				if (v.GetAngle() == angle && v.GetIndex() == index && v.GetGroup() == group && v.GetSize() > num * 2 / 3 && v.GetSize() < num * 3 / 2 && (this.SkipLeadingRun || v.CanAccept(location, this is BarcodeDecoder2)))
+				if (v.GetAngle() == angle && v.GetIndex() == index && v.GetGroup() == group && v.GetSize() > num * 2 / 3 && v.GetSize() < num * 3 / 2 && (this.SkipLeadingRun || v.CanAccept(location, this is QrFinderScanner)))
 				{
 					v.AddSegment(location);
 					flag = true;

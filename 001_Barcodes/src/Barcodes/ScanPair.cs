@@ -29,12 +29,12 @@ namespace Barcodes
             Size = (rowLine.GetSize() + columnLine.GetSize()) / 2.0;
         }
 
-        internal bool method_0()
+        internal bool IsUsed()
         {
             return used;
         }
 
-        internal void b()
+        internal void MarkUsed()
         {
             used = true;
         }
@@ -42,7 +42,7 @@ namespace Barcodes
         /// <summary>
         /// True when the other finder has a like size and lies at least two finder widths away.
         /// </summary>
-        internal bool method_5(ScanPair other, ArrayList all)
+        internal bool CanPairWith(ScanPair other, ArrayList all)
         {
             return Math.Abs(other.Size - Size) < Size / 3 && Distance(other) >= Size * 1.5;
         }
@@ -52,9 +52,9 @@ namespace Barcodes
         /// second and bottom-left is third: like sizes, legs of like length meeting at a right
         /// angle, turning clockwise in image coordinates. Otherwise 0.
         /// </summary>
-        internal int method_4(ScanPair second, ScanPair third)
+        internal int MatchesCorner(ScanPair second, ScanPair third)
         {
-            if (!method_5(second, null) || !method_5(third, null))
+            if (!CanPairWith(second, null) || !CanPairWith(third, null))
             {
                 return 0;
             }

@@ -124,7 +124,7 @@ namespace Barcodes {
             }
             if (options.EnableQrCode)
             {
-                detectors.Add(new BarcodeDecoder2(this.width, this.height));
+                detectors.Add(new QrFinderScanner(this.width, this.height));
             }
             // Returns null, not an empty array, when no decoder or detector is enabled.
             if (decoders.Count == 0 && detectors.Count == 0)
@@ -375,9 +375,9 @@ namespace Barcodes {
                 {
                     ((PatternDetector)detector).DetectPattern(this, threshold, results, this.grayHistogram);
                 }
-                if (detector is BarcodeDecoder2)
+                if (detector is QrFinderScanner)
                 {
-                    ((BarcodeDecoder2)detector).ScanGrid(this, threshold, results, this.grayHistogram);
+                    ((QrFinderScanner)detector).ScanGrid(this, threshold, results, this.grayHistogram);
                 }
             }
         }

@@ -62,7 +62,7 @@ namespace Barcodes
             this.bottomLeft = bottomLeft;
         }
 
-        internal Candidate method_0()
+        internal Candidate Read()
         {
             // Finder centres are 3.5 modules in from the sides; the side estimate is rounded to the
             // nearest 4*version+17, and the neighbouring versions are tried too.

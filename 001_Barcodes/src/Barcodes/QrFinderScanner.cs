@@ -4,13 +4,13 @@ namespace Barcodes
     /// Finds finder-like bar groups by scanning every row, then every column, and pairs crossing
     /// row and column candidates into regions.
     /// </summary>
-    internal class BarcodeDecoder2 : BarcodeDecoder
+    internal class QrFinderScanner : BarcodeDecoder
     {
         private int width;
 
         private int height;
 
-        public BarcodeDecoder2(int imageWidth, int imageHeight)
+        public QrFinderScanner(int imageWidth, int imageHeight)
         {
             width = imageWidth;
             height = imageHeight;
@@ -233,7 +233,7 @@ namespace Barcodes
             for (int first = 0; first < pairCount; first++)
             {
                 ScanPair pair1 = (ScanPair)pairs[first];
-                if (pair1.method_0())
+                if (pair1.IsUsed())
                 {
                     continue;
                 }
@@ -246,7 +246,7 @@ namespace Barcodes
                     ScanPair pair2 = (ScanPair)pairs[second];
                     // With more than 64 pairs a pre-check on the second pair is applied to trim
                     // the cubic search.
-                    if (pair2.method_0() || (pairCount > 64 && !pair1.method_5(pair2, pairs)))
+                    if (pair2.IsUsed() || (pairCount > 64 && !pair1.CanPairWith(pair2, pairs)))
                     {
                         continue;
                     }
@@ -257,7 +257,7 @@ namespace Barcodes
                             continue;
                         }
                         ScanPair pair3 = (ScanPair)pairs[third];
-                        if (pair3.method_0() || pair1.method_4(pair2, pair3) != 1)
+                        if (pair3.IsUsed() || pair1.MatchesCorner(pair2, pair3) != 1)
                         {
                             continue;
                         }
@@ -266,12 +266,12 @@ namespace Barcodes
                         try
                         {
                             TripleSolver solver = new TripleSolver(tracer, threshold, pair1, pair2, pair3);
-                            Candidate candidate = solver.method_0();
+                            Candidate candidate = solver.Read();
                             BarElement area = candidate.method_0();
                             bool isNew = true;
-                            pair1.b();
-                            pair2.b();
-                            pair3.b();
+                            pair1.MarkUsed();
+                            pair2.MarkUsed();
+                            pair3.MarkUsed();
                             // A candidate whose area intersects an existing result's area is
                             // dropped, so overlapping finds are kept once.
                             foreach (object existing in results)
