@@ -3,7 +3,7 @@ using System;
 namespace Barcodes
 {
 	/// <summary>
-	/// Corner order in points: 0 and 1 span the top edge, 3 and 2 the bottom, 0 and 3 the left, 1
+	/// Corner order in Corners: 0 and 1 span the top edge, 3 and 2 the bottom, 0 and 3 the left, 1
 	/// and 2 the right.
 	/// </summary>
 	internal class AlignmentLocator
@@ -20,10 +20,10 @@ namespace Barcodes
 			this.columnPoints = null;
 			this.rowPoints = null;
 			// Copies the corners so that refinement never moves the caller's points.
-			this.points = new Point2D[pts.Length];
+			this.Corners = new Point2D[pts.Length];
 			for (int i = 0; i < pts.Length; i++)
 			{
-				this.points[i] = new Point2D(pts[i].X, pts[i].Y);
+				this.Corners[i] = new Point2D(pts[i].X, pts[i].Y);
 			}
 		}
 
@@ -31,7 +31,7 @@ namespace Barcodes
 		{
 			this.box = null;
 			this.pixels = null;
-			this.points = null;
+			this.Corners = null;
 		}
 
 		/// <summary>
@@ -42,14 +42,14 @@ namespace Barcodes
 		/// </summary>
 		private ImagePoint GetModulePosition(int column, int row, int rowCount, int columnCount)
 		{
-			double topX = this.points[0].X + (this.points[1].X - this.points[0].X) * (double)(column + 1) / (double)(columnCount + 2);
-			double topY = this.points[0].Y + (this.points[1].Y - this.points[0].Y) * (double)(column + 1) / (double)(columnCount + 2);
-			double bottomX = this.points[3].X + (this.points[2].X - this.points[3].X) * (double)(column + 1) / (double)(columnCount + 2);
-			double bottomY = this.points[3].Y + (this.points[2].Y - this.points[3].Y) * (double)(column + 1) / (double)(columnCount + 2);
-			double leftX = this.points[0].X + (this.points[3].X - this.points[0].X) * (double)(row + 1) / (double)(rowCount + 2);
-			double leftY = this.points[0].Y + (this.points[3].Y - this.points[0].Y) * (double)(row + 1) / (double)(rowCount + 2);
-			double rightX = this.points[1].X + (this.points[2].X - this.points[1].X) * (double)(row + 1) / (double)(rowCount + 2);
-			double rightY = this.points[1].Y + (this.points[2].Y - this.points[1].Y) * (double)(row + 1) / (double)(rowCount + 2);
+			double topX = this.Corners[0].X + (this.Corners[1].X - this.Corners[0].X) * (double)(column + 1) / (double)(columnCount + 2);
+			double topY = this.Corners[0].Y + (this.Corners[1].Y - this.Corners[0].Y) * (double)(column + 1) / (double)(columnCount + 2);
+			double bottomX = this.Corners[3].X + (this.Corners[2].X - this.Corners[3].X) * (double)(column + 1) / (double)(columnCount + 2);
+			double bottomY = this.Corners[3].Y + (this.Corners[2].Y - this.Corners[3].Y) * (double)(column + 1) / (double)(columnCount + 2);
+			double leftX = this.Corners[0].X + (this.Corners[3].X - this.Corners[0].X) * (double)(row + 1) / (double)(rowCount + 2);
+			double leftY = this.Corners[0].Y + (this.Corners[3].Y - this.Corners[0].Y) * (double)(row + 1) / (double)(rowCount + 2);
+			double rightX = this.Corners[1].X + (this.Corners[2].X - this.Corners[1].X) * (double)(row + 1) / (double)(rowCount + 2);
+			double rightY = this.Corners[1].Y + (this.Corners[2].Y - this.Corners[1].Y) * (double)(row + 1) / (double)(rowCount + 2);
 			double numeratorX = (bottomX - topX) * (leftX * rightY - rightX * leftY) - (rightX - leftX) * (topX * bottomY - bottomX * topY);
 			double numeratorY = (leftY - rightY) * (topX * bottomY - bottomX * topY) - (topY - bottomY) * (leftX * rightY - rightX * leftY);
 			double denominator = (topX - bottomX) * (leftY - rightY) - (topY - bottomY) * (leftX - rightX);
@@ -85,14 +85,14 @@ namespace Barcodes
 		/// </summary>
 		internal int ScoreAlignment(int columnCount, int rowCount)
 		{
-			double x0 = this.points[0].X;
-			double y0 = this.points[0].Y;
-			double x1 = this.points[1].X;
-			double y1 = this.points[1].Y;
-			double x2 = this.points[2].X;
-			double y2 = this.points[2].Y;
-			double x3 = this.points[3].X;
-			double y3 = this.points[3].Y;
+			double x0 = this.Corners[0].X;
+			double y0 = this.Corners[0].Y;
+			double x1 = this.Corners[1].X;
+			double y1 = this.Corners[1].Y;
+			double x2 = this.Corners[2].X;
+			double y2 = this.Corners[2].Y;
+			double x3 = this.Corners[3].X;
+			double y3 = this.Corners[3].Y;
 			double startX = x1 + (x3 - x1) / (double)(columnCount + 2);
 			double startY = y1 + (y3 - y1) / (double)(rowCount + 2);
 			double endX = x2 - (x2 - x0) / (double)(columnCount + 2);
@@ -149,12 +149,12 @@ namespace Barcodes
 		/// Tries every offset within ±radius for corner 2. Corner 1 moves with it only in block
 		/// column 0 above the last row, and corner 3 only in block row 0 left of the last column.
 		/// Among offsets tied at the best score it takes the midpoint of their range: ties from −1
-		/// to 2 give (−1+2)/2 = 0. The result is written back into points.
+		/// to 2 give (−1+2)/2 = 0. The result is written back into Corners.
 		/// </summary>
 		internal void RefinePoints(int columnCount, int rowCount, int radius)
 		{
 			this.ScoreAlignment(columnCount, rowCount);
-			Point2D[] array = this.points;
+			Point2D[] array = this.Corners;
 			double cornerX = array[2].X;
 			double cornerY = array[2].Y;
 			// Read only under the same block test, so the 0.0 default is never applied to a
@@ -378,16 +378,6 @@ namespace Barcodes
 
 		private ImagePoint[] rowPoints;
 
-		internal Point2D[] points;
-
-		internal Point2D[] Corners => this.points;
-
-		internal void Clear() => this.Release();
-
-		internal void AdjustCorners(int columnCount, int rowCount, int radius) => this.RefinePoints(columnCount, rowCount, radius);
-
-		internal void AdjustSide(bool horizontal, int rowCount, int columnCount) => this.TraceEdge(horizontal, rowCount, columnCount);
-
-		internal int GetModule(int column, int row, int rowCount, int columnCount) => this.SampleModule(column, row, rowCount, columnCount);
+		internal Point2D[] Corners;
 	}
 }

@@ -345,7 +345,7 @@ namespace Barcodes
 					// LocateGrid is rectangular, so all columns match.
 					for (int j = 0; j < this.Cells[0].Length; j++)
 					{
-						this.Cells[i][j].Clear();
+						this.Cells[i][j].Release();
 						this.Cells[i][j] = null;
 					}
 				}
@@ -383,7 +383,7 @@ namespace Barcodes
 					for (int j = 0; j < this.Cells[i].Length; j++)
 					{
 						AlignmentLocator cell = this.Cells[i][j];
-						cell.AdjustCorners(regionWidth, regionHeight, moduleSize);
+						cell.RefinePoints(regionWidth, regionHeight, moduleSize);
 						bool hasDiagonal = i < this.Cells.Length - 1 && j < this.Cells[0].Length - 1;
 						if (hasDiagonal)
 						{
@@ -425,8 +425,8 @@ namespace Barcodes
 					for (int j = 0; j < this.Cells[0].Length; j++)
 					{
 						AlignmentLocator cell = this.Cells[i][j];
-						cell.AdjustSide(true, regionWidth, regionHeight);
-						cell.AdjustSide(false, regionWidth, regionHeight);
+						cell.TraceEdge(true, regionWidth, regionHeight);
+						cell.TraceEdge(false, regionWidth, regionHeight);
 					}
 				}
 				this.columnCount = this.mappingSizes[sizeIndex, 1];
@@ -478,7 +478,7 @@ namespace Barcodes
 					{
 						int codewordIndex = position / 10;
 						int bit = position % 10;
-						int module = this.Cells[column / regionWidth][row / regionHeight].GetModule(row % regionHeight, column % regionWidth, regionWidth, regionHeight);
+						int module = this.Cells[column / regionWidth][row / regionHeight].SampleModule(row % regionHeight, column % regionWidth, regionWidth, regionHeight);
 						bool isSet = module == 1;
 						if (isSet)
 						{

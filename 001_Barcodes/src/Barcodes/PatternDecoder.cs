@@ -481,7 +481,7 @@ namespace Barcodes
 				ReedSolomonDecoder corrector = new ReedSolomonDecoder();
 				// A negative result means the errors are uncorrectable; a positive one means
 				// symbols were repaired and must be written back into the bar values.
-				int corrected = corrector.Correct(symbols, count - 4, 4);
+				int corrected = corrector.DecodeRow(symbols, count - 4, 4);
 				if (corrected < 0)
 					{
 						return null;

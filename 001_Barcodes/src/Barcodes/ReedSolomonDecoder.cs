@@ -13,11 +13,6 @@ namespace Barcodes
 		{
 		}
 
-		internal int Correct(int[] symbols, int dataCount, int eccCount)
-		{
-			return this.DecodeRow(symbols, dataCount, eccCount);
-		}
-
 		public ReedSolomonDecoder(bool dmFlag, int bits = 8)
 		{
 			// 301 is x^8+x^5+x^3+x^2+1 and 285 is x^8+x^4+x^3+x^2+1. All tables below depend on
