@@ -43,7 +43,7 @@ namespace Barcodes {
             {
                 if (options.UseCode39IncrementalSearch)
                 {
-                    decoders.Add(new GradientFill(options.VerifyChecksum, false));
+                    decoders.Add(new Code39IncrementalReader(options.VerifyChecksum, false));
                 }
                 else
                 {
@@ -54,7 +54,7 @@ namespace Barcodes {
             {
                 if (options.UseCode39IncrementalSearch)
                 {
-                    decoders.Add(new GradientFill(options.VerifyChecksum, true));
+                    decoders.Add(new Code39IncrementalReader(options.VerifyChecksum, true));
                 }
                 else
                 {
@@ -67,7 +67,7 @@ namespace Barcodes {
             }
             if (options.EnableUpcE)
             {
-                decoders.Add(new Diffuser());
+                decoders.Add(new UpcEReader());
             }
             if (options.EnableEan13)
             {
@@ -115,7 +115,7 @@ namespace Barcodes {
             }
             if (options.EnableOneCode)
             {
-                decoders.Add(new Filler(this));
+                decoders.Add(new OneCodeDecoder(this));
             }
             ArrayList detectors = new ArrayList();
             if (options.EnableDataMatrix)

@@ -5,9 +5,9 @@ namespace Barcodes
 	/// character is found by its own pattern and the character beside it rather than by its
 	/// quiet zone, so a mark close to the symbol does not hide it.
 	/// </summary>
-	internal class GradientFill : Code39Reader
+	internal class Code39IncrementalReader : Code39Reader
 	{
-		internal GradientFill(bool checkSumFlag, bool code39Ex) : base(checkSumFlag, code39Ex)
+		internal Code39IncrementalReader(bool checkSumFlag, bool code39Ex) : base(checkSumFlag, code39Ex)
 		{
 		}
 

@@ -9,7 +9,7 @@ namespace Barcodes
 	/// pattern carries the number system and the check digit. The text is the 8 digits number
 	/// system, six digits, check digit.
 	/// </summary>
-	internal class Diffuser : BarcodeDecoder
+	internal class UpcEReader : BarcodeDecoder
 	{
 		private const int RunCount = 33;
 
@@ -38,7 +38,7 @@ namespace Barcodes
 		/// Index 0-9 holds the odd digits, 10-19 the even ones; leading patterns put the three
 		/// start guard runs before the digit, trailing ones the six end guard runs after it.
 		/// </summary>
-		public Diffuser()
+		public UpcEReader()
 		{
 			this.digits = new ArrayList();
 			this.rowVotes = new Hashtable();

@@ -8,7 +8,7 @@ namespace Barcodes
 	/// Post bars, carry ten 13-bit characters whose codewords give the 20-digit tracking code, the
 	/// 0, 5, 9 or 11-digit routing code and an 11-bit CRC.
 	/// </summary>
-	internal class Filler : PatternDecoder
+	internal class OneCodeDecoder : PatternDecoder
 	{
 		/// <summary>
 		/// The 1287 five-of-13 characters followed by the 78 two-of-13 ones, indexed by codeword.
@@ -28,7 +28,7 @@ namespace Barcodes
 			92, 111, 130, 59, 31, 12, 81, 43, 55, 5, 74, 22, 101, 128, 58, 118, 48, 108, 38, 98, 93, 23, 83, 13, 73, 3
 		};
 
-		internal Filler(Tracer tracer) : base(tracer, 'N')
+		internal OneCodeDecoder(Tracer tracer) : base(tracer, 'N')
 		{
 			this.int_0 = 17;
 		}
