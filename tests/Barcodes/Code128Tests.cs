@@ -80,9 +80,9 @@ namespace Tests.Barcodes
 			{
 				g.FillRectangle(Brushes.Black, 313, 40, 2, 120);
 			}
-			// BarcodeReader2's trial code may replace the first character; the check symbols are
+			// MultiTypeBarcodeReader's trial code may replace the first character; the check symbols are
 			// not text.
-			Assert.Equal("ODE93", Assert.Single(BarcodeReader2.read(page, BarcodeReader2.CODE93)).Substring(1));
+			Assert.Equal("ODE93", Assert.Single(MultiTypeBarcodeReader.read(page, MultiTypeBarcodeReader.CODE93)).Substring(1));
 		}
 
 		/// <summary>

@@ -70,8 +70,8 @@ namespace Tests.Barcodes
         {
             using (Bitmap image = Draw(PostalBars(digits, planet)))
             {
-                AssertRead(digits, BarcodeReader2.read(image, type));
-                Assert.Null(BarcodeReader2.read(image, type ^ 0x3000));
+                AssertRead(digits, MultiTypeBarcodeReader.read(image, type));
+                Assert.Null(MultiTypeBarcodeReader.read(image, type ^ 0x3000));
             }
         }
 
@@ -98,7 +98,7 @@ namespace Tests.Barcodes
             }
             using (Bitmap image = Draw(bars + "F"))
             {
-                AssertRead(text, BarcodeReader2.read(image, 0x4000));
+                AssertRead(text, MultiTypeBarcodeReader.read(image, 0x4000));
             }
         }
 
@@ -139,7 +139,7 @@ namespace Tests.Barcodes
             bars = bars.Substring(0, 9) + "0" + bars.Substring(10);
             using (Bitmap image = Draw(string.Concat(bars.Select(v => "FADT"[v - '0']))))
             {
-                AssertRead("1139987520" + string.Concat(parity.Select(p => p.ToString("D2"))), BarcodeReader2.read(image, 0x8000));
+                AssertRead("1139987520" + string.Concat(parity.Select(p => p.ToString("D2"))), MultiTypeBarcodeReader.read(image, 0x8000));
             }
         }
 
@@ -152,7 +152,7 @@ namespace Tests.Barcodes
         {
             using (Bitmap image = Draw("AADTFFDFTDADTAADAATFDTDDAAADDTDTTDAFADADDDTFFFDDTTTADFAAADFTDAADA"))
             {
-                AssertRead("0123456709498765432101234567891", BarcodeReader2.read(image, 0x10000));
+                AssertRead("0123456709498765432101234567891", MultiTypeBarcodeReader.read(image, 0x10000));
             }
         }
 
@@ -164,7 +164,7 @@ namespace Tests.Barcodes
         {
             using (Bitmap image = Draw("1131113"))
             {
-                AssertRead("T", BarcodeReader2.read(image, 0x800));
+                AssertRead("T", MultiTypeBarcodeReader.read(image, 0x800));
             }
         }
 
@@ -181,8 +181,8 @@ namespace Tests.Barcodes
                 File.WriteAllBytes(file, TiffReaderTests.WriteTiff(BitMiracle.LibTiff.Classic.Compression.NONE, 8, Photometric.MINISBLACK, 16, (x, y) => page.GetPixel(x, y).R, page.Width, page.Height));
             }
             string name = file.Replace('/', '\\');
-            string[] read = BarcodeReader2.read(name, BarcodeReader2.CODE39);
-            Quadrilateral[] details = BarcodeReader2.readInDetails(name, BarcodeReader2.CODE39);
+            string[] read = MultiTypeBarcodeReader.read(name, MultiTypeBarcodeReader.CODE39);
+            Quadrilateral[] details = MultiTypeBarcodeReader.readInDetails(name, MultiTypeBarcodeReader.CODE39);
             File.Delete(file);
             AssertRead("FALLBACK", read);
             AssertRead("FALLBACK", details.Select(q => q.Data).ToArray());
@@ -201,8 +201,8 @@ namespace Tests.Barcodes
                 {
                     g.FillRectangle(Brushes.Black, 31, 40, 3, 120);
                 }
-                Assert.Null(BarcodeReader2.readInDetails(image, 0x20, new ReadSettings()));
-                Quadrilateral found = Assert.Single(BarcodeReader2.readInDetails(image, 0x20, new ReadSettings { Code39IncFindPtp = true }));
+                Assert.Null(MultiTypeBarcodeReader.readInDetails(image, 0x20, new ReadSettings()));
+                Quadrilateral found = Assert.Single(MultiTypeBarcodeReader.readInDetails(image, 0x20, new ReadSettings { Code39IncFindPtp = true }));
                 AssertRead("NOQUIET", new[] { found.Data });
             }
         }

@@ -54,7 +54,7 @@ namespace Barcode
 
         public BarcodeResult()
         {
-            format = BarcodeReader2.CODE128;
+            format = MultiTypeBarcodeReader.CODE128;
             text = "";
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Drawing.Shapes
 {
 	/// <summary>
-	/// Search parameters for BarcodeReader2: the areas to search (in percent of the image), at most
+	/// Search parameters for MultiTypeBarcodeReader: the areas to search (in percent of the image), at most
 	/// one barcode per page, fine scan and the incremental Code 39 pattern search.
 	/// </summary>
 	internal class ReadSettings

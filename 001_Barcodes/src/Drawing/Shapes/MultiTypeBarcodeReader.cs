@@ -14,7 +14,7 @@ namespace Drawing.Shapes
     /// <summary>
     /// BarcodeReader Class (barcodes in bitmap and TIFF images)
     /// </summary>
-    internal class BarcodeReader2
+    internal class MultiTypeBarcodeReader
     {
         #region "Barcode Type Definition"
         /// <summary>
@@ -58,7 +58,7 @@ namespace Drawing.Shapes
         /// </summary>
         private static bool isDetailsFastMode = true;
 
-        private BarcodeReader2()
+        private MultiTypeBarcodeReader()
         {
         }
 
@@ -70,7 +70,7 @@ namespace Drawing.Shapes
         /// </summary>
         private static BarcodeResult[] IdentifyBarcodes(Bitmap imageObject, int barcodeType, ReadSettings setting)
         {
-            return new BarcodeReader2().identifyInAreas(imageObject, barcodeType, setting);
+            return new MultiTypeBarcodeReader().identifyInAreas(imageObject, barcodeType, setting);
         }
 
         /// <summary>
