@@ -133,9 +133,8 @@ namespace Barcodes
 						break;
 					}
 					bool visited = false;
-					foreach (object obj in visitedBlocks)
+					foreach (BarElement previous in visitedBlocks)
 					{
-						BarElement previous = (BarElement)obj;
 						if (previous.SameAs(block))
 						{
 							visited = true;
@@ -220,9 +219,8 @@ namespace Barcodes
 								// the outline's real side lengths.
 								if (ratio <= 1.3 || (ratio >= 1.7 && ratio <= 4.8))
 								{
-									foreach (object obj2 in foundRegions)
+									foreach (PointSet found in foundRegions)
 									{
-										PointSet found = (PointSet)obj2;
 										if (this.RegionsOverlap(found, region))
 										{
 											region = null;
@@ -251,9 +249,8 @@ namespace Barcodes
 							Candidate candidate = new Candidate(decoder.DecodedText, region, decoder.Rotation, 5, threshold);
 							BarElement candidateBox = candidate.method_0();
 							bool isNew = true;
-							foreach (object obj3 in results)
+							foreach (Candidate existing in results)
 							{
-								Candidate existing = (Candidate)obj3;
 								BarElement existingBox = existing.method_0();
 								if (existingBox.IntersectsWith(candidateBox))
 								{

@@ -122,9 +122,8 @@ namespace Barcodes
             }
             global::System.Collections.ArrayList[] rowLines = new global::System.Collections.ArrayList[height];
             global::System.Collections.ArrayList kept = new global::System.Collections.ArrayList();
-            foreach (object item in arrayList_0)
+            foreach (LineCandidate line in arrayList_0)
             {
-                LineCandidate line = (LineCandidate)item;
                 global::System.Collections.ArrayList segments = line.GetSegments();
                 int segmentCount = segments != null ? segments.Count : 0;
                 int size = line.GetSize();
@@ -158,9 +157,8 @@ namespace Barcodes
                 method_6(l, false);
             }
             kept = new global::System.Collections.ArrayList();
-            foreach (object item in method_2())
+            foreach (LineCandidate column in method_2())
             {
-                LineCandidate column = (LineCandidate)item;
                 global::System.Collections.ArrayList columnSegments = column.GetSegments();
                 int columnSegmentCount = columnSegments != null ? columnSegments.Count : 0;
                 int columnSize = column.GetSize();
@@ -174,9 +172,8 @@ namespace Barcodes
                         {
                             continue;
                         }
-                        foreach (object other in rowLines[m])
+                        foreach (LineCandidate rowLine in rowLines[m])
                         {
-                            LineCandidate rowLine = (LineCandidate)other;
                             if (seen.Contains(rowLine))
                             {
                                 continue;
@@ -213,9 +210,8 @@ namespace Barcodes
             }
             arrayList_1 = kept;
             global::System.Collections.ArrayList pairs = new global::System.Collections.ArrayList();
-            foreach (object item in arrayList_1)
+            foreach (LineCandidate parent in arrayList_1)
             {
-                LineCandidate parent = (LineCandidate)item;
                 global::System.Collections.ArrayList children = parent.GetChildren();
                 foreach (object child in children)
                 {

@@ -159,9 +159,8 @@ namespace Barcodes {
                 }
                 // Decoders are cleared and released only after every pass, because passes 1 and 2
                 // reuse the lines gathered in earlier passes.
-                foreach (object obj in ((IEnumerable)decoders))
+                foreach (BarcodeDecoder decoder in decoders)
                 {
-                    BarcodeDecoder decoder = (BarcodeDecoder)obj;
                     decoder.Clear();
                     decoder.Release();
                 }
@@ -233,18 +232,16 @@ namespace Barcodes {
                 }
             }
             ArrayList results = new ArrayList();
-            foreach (object obj in ((IEnumerable)decoders))
+            foreach (BarcodeDecoder decoder in decoders)
             {
-                BarcodeDecoder decoder = (BarcodeDecoder)obj;
                 decoder.Clear();
                 // Pass 2 does no new scanning. It drops stored lines and cross lines that touch a
                 // region already decoded, then regroups what is left.
                 if (pass == 2)
                 {
                     ArrayList remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetLines()))
+                    foreach (LineCandidate line in decoder.GetLines())
                     {
-                        LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
                         {
                             remaining.Add(line);
@@ -252,9 +249,8 @@ namespace Barcodes {
                     }
                     decoder.lines = remaining;
                     remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetCrossLines()))
+                    foreach (LineCandidate line in decoder.GetCrossLines())
                     {
-                        LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
                         {
                             remaining.Add(line);
@@ -270,17 +266,15 @@ namespace Barcodes {
                     ((Stitcher)decoder).Prepare(this, runs);
                 }
                 decoder.GroupLines(pass);
-                foreach (object item in ((IEnumerable)decoder.GetLines()))
+                foreach (LineCandidate line in decoder.GetLines())
                 {
-                    LineCandidate line = (LineCandidate)item;
                     if (!line.IsProcessed)
                     {
                         ArrayList children = line.GetChildren();
                         if (children != null)
                         {
-                            foreach (object childItem in children)
+                            foreach (LineCandidate child in children)
                             {
-                                LineCandidate child = (LineCandidate)childItem;
                                 if (!child.IsProcessed)
                                 {
                                     if (decoder is Stitcher)
@@ -302,9 +296,8 @@ namespace Barcodes {
                 }
                 decoder.EndLines();
                 decoder.BuildCandidates();
-                foreach (object item in ((IEnumerable)decoder.GetCandidates()))
+                foreach (Candidate candidate in decoder.GetCandidates())
                 {
-                    Candidate candidate = (Candidate)item;
                     // Both edge lines of every candidate are extended before Complete, so the
                     // candidate is finished from the widened lines.
                     candidate.GetFirstLine().ExtendLine(this, runs);
@@ -312,9 +305,8 @@ namespace Barcodes {
                     candidate.Complete();
                 }
                 decoder.FilterCandidates();
-                foreach (object item in ((IEnumerable)decoder.GetCandidates()))
+                foreach (Candidate candidate in decoder.GetCandidates())
                 {
-                    Candidate candidate = (Candidate)item;
                     if (candidate != null)
                     {
                         try
@@ -341,9 +333,8 @@ namespace Barcodes {
             // separate 2-digit and 5-digit reader for each candidate.
             if (options.EnableSupplement2 || options.EnableSupplement5)
             {
-                foreach (object obj in ((IEnumerable)results))
+                foreach (Candidate candidate in results)
                 {
-                    Candidate candidate = (Candidate)obj;
                     if (candidate.CanHaveSupplement())
                     {
                         if (options.EnableSupplement2)
@@ -427,9 +418,8 @@ namespace Barcodes {
                 // the step works out to 4095, which is never below scanStep for ordinary values,
                 // so the step is left as it is.
                 int minResult = 32767;
-                foreach (object obj in ((IEnumerable)decoders))
+                foreach (BarcodeDecoder decoder in decoders)
                 {
-                    BarcodeDecoder decoder = (BarcodeDecoder)obj;
                     int result = decoder.ScanRow(x, y, runCount, runs, orientation, threshold);
                     if (result < minResult)
                     {
@@ -1081,8 +1071,7 @@ namespace Barcodes {
             {
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    Candidate candidate = (Candidate)obj;
+                    Candidate candidate = (Candidate)enumerator.Current;
                     BarElement bounds = candidate.GetBounds();
                     if (x >= bounds.X && x < bounds.X + bounds.Width)
                     {
@@ -1126,8 +1115,7 @@ namespace Barcodes {
             {
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    Candidate candidate = (Candidate)obj;
+                    Candidate candidate = (Candidate)enumerator.Current;
                     BarElement bounds = candidate.GetBounds();
                     if (y >= bounds.Y && y < bounds.Y + bounds.Height)
                     {
@@ -1169,8 +1157,7 @@ namespace Barcodes {
             {
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    PolygonRegion region = ((Candidate)obj).GetRegion();
+                    PolygonRegion region = ((Candidate)enumerator.Current).GetRegion();
                     ArrayList segments = line.GetSegments();
                     int i = 0;
                     while (i < segments.Count)
@@ -1247,16 +1234,14 @@ namespace Barcodes {
         private ArrayList RemoveDuplicates(ArrayList candidates)
         {
             ArrayList unique = new ArrayList();
-            foreach (object obj in candidates)
+            foreach (Candidate candidate in candidates)
             {
-                Candidate candidate = (Candidate)obj;
                 bool duplicate = false;
                 IEnumerator enumerator = unique.GetEnumerator();
                 {
                     while (enumerator.MoveNext())
                     {
-                        object obj2 = enumerator.Current;
-                        Candidate kept = (Candidate)obj2;
+                        Candidate kept = (Candidate)enumerator.Current;
                         if (this.IsDuplicate(candidate, kept))
                         {
                             duplicate = true;
