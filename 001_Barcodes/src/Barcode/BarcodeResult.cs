@@ -31,7 +31,7 @@ namespace Barcode
             {
                 // Angle of the line from the midpoint of corners 1 and 4 to the midpoint of
                 // corners 2 and 3, in whole degrees, within -90 to 90.
-                double d = global::System.Math.Atan((y2 + y3 - y1 - y4) / (x2 + x3 - x1 - x4));
+                double d = System.Math.Atan((y2 + y3 - y1 - y4) / (x2 + x3 - x1 - x4));
                 return (int)(d * 180.0 / 3.1415926);
             }
         }

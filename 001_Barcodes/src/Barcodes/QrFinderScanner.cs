@@ -1,3 +1,5 @@
+using System.Collections;
+
 namespace Barcodes
 {
     /// <summary>
@@ -84,7 +86,7 @@ namespace Barcodes
         {
         }
 
-        internal void ScanGrid(Tracer tracer, int threshold, global::System.Collections.ArrayList results, GrayHistogram histogram)
+        internal void ScanGrid(Tracer tracer, int threshold, ArrayList results, GrayHistogram histogram)
         {
             // Runs can number up to one per pixel; at least 100 entries are always allocated.
             int[] runs = new int[(width + height > 100) ? (width + height) : 100];
@@ -120,11 +122,11 @@ namespace Barcodes
                     }
                 }
             }
-            global::System.Collections.ArrayList[] rowLines = new global::System.Collections.ArrayList[height];
-            global::System.Collections.ArrayList kept = new global::System.Collections.ArrayList();
+            ArrayList[] rowLines = new ArrayList[height];
+            ArrayList kept = new ArrayList();
             foreach (LineCandidate line in arrayList_0)
             {
-                global::System.Collections.ArrayList segments = line.GetSegments();
+                ArrayList segments = line.GetSegments();
                 int segmentCount = segments != null ? segments.Count : 0;
                 int size = line.GetSize();
                 // Keeps a line only if its segment count is between size/7 and 5*size/7; for size
@@ -139,7 +141,7 @@ namespace Barcodes
                     {
                         if (rowLines[k] == null)
                         {
-                            rowLines[k] = new global::System.Collections.ArrayList();
+                            rowLines[k] = new ArrayList();
                         }
                         rowLines[k].Add(line);
                     }
@@ -156,15 +158,15 @@ namespace Barcodes
                 ScanRow(l, 0, length3, runs, 180, threshold);
                 method_6(l, false);
             }
-            kept = new global::System.Collections.ArrayList();
+            kept = new ArrayList();
             foreach (LineCandidate column in method_2())
             {
-                global::System.Collections.ArrayList columnSegments = column.GetSegments();
+                ArrayList columnSegments = column.GetSegments();
                 int columnSegmentCount = columnSegments != null ? columnSegments.Count : 0;
                 int columnSize = column.GetSize();
                 if (columnSegmentCount >= columnSize / 7 && columnSegmentCount <= columnSize * 5 / 7)
                 {
-                    global::System.Collections.ArrayList seen = new global::System.Collections.ArrayList();
+                    ArrayList seen = new ArrayList();
                     BarElement columnRun = column.GetMergedRun();
                     for (int m = columnRun.Y; m < columnRun.Y + columnRun.Height; m++)
                     {
@@ -209,10 +211,10 @@ namespace Barcodes
                 }
             }
             arrayList_1 = kept;
-            global::System.Collections.ArrayList pairs = new global::System.Collections.ArrayList();
+            ArrayList pairs = new ArrayList();
             foreach (LineCandidate parent in arrayList_1)
             {
-                global::System.Collections.ArrayList children = parent.GetChildren();
+                ArrayList children = parent.GetChildren();
                 foreach (object child in children)
                 {
                     pairs.Add(new ScanPair((LineCandidate)child, parent));
