@@ -42,14 +42,14 @@ namespace Barcodes
 		/// </summary>
 		private ImagePoint GetModulePosition(int column, int row, int rowCount, int columnCount)
 		{
-			double topX = this.Corners[0].X + (this.Corners[1].X - this.Corners[0].X) * (double)(column + 1) / (double)(columnCount + 2);
-			double topY = this.Corners[0].Y + (this.Corners[1].Y - this.Corners[0].Y) * (double)(column + 1) / (double)(columnCount + 2);
-			double bottomX = this.Corners[3].X + (this.Corners[2].X - this.Corners[3].X) * (double)(column + 1) / (double)(columnCount + 2);
-			double bottomY = this.Corners[3].Y + (this.Corners[2].Y - this.Corners[3].Y) * (double)(column + 1) / (double)(columnCount + 2);
-			double leftX = this.Corners[0].X + (this.Corners[3].X - this.Corners[0].X) * (double)(row + 1) / (double)(rowCount + 2);
-			double leftY = this.Corners[0].Y + (this.Corners[3].Y - this.Corners[0].Y) * (double)(row + 1) / (double)(rowCount + 2);
-			double rightX = this.Corners[1].X + (this.Corners[2].X - this.Corners[1].X) * (double)(row + 1) / (double)(rowCount + 2);
-			double rightY = this.Corners[1].Y + (this.Corners[2].Y - this.Corners[1].Y) * (double)(row + 1) / (double)(rowCount + 2);
+			double topX = this.Corners[0].X + (this.Corners[1].X - this.Corners[0].X) * (column + 1) / (columnCount + 2);
+			double topY = this.Corners[0].Y + (this.Corners[1].Y - this.Corners[0].Y) * (column + 1) / (columnCount + 2);
+			double bottomX = this.Corners[3].X + (this.Corners[2].X - this.Corners[3].X) * (column + 1) / (columnCount + 2);
+			double bottomY = this.Corners[3].Y + (this.Corners[2].Y - this.Corners[3].Y) * (column + 1) / (columnCount + 2);
+			double leftX = this.Corners[0].X + (this.Corners[3].X - this.Corners[0].X) * (row + 1) / (rowCount + 2);
+			double leftY = this.Corners[0].Y + (this.Corners[3].Y - this.Corners[0].Y) * (row + 1) / (rowCount + 2);
+			double rightX = this.Corners[1].X + (this.Corners[2].X - this.Corners[1].X) * (row + 1) / (rowCount + 2);
+			double rightY = this.Corners[1].Y + (this.Corners[2].Y - this.Corners[1].Y) * (row + 1) / (rowCount + 2);
 			double numeratorX = (bottomX - topX) * (leftX * rightY - rightX * leftY) - (rightX - leftX) * (topX * bottomY - bottomX * topY);
 			double numeratorY = (leftY - rightY) * (topX * bottomY - bottomX * topY) - (topY - bottomY) * (leftX * rightY - rightX * leftY);
 			double denominator = (topX - bottomX) * (leftY - rightY) - (topY - bottomY) * (leftX - rightX);
@@ -93,15 +93,15 @@ namespace Barcodes
 			double y2 = this.Corners[2].Y;
 			double x3 = this.Corners[3].X;
 			double y3 = this.Corners[3].Y;
-			double startX = x1 + (x3 - x1) / (double)(columnCount + 2);
-			double startY = y1 + (y3 - y1) / (double)(rowCount + 2);
-			double endX = x2 - (x2 - x0) / (double)(columnCount + 2);
-			double endY = y2 - (y2 - y0) / (double)(rowCount + 2);
+			double startX = x1 + (x3 - x1) / (columnCount + 2);
+			double startY = y1 + (y3 - y1) / (rowCount + 2);
+			double endX = x2 - (x2 - x0) / (columnCount + 2);
+			double endY = y2 - (y2 - y0) / (rowCount + 2);
 			int score = 0;
 			for (int i = 0; i <= columnCount; i++)
 			{
-				double pointX = startX + (endX - startX) * (double)i / (double)columnCount;
-				double pointY = startY + (endY - startY) * (double)i / (double)columnCount;
+				double pointX = startX + (endX - startX) * i / columnCount;
+				double pointY = startY + (endY - startY) * i / columnCount;
 				int x = (int)(pointX + 0.5) - this.box.X;
 				int y = (int)(pointY + 0.5) - this.box.Y;
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
@@ -120,12 +120,12 @@ namespace Barcodes
 			// The second pass starts where the first one ended.
 			startX = endX;
 			startY = endY;
-			endX = x3 - (x3 - x1) / (double)(columnCount + 2);
-			endY = y3 - (y3 - y1) / (double)(rowCount + 2);
+			endX = x3 - (x3 - x1) / (columnCount + 2);
+			endY = y3 - (y3 - y1) / (rowCount + 2);
 			for (int j = 0; j <= rowCount; j++)
 			{
-				double pointX = startX + (endX - startX) * (double)j / (double)rowCount;
-				double pointY = startY + (endY - startY) * (double)j / (double)rowCount;
+				double pointX = startX + (endX - startX) * j / rowCount;
+				double pointY = startY + (endY - startY) * j / rowCount;
 				int x = (int)(pointX + 0.5) - this.box.X;
 				int y = (int)(pointY + 0.5) - this.box.Y;
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
@@ -182,17 +182,17 @@ namespace Barcodes
 			{
 				for (int j = -radius; j <= radius; j++)
 				{
-					array[2].X = cornerX + (double)j;
-					array[2].Y = cornerY + (double)i;
+					array[2].X = cornerX + j;
+					array[2].Y = cornerY + i;
 					if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
 					{
-						array[1].X = rightX + (double)j;
-						array[1].Y = rightY + (double)i;
+						array[1].X = rightX + j;
+						array[1].Y = rightY + i;
 					}
 					if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
 					{
-						array[3].X = bottomX + (double)j;
-						array[3].Y = bottomY + (double)i;
+						array[3].X = bottomX + j;
+						array[3].Y = bottomY + i;
 					}
 					int score = this.ScoreAlignment(columnCount, rowCount);
 					if (score > bestScore)
@@ -226,17 +226,17 @@ namespace Barcodes
 			}
 			int offsetX = (minOffsetX + maxOffsetX) / 2;
 			int offsetY = (minOffsetY + maxOffsetY) / 2;
-			array[2].X = cornerX + (double)offsetX;
-			array[2].Y = cornerY + (double)offsetY;
+			array[2].X = cornerX + offsetX;
+			array[2].Y = cornerY + offsetY;
 			if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
 			{
-				array[1].X = rightX + (double)offsetX;
-				array[1].Y = rightY + (double)offsetY;
+				array[1].X = rightX + offsetX;
+				array[1].Y = rightY + offsetY;
 			}
 			if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
 			{
-				array[3].X = bottomX + (double)offsetX;
-				array[3].Y = bottomY + (double)offsetY;
+				array[3].X = bottomX + offsetX;
+				array[3].Y = bottomY + offsetY;
 			}
 		}
 
@@ -280,7 +280,7 @@ namespace Barcodes
 				path[i] = new ImagePoint(x, y);
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
 				{
-					samples[i] = (int)this.pixels[x][y];
+					samples[i] = this.pixels[x][y];
 				}
 				else
 				{

@@ -49,7 +49,7 @@ namespace Barcodes
 				// Index i stands for i*pi/100, so the 200 entries span a full turn. Index 50 is a
 				// right angle and 100 is a half turn. The tangent near index 50 and 150 is huge
 				// and is not a usable value.
-				double angle = 3.141592653589793 * (double)i / 100.0;
+				double angle = Math.PI * i / 100.0;
 				this.sinTable[i] = Math.Sin(angle);
 				this.cosTable[i] = Math.Cos(angle);
 				this.tanTable[i] = Math.Tan(angle);
@@ -213,7 +213,7 @@ namespace Barcodes
 							int extentY = edges[1] + edges[3];
 							if (extentX >= 10 && extentY >= 10)
 							{
-								double ratio = (double)Math.Max(extentX, extentY) / (double)Math.Min(extentX, extentY);
+								double ratio = (double)Math.Max(extentX, extentY) / Math.Min(extentX, extentY);
 								// Extents in the gap between 1.3 and 1.7, or above 4.8, are
 								// rejected here. CreateDecoder checks the same windows again on
 								// the outline's real side lengths.
@@ -389,28 +389,28 @@ namespace Barcodes
 			int[] ys = new int[4];
 			double cos = this.cosTable[angle];
 			double sin = this.sinTable[angle];
-			double offset = (double)edges[0] * cos - (double)edges[1] * sin;
+			double offset = edges[0] * cos - edges[1] * sin;
 			int rounded = (offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset));
 			xs[0] = center.X + rounded;
-			offset = (double)edges[0] * sin + (double)edges[1] * cos;
+			offset = edges[0] * sin + edges[1] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
 			ys[0] = center.Y + rounded;
-			offset = -(double)edges[1] * sin - (double)edges[2] * cos;
+			offset = -(double)edges[1] * sin - edges[2] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
 			xs[1] = center.X + rounded;
-			offset = (double)edges[1] * cos - (double)edges[2] * sin;
+			offset = edges[1] * cos - edges[2] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
 			ys[1] = center.Y + rounded;
-			offset = -(double)edges[2] * cos + (double)edges[3] * sin;
+			offset = -(double)edges[2] * cos + edges[3] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
 			xs[2] = center.X + rounded;
-			offset = -(double)edges[2] * sin - (double)edges[3] * cos;
+			offset = -(double)edges[2] * sin - edges[3] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
 			ys[2] = center.Y + rounded;
-			offset = (double)edges[3] * sin + (double)edges[0] * cos;
+			offset = edges[3] * sin + edges[0] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
 			xs[3] = center.X + rounded;
-			offset = -(double)edges[3] * cos + (double)edges[0] * sin;
+			offset = -(double)edges[3] * cos + edges[0] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
 			ys[3] = center.Y + rounded;
 			return new PolygonRegion(xs, ys, 4);
@@ -894,7 +894,7 @@ namespace Barcodes
 			int centerY = center.Y;
 			// The angle histograms use the same radius rule as BuildProjection: half the diagonal
 			// plus one.
-			int maxDistance = ((int)Math.Sqrt((double)(width * width + height * height)) + 1) / 2 + 1;
+			int maxDistance = ((int)Math.Sqrt(width * width + height * height) + 1) / 2 + 1;
 			int[][][] histograms = new int[4][][];
 			for (int i = 0; i < 4; i++)
 			{
@@ -952,7 +952,7 @@ namespace Barcodes
 						{
 							for (int angle = 0; angle < 100; angle++)
 							{
-								double distance = (double)offsetX * this.cosTable[angle] + (double)offsetY * this.sinTable[angle];
+								double distance = offsetX * this.cosTable[angle] + offsetY * this.sinTable[angle];
 								int index = angle;
 								// A negative distance is stored under angle+100 as its absolute
 								// value, so both sides of the center share distance bins but stay
@@ -1017,7 +1017,7 @@ namespace Barcodes
 				int startY = (side == 1) ? (bounds.Y + bounds.Height - 1) : bounds.Y;
 				int endY = (side == 3) ? (bounds.Y + bounds.Height - 1) : bounds.Y;
 				int stepY = (side == 1) ? -1 : 1;
-				double slope = Math.Atan((double)dy / (double)dx);
+				double slope = Math.Atan((double)dy / dx);
 				cos = Math.Cos(slope);
 				sin = Math.Sin(slope);
 				for (int x = bounds.X; x < bounds.X + bounds.Width; x++)
@@ -1043,7 +1043,7 @@ namespace Barcodes
 					{
 						continue;
 					}
-					double distance = (double)(-(x - centerX)) * sin + (double)(y - centerY) * cos;
+					double distance = -(x - centerX) * sin + (y - centerY) * cos;
 					if (distance < 0.0)
 					{
 						distance = -distance;
@@ -1059,7 +1059,7 @@ namespace Barcodes
 				int startX = (side == 0) ? (bounds.X + bounds.Width - 1) : bounds.X;
 				int endX = (side == 2) ? (bounds.X + bounds.Width - 1) : bounds.X;
 				int stepX = (side == 0) ? -1 : 1;
-				double slope = Math.Atan((double)dx / (double)dy);
+				double slope = Math.Atan((double)dx / dy);
 				cos = Math.Cos(slope);
 				sin = Math.Sin(slope);
 				for (int y = bounds.Y; y < bounds.Y + bounds.Height; y++)
@@ -1085,7 +1085,7 @@ namespace Barcodes
 					{
 						continue;
 					}
-					double distance = (double)(x - centerX) * cos - (double)(y - centerY) * sin;
+					double distance = (x - centerX) * cos - (y - centerY) * sin;
 					if (distance < 0.0)
 					{
 						distance = -distance;
@@ -1120,19 +1120,19 @@ namespace Barcodes
 			Point2D result = null;
 			if (side == 2)
 			{
-				result = new Point2D(-(double)peak * cos, (double)peak * sin);
+				result = new Point2D(-(double)peak * cos, peak * sin);
 			}
 			else if (side == 0)
 			{
-				result = new Point2D((double)peak * cos, -(double)peak * sin);
+				result = new Point2D(peak * cos, -(double)peak * sin);
 			}
 			else if (side == 3)
 			{
-				result = new Point2D((double)peak * sin, -(double)peak * cos);
+				result = new Point2D(peak * sin, -(double)peak * cos);
 			}
 			else if (side == 1)
 			{
-				result = new Point2D(-(double)peak * sin, (double)peak * cos);
+				result = new Point2D(-(double)peak * sin, peak * cos);
 			}
 			return result;
 		}
@@ -1160,7 +1160,7 @@ namespace Barcodes
 			// The bins run out to half the bounding box diagonal plus one, so a pixel anywhere in
 			// the box falls inside them when the center sits near the middle. For example, 60 by
 			// 80 gives a diagonal of 100, so 51 bins.
-			int maxDistance = (int)Math.Sqrt((double)(width * width + height * height)) + 1;
+			int maxDistance = (int)Math.Sqrt(width * width + height * height) + 1;
 			maxDistance = maxDistance / 2 + 1;
 			int[][] projection = new int[4][];
 			for (int i = 0; i < 4; i++)
@@ -1182,14 +1182,14 @@ namespace Barcodes
 			for (int y = startY; y < endY; y++)
 			{
 				int offsetY = y - centerY;
-				double shiftedY = (double)offsetY * sin;
-				double perpendicularShiftedY = (double)offsetY * perpendicularSin;
+				double shiftedY = offsetY * sin;
+				double perpendicularShiftedY = offsetY * perpendicularSin;
 				for (int x = startX; x < endX; x++)
 				{
 					if (tracer.GetPixel(x, y) < threshold && (!usePolygon || ((PointSet)shape).Accepts(x, y)))
 					{
 						int side = 0;
-						double distance = (double)(x - centerX) * cos + shiftedY;
+						double distance = (x - centerX) * cos + shiftedY;
 						if (distance < 0.0)
 						{
 							distance = -distance;
@@ -1201,7 +1201,7 @@ namespace Barcodes
 							projection[side][bin]++;
 						}
 						side = 1;
-						distance = (double)(x - centerX) * perpendicularCos + perpendicularShiftedY;
+						distance = (x - centerX) * perpendicularCos + perpendicularShiftedY;
 						if (distance < 0.0)
 						{
 							distance = -distance;

@@ -339,7 +339,7 @@ namespace Drawing.Shapes
                             {
                                 // Selecting a frame changes the bitmap that read() sees. A failure
                                 // here or in decoding skips only this page.
-                                imagePtr.SelectActiveFrame(FrameDimension.Page, (int)i);
+                                imagePtr.SelectActiveFrame(FrameDimension.Page, i);
                                 nowBarcodes = read(imagePtr, barcodeType, setting);
                             }
                             catch (OutOfMemoryException ofEx)//内存不够，无法解码
@@ -578,7 +578,7 @@ namespace Drawing.Shapes
                             {
                                 // The active frame decides which page readInDetails sees. A failed
                                 // page is skipped and the others are still read.
-                                imgPtr.SelectActiveFrame(FrameDimension.Page, (int)i);
+                                imgPtr.SelectActiveFrame(FrameDimension.Page, i);
                                 nowBarcodes = readInDetails(imgPtr, barcodeType, setting);
                             }
                             catch (OutOfMemoryException ofEx) //内存不够，无法解码
