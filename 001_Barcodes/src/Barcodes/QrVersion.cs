@@ -70,31 +70,31 @@ namespace Barcodes
 			{
 				for (int k = 0; k <= 8; k++)
 				{
-					this.modules[k][j] = 1;
+					this.modules[k][j] = Reserved;
 				}
 			}
 			for (int l = this.size - 8; l < this.size; l++)
 			{
 				for (int m = 0; m <= 8; m++)
 				{
-					this.modules[m][l] = 1;
+					this.modules[m][l] = Reserved;
 				}
 			}
 			for (int n = 0; n <= 8; n++)
 			{
 				for (int row = this.size - 8; row < this.size; row++)
 				{
-					this.modules[row][n] = 1;
+					this.modules[row][n] = Reserved;
 				}
 			}
 			// Timing runs along row 6 and column 6, only between the reserved corner blocks.
 			for (int col = 9; col < (this.size - 8); col++)
 			{
-				this.modules[6][col] = 2;
+				this.modules[6][col] = Timing;
 			}
 			for (int row = 9; row < (this.size - 8); row++)
 			{
-				this.modules[row][6] = 2;
+				this.modules[row][6] = Timing;
 			}
 			// Skipped for versions 0 and 1, whose table entry is the -1 placeholder and would
 			// index outside the grid.
@@ -116,7 +116,7 @@ namespace Barcodes
 							{
 								for (int l = -2; l <= 2; l++)
 								{
-									this.modules[centerY + l][centerX + k] = 3;
+									this.modules[centerY + l][centerX + k] = Alignment;
 								}
 							}
 						}
@@ -131,17 +131,16 @@ namespace Barcodes
 				{
 					for (int j = 0; j <= 6; j++)
 					{
-						this.modules[j][i] = 1;
+						this.modules[j][i] = Reserved;
 					}
 				}
-				// The block above covers row 6, so its first cell on the timing row is set back to
-				// 2.
-				this.modules[6][this.size - 11] = 2;
+				// The block above covers row 6, so its first cell on the timing row is set back to Timing.
+				this.modules[6][this.size - 11] = Timing;
 				for (int k = 0; k <= 6; k++)
 				{
 					for (int l = this.size - 11; l <= (this.size - 9); l++)
 					{
-						this.modules[l][k] = 1;
+						this.modules[l][k] = Reserved;
 					}
 				}
 			}
@@ -158,22 +157,22 @@ namespace Barcodes
 			{
 				return new ImagePoint(this.size - 1, this.size - 1);
 			}
-			int num = point.X;
+			int shiftedColumn = point.X;
 			// Columns right of 6 are shifted by one, so the column pairs line up around the timing
 			// column.
-			if (num > 6)
+			if (shiftedColumn > 6)
 			{
-				num--;
+				shiftedColumn--;
 			}
-			if ((num % 2) != 0)
+			if ((shiftedColumn % 2) != 0)
 			{
 				point.X--;
 				return point;
 			}
-			// Pairs whose index (num / 2) is odd move upward; the others move down. Example: in
+			// Pairs whose index (shiftedColumn / 2) is odd move upward; the others move down. Example: in
 			// version 1, the start at x = 20 steps left to 19, and 19 adjusts to 18, giving 9, so
 			// that pair moves up.
-			if (((num / 2) % 2) == 1)
+			if (((shiftedColumn / 2) % 2) == 1)
 			{
 				if (point.Y == 0)
 				{
@@ -188,11 +187,11 @@ namespace Barcodes
 				// pair to the left. Stepping onto Alignment keeps stepping until past it.
 				switch (this.modules[point.Y][point.X])
 				{
-					case 2:
+					case Timing:
 						point.Y--;
 						break;
 
-					case 1:
+					case Reserved:
 						point.Y++;
 						point.X -= 2;
 						if (point.X == 6)
@@ -206,7 +205,7 @@ namespace Barcodes
 						}
 						break;
 
-					case 3:
+					case Alignment:
 						do
 						{
 							if ((point.X % 2) != 0)
@@ -219,7 +218,7 @@ namespace Barcodes
 								point.X--;
 							}
 						}
-						while ((this.modules[point.Y][point.X] == 3) || (this.modules[point.Y][point.X] == 2));
+						while ((this.modules[point.Y][point.X] == Alignment) || (this.modules[point.Y][point.X] == Timing));
 						break;
 				}
 				return point;
@@ -237,13 +236,13 @@ namespace Barcodes
 			}
 			switch (this.modules[point.Y][point.X])
 			{
-				case 2:
+				case Timing:
 				{
 					point.Y++;
 					break;
 				}
 
-				case 1:
+				case Reserved:
 				{
 					if (point.X == 8)
 					{
@@ -266,7 +265,7 @@ namespace Barcodes
 				}
 
 
-				case 3:
+				case Alignment:
 				{
 					do
 					{
@@ -285,7 +284,7 @@ namespace Barcodes
 							point.X++;
 						}
 					}
-					while ((this.modules[point.Y][point.X] == 3) || (this.modules[point.Y][point.X] == 2));
+					while ((this.modules[point.Y][point.X] == Alignment) || (this.modules[point.Y][point.X] == Timing));
 					break;
 				}
 			}
@@ -295,49 +294,49 @@ namespace Barcodes
 
 		static QrVersion()
 		{
-			int[][] numArrayArray = new int[0x29][];
-			numArrayArray[0] = new int[] { -1 };
-			numArrayArray[1] = new int[] { -1 };
-			numArrayArray[2] = new int[] { 6, 18 };
-			numArrayArray[3] = new int[] { 6, 22 };
-			numArrayArray[4] = new int[] { 6, 0x1a };
-			numArrayArray[5] = new int[] { 6, 30 };
-			numArrayArray[6] = new int[] { 6, 0x22 };
-			numArrayArray[7] = new int[] { 6, 0x16, 0x26 };
-			numArrayArray[8] = new int[] { 6, 0x18, 0x2a };
-			numArrayArray[9] = new int[] { 6, 0x1a, 0x2e };
-			numArrayArray[10] = new int[] { 6, 0x1c, 50 };
-			numArrayArray[11] = new int[] { 6, 30, 0x36 };
-			numArrayArray[12] = new int[] { 6, 0x20, 0x3a };
-			numArrayArray[13] = new int[] { 6, 0x22, 0x3e };
-			numArrayArray[14] = new int[] { 6, 0x1a, 0x2e, 0x42 };
-			numArrayArray[15] = new int[] { 6, 0x1a, 0x30, 70 };
-			numArrayArray[0x10] = new int[] { 6, 0x1a, 50, 0x4a };
-			numArrayArray[0x11] = new int[] { 6, 30, 0x36, 0x4e };
-			numArrayArray[0x12] = new int[] { 6, 30, 0x38, 0x52 };
-			numArrayArray[0x13] = new int[] { 6, 30, 0x3a, 0x56 };
-			numArrayArray[20] = new int[] { 6, 0x22, 0x3e, 90 };
-			numArrayArray[0x15] = new int[] { 6, 0x1c, 50, 0x48, 0x5e };
-			numArrayArray[0x16] = new int[] { 6, 0x1a, 50, 0x4a, 0x62 };
-			numArrayArray[0x17] = new int[] { 6, 30, 0x36, 0x4e, 0x66 };
-			numArrayArray[0x18] = new int[] { 6, 0x1c, 0x36, 80, 0x6a };
-			numArrayArray[0x19] = new int[] { 6, 0x20, 0x3a, 0x54, 110 };
-			numArrayArray[0x1a] = new int[] { 6, 30, 0x3a, 0x56, 0x72 };
-			numArrayArray[0x1b] = new int[] { 6, 0x22, 0x3e, 90, 0x76 };
-			numArrayArray[0x1c] = new int[] { 6, 0x1a, 50, 0x4a, 0x62, 0x7a };
-			numArrayArray[0x1d] = new int[] { 6, 30, 0x36, 0x4e, 0x66, 0x7e };
-			numArrayArray[30] = new int[] { 6, 0x1a, 0x34, 0x4e, 0x68, 130 };
-			numArrayArray[0x1f] = new int[] { 6, 30, 0x38, 0x52, 0x6c, 0x86 };
-			numArrayArray[0x20] = new int[] { 6, 0x22, 60, 0x56, 0x70, 0x8a };
-			numArrayArray[0x21] = new int[] { 6, 30, 0x3a, 0x56, 0x72, 0x8e };
-			numArrayArray[0x22] = new int[] { 6, 0x22, 0x3e, 90, 0x76, 0x92 };
-			numArrayArray[0x23] = new int[] { 6, 30, 0x36, 0x4e, 0x66, 0x7e, 0x96 };
-			numArrayArray[0x24] = new int[] { 6, 0x18, 50, 0x4c, 0x66, 0x80, 0x9a };
-			numArrayArray[0x25] = new int[] { 6, 0x1c, 0x36, 80, 0x6a, 0x84, 0x9e };
-			numArrayArray[0x26] = new int[] { 6, 0x20, 0x3a, 0x54, 110, 0x88, 0xa2 };
-			numArrayArray[0x27] = new int[] { 6, 0x1a, 0x36, 0x52, 110, 0x8a, 0xa6 };
-			numArrayArray[40] = new int[] { 6, 30, 0x3a, 0x56, 0x72, 0x8e, 170 };
-			alignmentPositions = numArrayArray;
+			int[][] positions = new int[41][];
+			positions[0] = new int[] { -1 };
+			positions[1] = new int[] { -1 };
+			positions[2] = new int[] { 6, 18 };
+			positions[3] = new int[] { 6, 22 };
+			positions[4] = new int[] { 6, 26 };
+			positions[5] = new int[] { 6, 30 };
+			positions[6] = new int[] { 6, 34 };
+			positions[7] = new int[] { 6, 22, 38 };
+			positions[8] = new int[] { 6, 24, 42 };
+			positions[9] = new int[] { 6, 26, 46 };
+			positions[10] = new int[] { 6, 28, 50 };
+			positions[11] = new int[] { 6, 30, 54 };
+			positions[12] = new int[] { 6, 32, 58 };
+			positions[13] = new int[] { 6, 34, 62 };
+			positions[14] = new int[] { 6, 26, 46, 66 };
+			positions[15] = new int[] { 6, 26, 48, 70 };
+			positions[16] = new int[] { 6, 26, 50, 74 };
+			positions[17] = new int[] { 6, 30, 54, 78 };
+			positions[18] = new int[] { 6, 30, 56, 82 };
+			positions[19] = new int[] { 6, 30, 58, 86 };
+			positions[20] = new int[] { 6, 34, 62, 90 };
+			positions[21] = new int[] { 6, 28, 50, 72, 94 };
+			positions[22] = new int[] { 6, 26, 50, 74, 98 };
+			positions[23] = new int[] { 6, 30, 54, 78, 102 };
+			positions[24] = new int[] { 6, 28, 54, 80, 106 };
+			positions[25] = new int[] { 6, 32, 58, 84, 110 };
+			positions[26] = new int[] { 6, 30, 58, 86, 114 };
+			positions[27] = new int[] { 6, 34, 62, 90, 118 };
+			positions[28] = new int[] { 6, 26, 50, 74, 98, 122 };
+			positions[29] = new int[] { 6, 30, 54, 78, 102, 126 };
+			positions[30] = new int[] { 6, 26, 52, 78, 104, 130 };
+			positions[31] = new int[] { 6, 30, 56, 82, 108, 134 };
+			positions[32] = new int[] { 6, 34, 60, 86, 112, 138 };
+			positions[33] = new int[] { 6, 30, 58, 86, 114, 142 };
+			positions[34] = new int[] { 6, 34, 62, 90, 118, 146 };
+			positions[35] = new int[] { 6, 30, 54, 78, 102, 126, 150 };
+			positions[36] = new int[] { 6, 24, 50, 76, 102, 128, 154 };
+			positions[37] = new int[] { 6, 28, 54, 80, 106, 132, 158 };
+			positions[38] = new int[] { 6, 32, 58, 84, 110, 136, 162 };
+			positions[39] = new int[] { 6, 26, 54, 82, 110, 138, 166 };
+			positions[40] = new int[] { 6, 30, 58, 86, 114, 142, 170 };
+			alignmentPositions = positions;
 		}
 	}
 }
