@@ -154,24 +154,24 @@ namespace Barcodes
 		internal void RefinePoints(int columnCount, int rowCount, int radius)
 		{
 			this.ScoreAlignment(columnCount, rowCount);
-			Point2D[] array = this.Corners;
-			double cornerX = array[2].X;
-			double cornerY = array[2].Y;
+			Point2D[] corners = this.Corners;
+			double cornerX = corners[2].X;
+			double cornerY = corners[2].Y;
 			// Read only under the same block test, so the 0.0 default is never applied to a
 			// corner.
 			double rightX = 0.0;
 			double rightY = 0.0;
 			if (this.blockColumn == 0)
 			{
-				rightX = array[1].X;
-				rightY = array[1].Y;
+				rightX = corners[1].X;
+				rightY = corners[1].Y;
 			}
 			double bottomX = 0.0;
 			double bottomY = 0.0;
 			if (this.blockRow == 0)
 			{
-				bottomX = array[3].X;
-				bottomY = array[3].Y;
+				bottomX = corners[3].X;
+				bottomY = corners[3].Y;
 			}
 			int bestScore = -1;
 			int minOffsetX = -1;
@@ -182,17 +182,17 @@ namespace Barcodes
 			{
 				for (int j = -radius; j <= radius; j++)
 				{
-					array[2].X = cornerX + j;
-					array[2].Y = cornerY + i;
+					corners[2].X = cornerX + j;
+					corners[2].Y = cornerY + i;
 					if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
 					{
-						array[1].X = rightX + j;
-						array[1].Y = rightY + i;
+						corners[1].X = rightX + j;
+						corners[1].Y = rightY + i;
 					}
 					if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
 					{
-						array[3].X = bottomX + j;
-						array[3].Y = bottomY + i;
+						corners[3].X = bottomX + j;
+						corners[3].Y = bottomY + i;
 					}
 					int score = this.ScoreAlignment(columnCount, rowCount);
 					if (score > bestScore)
@@ -226,17 +226,17 @@ namespace Barcodes
 			}
 			int offsetX = (minOffsetX + maxOffsetX) / 2;
 			int offsetY = (minOffsetY + maxOffsetY) / 2;
-			array[2].X = cornerX + offsetX;
-			array[2].Y = cornerY + offsetY;
+			corners[2].X = cornerX + offsetX;
+			corners[2].Y = cornerY + offsetY;
 			if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
 			{
-				array[1].X = rightX + offsetX;
-				array[1].Y = rightY + offsetY;
+				corners[1].X = rightX + offsetX;
+				corners[1].Y = rightY + offsetY;
 			}
 			if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
 			{
-				array[3].X = bottomX + offsetX;
-				array[3].Y = bottomY + offsetY;
+				corners[3].X = bottomX + offsetX;
+				corners[3].Y = bottomY + offsetY;
 			}
 		}
 

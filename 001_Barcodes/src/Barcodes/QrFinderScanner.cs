@@ -116,8 +116,8 @@ namespace Barcodes
                     threshold = histogram.ClampToValley(threshold);
                     for (int j = 0; j < height; j++)
                     {
-                        int length2 = tracer.BuildRuns(0, j, runs, threshold, 90, buffer);
-                        ScanRow(0, j, length2, runs, 90, threshold);
+                        int length = tracer.BuildRuns(0, j, runs, threshold, 90, buffer);
+                        ScanRow(0, j, length, runs, 90, threshold);
                         method_6(j, true);
                     }
                 }
@@ -154,8 +154,8 @@ namespace Barcodes
             arrayList_0 = kept;
             for (int l = 0; l < width; l++)
             {
-                int length3 = tracer.BuildRuns(l, 0, runs, threshold, 180, buffer);
-                ScanRow(l, 0, length3, runs, 180, threshold);
+                int length = tracer.BuildRuns(l, 0, runs, threshold, 180, buffer);
+                ScanRow(l, 0, length, runs, 180, threshold);
                 method_6(l, false);
             }
             kept = new ArrayList();

@@ -522,9 +522,9 @@ namespace Barcodes {
             }
             if (span2 < 0)
             {
-                int swap2 = end2;
+                int swap = end2;
                 end2 = start2;
-                start2 = swap2;
+                start2 = swap;
                 span2 = -span2;
             }
             int steps;
