@@ -4,8 +4,8 @@ namespace Barcodes
 {
 	internal class GrayscaleImage
 	{
-		internal int[] columnBuffer;
 		internal int[] rowBuffer;
+		internal int[] columnBuffer;
 		private int[,] pixels;
 		private int width;
 		private int height;
@@ -42,8 +42,8 @@ namespace Barcodes
 				this.LoadPixels(bitmap);
 				bitmap.Dispose();
 			}
-			this.columnBuffer = new int[this.width];
-			this.rowBuffer = new int[this.height];
+			this.rowBuffer = new int[this.width];
+			this.columnBuffer = new int[this.height];
 		}
 		private void LoadPixels(System.Drawing.Bitmap bitmap)
 		{
@@ -89,14 +89,14 @@ namespace Barcodes
 			// Outside the clipping window pixels read as 255 so they never count as dark.
 			return 255;
 		}
-		internal void FillColumn(int y, int[] buffer)
+		internal void FillRow(int y, int[] buffer)
 		{
 			for (int i = 0; i < this.width; i++)
 			{
 				buffer[i] = this.GetGray(i, y);
 			}
 		}
-		internal void FillRow(int x, int[] buffer)
+		internal void FillColumn(int x, int[] buffer)
 		{
 			for (int i = 0; i < this.height; i++)
 			{

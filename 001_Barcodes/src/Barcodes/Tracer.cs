@@ -707,20 +707,20 @@ namespace Barcodes {
             {
                 case 90:
                 case 270:
-                    this.image.FillColumn(y, pixels);
+                    this.image.FillRow(y, pixels);
                     // Regions found in earlier passes are painted white (255) before thresholding,
                     // so they read as one light run.
                     if (this.foundCandidates != null)
                     {
-                        this.MarkVerticalSpans(y, pixels);
+                        this.MarkHorizontalSpans(y, pixels);
                     }
                     length = this.width;
                     break;
                 default:
-                    this.image.FillRow(x, pixels);
+                    this.image.FillColumn(x, pixels);
                     if (this.foundCandidates != null)
                     {
-                        this.MarkHorizontalSpans(x, pixels);
+                        this.MarkVerticalSpans(x, pixels);
                     }
                     length = this.height;
                     break;
@@ -1065,7 +1065,7 @@ namespace Barcodes {
         /// that the region does not cover at the edges. Both ends walk in from the box while the
         /// points are inside the region. The bottom index itself is excluded.
         /// </summary>
-        internal void MarkHorizontalSpans(int x, int[] pixels)
+        internal void MarkVerticalSpans(int x, int[] pixels)
         {
             IEnumerator enumerator = this.foundCandidates.GetEnumerator();
             {
@@ -1106,10 +1106,10 @@ namespace Barcodes {
         }
 
         /// <summary>
-        /// Row counterpart of MarkHorizontalSpans: it walks left and right in from the box at row y
+        /// Row counterpart of MarkVerticalSpans: it walks left and right in from the box at row y
         /// and whitens the indices in between.
         /// </summary>
-        internal void MarkVerticalSpans(int y, int[] pixels)
+        internal void MarkHorizontalSpans(int y, int[] pixels)
         {
             IEnumerator enumerator = this.foundCandidates.GetEnumerator();
             {
