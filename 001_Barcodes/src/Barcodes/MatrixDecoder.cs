@@ -23,11 +23,11 @@ namespace Barcodes
 
 		private const int Base256Mode = 5;
 
-		internal static double[] ScratchX;
+		internal static double[] SinTable;
 
-		internal static double[] ScratchY;
+		internal static double[] CosTable;
 
-		internal static double[] ScratchZ;
+		internal static double[] TanTable;
 
 		internal byte[][] Pixels;
 

@@ -56,9 +56,9 @@ namespace Barcodes
 			}
 			// The decoder reads these shared tables through static fields, so any detector built
 			// after this one replaces the tables that all decoders see.
-			MatrixDecoder.ScratchX = this.sinTable;
-			MatrixDecoder.ScratchY = this.cosTable;
-			MatrixDecoder.ScratchZ = this.tanTable;
+			MatrixDecoder.SinTable = this.sinTable;
+			MatrixDecoder.CosTable = this.cosTable;
+			MatrixDecoder.TanTable = this.tanTable;
 			this.imageWidth = imageWidth;
 			this.imageHeight = imageHeight;
 			// The cell size is twice the scan interval, with at least 20 pixels. Images smaller
