@@ -426,7 +426,7 @@ namespace Drawing.Shapes
             List<Bitmap> returnValue = new List<Bitmap>();
             try
             {
-                MultiPageLoader tImg = MultiPageLoader.Load(filename, 5);
+                MultiPageLoader tImg = MultiPageLoader.Load(filename, Barcodes.ImageFormat.Tiff);
                 if (tImg == null)
                 {
                     return returnValue;
