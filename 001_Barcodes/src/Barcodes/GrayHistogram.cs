@@ -104,7 +104,7 @@ namespace Barcodes
 				// Bins holding 1/1024 of the peak count or less count as empty, so sparse noise
 				// cannot justify a threshold.
 				long minCount = maxCount / 1024L;
-				if (this.hasCountAbove(mean, 128, minCount))
+				if (this.HasCountAbove(mean, 128, minCount))
 					{
 						candidates.Add(mean);
 					}
@@ -112,11 +112,11 @@ namespace Barcodes
 				// only when its 16-level band holds real data.
 				for (int i = 1; i < 8; i++)
 					{
-						if (this.hasCountAbove(128 + i * 16, 128 + (i - 1) * 16, minCount))
+						if (this.HasCountAbove(128 + i * 16, 128 + (i - 1) * 16, minCount))
 							{
 								candidates.Add(128 + i * 16);
 							}
-						if (this.hasCountAbove(128 - i * 16, 128 - (i - 1) * 16, minCount))
+						if (this.HasCountAbove(128 - i * 16, 128 - (i - 1) * 16, minCount))
 							{
 								candidates.Add(128 - i * 16);
 							}
@@ -132,7 +132,7 @@ namespace Barcodes
 		/// <summary>
 		/// Scans from the bin next to from towards to, including to.
 		/// </summary>
-		private bool hasCountAbove(int to, int from, long limit)
+		private bool HasCountAbove(int to, int from, long limit)
 		{
 			if (to > from)
 			{
