@@ -1,5 +1,3 @@
-using Barcodes;
-
 namespace Barcodes
 {
     /// <summary>

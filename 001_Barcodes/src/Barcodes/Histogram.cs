@@ -1,4 +1,3 @@
-using Barcodes;
 using System;
 using System.Collections;
 
