@@ -344,8 +344,8 @@ namespace Barcodes {
                         }
                         if (options.EnableSupplement5)
                         {
-                            UpcEanReader reader2 = new UpcEanReader(5);
-                            reader2.DecodeBarcode(candidate, this, runs);
+                            UpcEanReader reader = new UpcEanReader(5);
+                            reader.DecodeBarcode(candidate, this, runs);
                         }
                     }
                 }
