@@ -69,16 +69,16 @@ namespace Barcodes
 		/// corrected, 0 when clean, or -1 when a block fails. Blocks fixed before a failure stay
 		/// changed.
 		/// </summary>
-		internal int DecodeBlock(int[] codewords, int version)
+		internal int DecodeBlock(int[] codewords, int sizeIndex)
 		{
-			int dataCount = this.dataCounts[version];
-			int eccCount = this.eccCounts[version];
-			int blockCount = this.blockCounts[version];
+			int dataCount = this.dataCounts[sizeIndex];
+			int eccCount = this.eccCounts[sizeIndex];
+			int blockCount = this.blockCounts[sizeIndex];
 			int blockData = dataCount;
 			int corrected = 0;
 			for (int i = 0; i < blockCount; i++)
 			{
-				// From the ninth block on, blocks hold one data codeword fewer. Version 23 has 10
+				// From the ninth block on, blocks hold one data codeword fewer. Size index 23 has 10
 				// blocks of 156, two of them with 155.
 				if (i == 8)
 				{
@@ -390,7 +390,7 @@ namespace Barcodes
 		}
 
 		/// <summary>
-		/// dataCounts, eccCounts and blockCounts share the version index and must stay parallel.
+		/// dataCounts, eccCounts and blockCounts share the size index and must stay parallel.
 		/// Counts are per block.
 		/// </summary>
 		private int[] dataCounts = new int[]
