@@ -49,7 +49,7 @@ namespace Barcodes
 				// Index i stands for i*pi/100, so the 200 entries span a full turn. Index 50 is a
 				// right angle and 100 is a half turn. The tangent near index 50 and 150 is huge
 				// and is not a usable value.
-				double angle = Math.PI * i / 100.0;
+				double angle = Math.PI * i / AngleSteps;
 				this.sinTable[i] = Math.Sin(angle);
 				this.cosTable[i] = Math.Cos(angle);
 				this.tanTable[i] = Math.Tan(angle);
@@ -451,7 +451,7 @@ namespace Barcodes
 				{
 					int samples = 0;
 					int y = 0;
-					for (int k = 0; k < this.cellHeight; k += 3)
+					for (int k = 0; k < this.cellHeight; k += SampleStep)
 					{
 						if (k == 0)
 						{
@@ -459,13 +459,13 @@ namespace Barcodes
 						}
 						else
 						{
-							y += 3;
+							y += SampleStep;
 						}
 						if (y >= this.imageHeight - 1)
 						{
 							break;
 						}
-						for (int l = 0; l < this.cellWidth; l += 3)
+						for (int l = 0; l < this.cellWidth; l += SampleStep)
 						{
 							if (l == 0)
 							{
@@ -473,7 +473,7 @@ namespace Barcodes
 							}
 							else
 							{
-								x += 3;
+								x += SampleStep;
 							}
 							if (x >= this.imageWidth - 1)
 							{
@@ -684,7 +684,7 @@ namespace Barcodes
 				}
 				// The block keeps growing toward the side whose neighbouring row or column has the
 				// highest folded contrast. It stops when no side reaches 50.
-				if (direction == -1 || neighbours[direction] < 50)
+				if (direction == -1 || neighbours[direction] < MinContrast)
 				{
 					break;
 				}
@@ -950,7 +950,7 @@ namespace Barcodes
 					{
 						if (tracer.GetPixel(x + horizontalStep, y) >= threshold || tracer.GetPixel(x, neighbourY) >= threshold)
 						{
-							for (int angle = 0; angle < 100; angle++)
+							for (int angle = 0; angle < AngleSteps; angle++)
 							{
 								double distance = offsetX * this.cosTable[angle] + offsetY * this.sinTable[angle];
 								int index = angle;
@@ -960,7 +960,7 @@ namespace Barcodes
 								if (distance < 0.0)
 								{
 									distance = -distance;
-									index += 100;
+									index += AngleSteps;
 								}
 								int bin = (int)distance;
 								if (bin < maxDistance)
