@@ -31,7 +31,7 @@ namespace Barcode
             {
                 // Angle of the line from the midpoint of corners 1 and 4 to the midpoint of
                 // corners 2 and 3, in whole degrees, within -90 to 90.
-                double d = global::System.Math.Atan((y2 + y3 - y1 - y4) / (x2 + x3 - x1 - x4));
+                double d = System.Math.Atan((y2 + y3 - y1 - y4) / (x2 + x3 - x1 - x4));
                 return (int)(d * 180.0 / 3.1415926);
             }
         }
@@ -54,7 +54,7 @@ namespace Barcode
 
         public BarcodeResult()
         {
-            format = BarcodeReader2.CODE128;
+            format = MultiTypeBarcodeReader.CODE128;
             text = "";
         }
 
@@ -66,7 +66,7 @@ namespace Barcode
             // clipped end points back into the corners.
             ScanLine first = new ScanLine(xs[0], ys[0], xs[3], ys[3]);
             ScanLine second = new ScanLine(xs[1], ys[1], xs[2], ys[2]);
-            BarElement bounds = new BarElement(element.int_0 - 1, element.int_1 - 1, element.int_2 + 2, element.int_3 + 2);
+            BarElement bounds = new BarElement(element.X - 1, element.Y - 1, element.Width + 2, element.Height + 2);
             first.ClipTo(bounds);
             second.ClipTo(bounds);
             xs[0] = (int)(first.GetStartX() + 0.5);

@@ -3,7 +3,7 @@ using System;
 namespace Barcodes
 {
 	/// <summary>
-	/// Corner order in points: 0 and 1 span the top edge, 3 and 2 the bottom, 0 and 3 the left, 1
+	/// Corner order in Corners: 0 and 1 span the top edge, 3 and 2 the bottom, 0 and 3 the left, 1
 	/// and 2 the right.
 	/// </summary>
 	internal class AlignmentLocator
@@ -20,10 +20,10 @@ namespace Barcodes
 			this.columnPoints = null;
 			this.rowPoints = null;
 			// Copies the corners so that refinement never moves the caller's points.
-			this.points = new Point2D[pts.Length];
+			this.Corners = new Point2D[pts.Length];
 			for (int i = 0; i < pts.Length; i++)
 			{
-				this.points[i] = new Point2D(pts[i].X, pts[i].Y);
+				this.Corners[i] = new Point2D(pts[i].X, pts[i].Y);
 			}
 		}
 
@@ -31,7 +31,7 @@ namespace Barcodes
 		{
 			this.box = null;
 			this.pixels = null;
-			this.points = null;
+			this.Corners = null;
 		}
 
 		/// <summary>
@@ -42,25 +42,25 @@ namespace Barcodes
 		/// </summary>
 		private ImagePoint GetModulePosition(int column, int row, int rowCount, int columnCount)
 		{
-			double topX = this.points[0].X + (this.points[1].X - this.points[0].X) * (double)(column + 1) / (double)(columnCount + 2);
-			double topY = this.points[0].Y + (this.points[1].Y - this.points[0].Y) * (double)(column + 1) / (double)(columnCount + 2);
-			double bottomX = this.points[3].X + (this.points[2].X - this.points[3].X) * (double)(column + 1) / (double)(columnCount + 2);
-			double bottomY = this.points[3].Y + (this.points[2].Y - this.points[3].Y) * (double)(column + 1) / (double)(columnCount + 2);
-			double leftX = this.points[0].X + (this.points[3].X - this.points[0].X) * (double)(row + 1) / (double)(rowCount + 2);
-			double leftY = this.points[0].Y + (this.points[3].Y - this.points[0].Y) * (double)(row + 1) / (double)(rowCount + 2);
-			double rightX = this.points[1].X + (this.points[2].X - this.points[1].X) * (double)(row + 1) / (double)(rowCount + 2);
-			double rightY = this.points[1].Y + (this.points[2].Y - this.points[1].Y) * (double)(row + 1) / (double)(rowCount + 2);
+			double topX = this.Corners[0].X + (this.Corners[1].X - this.Corners[0].X) * (column + 1) / (columnCount + 2);
+			double topY = this.Corners[0].Y + (this.Corners[1].Y - this.Corners[0].Y) * (column + 1) / (columnCount + 2);
+			double bottomX = this.Corners[3].X + (this.Corners[2].X - this.Corners[3].X) * (column + 1) / (columnCount + 2);
+			double bottomY = this.Corners[3].Y + (this.Corners[2].Y - this.Corners[3].Y) * (column + 1) / (columnCount + 2);
+			double leftX = this.Corners[0].X + (this.Corners[3].X - this.Corners[0].X) * (row + 1) / (rowCount + 2);
+			double leftY = this.Corners[0].Y + (this.Corners[3].Y - this.Corners[0].Y) * (row + 1) / (rowCount + 2);
+			double rightX = this.Corners[1].X + (this.Corners[2].X - this.Corners[1].X) * (row + 1) / (rowCount + 2);
+			double rightY = this.Corners[1].Y + (this.Corners[2].Y - this.Corners[1].Y) * (row + 1) / (rowCount + 2);
 			double numeratorX = (bottomX - topX) * (leftX * rightY - rightX * leftY) - (rightX - leftX) * (topX * bottomY - bottomX * topY);
 			double numeratorY = (leftY - rightY) * (topX * bottomY - bottomX * topY) - (topY - bottomY) * (leftX * rightY - rightX * leftY);
 			double denominator = (topX - bottomX) * (leftY - rightY) - (topY - bottomY) * (leftX - rightX);
-			return new ImagePoint((int)(numeratorX / denominator + 0.5) - this.box.int_0, (int)(numeratorY / denominator + 0.5) - this.box.int_1);
+			return new ImagePoint((int)(numeratorX / denominator + 0.5) - this.box.X, (int)(numeratorY / denominator + 0.5) - this.box.Y);
 		}
 
 		internal int SampleModule(int column, int row, int rowCount, int columnCount)
 		{
 			ImagePoint position = this.GetModulePosition(column, row, rowCount, columnCount);
-			int x = position.int_0;
-			int y = position.int_1;
+			int x = position.X;
+			int y = position.Y;
 			// Pixels are indexed [x][y]. A 0 pixel is dark and reads as 1; points outside the
 			// array read as 0.
 			if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
@@ -85,25 +85,25 @@ namespace Barcodes
 		/// </summary>
 		internal int ScoreAlignment(int columnCount, int rowCount)
 		{
-			double x0 = this.points[0].X;
-			double y0 = this.points[0].Y;
-			double x1 = this.points[1].X;
-			double y1 = this.points[1].Y;
-			double x2 = this.points[2].X;
-			double y2 = this.points[2].Y;
-			double x3 = this.points[3].X;
-			double y3 = this.points[3].Y;
-			double startX = x1 + (x3 - x1) / (double)(columnCount + 2);
-			double startY = y1 + (y3 - y1) / (double)(rowCount + 2);
-			double endX = x2 - (x2 - x0) / (double)(columnCount + 2);
-			double endY = y2 - (y2 - y0) / (double)(rowCount + 2);
+			double x0 = this.Corners[0].X;
+			double y0 = this.Corners[0].Y;
+			double x1 = this.Corners[1].X;
+			double y1 = this.Corners[1].Y;
+			double x2 = this.Corners[2].X;
+			double y2 = this.Corners[2].Y;
+			double x3 = this.Corners[3].X;
+			double y3 = this.Corners[3].Y;
+			double startX = x1 + (x3 - x1) / (columnCount + 2);
+			double startY = y1 + (y3 - y1) / (rowCount + 2);
+			double endX = x2 - (x2 - x0) / (columnCount + 2);
+			double endY = y2 - (y2 - y0) / (rowCount + 2);
 			int score = 0;
 			for (int i = 0; i <= columnCount; i++)
 			{
-				double pointX = startX + (endX - startX) * (double)i / (double)columnCount;
-				double pointY = startY + (endY - startY) * (double)i / (double)columnCount;
-				int x = (int)(pointX + 0.5) - this.box.int_0;
-				int y = (int)(pointY + 0.5) - this.box.int_1;
+				double pointX = startX + (endX - startX) * i / columnCount;
+				double pointY = startY + (endY - startY) * i / columnCount;
+				int x = (int)(pointX + 0.5) - this.box.X;
+				int y = (int)(pointY + 0.5) - this.box.Y;
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
 				{
 					bool dark = this.pixels[x][y] == 0;
@@ -120,14 +120,14 @@ namespace Barcodes
 			// The second pass starts where the first one ended.
 			startX = endX;
 			startY = endY;
-			endX = x3 - (x3 - x1) / (double)(columnCount + 2);
-			endY = y3 - (y3 - y1) / (double)(rowCount + 2);
+			endX = x3 - (x3 - x1) / (columnCount + 2);
+			endY = y3 - (y3 - y1) / (rowCount + 2);
 			for (int j = 0; j <= rowCount; j++)
 			{
-				double pointX = startX + (endX - startX) * (double)j / (double)rowCount;
-				double pointY = startY + (endY - startY) * (double)j / (double)rowCount;
-				int x = (int)(pointX + 0.5) - this.box.int_0;
-				int y = (int)(pointY + 0.5) - this.box.int_1;
+				double pointX = startX + (endX - startX) * j / rowCount;
+				double pointY = startY + (endY - startY) * j / rowCount;
+				int x = (int)(pointX + 0.5) - this.box.X;
+				int y = (int)(pointY + 0.5) - this.box.Y;
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
 				{
 					bool dark = this.pixels[x][y] == 0;
@@ -149,29 +149,29 @@ namespace Barcodes
 		/// Tries every offset within ±radius for corner 2. Corner 1 moves with it only in block
 		/// column 0 above the last row, and corner 3 only in block row 0 left of the last column.
 		/// Among offsets tied at the best score it takes the midpoint of their range: ties from −1
-		/// to 2 give (−1+2)/2 = 0. The result is written back into points.
+		/// to 2 give (−1+2)/2 = 0. The result is written back into Corners.
 		/// </summary>
 		internal void RefinePoints(int columnCount, int rowCount, int radius)
 		{
 			this.ScoreAlignment(columnCount, rowCount);
-			Point2D[] array = this.points;
-			double cornerX = array[2].X;
-			double cornerY = array[2].Y;
+			Point2D[] corners = this.Corners;
+			double cornerX = corners[2].X;
+			double cornerY = corners[2].Y;
 			// Read only under the same block test, so the 0.0 default is never applied to a
 			// corner.
 			double rightX = 0.0;
 			double rightY = 0.0;
 			if (this.blockColumn == 0)
 			{
-				rightX = array[1].X;
-				rightY = array[1].Y;
+				rightX = corners[1].X;
+				rightY = corners[1].Y;
 			}
 			double bottomX = 0.0;
 			double bottomY = 0.0;
 			if (this.blockRow == 0)
 			{
-				bottomX = array[3].X;
-				bottomY = array[3].Y;
+				bottomX = corners[3].X;
+				bottomY = corners[3].Y;
 			}
 			int bestScore = -1;
 			int minOffsetX = -1;
@@ -182,17 +182,17 @@ namespace Barcodes
 			{
 				for (int j = -radius; j <= radius; j++)
 				{
-					array[2].X = cornerX + (double)j;
-					array[2].Y = cornerY + (double)i;
+					corners[2].X = cornerX + j;
+					corners[2].Y = cornerY + i;
 					if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
 					{
-						array[1].X = rightX + (double)j;
-						array[1].Y = rightY + (double)i;
+						corners[1].X = rightX + j;
+						corners[1].Y = rightY + i;
 					}
 					if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
 					{
-						array[3].X = bottomX + (double)j;
-						array[3].Y = bottomY + (double)i;
+						corners[3].X = bottomX + j;
+						corners[3].Y = bottomY + i;
 					}
 					int score = this.ScoreAlignment(columnCount, rowCount);
 					if (score > bestScore)
@@ -226,17 +226,17 @@ namespace Barcodes
 			}
 			int offsetX = (minOffsetX + maxOffsetX) / 2;
 			int offsetY = (minOffsetY + maxOffsetY) / 2;
-			array[2].X = cornerX + (double)offsetX;
-			array[2].Y = cornerY + (double)offsetY;
+			corners[2].X = cornerX + offsetX;
+			corners[2].Y = cornerY + offsetY;
 			if (this.blockColumn == 0 && this.blockRow < this.rows - 1)
 			{
-				array[1].X = rightX + (double)offsetX;
-				array[1].Y = rightY + (double)offsetY;
+				corners[1].X = rightX + offsetX;
+				corners[1].Y = rightY + offsetY;
 			}
 			if (this.blockRow == 0 && this.blockColumn < this.columns - 1)
 			{
-				array[3].X = bottomX + (double)offsetX;
-				array[3].Y = bottomY + (double)offsetY;
+				corners[3].X = bottomX + offsetX;
+				corners[3].Y = bottomY + offsetY;
 			}
 		}
 
@@ -258,10 +258,10 @@ namespace Barcodes
 				start = this.GetModulePosition(columnCount, -1, rowCount, columnCount);
 				end = this.GetModulePosition(columnCount, rowCount, rowCount, columnCount);
 			}
-			int startX = start.int_0;
-			int startY = start.int_1;
-			int endX = end.int_0;
-			int endY = end.int_1;
+			int startX = start.X;
+			int startY = start.Y;
+			int endX = end.X;
+			int endY = end.Y;
 			int deltaX = Math.Abs(endX - startX);
 			int deltaY = Math.Abs(endY - startY);
 			bool xMajor;
@@ -280,7 +280,7 @@ namespace Barcodes
 				path[i] = new ImagePoint(x, y);
 				if (x >= 0 && x < this.pixels.Length && y >= 0 && y < this.pixels[0].Length)
 				{
-					samples[i] = (int)this.pixels[x][y];
+					samples[i] = this.pixels[x][y];
 				}
 				else
 				{
@@ -346,7 +346,7 @@ namespace Barcodes
 				this.rowPoints = new ImagePoint[columnCount];
 				for (int k = 0; k < columnCount; k++)
 				{
-					this.rowPoints[k] = new ImagePoint(path[centers[k + 3]].int_0 + this.box.int_0, path[centers[k + 3]].int_1 + this.box.int_1);
+					this.rowPoints[k] = new ImagePoint(path[centers[k + 3]].X + this.box.X, path[centers[k + 3]].Y + this.box.Y);
 				}
 				return;
 			}
@@ -355,7 +355,7 @@ namespace Barcodes
 				this.columnPoints = new ImagePoint[rowCount];
 				for (int m = 0; m < rowCount; m++)
 				{
-					this.columnPoints[m] = new ImagePoint(path[centers[m + 3]].int_0 + this.box.int_0, path[centers[m + 3]].int_1 + this.box.int_1);
+					this.columnPoints[m] = new ImagePoint(path[centers[m + 3]].X + this.box.X, path[centers[m + 3]].Y + this.box.Y);
 				}
 			}
 		}
@@ -378,16 +378,6 @@ namespace Barcodes
 
 		private ImagePoint[] rowPoints;
 
-		internal Point2D[] points;
-
-		internal Point2D[] Corners => this.points;
-
-		internal void Clear() => this.Release();
-
-		internal void AdjustCorners(int columnCount, int rowCount, int radius) => this.RefinePoints(columnCount, rowCount, radius);
-
-		internal void AdjustSide(bool horizontal, int rowCount, int columnCount) => this.TraceEdge(horizontal, rowCount, columnCount);
-
-		internal int GetModule(int column, int row, int rowCount, int columnCount) => this.SampleModule(column, row, rowCount, columnCount);
+		internal Point2D[] Corners;
 	}
 }

@@ -112,7 +112,7 @@ namespace Barcodes
 				block = (LineCandidate)activeBlocks[i];
 				// Size must lie strictly between two thirds and three halves of the length, with
 				// integer division. For length 30 that is 21 to 44.
-				if (block.GetAngle() == angle && block.GetIndex() == index && block.GetGroup() == group && block.GetSize() > length * 2 / 3 && block.GetSize() < length * 3 / 2 && (this.SkipLeadingRun || block.CanAccept(location, this is BarcodeDecoder2)))
+				if (block.GetAngle() == angle && block.GetIndex() == index && block.GetGroup() == group && block.GetSize() > length * 2 / 3 && block.GetSize() < length * 3 / 2 && (this.SkipLeadingRun || block.CanAccept(location, this is QrFinderScanner)))
 				{
 					block.AddSegment(location);
 					merged = true;
@@ -348,7 +348,7 @@ namespace Barcodes
 					for (int k = i + 1; k < this.paths.Count; k++)
 					{
 						Candidate other = (Candidate)this.paths[k];
-						if (other != null && path.GetBounds().method_1(other.GetBounds()) && path.HasSameText(other))
+						if (other != null && path.GetBounds().IntersectsWith(other.GetBounds()) && path.HasSameText(other))
 						{
 							if (path.GetVotes() > other.GetVotes())
 							{

@@ -49,16 +49,16 @@ namespace Barcodes
 				// Index i stands for i*pi/100, so the 200 entries span a full turn. Index 50 is a
 				// right angle and 100 is a half turn. The tangent near index 50 and 150 is huge
 				// and is not a usable value.
-				double angle = 3.141592653589793 * (double)i / 100.0;
+				double angle = Math.PI * i / AngleSteps;
 				this.sinTable[i] = Math.Sin(angle);
 				this.cosTable[i] = Math.Cos(angle);
 				this.tanTable[i] = Math.Tan(angle);
 			}
 			// The decoder reads these shared tables through static fields, so any detector built
 			// after this one replaces the tables that all decoders see.
-			MatrixDecoder.ScratchX = this.sinTable;
-			MatrixDecoder.ScratchY = this.cosTable;
-			MatrixDecoder.ScratchZ = this.tanTable;
+			MatrixDecoder.SinTable = this.sinTable;
+			MatrixDecoder.CosTable = this.cosTable;
+			MatrixDecoder.TanTable = this.tanTable;
 			this.imageWidth = imageWidth;
 			this.imageHeight = imageHeight;
 			// The cell size is twice the scan interval, with at least 20 pixels. Images smaller
@@ -115,8 +115,8 @@ namespace Barcodes
 			while (true)
 			{
 				ImagePoint peak = this.FindMaximum(contrast);
-				int column = peak.int_0;
-				int row = peak.int_1;
+				int column = peak.X;
+				int row = peak.Y;
 				// FindMaximum returns (0,0) when every value is zero, so testing that cell for
 				// zero is the stop condition for the whole search.
 				if (contrast[row][column] == 0)
@@ -128,15 +128,14 @@ namespace Barcodes
 				{
 					// An empty block means the grown block's contrast fell below 64. That ends the
 					// search entirely rather than skipping to the next peak.
-					if (block.int_2 == 0 && block.int_3 == 0)
+					if (block.Width == 0 && block.Height == 0)
 					{
 						break;
 					}
 					bool visited = false;
-					foreach (object obj in visitedBlocks)
+					foreach (BarElement previous in visitedBlocks)
 					{
-						BarElement previous = (BarElement)obj;
-						if (previous.method_5(block))
+						if (previous.SameAs(block))
 						{
 							visited = true;
 							break;
@@ -145,9 +144,9 @@ namespace Barcodes
 					if (!visited)
 					{
 						visitedBlocks.Add(block);
-						BarElement area = new BarElement(block.int_0 * this.cellWidth, block.int_1 * this.cellHeight, block.int_2 * this.cellWidth, block.int_3 * this.cellHeight);
-						area = area.method_2(imageBounds);
-						ImagePoint center = new ImagePoint(area.int_0 + area.int_2 / 2, area.int_1 + area.int_3 / 2);
+						BarElement area = new BarElement(block.X * this.cellWidth, block.Y * this.cellHeight, block.Width * this.cellWidth, block.Height * this.cellHeight);
+						area = area.Intersect(imageBounds);
+						ImagePoint center = new ImagePoint(area.X + area.Width / 2, area.Y + area.Height / 2);
 						int angle = this.EstimateAngle(tracer, threshold, area, center);
 						int[][] projection = this.BuildProjection(tracer, threshold, angle, area, center);
 						MatrixDecoder decoder = null;
@@ -202,8 +201,8 @@ namespace Barcodes
 							{
 								for (int gy = 0; gy < rows; gy++)
 								{
-									cell.int_0 = gx * this.cellWidth;
-									cell.int_1 = gy * this.cellHeight;
+									cell.X = gx * this.cellWidth;
+									cell.Y = gy * this.cellHeight;
 									if (region.IntersectsBox(cell))
 									{
 										contrast[gy][gx] = 0;
@@ -214,15 +213,14 @@ namespace Barcodes
 							int extentY = edges[1] + edges[3];
 							if (extentX >= 10 && extentY >= 10)
 							{
-								double ratio = (double)Math.Max(extentX, extentY) / (double)Math.Min(extentX, extentY);
+								double ratio = (double)Math.Max(extentX, extentY) / Math.Min(extentX, extentY);
 								// Extents in the gap between 1.3 and 1.7, or above 4.8, are
 								// rejected here. CreateDecoder checks the same windows again on
 								// the outline's real side lengths.
 								if (ratio <= 1.3 || (ratio >= 1.7 && ratio <= 4.8))
 								{
-									foreach (object obj2 in foundRegions)
+									foreach (PointSet found in foundRegions)
 									{
-										PointSet found = (PointSet)obj2;
 										if (this.RegionsOverlap(found, region))
 										{
 											region = null;
@@ -251,11 +249,10 @@ namespace Barcodes
 							Candidate candidate = new Candidate(decoder.DecodedText, region, decoder.Rotation, 5, threshold);
 							BarElement candidateBox = candidate.GetBounds();
 							bool isNew = true;
-							foreach (object obj3 in results)
+							foreach (Candidate existing in results)
 							{
-								Candidate existing = (Candidate)obj3;
 								BarElement existingBox = existing.GetBounds();
-								if (existingBox.method_1(candidateBox))
+								if (existingBox.IntersectsWith(candidateBox))
 								{
 									isNew = false;
 									break;
@@ -272,8 +269,8 @@ namespace Barcodes
 								{
 									for (int gy = 0; gy < rows; gy++)
 									{
-										cell.int_0 = gx * this.cellWidth;
-										cell.int_1 = gy * this.cellHeight;
+										cell.X = gx * this.cellWidth;
+										cell.Y = gy * this.cellHeight;
 										if (region.IntersectsBox(cell))
 										{
 											cells[gy][gx] = 0;
@@ -339,7 +336,7 @@ namespace Barcodes
 
 		private bool RegionsOverlap(PointSet first, PointSet second)
 		{
-			if (!first.GetBoundingBox().method_1(second.GetBoundingBox()))
+			if (!first.GetBoundingBox().IntersectsWith(second.GetBoundingBox()))
 			{
 				return false;
 			}
@@ -392,30 +389,30 @@ namespace Barcodes
 			int[] ys = new int[4];
 			double cos = this.cosTable[angle];
 			double sin = this.sinTable[angle];
-			double offset = (double)edges[0] * cos - (double)edges[1] * sin;
+			double offset = edges[0] * cos - edges[1] * sin;
 			int rounded = (offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset));
-			xs[0] = center.int_0 + rounded;
-			offset = (double)edges[0] * sin + (double)edges[1] * cos;
+			xs[0] = center.X + rounded;
+			offset = edges[0] * sin + edges[1] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[0] = center.int_1 + rounded;
-			offset = -(double)edges[1] * sin - (double)edges[2] * cos;
+			ys[0] = center.Y + rounded;
+			offset = -(double)edges[1] * sin - edges[2] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			xs[1] = center.int_0 + rounded;
-			offset = (double)edges[1] * cos - (double)edges[2] * sin;
+			xs[1] = center.X + rounded;
+			offset = edges[1] * cos - edges[2] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[1] = center.int_1 + rounded;
-			offset = -(double)edges[2] * cos + (double)edges[3] * sin;
+			ys[1] = center.Y + rounded;
+			offset = -(double)edges[2] * cos + edges[3] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			xs[2] = center.int_0 + rounded;
-			offset = -(double)edges[2] * sin - (double)edges[3] * cos;
+			xs[2] = center.X + rounded;
+			offset = -(double)edges[2] * sin - edges[3] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[2] = center.int_1 + rounded;
-			offset = (double)edges[3] * sin + (double)edges[0] * cos;
+			ys[2] = center.Y + rounded;
+			offset = edges[3] * sin + edges[0] * cos;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			xs[3] = center.int_0 + rounded;
-			offset = -(double)edges[3] * cos + (double)edges[0] * sin;
+			xs[3] = center.X + rounded;
+			offset = -(double)edges[3] * cos + edges[0] * sin;
 			rounded = ((offset < 0.0) ? ((int)Math.Floor(offset)) : ((int)Math.Ceiling(offset)));
-			ys[3] = center.int_1 + rounded;
+			ys[3] = center.Y + rounded;
 			return new PolygonRegion(xs, ys, 4);
 		}
 
@@ -454,7 +451,7 @@ namespace Barcodes
 				{
 					int samples = 0;
 					int y = 0;
-					for (int k = 0; k < this.cellHeight; k += 3)
+					for (int k = 0; k < this.cellHeight; k += SampleStep)
 					{
 						if (k == 0)
 						{
@@ -462,13 +459,13 @@ namespace Barcodes
 						}
 						else
 						{
-							y += 3;
+							y += SampleStep;
 						}
 						if (y >= this.imageHeight - 1)
 						{
 							break;
 						}
-						for (int l = 0; l < this.cellWidth; l += 3)
+						for (int l = 0; l < this.cellWidth; l += SampleStep)
 						{
 							if (l == 0)
 							{
@@ -476,7 +473,7 @@ namespace Barcodes
 							}
 							else
 							{
-								x += 3;
+								x += SampleStep;
 							}
 							if (x >= this.imageWidth - 1)
 							{
@@ -687,7 +684,7 @@ namespace Barcodes
 				}
 				// The block keeps growing toward the side whose neighbouring row or column has the
 				// highest folded contrast. It stops when no side reaches 50.
-				if (direction == -1 || neighbours[direction] < 50)
+				if (direction == -1 || neighbours[direction] < MinContrast)
 				{
 					break;
 				}
@@ -861,18 +858,18 @@ namespace Barcodes
 				corners = this.RefineCorners(tracer, threshold, corners, longestSide);
 			}
 			BarElement bounds = corners.GetBoundingBox();
-			byte[][] bits = new byte[bounds.int_2][];
+			byte[][] bits = new byte[bounds.Width][];
 			for (int i = 0; i < bits.Length; i++)
 			{
-				bits[i] = new byte[bounds.int_3];
+				bits[i] = new byte[bounds.Height];
 			}
-			for (int i = 0; i < bounds.int_3; i++)
+			for (int i = 0; i < bounds.Height; i++)
 			{
-				for (int j = 0; j < bounds.int_2; j++)
+				for (int j = 0; j < bounds.Width; j++)
 				{
 					// A bit is 0 only for dark pixels inside the outline. Everything outside the
 					// outline reads as 1, so it counts as light.
-					if (tracer.GetPixel(bounds.int_0 + j, bounds.int_1 + i) < threshold && corners.Accepts(bounds.int_0 + j, bounds.int_1 + i))
+					if (tracer.GetPixel(bounds.X + j, bounds.Y + i) < threshold && corners.Accepts(bounds.X + j, bounds.Y + i))
 					{
 						bits[j][i] = 0;
 					}
@@ -887,17 +884,17 @@ namespace Barcodes
 
 		private int[][][] BuildEdgeHistogram(Tracer tracer, int threshold, BarElement area, ImagePoint center)
 		{
-			int left = area.int_0;
-			int top = area.int_1;
-			int width = area.int_2;
-			int height = area.int_3;
-			int right = left + area.int_2;
-			int bottom = top + area.int_3;
-			int centerX = center.int_0;
-			int centerY = center.int_1;
+			int left = area.X;
+			int top = area.Y;
+			int width = area.Width;
+			int height = area.Height;
+			int right = left + area.Width;
+			int bottom = top + area.Height;
+			int centerX = center.X;
+			int centerY = center.Y;
 			// The angle histograms use the same radius rule as BuildProjection: half the diagonal
 			// plus one.
-			int maxDistance = ((int)Math.Sqrt((double)(width * width + height * height)) + 1) / 2 + 1;
+			int maxDistance = ((int)Math.Sqrt(width * width + height * height) + 1) / 2 + 1;
 			int[][][] histograms = new int[4][][];
 			for (int i = 0; i < 4; i++)
 			{
@@ -953,9 +950,9 @@ namespace Barcodes
 					{
 						if (tracer.GetPixel(x + horizontalStep, y) >= threshold || tracer.GetPixel(x, neighbourY) >= threshold)
 						{
-							for (int angle = 0; angle < 100; angle++)
+							for (int angle = 0; angle < AngleSteps; angle++)
 							{
-								double distance = (double)offsetX * this.cosTable[angle] + (double)offsetY * this.sinTable[angle];
+								double distance = offsetX * this.cosTable[angle] + offsetY * this.sinTable[angle];
 								int index = angle;
 								// A negative distance is stored under angle+100 as its absolute
 								// value, so both sides of the center share distance bins but stay
@@ -963,7 +960,7 @@ namespace Barcodes
 								if (distance < 0.0)
 								{
 									distance = -distance;
-									index += 100;
+									index += AngleSteps;
 								}
 								int bin = (int)distance;
 								if (bin < maxDistance)
@@ -1012,18 +1009,18 @@ namespace Barcodes
 				side = 0;
 			}
 			BarElement bounds = region.GetBoundingBox();
-			int[] distances = new int[Math.Max(bounds.int_2, bounds.int_3)];
+			int[] distances = new int[Math.Max(bounds.Width, bounds.Height)];
 			double cos = 0.0;
 			double sin = 0.0;
 			if (side != 2 && side != 0)
 			{
-				int startY = (side == 1) ? (bounds.int_1 + bounds.int_3 - 1) : bounds.int_1;
-				int endY = (side == 3) ? (bounds.int_1 + bounds.int_3 - 1) : bounds.int_1;
+				int startY = (side == 1) ? (bounds.Y + bounds.Height - 1) : bounds.Y;
+				int endY = (side == 3) ? (bounds.Y + bounds.Height - 1) : bounds.Y;
 				int stepY = (side == 1) ? -1 : 1;
-				double slope = Math.Atan((double)dy / (double)dx);
+				double slope = Math.Atan((double)dy / dx);
 				cos = Math.Cos(slope);
 				sin = Math.Sin(slope);
-				for (int x = bounds.int_0; x < bounds.int_0 + bounds.int_2; x++)
+				for (int x = bounds.X; x < bounds.X + bounds.Width; x++)
 				{
 					int previous = 255;
 					int y = startY;
@@ -1046,7 +1043,7 @@ namespace Barcodes
 					{
 						continue;
 					}
-					double distance = (double)(-(x - centerX)) * sin + (double)(y - centerY) * cos;
+					double distance = -(x - centerX) * sin + (y - centerY) * cos;
 					if (distance < 0.0)
 					{
 						distance = -distance;
@@ -1059,13 +1056,13 @@ namespace Barcodes
 			}
 			else
 			{
-				int startX = (side == 0) ? (bounds.int_0 + bounds.int_2 - 1) : bounds.int_0;
-				int endX = (side == 2) ? (bounds.int_0 + bounds.int_2 - 1) : bounds.int_0;
+				int startX = (side == 0) ? (bounds.X + bounds.Width - 1) : bounds.X;
+				int endX = (side == 2) ? (bounds.X + bounds.Width - 1) : bounds.X;
 				int stepX = (side == 0) ? -1 : 1;
-				double slope = Math.Atan((double)dx / (double)dy);
+				double slope = Math.Atan((double)dx / dy);
 				cos = Math.Cos(slope);
 				sin = Math.Sin(slope);
-				for (int y = bounds.int_1; y < bounds.int_1 + bounds.int_3; y++)
+				for (int y = bounds.Y; y < bounds.Y + bounds.Height; y++)
 				{
 					int previous = 255;
 					int x = startX;
@@ -1088,7 +1085,7 @@ namespace Barcodes
 					{
 						continue;
 					}
-					double distance = (double)(x - centerX) * cos - (double)(y - centerY) * sin;
+					double distance = (x - centerX) * cos - (y - centerY) * sin;
 					if (distance < 0.0)
 					{
 						distance = -distance;
@@ -1123,19 +1120,19 @@ namespace Barcodes
 			Point2D result = null;
 			if (side == 2)
 			{
-				result = new Point2D(-(double)peak * cos, (double)peak * sin);
+				result = new Point2D(-(double)peak * cos, peak * sin);
 			}
 			else if (side == 0)
 			{
-				result = new Point2D((double)peak * cos, -(double)peak * sin);
+				result = new Point2D(peak * cos, -(double)peak * sin);
 			}
 			else if (side == 3)
 			{
-				result = new Point2D((double)peak * sin, -(double)peak * cos);
+				result = new Point2D(peak * sin, -(double)peak * cos);
 			}
 			else if (side == 1)
 			{
-				result = new Point2D(-(double)peak * sin, (double)peak * cos);
+				result = new Point2D(-(double)peak * sin, peak * cos);
 			}
 			return result;
 		}
@@ -1154,16 +1151,16 @@ namespace Barcodes
 				bounds = (BarElement)shape;
 				usePolygon = false;
 			}
-			int left = bounds.int_0;
-			int top = bounds.int_1;
-			int width = bounds.int_2;
-			int height = bounds.int_3;
-			int centerX = center.int_0;
-			int centerY = center.int_1;
+			int left = bounds.X;
+			int top = bounds.Y;
+			int width = bounds.Width;
+			int height = bounds.Height;
+			int centerX = center.X;
+			int centerY = center.Y;
 			// The bins run out to half the bounding box diagonal plus one, so a pixel anywhere in
 			// the box falls inside them when the center sits near the middle. For example, 60 by
 			// 80 gives a diagonal of 100, so 51 bins.
-			int maxDistance = (int)Math.Sqrt((double)(width * width + height * height)) + 1;
+			int maxDistance = (int)Math.Sqrt(width * width + height * height) + 1;
 			maxDistance = maxDistance / 2 + 1;
 			int[][] projection = new int[4][];
 			for (int i = 0; i < 4; i++)
@@ -1185,14 +1182,14 @@ namespace Barcodes
 			for (int y = startY; y < endY; y++)
 			{
 				int offsetY = y - centerY;
-				double shiftedY = (double)offsetY * sin;
-				double perpendicularShiftedY = (double)offsetY * perpendicularSin;
+				double shiftedY = offsetY * sin;
+				double perpendicularShiftedY = offsetY * perpendicularSin;
 				for (int x = startX; x < endX; x++)
 				{
 					if (tracer.GetPixel(x, y) < threshold && (!usePolygon || ((PointSet)shape).Accepts(x, y)))
 					{
 						int side = 0;
-						double distance = (double)(x - centerX) * cos + shiftedY;
+						double distance = (x - centerX) * cos + shiftedY;
 						if (distance < 0.0)
 						{
 							distance = -distance;
@@ -1204,7 +1201,7 @@ namespace Barcodes
 							projection[side][bin]++;
 						}
 						side = 1;
-						distance = (double)(x - centerX) * perpendicularCos + perpendicularShiftedY;
+						distance = (x - centerX) * perpendicularCos + perpendicularShiftedY;
 						if (distance < 0.0)
 						{
 							distance = -distance;

@@ -35,15 +35,15 @@ namespace Barcodes {
             // The order decoders are added in is the order they scan and report in. ScanPass stops
             // at MaxResults, so decoders near the front of the list win when the limit is hit.
             ArrayList decoders = new ArrayList();
-            if (options.EnableOutliner)
+            if (options.EnableCode128)
             {
                 decoders.Add(new Code128Reader());
             }
             if (options.EnableCode39)
             {
-                if (options.UseGradientFill)
+                if (options.UseCode39IncrementalSearch)
                 {
-                    decoders.Add(new GradientFill(options.VerifyChecksum, false));
+                    decoders.Add(new Code39IncrementalReader(options.VerifyChecksum, false));
                 }
                 else
                 {
@@ -52,32 +52,32 @@ namespace Barcodes {
             }
             if (options.EnableCode39Extended)
             {
-                if (options.UseGradientFill)
+                if (options.UseCode39IncrementalSearch)
                 {
-                    decoders.Add(new GradientFill(options.VerifyChecksum, true));
+                    decoders.Add(new Code39IncrementalReader(options.VerifyChecksum, true));
                 }
                 else
                 {
                     decoders.Add(new Code39Reader(options.VerifyChecksum, true));
                 }
             }
-            if (options.EnableSmoother)
+            if (options.EnableUpcA)
             {
                 decoders.Add(new UpcAReader());
             }
-            if (options.EnableDiffuser)
+            if (options.EnableUpcE)
             {
-                decoders.Add(new Diffuser());
+                decoders.Add(new UpcEReader());
             }
             if (options.EnableEan13)
             {
                 decoders.Add(new Ean13Reader());
             }
-            if (options.EnableDataBar)
+            if (options.EnableEan8)
             {
                 decoders.Add(new Ean8Reader());
             }
-            if (options.EnableLinearCode)
+            if (options.EnableInterleaved25)
             {
                 decoders.Add(new Interleaved2of5Reader(options.VerifyChecksum));
             }
@@ -85,7 +85,7 @@ namespace Barcodes {
             {
                 decoders.Add(new CodabarRowDecoder());
             }
-            if (options.EnableStitcher)
+            if (options.EnablePdf417)
             {
                 decoders.Add(new Pdf417Reader());
             }
@@ -93,38 +93,38 @@ namespace Barcodes {
             {
                 decoders.Add(new Code93Reader(options.VerifyChecksum));
             }
-            if (options.EnableCloser)
+            if (options.EnablePatch)
             {
                 decoders.Add(new PatchCodeReader());
             }
-            if (options.EnableRowTrace)
+            if (options.EnablePostnet)
             {
                 decoders.Add(new PostnetDecoder(this));
             }
-            if (options.EnableInterleaved2of5)
+            if (options.EnablePlanet)
             {
                 decoders.Add(new PlanetDecoder(this));
             }
-            if (options.EnableCodabar2)
+            if (options.EnableRm4scc)
             {
                 decoders.Add(new Rm4sccDecoder(this));
             }
-            if (options.EnablePatternDecoder)
+            if (options.EnableAusPost)
             {
                 decoders.Add(new AustraliaPostDecoder(this, 'N'));
             }
-            if (options.EnableFiller)
+            if (options.EnableOneCode)
             {
-                decoders.Add(new Filler(this));
+                decoders.Add(new OneCodeDecoder(this));
             }
             ArrayList detectors = new ArrayList();
-            if (options.EnablePatternDetector)
+            if (options.EnableDataMatrix)
             {
                 detectors.Add(new PatternDetector(this.width, this.height, options.ScanStep));
             }
-            if (options.EnableGridDecoder)
+            if (options.EnableQrCode)
             {
-                detectors.Add(new BarcodeDecoder2(this.width, this.height));
+                detectors.Add(new QrFinderScanner(this.width, this.height));
             }
             // Returns null, not an empty array, when no decoder or detector is enabled.
             if (decoders.Count == 0 && detectors.Count == 0)
@@ -159,9 +159,8 @@ namespace Barcodes {
                 }
                 // Decoders are cleared and released only after every pass, because passes 1 and 2
                 // reuse the lines gathered in earlier passes.
-                foreach (object obj in ((IEnumerable)decoders))
+                foreach (BarcodeDecoder decoder in decoders)
                 {
-                    BarcodeDecoder decoder = (BarcodeDecoder)obj;
                     decoder.ClearPaths();
                     decoder.CloseBlocks();
                 }
@@ -233,18 +232,16 @@ namespace Barcodes {
                 }
             }
             ArrayList results = new ArrayList();
-            foreach (object obj in ((IEnumerable)decoders))
+            foreach (BarcodeDecoder decoder in decoders)
             {
-                BarcodeDecoder decoder = (BarcodeDecoder)obj;
                 decoder.ClearPaths();
                 // Pass 2 does no new scanning. It drops stored lines and cross lines that touch a
                 // region already decoded, then regroups what is left.
                 if (pass == 2)
                 {
                     ArrayList remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetPrimaryBlocks()))
+                    foreach (LineCandidate line in decoder.GetPrimaryBlocks())
                     {
-                        LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
                         {
                             remaining.Add(line);
@@ -252,9 +249,8 @@ namespace Barcodes {
                     }
                     decoder.PrimaryBlocks = remaining;
                     remaining = new ArrayList();
-                    foreach (object item in ((IEnumerable)decoder.GetSecondaryBlocks()))
+                    foreach (LineCandidate line in decoder.GetSecondaryBlocks())
                     {
-                        LineCandidate line = (LineCandidate)item;
                         if (!this.OverlapsRegion(line))
                         {
                             remaining.Add(line);
@@ -270,17 +266,15 @@ namespace Barcodes {
                     ((Pdf417Reader)decoder).Prepare(this, runs);
                 }
                 decoder.ConnectBlocks(pass);
-                foreach (object item in ((IEnumerable)decoder.GetPrimaryBlocks()))
+                foreach (LineCandidate line in decoder.GetPrimaryBlocks())
                 {
-                    LineCandidate line = (LineCandidate)item;
                     if (!line.IsProcessed)
                     {
                         ArrayList children = line.GetChildren();
                         if (children != null)
                         {
-                            foreach (object childItem in children)
+                            foreach (LineCandidate child in children)
                             {
-                                LineCandidate child = (LineCandidate)childItem;
                                 if (!child.IsProcessed)
                                 {
                                     if (decoder is Pdf417Reader)
@@ -302,9 +296,8 @@ namespace Barcodes {
                 }
                 decoder.FinalizeBlocks();
                 decoder.ResolvePaths();
-                foreach (object item in ((IEnumerable)decoder.GetPaths()))
+                foreach (Candidate candidate in decoder.GetPaths())
                 {
-                    Candidate candidate = (Candidate)item;
                     // Both edge lines of every candidate are extended before Complete, so the
                     // candidate is finished from the widened lines.
                     candidate.GetFirstLine().ExtendLine(this, runs);
@@ -312,9 +305,8 @@ namespace Barcodes {
                     candidate.Complete();
                 }
                 decoder.RemoveRedundantPaths();
-                foreach (object item in ((IEnumerable)decoder.GetPaths()))
+                foreach (Candidate candidate in decoder.GetPaths())
                 {
-                    Candidate candidate = (Candidate)item;
                     if (candidate != null)
                     {
                         try
@@ -341,9 +333,8 @@ namespace Barcodes {
             // separate 2-digit and 5-digit reader for each candidate.
             if (options.EnableSupplement2 || options.EnableSupplement5)
             {
-                foreach (object obj in ((IEnumerable)results))
+                foreach (Candidate candidate in results)
                 {
-                    Candidate candidate = (Candidate)obj;
                     if (candidate.CanHaveSupplement())
                     {
                         if (options.EnableSupplement2)
@@ -353,8 +344,8 @@ namespace Barcodes {
                         }
                         if (options.EnableSupplement5)
                         {
-                            UpcEanSupplementReader reader2 = new UpcEanSupplementReader(5);
-                            reader2.DecodeBarcode(candidate, this, runs);
+                            UpcEanSupplementReader reader = new UpcEanSupplementReader(5);
+                            reader.DecodeBarcode(candidate, this, runs);
                         }
                     }
                 }
@@ -375,9 +366,9 @@ namespace Barcodes {
                 {
                     ((PatternDetector)detector).DetectPattern(this, threshold, results, this.grayHistogram);
                 }
-                if (detector is BarcodeDecoder2)
+                if (detector is QrFinderScanner)
                 {
-                    ((BarcodeDecoder2)detector).ScanGrid(this, threshold, results, this.grayHistogram);
+                    ((QrFinderScanner)detector).ScanGrid(this, threshold, results, this.grayHistogram);
                 }
             }
         }
@@ -427,9 +418,8 @@ namespace Barcodes {
                 // the step works out to 4095, which is never below scanStep for ordinary values,
                 // so the step is left as it is.
                 int minResult = 32767;
-                foreach (object obj in ((IEnumerable)decoders))
+                foreach (BarcodeDecoder decoder in decoders)
                 {
-                    BarcodeDecoder decoder = (BarcodeDecoder)obj;
                     int result = decoder.ScanRow(x, y, runCount, runs, orientation, threshold);
                     if (result < minResult)
                     {
@@ -532,9 +522,9 @@ namespace Barcodes {
             }
             if (span2 < 0)
             {
-                int swap2 = end2;
+                int swap = end2;
                 end2 = start2;
-                start2 = swap2;
+                start2 = swap;
                 span2 = -span2;
             }
             int steps;
@@ -717,20 +707,20 @@ namespace Barcodes {
             {
                 case 90:
                 case 270:
-                    this.image.FillColumn(y, pixels);
+                    this.image.FillRow(y, pixels);
                     // Regions found in earlier passes are painted white (255) before thresholding,
                     // so they read as one light run.
                     if (this.foundCandidates != null)
                     {
-                        this.MarkVerticalSpans(y, pixels);
+                        this.MarkHorizontalSpans(y, pixels);
                     }
                     length = this.width;
                     break;
                 default:
-                    this.image.FillRow(x, pixels);
+                    this.image.FillColumn(x, pixels);
                     if (this.foundCandidates != null)
                     {
-                        this.MarkHorizontalSpans(x, pixels);
+                        this.MarkVerticalSpans(x, pixels);
                     }
                     length = this.height;
                     break;
@@ -1075,20 +1065,19 @@ namespace Barcodes {
         /// that the region does not cover at the edges. Both ends walk in from the box while the
         /// points are inside the region. The bottom index itself is excluded.
         /// </summary>
-        internal void MarkHorizontalSpans(int x, int[] pixels)
+        internal void MarkVerticalSpans(int x, int[] pixels)
         {
             IEnumerator enumerator = this.foundCandidates.GetEnumerator();
             {
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    Candidate candidate = (Candidate)obj;
+                    Candidate candidate = (Candidate)enumerator.Current;
                     BarElement bounds = candidate.GetBounds();
-                    if (x >= bounds.Left && x < bounds.Left + bounds.Width)
+                    if (x >= bounds.X && x < bounds.X + bounds.Width)
                     {
                         PolygonRegion region = candidate.GetRegion();
-                        int top = bounds.Top;
-                        while (top < bounds.Top + bounds.Height - 1 && region.IsInside(x, top))
+                        int top = bounds.Y;
+                        while (top < bounds.Y + bounds.Height - 1 && region.Accepts(x, top))
                         {
                             top++;
                         }
@@ -1096,8 +1085,8 @@ namespace Barcodes {
                         {
                             top = 0;
                         }
-                        int bottom = bounds.Top + bounds.Height - 1;
-                        while (bottom > bounds.Top && region.IsInside(x, bottom))
+                        int bottom = bounds.Y + bounds.Height - 1;
+                        while (bottom > bounds.Y && region.Accepts(x, bottom))
                         {
                             bottom--;
                         }
@@ -1117,23 +1106,22 @@ namespace Barcodes {
         }
 
         /// <summary>
-        /// Row counterpart of MarkHorizontalSpans: it walks left and right in from the box at row y
+        /// Row counterpart of MarkVerticalSpans: it walks left and right in from the box at row y
         /// and whitens the indices in between.
         /// </summary>
-        internal void MarkVerticalSpans(int y, int[] pixels)
+        internal void MarkHorizontalSpans(int y, int[] pixels)
         {
             IEnumerator enumerator = this.foundCandidates.GetEnumerator();
             {
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    Candidate candidate = (Candidate)obj;
+                    Candidate candidate = (Candidate)enumerator.Current;
                     BarElement bounds = candidate.GetBounds();
-                    if (y >= bounds.Top && y < bounds.Top + bounds.Height)
+                    if (y >= bounds.Y && y < bounds.Y + bounds.Height)
                     {
                         PolygonRegion region = candidate.GetRegion();
-                        int left = bounds.Left;
-                        while (left < bounds.Left + bounds.Width - 1 && region.IsInside(left, y))
+                        int left = bounds.X;
+                        while (left < bounds.X + bounds.Width - 1 && region.Accepts(left, y))
                         {
                             left++;
                         }
@@ -1141,8 +1129,8 @@ namespace Barcodes {
                         {
                             left = 0;
                         }
-                        int right = bounds.Left + bounds.Width - 1;
-                        while (right > bounds.Left && region.IsInside(right, y))
+                        int right = bounds.X + bounds.Width - 1;
+                        while (right > bounds.X && region.Accepts(right, y))
                         {
                             right--;
                         }
@@ -1169,8 +1157,7 @@ namespace Barcodes {
             {
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    PolygonRegion region = ((Candidate)obj).GetRegion();
+                    PolygonRegion region = ((Candidate)enumerator.Current).GetRegion();
                     ArrayList segments = line.GetSegments();
                     int i = 0;
                     while (i < segments.Count)
@@ -1247,16 +1234,14 @@ namespace Barcodes {
         private ArrayList RemoveDuplicates(ArrayList candidates)
         {
             ArrayList unique = new ArrayList();
-            foreach (object obj in candidates)
+            foreach (Candidate candidate in candidates)
             {
-                Candidate candidate = (Candidate)obj;
                 bool duplicate = false;
                 IEnumerator enumerator = unique.GetEnumerator();
                 {
                     while (enumerator.MoveNext())
                     {
-                        object obj2 = enumerator.Current;
-                        Candidate kept = (Candidate)obj2;
+                        Candidate kept = (Candidate)enumerator.Current;
                         if (this.IsDuplicate(candidate, kept))
                         {
                             duplicate = true;
@@ -1279,9 +1264,9 @@ namespace Barcodes {
 
         private bool RegionsOverlap(PolygonRegion first, PolygonRegion second)
         {
-            BarElement firstBounds = first.GetBounds();
-            BarElement secondBounds = second.GetBounds();
-            return firstBounds.Overlaps(secondBounds);
+            BarElement firstBounds = first.GetBoundingBox();
+            BarElement secondBounds = second.GetBoundingBox();
+            return firstBounds.IntersectsWith(secondBounds);
         }
 
         internal bool IsFineScan

@@ -80,7 +80,7 @@ namespace Barcodes
 			double intercept = candidate.GetSecondLine().GetIntercept();
 			int size = candidate.GetSecondLine().GetSize();
 			BarElement bounds = candidate.GetBounds();
-			int extent = Math.Max(bounds.int_2, bounds.int_3);
+			int extent = Math.Max(bounds.Width, bounds.Height);
 			// The slope m gives a unit direction of (1, m) / sqrt(m*m + 1). For m = 0 this gives
 			// cosine 1 and sine 0.
 			double norm = Math.Sqrt(slope * slope + 1.0);

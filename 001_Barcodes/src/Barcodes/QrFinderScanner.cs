@@ -1,16 +1,18 @@
+using System.Collections;
+
 namespace Barcodes
 {
     /// <summary>
     /// Finds finder-like bar groups by scanning every row, then every column, and pairs crossing
     /// row and column candidates into regions.
     /// </summary>
-    internal class BarcodeDecoder2 : BarcodeDecoder
+    internal class QrFinderScanner : BarcodeDecoder
     {
         private int width;
 
         private int height;
 
-        public BarcodeDecoder2(int imageWidth, int imageHeight)
+        public QrFinderScanner(int imageWidth, int imageHeight)
         {
             width = imageWidth;
             height = imageHeight;
@@ -84,7 +86,7 @@ namespace Barcodes
         {
         }
 
-        internal void ScanGrid(Tracer tracer, int threshold, global::System.Collections.ArrayList results, GrayHistogram histogram)
+        internal void ScanGrid(Tracer tracer, int threshold, ArrayList results, GrayHistogram histogram)
         {
             // Runs can number up to one per pixel; at least 100 entries are always allocated.
             int[] runs = new int[(width + height > 100) ? (width + height) : 100];
@@ -114,18 +116,17 @@ namespace Barcodes
                     threshold = histogram.ClampToValley(threshold);
                     for (int j = 0; j < height; j++)
                     {
-                        int length2 = tracer.BuildRuns(0, j, runs, threshold, 90, buffer);
-                        ScanRow(0, j, length2, runs, 90, threshold);
+                        int length = tracer.BuildRuns(0, j, runs, threshold, 90, buffer);
+                        ScanRow(0, j, length, runs, 90, threshold);
                         RemoveStaleCandidates(j, true);
                     }
                 }
             }
-            global::System.Collections.ArrayList[] rowLines = new global::System.Collections.ArrayList[height];
-            global::System.Collections.ArrayList kept = new global::System.Collections.ArrayList();
-            foreach (object item in PrimaryBlocks)
+            ArrayList[] rowLines = new ArrayList[height];
+            ArrayList kept = new ArrayList();
+            foreach (LineCandidate line in PrimaryBlocks)
             {
-                LineCandidate line = (LineCandidate)item;
-                global::System.Collections.ArrayList segments = line.GetSegments();
+                ArrayList segments = line.GetSegments();
                 int segmentCount = segments != null ? segments.Count : 0;
                 int size = line.GetSize();
                 // Keeps a line only if its segment count is between size/7 and 5*size/7; for size
@@ -136,11 +137,11 @@ namespace Barcodes
                     BarElement run = line.GetMergedRun();
                     // Indexes each kept row line under every row its merged run spans, so columns
                     // can find crossing lines by row.
-                    for (int k = run.int_1; k < run.int_1 + run.int_3; k++)
+                    for (int k = run.Y; k < run.Y + run.Height; k++)
                     {
                         if (rowLines[k] == null)
                         {
-                            rowLines[k] = new global::System.Collections.ArrayList();
+                            rowLines[k] = new ArrayList();
                         }
                         rowLines[k].Add(line);
                     }
@@ -153,30 +154,28 @@ namespace Barcodes
             PrimaryBlocks = kept;
             for (int l = 0; l < width; l++)
             {
-                int length3 = tracer.BuildRuns(l, 0, runs, threshold, 180, buffer);
-                ScanRow(l, 0, length3, runs, 180, threshold);
+                int length = tracer.BuildRuns(l, 0, runs, threshold, 180, buffer);
+                ScanRow(l, 0, length, runs, 180, threshold);
                 RemoveStaleCandidates(l, false);
             }
-            kept = new global::System.Collections.ArrayList();
-            foreach (object item in GetSecondaryBlocks())
+            kept = new ArrayList();
+            foreach (LineCandidate column in GetSecondaryBlocks())
             {
-                LineCandidate column = (LineCandidate)item;
-                global::System.Collections.ArrayList columnSegments = column.GetSegments();
+                ArrayList columnSegments = column.GetSegments();
                 int columnSegmentCount = columnSegments != null ? columnSegments.Count : 0;
                 int columnSize = column.GetSize();
                 if (columnSegmentCount >= columnSize / 7 && columnSegmentCount <= columnSize * 5 / 7)
                 {
-                    global::System.Collections.ArrayList seen = new global::System.Collections.ArrayList();
+                    ArrayList seen = new ArrayList();
                     BarElement columnRun = column.GetMergedRun();
-                    for (int m = columnRun.int_1; m < columnRun.int_1 + columnRun.int_3; m++)
+                    for (int m = columnRun.Y; m < columnRun.Y + columnRun.Height; m++)
                     {
                         if (rowLines[m] == null)
                         {
                             continue;
                         }
-                        foreach (object other in rowLines[m])
+                        foreach (LineCandidate rowLine in rowLines[m])
                         {
-                            LineCandidate rowLine = (LineCandidate)other;
                             if (seen.Contains(rowLine))
                             {
                                 continue;
@@ -186,15 +185,15 @@ namespace Barcodes
                             int rowSize = rowLine.GetSize();
                             // Sizes must differ by less than an eighth of their sum (sizes 40 and
                             // 48 differ by 8, limit 11, accepted) and the runs must intersect.
-                            if (System.Math.Abs(rowSize - columnSize) >= (rowSize + columnSize) / 8 || !rowRun.method_1(columnRun))
+                            if (System.Math.Abs(rowSize - columnSize) >= (rowSize + columnSize) / 8 || !rowRun.IntersectsWith(columnRun))
                             {
                                 continue;
                             }
-                            BarElement overlap = rowRun.method_2(columnRun);
+                            BarElement overlap = rowRun.Intersect(columnRun);
                             // Rejects the pair when either run's area is at least six times the
                             // overlap area, so only lines that mostly cover each other are paired.
-                            int areaLimit = overlap.int_2 * overlap.int_3 * 6;
-                            if (columnRun.int_2 * columnRun.int_3 >= areaLimit || rowRun.int_2 * rowRun.int_3 >= areaLimit)
+                            int areaLimit = overlap.Width * overlap.Height * 6;
+                            if (columnRun.Width * columnRun.Height >= areaLimit || rowRun.Width * rowRun.Height >= areaLimit)
                             {
                                 continue;
                             }
@@ -212,11 +211,10 @@ namespace Barcodes
                 }
             }
             SecondaryBlocks = kept;
-            global::System.Collections.ArrayList pairs = new global::System.Collections.ArrayList();
-            foreach (object item in SecondaryBlocks)
+            ArrayList pairs = new ArrayList();
+            foreach (LineCandidate parent in SecondaryBlocks)
             {
-                LineCandidate parent = (LineCandidate)item;
-                global::System.Collections.ArrayList children = parent.GetChildren();
+                ArrayList children = parent.GetChildren();
                 foreach (object child in children)
                 {
                     pairs.Add(new ScanPair((LineCandidate)child, parent));
@@ -233,7 +231,7 @@ namespace Barcodes
             for (int first = 0; first < pairCount; first++)
             {
                 ScanPair pair1 = (ScanPair)pairs[first];
-                if (pair1.method_0())
+                if (pair1.IsUsed())
                 {
                     continue;
                 }
@@ -246,7 +244,7 @@ namespace Barcodes
                     ScanPair pair2 = (ScanPair)pairs[second];
                     // With more than 64 pairs a pre-check on the second pair is applied to trim
                     // the cubic search.
-                    if (pair2.method_0() || (pairCount > 64 && !pair1.method_5(pair2, pairs)))
+                    if (pair2.IsUsed() || (pairCount > 64 && !pair1.CanPairWith(pair2, pairs)))
                     {
                         continue;
                     }
@@ -257,7 +255,7 @@ namespace Barcodes
                             continue;
                         }
                         ScanPair pair3 = (ScanPair)pairs[third];
-                        if (pair3.method_0() || pair1.method_4(pair2, pair3) != 1)
+                        if (pair3.IsUsed() || pair1.MatchesCorner(pair2, pair3) != 1)
                         {
                             continue;
                         }
@@ -266,18 +264,18 @@ namespace Barcodes
                         try
                         {
                             TripleSolver solver = new TripleSolver(tracer, threshold, pair1, pair2, pair3);
-                            Candidate candidate = solver.method_0();
+                            Candidate candidate = solver.Read();
                             BarElement area = candidate.GetBounds();
                             bool isNew = true;
-                            pair1.b();
-                            pair2.b();
-                            pair3.b();
+                            pair1.MarkUsed();
+                            pair2.MarkUsed();
+                            pair3.MarkUsed();
                             // A candidate whose area intersects an existing result's area is
                             // dropped, so overlapping finds are kept once.
                             foreach (object existing in results)
                             {
                                 BarElement existingArea = ((Candidate)existing).GetBounds();
-                                if (existingArea.method_1(area))
+                                if (existingArea.IntersectsWith(area))
                                 {
                                     isNew = false;
                                     break;
