@@ -671,8 +671,8 @@ namespace BarcodeLib.BarcodeReader
                     results[i] = new BarcodeResult();
                     results[i].SetFormat(barcodeType);
                     results[i].SetText(candidates[i].GetText());
-                    // When a() is true, the text is this candidate's text followed by the text of
-                    // the object returned by method_2().
+                    // When HasSupplement() is true, the text is this candidate's text followed by
+                    // the text of the object returned by GetSupplement().
                     if (!candidates[i].HasSupplement())
                     {
                         results[i].SetText(candidates[i].GetText());

@@ -214,8 +214,8 @@ namespace Drawing.Shapes
                     // decoded.
                     results[i].SetFormat(barcodeType);
                     results[i].SetText(candidates[i].GetText());
-                    // When a() is true, the text is joined with the text of the candidate from
-                    // method_2(). Otherwise only this candidate's own text is used. Either way
+                    // When HasSupplement() is true, the text is joined with the text of the
+                    // candidate from GetSupplement(). Otherwise only this candidate's own text is used. Either way
                     // this replaces the text set just above.
                     if (!candidates[i].HasSupplement())
                     {
