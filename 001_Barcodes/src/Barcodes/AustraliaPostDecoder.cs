@@ -19,7 +19,7 @@ namespace Barcodes
 			{
 				this.tracer = tracer;
 				this.mode = mode;
-				CurrentIndex = 16;
+				Symbology = 16;
 			}
 		internal override int ComputeIndex(int barCount)
 			{
@@ -407,7 +407,7 @@ namespace Barcodes
 								if (text != null)
 								{
 									ArrayList ret = this.GetPaths();
-									ret.Add(new Candidate(text, first, last, this.GetCurrentIndex()));
+									ret.Add(new Candidate(text, first, last, this.GetSymbology()));
 								}
 							}
 						}

@@ -26,7 +26,7 @@ namespace Barcodes
 		public BarcodeDecoder()
 		{
 			// -1 until a subclass sets an index; new paths record whatever value this holds.
-			this.CurrentIndex = -1;
+			this.Symbology = -1;
 			this.SkipLeadingRun = false;
 			this.PrimaryBlocks = new ArrayList();
 			this.SecondaryBlocks = new ArrayList();
@@ -35,9 +35,9 @@ namespace Barcodes
 			this.paths = new ArrayList();
 		}
 
-		internal int GetCurrentIndex()
+		internal int GetSymbology()
 		{
-			return this.CurrentIndex;
+			return this.Symbology;
 		}
 
 		internal ArrayList GetPrimaryBlocks()
@@ -194,7 +194,7 @@ namespace Barcodes
 				for (int j = 0; j < this.SecondaryBlocks.Count; j++)
 				{
 					LineCandidate secondaryBlock = (LineCandidate)this.SecondaryBlocks[j];
-					if (primaryBlock.CanMerge(secondaryBlock, mode, this.CurrentIndex))
+					if (primaryBlock.CanMerge(secondaryBlock, mode, this.Symbology))
 					{
 						// Links are kept in both directions.
 						primaryBlock.AddChild(secondaryBlock);
@@ -328,7 +328,7 @@ namespace Barcodes
 			}
 			if (isNew)
 			{
-				path = new Candidate(text, first, second, this.CurrentIndex);
+				path = new Candidate(text, first, second, this.Symbology);
 				this.paths.Add(path);
 			}
 			return path;
@@ -374,7 +374,7 @@ namespace Barcodes
 
 		private ArrayList paths;
 
-		protected int CurrentIndex;
+		protected int Symbology;
 
 		protected bool SkipLeadingRun;
 	}

@@ -64,7 +64,7 @@ namespace Barcodes
 
             potentials = new ArrayList();
 
-            CurrentIndex = 7; // symbology index of Codabar
+            Symbology = 7; // symbology index of Codabar
             #endregion
         }
 

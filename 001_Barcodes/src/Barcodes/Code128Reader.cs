@@ -50,7 +50,7 @@ namespace Barcodes
 			this.collectedRows = new ArrayList();
 			this.rowCounts = new Hashtable();
 			this.rowVotes = new Hashtable();
-			this.CurrentIndex = 0;
+			this.Symbology = 0;
 		}
 
 		internal override int ComputeIndex(int runCount)

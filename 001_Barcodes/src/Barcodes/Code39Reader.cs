@@ -72,7 +72,7 @@ namespace Barcodes
 			this.values = new ArrayList();
 			this.useChecksum = checkSumFlag;
 			this.extendedMode = code39Ex;
-			this.CurrentIndex = 1;
+			this.Symbology = 1;
 		}
 
 		private void BuildPatternTable()

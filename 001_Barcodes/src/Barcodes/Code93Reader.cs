@@ -23,7 +23,7 @@ namespace Barcodes
 				this.buildPatternIndex();
 				symbols = new ArrayList();
 				useChecksum = checkSumFlag;
-				CurrentIndex = 8;
+				Symbology = 8;
 			}
 		private void buildPatternIndex()
 			{

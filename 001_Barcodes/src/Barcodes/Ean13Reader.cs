@@ -15,7 +15,7 @@ namespace Barcodes
 			this.BuildTables();
 			this.collectedRows = null;
 			this.digits = new ArrayList();
-			this.CurrentIndex = 4;
+			this.Symbology = 4;
 		}
 
 		private void BuildTables()

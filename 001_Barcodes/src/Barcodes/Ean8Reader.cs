@@ -54,7 +54,7 @@ namespace Barcodes
 		{
 			this.BuildPatternTable();
 			this.values = new ArrayList();
-			this.CurrentIndex = 5;
+			this.Symbology = 5;
 		}
 
 		private void BuildPatternTable()

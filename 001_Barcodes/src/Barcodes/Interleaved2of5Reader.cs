@@ -36,7 +36,7 @@ namespace Barcodes
 			widths = new int[14];
 			digits = new ArrayList();
 			useCheckSum = checkSumFlag;
-			CurrentIndex = 6;
+			Symbology = 6;
 		}
 
 		internal override int ComputeIndex(int runCount)

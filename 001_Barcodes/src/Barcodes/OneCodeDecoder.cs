@@ -30,7 +30,7 @@ namespace Barcodes
 
 		internal OneCodeDecoder(Tracer tracer) : base(tracer, 'N')
 		{
-			this.CurrentIndex = 17;
+			this.Symbology = 17;
 		}
 
 		/// <summary>

@@ -17,7 +17,7 @@ namespace Barcodes
 
 		internal PatchCodeReader()
 		{
-			this.CurrentIndex = 12;
+			this.Symbology = 12;
 		}
 
 		internal override bool UsesChecksum()

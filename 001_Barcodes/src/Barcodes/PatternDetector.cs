@@ -70,7 +70,7 @@ namespace Barcodes
 				this.cellWidth = 10;
 				this.cellHeight = 10;
 			}
-			this.CurrentIndex = 20;
+			this.Symbology = 20;
 		}
 
 		internal void DetectPattern(Tracer tracer, int threshold, ArrayList results, GrayHistogram histogram)

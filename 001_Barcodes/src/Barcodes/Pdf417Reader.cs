@@ -114,7 +114,7 @@ namespace Barcodes
 
 		public Pdf417Reader()
 		{
-			this.CurrentIndex = 10;
+			this.Symbology = 10;
 		}
 
 		/// <summary>
@@ -238,7 +238,7 @@ namespace Barcodes
 				}
 				if ((i == 1 || runs[i - 1] * 17 >= width * 2) && MatchPattern(runs, i, 8, 17, StartPattern))
 				{
-					this.FindOrAddBlock(x, y, runs, i, 8, angle, this.CurrentIndex, true, threshold);
+					this.FindOrAddBlock(x, y, runs, i, 8, angle, this.Symbology, true, threshold);
 					if (width < best)
 					{
 						best = width;
@@ -249,7 +249,7 @@ namespace Barcodes
 					width += runs[i + 8];
 					if ((i + 9 == runCount || runs[i + 9] * 18 >= width * 2) && MatchPattern(runs, i, 9, 18, StopPattern))
 					{
-						this.FindOrAddBlock(x, y, runs, i, 9, angle, this.CurrentIndex, false, threshold);
+						this.FindOrAddBlock(x, y, runs, i, 9, angle, this.Symbology, false, threshold);
 						if (width < best)
 						{
 							best = width;

@@ -38,7 +38,7 @@ namespace Barcodes
 			this.BuildPatternTable();
 			this.tracer = tracer;
 			this.digits = new ArrayList();
-			this.CurrentIndex = 14;
+			this.Symbology = 14;
 		}
 		private void BuildPatternTable()
 		{

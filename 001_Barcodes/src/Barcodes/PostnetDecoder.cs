@@ -9,7 +9,7 @@ namespace Barcodes
 		internal PostnetDecoder(Tracer tracer) : base(tracer)
 		{
 			this.tallBars = true;
-			this.CurrentIndex = 13;
+			this.Symbology = 13;
 		}
 
 		internal override int ComputeIndex(int count)

@@ -16,7 +16,7 @@ namespace Barcodes
         {
             width = imageWidth;
             height = imageHeight;
-            CurrentIndex = 21;
+            Symbology = 21;
         }
 
         internal override bool UsesChecksum()

@@ -9,7 +9,7 @@ namespace Barcodes
 		internal Rm4sccDecoder(Tracer tracer)
 		{
 			this.tracer = tracer;
-			this.CurrentIndex = 15;
+			this.Symbology = 15;
 		}
 
 		/// <summary>
@@ -323,7 +323,7 @@ namespace Barcodes
 				return;
 			}
 			System.Collections.ArrayList candidates = this.GetPaths();
-			candidates.Add(new Candidate(text, first, second, this.GetCurrentIndex()));
+			candidates.Add(new Candidate(text, first, second, this.GetSymbology()));
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace Barcodes
 		{
 			this.BuildPatternTable();
 			this.digits = new System.Collections.ArrayList();
-			this.CurrentIndex = 2;
+			this.Symbology = 2;
 		}
 
 		/// <summary>

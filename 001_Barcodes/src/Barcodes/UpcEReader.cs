@@ -56,7 +56,7 @@ namespace Barcodes
 				this.leadingPatterns[i] = 1110000 + pattern;
 				this.trailingPatterns[i] = pattern * 1000000 + 111111;
 			}
-			this.CurrentIndex = 3;
+			this.Symbology = 3;
 		}
 
 		internal override int ComputeIndex(int runCount)

@@ -26,7 +26,7 @@ namespace Barcodes
 			SkipLeadingRun = true;
 			// The 2-digit form uses 13 runs and the 5-digit form 31. Those are the counts
 			// ComputeIndex accepts.
-			CurrentIndex = (supplementalCodeLen == 2) ? 11 : 12;
+			Symbology = (supplementalCodeLen == 2) ? 11 : 12;
 		}
 
 		internal override int ComputeIndex(int elementCount)
@@ -296,7 +296,7 @@ namespace Barcodes
 			// Left-pads the value with zeros so leading zeros are kept; for example, 5 becomes
 			// "05".
 			string text = Transform("" + line.GetIndex());
-			Candidate result = new Candidate(text, line, endLine, CurrentIndex);
+			Candidate result = new Candidate(text, line, endLine, Symbology);
 			result.SetText(text);
 			result.SetVotes(bestCount);
 			result.Complete();
